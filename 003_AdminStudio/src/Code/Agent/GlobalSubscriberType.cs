@@ -1,0 +1,10 @@
+namespace AMSBusinessLayer
+{
+	public enum GlobalSubscriberType : int
+	{
+		gstRole,
+		gstPerson,
+		gstGroup,
+		gstExternal
+	}
+}

@@ -1,0 +1,9 @@
+namespace AdminStudio.AutomationEvents
+{
+	public class TestAutomationEvents
+	{
+		private TestAutomationEvents()
+		{
+		}
+	}
+}

@@ -1,0 +1,28 @@
+namespace AMSBusinessLayer
+{
+    public enum GeneralNotificationEvents : int
+    {
+        AppStatusChanged = 1,
+        AppSubmission = 2,
+        IssueRespond = 4,
+        IssueSubmission = 8,
+        SLABroken = 16,
+    }
+
+    public enum EAppItemType : int
+    {
+        eaitDataMajor = 0,
+        eaitDataMinor = 1,
+        eaitWFMajor = 2,
+        eaitWFMinor = 3,
+        eaitDataMajorInWF = 4
+    }
+
+    public enum ImpersonationType:int
+    {
+        ANONYMOUS_USER,
+        LOGGED_IN_USER,
+        USE_PROVIDED_CREDENTIALS,
+        USE_SYSTEM_ACCOUNT
+    }
+}

@@ -1,0 +1,8 @@
+namespace AdminStudio.Search
+{
+    public enum SearchType:int
+	{
+		SearchPackages,
+		SearchApplications
+	}
+}

@@ -1,0 +1,8 @@
+namespace ELTATIX.WebControls
+{
+    public interface IXMLValidator
+    {
+        bool ValidateXml(string XMLpath, string XSDPath);
+        string ErrorMessage { get; }
+    }
+}
