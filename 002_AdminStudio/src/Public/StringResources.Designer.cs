@@ -101,6 +101,12 @@ namespace AdminStudio.Public {
             }
         }
         
+        internal static string ERR_NO_WORKASSIGNMENTS {
+            get {
+                return ResourceManager.GetString("ERR_NO_WORKASSIGNMENTS", resourceCulture);
+            }
+        }
+        
         internal static string ERR_NULL_PROVIDER {
             get {
                 return ResourceManager.GetString("ERR_NULL_PROVIDER", resourceCulture);

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data;
 
 using AdminStudio.Data;
-using AdminStudio.Logging;
 
 
 namespace AMSBusinessLayer
@@ -24,6 +23,11 @@ namespace AMSBusinessLayer
 		{
 			m_oDbProvider = dbProvider;
 			m_strCompanyID = strCompanyID;
+		}
+
+		public static Company GetInstance(DBProvider dbProvider, string strCompanyID)
+		{
+			return new Company(dbProvider, strCompanyID);
 		}
 
 		public string CompanyID

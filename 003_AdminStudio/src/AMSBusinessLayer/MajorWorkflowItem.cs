@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using AdminStudio;
 using AdminStudio.Data;
-using AdminStudio.System;
 using AdminStudio.Trace;
 using System.Data;
 

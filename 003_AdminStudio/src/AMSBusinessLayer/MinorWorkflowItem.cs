@@ -8,8 +8,6 @@ using AdminStudio;
 using AdminStudio.Data;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Trace;
-using AdminStudio.Configuration;
-using AdminStudio.System;
 
 using WFMCompanyPreferences;
 

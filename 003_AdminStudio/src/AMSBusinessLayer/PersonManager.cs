@@ -135,7 +135,10 @@ namespace AMSBusinessLayer
         {
             epsfInactive = 1,
             epsfActive = 0,
-            epsfAll = 2
+            epsfAll = 2,
+            View_All = epsfAll,
+            View_Disabled = epsfInactive,
+            View_Enabled = epsfActive
         };
 
 		public static ArrayList GetUsers(DBProvider dbProvider, EPersonStatusFilter eStatusFilter)

@@ -72,7 +72,7 @@ namespace AMSWebApplication
                 string strPath = HttpRuntime.AppDomainAppPath;
                 //Load the .dll files from the Plugins folder and the "Iplugin." files from the bin folder.
                 List<string> files = new List<string>();
-                files.AddRange(Directory.GetFiles(Path.Combine(strPath, "bin\\Plugins"), "*.dll"));
+                files.AddRange(Directory.GetFiles(Path.Combine(strPath, "bin", "Plugins"), "*.dll"));
                 files.AddRange(Directory.GetFiles(Path.Combine(strPath, "bin"), "Iplugin.*.dll"));
                 string[] strFiles = files.ToArray();
                 int nCount = strFiles.Length;

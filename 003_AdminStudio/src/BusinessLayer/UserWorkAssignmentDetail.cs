@@ -1,7 +1,5 @@
 using System;
 using AdminStudio.Data;
-using AdminStudio.Logging;
-using AdminStudio.Tasks;
 
 namespace AMSBusinessLayer
 {

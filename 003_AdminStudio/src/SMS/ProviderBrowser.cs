@@ -30,9 +30,9 @@ namespace AdminStudio.ProviderBase
 			
 			if (HttpContext.Current.Session["AMS"] != null && 
 				HttpContext.Current.Session["AMS"].ToString().Equals("true"))
-				strSubDir = HttpRuntime.AppDomainAppPath + "ASDistribution\\SMS";
+				strSubDir = Path.Combine(HttpRuntime.AppDomainAppPath, "ASDistribution", "SMS");
 			else
-				strSubDir = HttpRuntime.AppDomainAppPath + "ASDistribution\\SMS";
+				strSubDir = Path.Combine(HttpRuntime.AppDomainAppPath, "ASDistribution", "SMS");
 
 			//GetSubDirectories
 			string[] arrSubDirs= System.IO.Directory.GetDirectories(strSubDir);
@@ -43,7 +43,7 @@ namespace AdminStudio.ProviderBase
 			foreach (string strDirectory in arrSubDirs)
 			{
 				string shortDirName=Path.GetFileName(strDirectory);
-				string strConfigFile = strDirectory + "\\" + shortDirName + ".config";
+				string strConfigFile = Path.Combine(strDirectory, shortDirName + ".config");
 				
 				if(File.Exists(strConfigFile))
 					ProcessProviderInfo(strConfigFile);

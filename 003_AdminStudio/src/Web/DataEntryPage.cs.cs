@@ -10,7 +10,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using UIFramework;
-using Microsoft.Web.UI.WebControls;
 using AdminStudio;
 using AdminStudio.Trace;
 using System.IO;
@@ -19,18 +18,14 @@ using System.Data.OleDb;
 using System.Text;
 using AdminStudio.Workflow;
 using AdminStudio.Global;
-using AdminStudio.Class.Utilities;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Data.BusinessLayer;
-using AdminStudio.Data.Entity;
 using AdminStudio.Data;
-using AMSDataConstructor;
 using AMSBusinessLayer;
 using LDAPDirectoryServices;
 using System.Collections.Generic;
 using AdminStudio.Data.Model.RelationalObjects;
 using AdminStudio.Globalization;
-using AdminStudio.Interop;
 
 namespace AMSWebApplication
 {
@@ -205,13 +200,13 @@ namespace AMSWebApplication
                     dList.Rows = 6;
 
                     // Handles the situation where there are no '|' at all
-                    string[] sVals = sAppValue.Split(splitter);
+                    string[] sVals = sAppValue.Split(splitter, StringSplitOptions.None);
                     if (sVals.Length != minorItems.Count)
                     {
                         string sEmpty = "";
                         for (int n = 0; n < minorItems.Count - 1; n++)
                             sEmpty += "|";
-                        sVals = sEmpty.Split(splitter);
+                        sVals = sEmpty.Split(splitter, StringSplitOptions.None);
                     }
 
                     for (int n = 0; n < minorItems.Count; n++)
@@ -274,13 +269,13 @@ namespace AMSWebApplication
                         cbList.AutoPostBack = true;
 
                     string[] boxSplitter = { "|" };
-                    string[] sBoxVals = sAppValue.Split(boxSplitter);
+                    string[] sBoxVals = sAppValue.Split(boxSplitter, StringSplitOptions.None);
                     if (sBoxVals.Length != minorItems.Count)
                     {
                         string sEmpty = "";
                         for (int n = 0; n < minorItems.Count - 1; n++)
                             sEmpty += "|";
-                        sBoxVals = sEmpty.Split(boxSplitter);
+                        sBoxVals = sEmpty.Split(boxSplitter, StringSplitOptions.None);
                     }
                     for (int n = 0; n < minorItems.Count; n++)
                     {
@@ -975,7 +970,7 @@ namespace AMSWebApplication
             }
             else if (wsParameter.ParameterType == "101")
             {
-                Person person = Person.get_Instance(m_oDbProvider, loggedInPersonId);
+                AdminStudio.Data.RelationalObjects.Person person = AdminStudio.Data.RelationalObjects.Person.get_Instance(m_oDbProvider, loggedInPersonId);
                 if (person != null)
                 {
                     wsParameterValue = person.UserName;
@@ -983,7 +978,7 @@ namespace AMSWebApplication
             }
             else if (wsParameter.ParameterType == "102")
             {
-                Person person = Person.get_Instance(m_oDbProvider, loggedInPersonId);
+                AdminStudio.Data.RelationalObjects.Person person = AdminStudio.Data.RelationalObjects.Person.get_Instance(m_oDbProvider, loggedInPersonId);
                 if (person != null)
                 {
                     DirectoryServices ds = DirectoryServices.get_Instance(m_oDbProvider, person.DirectoryServiceID);
@@ -995,7 +990,7 @@ namespace AMSWebApplication
             }
             else if (wsParameter.ParameterType == "103")
             {
-                Person person = Person.get_Instance(m_oDbProvider, loggedInPersonId);
+                AdminStudio.Data.RelationalObjects.Person person = AdminStudio.Data.RelationalObjects.Person.get_Instance(m_oDbProvider, loggedInPersonId);
                 if (person != null)
                 {
                     wsParameterValue = String.Empty;

@@ -4,7 +4,7 @@ using System.Data; // Needed to import: IDataReader, IDataParameter, IDbCommand,
 using AMSBusinessLayer;
 using WFM.Data.ViewModels.Dashboard;
 using WFM.Data.ViewModels;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 
 
 namespace WFM.DataService

@@ -1,5 +1,3 @@
-using AdminStudio.Library;
-using AdminStudio.Logging;
 using EncryptionUtility;
 using System;
 using System.Collections.Generic;

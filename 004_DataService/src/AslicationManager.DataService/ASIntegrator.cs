@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using AdminStudio.Interfaces;
-using AdminStudio.Library;
 using WFM.Data.ViewModels;
 using static WFM.Data.WFMEnums;
 

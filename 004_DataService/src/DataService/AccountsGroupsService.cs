@@ -1,8 +1,8 @@
 namespace WFM.DataService
 {
     using AdminStudio.Data.RelationalObjects;
-    using AdminStudio.DataAccess.AMSDB;
     using AMSBusinessLayer;
+    using Person = AMSBusinessLayer.Person;
     using System;
     using System.Collections;
     using System.Collections.Generic;

@@ -425,7 +425,7 @@ namespace WFM.DataService
                         if (!(filePath == ""))
                         {
                             var sCompanyLogoStorageRoot = AdminStudio.Web.FileShare.FileShareHelper.GetCompanyLogoPath(filePath);
-                            String strRootUNC = sCompanyLogoStorageRoot + "\\" + sFileName;
+                            String strRootUNC = System.IO.Path.Combine(sCompanyLogoStorageRoot, sFileName);
                             fileContent.SaveAs(strRootUNC);
                             sFinalFullPath = sFileName;
                         }

@@ -1,6 +1,5 @@
 using AdminStudio.Data;
 using AdminStudio.Data.RelationalObjects;
-using AdminStudio.Data.RelationalObjects.Reflection;
 using AdminStudio.Trace;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,7 @@ using WFM.Data.ViewModels;
 using WFM.DARIntegration;
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 
 namespace WFM.DataService
 {

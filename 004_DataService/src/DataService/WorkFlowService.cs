@@ -10,7 +10,6 @@ using System.Security.Principal;
 using AdminStudio.Trace;
 using WFM.Data;
 using System.Xml.Serialization;
-using AdminStudio.Encryption.Decipher;
 
 namespace WFM.DataService
 {
@@ -328,7 +327,7 @@ namespace WFM.DataService
 		/// <param name="existingPackages">The existing packages.</param>
 		/// <param name="appId">The application identifier.</param>
 		/// <param name="transformFiles">The transform files.</param>
-		public void UpdatePackageUploadTable(DataItem field, IEnumerable<ASUploadPackage> existingPackages, string appId, TransfomrFileList[] transformFiles = null)
+		public void UpdatePackageUploadTable(WFM.Data.ViewModels.DataItem field, IEnumerable<ASUploadPackage> existingPackages, string appId, TransfomrFileList[] transformFiles = null)
 		{
 			char sinquote = '\x27';
 
@@ -398,7 +397,7 @@ namespace WFM.DataService
 		/// </summary>
 		/// <param name="field">The field.</param>
 		/// <param name="appId">The application identifier.</param>
-		public void UpdatePublishPackage(DataItem field, string appId)
+		public void UpdatePublishPackage(WFM.Data.ViewModels.DataItem field, string appId)
 		{
 
 			if (field.PackagerRowId != 0)   // Add and Edit Cases

@@ -67,7 +67,7 @@ namespace WFM.DataService
                 BaseDN = dsc.DistinguishedName,
                 SSLFlag = dsc.SSLFlag,
                 AuthenticateFlag = dsc.AuthenticateFlag,
-                DirectoryServiceType = dsc.DirectoryServiceType,
+                DirectoryServiceType = (Data.WFMEnums.EDirectoryServiceType)dsc.DirectoryServiceType,
                 SelectedDirectoryService = dsc.DirectoryServiceType.ToString(),
                 AdminUserName = dsc.AdminUserName,
                 AdminPassword = dsc.AdminPassword,
@@ -136,7 +136,7 @@ namespace WFM.DataService
             dsc.DistinguishedName = directoryServiceEdit.BaseDN;
             dsc.SSLFlag = directoryServiceEdit.SSLFlag;
             dsc.AuthenticateFlag = directoryServiceEdit.AuthenticateFlag;
-            dsc.DirectoryServiceType = directoryServiceEdit.DirectoryServiceType;
+            dsc.DirectoryServiceType = (LDAPDirectoryServices.EDirectoryServiceType)directoryServiceEdit.DirectoryServiceType;
             dsc.AdminUserName = directoryServiceEdit.AdminUserName;
             dsc.AdminPassword = directoryServiceEdit.AdminPassword;
             dsc.GroupClass = directoryServiceEdit.GroupClass;

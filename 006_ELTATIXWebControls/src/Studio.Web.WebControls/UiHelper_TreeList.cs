@@ -258,7 +258,7 @@ namespace WFM.WebControls
                                             else
                                             {
                                                 newTag = new TagBuilder("a");
-                                                newTag.AddAttribute("href", ui.Url.Action(actionName, controllerName, (routeVal)));
+                                                newTag.AddAttribute("href", ui.Url.Action(actionName, controllerName, (object)routeVal));
                                             }
                                             newTag.AddAttribute("id", columnProperty.PropertyName);
                                             newTag.AddAttribute("name", columnProperty.PropertyName);

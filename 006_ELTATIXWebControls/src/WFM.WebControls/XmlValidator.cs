@@ -33,15 +33,13 @@ namespace WFM.WebControls
             {
 
                 // Declare objects to read the XML correctly
-                XmlValidatingReader XmlVr = null;
-                XmlSchemaCollection XmlSc = new XmlSchemaCollection();
-                XmlSc.Add("", XSDPath);
+                XmlReader XmlVr = null;
+                XmlReaderSettings XmlSc = new XmlReaderSettings { ValidationType = ValidationType.Schema };
+                XmlSc.Schemas.Add("", XSDPath);
 
-                // Get XML into the reader
-                XmlVr = new XmlValidatingReader(new XmlTextReader(XMLpath) { XmlResolver = null });
-                XmlVr.XmlResolver = null;
-                XmlVr.Schemas.Add(XmlSc);
-                XmlVr.ValidationEventHandler += new ValidationEventHandler(ValidationCallBack);
+                // Get XML into the reader (Mono's XmlValidatingReader does not apply a schema without target namespace)
+                XmlSc.ValidationEventHandler += new ValidationEventHandler(ValidationCallBack);
+                XmlVr = XmlReader.Create(new XmlTextReader(XMLpath) { XmlResolver = null }, XmlSc);
 
                 try
                 {

@@ -8,9 +8,7 @@ using AdminStudio.Trace;
 using AdminStudio.Global;
 using System.Data.SqlTypes;
 using System.Collections;
-using Welrotec.WorkflowManager;
 using AdminStudio.Globalization;
-using AdminStudio.UserGroups;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Web.FileShare;
 using AdminStudio.Mail;
@@ -47,7 +45,7 @@ namespace AMSBusinessLayer
         private Package m_Package;
         private int m_nStatusID;
         private DateTime m_EndDate = DateTime.MinValue;
-        public enum enSLAStatus { AT_RISK = 1, LATE = 2, COMPLETED_ON_TIME = 4, COMPLETED_LATE = 8, ON_TIME = 16 };
+        public enum enSLAStatus { AT_RISK = 1, LATE = 2, COMPLETED_ON_TIME = 4, COMPLETED_LATE = 8, ON_TIME = 16, stNearingSLARisk = AT_RISK, stPastSLADueDate = LATE };
         private string m_mrNumber = string.Empty;
         private string m_AppUploadPath = string.Empty;
         private enSLAStatus m_SLACompliance;

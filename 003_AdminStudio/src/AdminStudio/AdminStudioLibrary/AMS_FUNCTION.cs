@@ -11,7 +11,6 @@ using System.Data;
 
 using AdminStudio ;
 using AdminStudio.Data ;
-using AdminStudio.Security;
 using AdminStudio.Globalization;
 using UIFramework ;
 

@@ -139,7 +139,7 @@ namespace AdminStudio.Mail
                     foreach (DataRow row in rows)
                     {
                         personID = row["PersonID"].ToString() as string;
-                        person = new Person(m_oDbProvider, personID);
+                        person = new AMSBusinessLayer.Person(m_oDbProvider, personID);
                         if (person != null)
                         {
                             mailCCFullString = mailCCFullString + "," + person.Email;

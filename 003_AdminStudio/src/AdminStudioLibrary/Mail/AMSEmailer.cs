@@ -16,7 +16,6 @@ using AdminStudio.AutomationEvents;
 using System.Xml.Serialization;
 using System.Security;
 using System.Collections.Generic;
-using AdminStudio.Security;
 using WFMCompanyPreferences;
 
 namespace AdminStudio.Mail
@@ -26,6 +25,12 @@ namespace AdminStudio.Mail
 	/// </summary>
 	public class AMSEmailer
 	{
+		/// <summary>Whether a data change mail is for a first submission or a change (IsChanged).</summary>
+		public enum EmailSubmissionStatus { Submit = 0, Change = 1 }
+
+		/// <summary>Who a data change mail goes to (IsServicer).</summary>
+		public enum EmailToType { EmailToTypeBusinessUser = 0, EmailToTypeServicer = 1 }
+
 		public string AdditionalRecepients="";
 		public string AdditionalComments = "";
 		public string Comments ="";
@@ -1976,7 +1981,6 @@ namespace AdminStudio.Mail
 			string strSubject;
 			string strEmailList;
 			string extraText = "";
-            BProcess oProcess = null;
             ArrayList arrNames = new ArrayList();
         
             try

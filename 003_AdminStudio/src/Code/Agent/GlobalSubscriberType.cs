@@ -5,6 +5,10 @@ namespace AMSBusinessLayer
 		gstRole,
 		gstPerson,
 		gstGroup,
-		gstExternal
+		gstExternal,
+		Role = gstRole,
+		UserAccount = gstPerson,
+		CompanyAccount = gstGroup,
+		UserEmail = gstExternal
 	}
 }

@@ -15,7 +15,9 @@ namespace AMSBusinessLayer
         eaitDataMinor = 1,
         eaitWFMajor = 2,
         eaitWFMinor = 3,
-        eaitDataMajorInWF = 4
+        eaitDataMajorInWF = 4,
+        eaitBranchWF = 5,
+        eaitDecisionWF = 6
     }
 
     public enum ImpersonationType:int
@@ -23,6 +25,11 @@ namespace AMSBusinessLayer
         ANONYMOUS_USER,
         LOGGED_IN_USER,
         USE_PROVIDED_CREDENTIALS,
-        USE_SYSTEM_ACCOUNT
+        USE_SYSTEM_ACCOUNT,
+        Integrated = LOGGED_IN_USER,
+        Basic = USE_PROVIDED_CREDENTIALS,
+        Impersonate = USE_PROVIDED_CREDENTIALS,
+        System = USE_SYSTEM_ACCOUNT,
+        ImpersonateSystemDefined = USE_SYSTEM_ACCOUNT
     }
 }

@@ -3,6 +3,7 @@ namespace AdminStudio.Search
     public enum SearchType:int
 	{
 		SearchPackages,
-		SearchApplications
+		SearchApplications,
+		Or
 	}
 }

@@ -17,19 +17,32 @@ namespace AdminStudio.Search.People
 	public enum SearchType:int
 	{
 		estDatabase,
-		estDirectoryService	
+		estDirectoryService,
+		Users = estDatabase,
+		StartsWith = estDatabase,
+		Anywhere = estDirectoryService
 	}
 
 	public enum PersonType:int
 	{
 		eptDatabase,
 		eptDirectoryServiceUser,
-		eptDirectoryServiceGroup
+		eptDirectoryServiceGroup,
+		DatabaseUser = eptDatabase,
+		LDAPUser = eptDirectoryServiceUser,
+		LdapUser = eptDirectoryServiceUser,
+		WindowsUser = eptDirectoryServiceUser,
+		LDAPGroup = eptDirectoryServiceGroup,
+		LdapGroup = eptDirectoryServiceGroup
 	}
 
 	public enum InformationLevel:int
 	{
 		eilUser,
-		eilDetailed
+		eilDetailed,
+		Append = eilUser,
+		NamePlusEmail = eilDetailed,
+		NamesAndEmail = eilDetailed,
+		NamePlusEmailPlusUserIdentifier = eilDetailed
 	}
 }

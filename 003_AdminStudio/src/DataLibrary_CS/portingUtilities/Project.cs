@@ -17,7 +17,8 @@ namespace AMSBusinessLayer
         {
             epsfInactive = 1,
             epsfActive = 0,
-            epsfAll = 2
+            epsfAll = 2,
+            Active = epsfActive
         }
         
         #endregion

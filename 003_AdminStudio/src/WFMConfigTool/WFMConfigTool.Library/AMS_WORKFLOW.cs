@@ -12,6 +12,14 @@ namespace AMSWebApplication
 {
 	public class AMS_WORKFLOW
 	{
+		/// <summary>WFMajorItemType / WFMinorItemType of the items that branch and merge a workflow (types from 1000 up).</summary>
+		public enum WorkFlowItemType
+		{
+			BRANCHPOINT = 1000,
+			MERGEPOINT = 1010,
+			MERGEPOINTLINK = 1011
+		}
+
 		public AMS_WORKFLOW()
 		{
 

@@ -802,7 +802,7 @@ namespace AdminStudio.Web.FileShare
                 bool bExist = false;
 
                 //building filedetails-> dir path
-                List<UploadFileInfo> DictFiles = FileShareHelperEx.BuildFileList(pInfo.strServiceCompany, pInfo.strCustomerCompany, pInfo.strAppName, pInfo.guidApp, AMSSyncFolderStructure);
+                List<UploadFileInfo> DictFiles = new List<UploadFileInfo>(FileShareHelperEx.BuildFileList(pInfo.strServiceCompany, pInfo.strCustomerCompany, pInfo.strAppName, pInfo.guidApp, AMSSyncFolderStructure));
 
                 foreach (UploadFileInfo _Kfi in DictFiles)
                 {

@@ -14,11 +14,9 @@ using WFM.Data.ViewModels;
 using static WFM.Data.WFMEnums;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Data.Model.RelationalObjects;
-using AMS_Database_Wrapper;
 using Holiday = AMSBusinessLayer.Holiday;
 using AdminStudio.Global;
 using Newtonsoft.Json;
-using AdminStudio.Utilities;
 
 namespace WFM.DataService
 {
@@ -382,7 +380,7 @@ namespace WFM.DataService
                 return arrRetVal;
             }
 
-            Template template = AdminStudio.Data.RelationalObjects.Template.get_Instance(dbProvider, templateId);
+            AdminStudio.Data.RelationalObjects.Template template = AdminStudio.Data.RelationalObjects.Template.get_Instance(dbProvider, templateId);
             AMS_Company uiUserCompany = AMS_Company.get_Instance(dbProvider, uiUserCompanyid);
             AMS_Company company = AMS_Company.get_Instance(dbProvider, companyid);
             IList uiUserRoles = Roles.get_InstanceByCompany(dbProvider, uiUserCompanyid);
@@ -856,7 +854,7 @@ namespace WFM.DataService
             if (string.IsNullOrEmpty(templateId))
             {
                 string strTemplateId = templateId;
-                Template template = AdminStudio.Data.RelationalObjects.Template.get_Instance(dbProvider, strTemplateId);
+                AdminStudio.Data.RelationalObjects.Template template = AdminStudio.Data.RelationalObjects.Template.get_Instance(dbProvider, strTemplateId);
 
                 if (template != null)
                 {

@@ -1,25 +1,18 @@
 using AdminStudio.Global;
-using WFM.Data.Impl.AMS;
-using WFM.Data.Impl.CDET;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using AdminStudio.Utilities;
 using System.Web;
 using WFM.DARIntegration;
 using AMSWebApplication;
 using WFM.Data.ViewModels;
 using WFM.Data;
-using WFM.Data.Extensions;
-using WFM.Data.Common;
-using AdminStudio.Interfaces;
-using AdminStudio.Utilities.ExternalConnectService;
 
 namespace WFM.DataService
 {
-    public partial class WorkFlowService : LogicServiceBase<WFM.Data.IWorkFlowService>, WFM.Data.IWorkFlowService
+    public partial class WorkFlowService : LogicServiceBase<IWorkFlowService>, IWorkFlowService
     {
         private string m_NewAppId;
         private string m_ContractId;
@@ -404,11 +397,6 @@ namespace WFM.DataService
         private string GetRolesASString(string[] roles)
         {
             return string.Join("','", roles);
-        }
-
-        private static string EscapeSql(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
         public IEnumerable<WFPhases> GetApplicationPhases(string applicationID, WFMUser user)

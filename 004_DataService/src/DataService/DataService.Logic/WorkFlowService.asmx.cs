@@ -14,13 +14,11 @@ using System.Web;
 using System.Web.Services;
 using DevExpress.Web;
 using AdminStudio.Data;
-using AdminStudio.Encryption;
 using AdminStudio.Global;
 using AdminStudio.Web.FileShare;
 using AMSBusinessLayer;
 using WFM.Data;
 using WFM.Data.ViewModels;
-using WFM.ServiceFacade.Infrastructure;
 using WFMCompanyPreferences;
 using static AdminStudio.Globalization.Language;
 

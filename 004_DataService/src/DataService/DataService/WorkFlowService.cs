@@ -8,11 +8,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using WFM.Data.ViewModels;
-using WFM.DataAttributes;
 using System.Web.Mvc;
 using WFM.Data;
-using WFM.Data.IRepository;
-using static WFM.Data.DARServicesEnums;
 using static WFM.Data.WFMEnums;
 
 namespace WFM.DataService
@@ -203,7 +200,7 @@ ISNULL(StepEditable,0) StepEditable,TrackStepSLA,EmailTemplateIdStepComplete,Ema
         /// <summary>
         /// used to get particular step details
         /// </summary>
-        public ApplicationItem GetAppItemDetails(string applicaionID, string itemID, string phaseID, string stepID)
+        public WFM.Data.ViewModels.ApplicationItem GetAppItemDetails(string applicaionID, string itemID, string phaseID, string stepID)
         {
             string command = string.Format(@"select Template.TemplateId, Template.TemplateType,App.ApplicationID,App.ApplicationLName,App.StatusSummary,AppItem.ApplicationItemID, 
                                             AppItem.SubmitBool,AppItem.AcceptBool, AppItem.SortOrder,AppItem.DataText, AppItem.ParentID, AppItem.DataWFType,AppItem.MajorMinorType,ISNull(AppItem.TotalTimeSpent,0) TotalTimeSpent 
@@ -213,7 +210,7 @@ ISNULL(StepEditable,0) StepEditable,TrackStepSLA,EmailTemplateIdStepComplete,Ema
                                             Where App.ApplicationID = '{0}' and AppItem.ItemId = '{1}' ", EscapeSql(applicaionID), EscapeSql(itemID == "" ? phaseID == "" ? stepID : phaseID : itemID));
 
             return dbProvider.ExecuteDataset(CommandType.Text, command)
-                .Tables[0].AsEnumerable().Select(item => new ApplicationItem
+                .Tables[0].AsEnumerable().Select(item => new WFM.Data.ViewModels.ApplicationItem
                 {
                     AppItemID = item["ApplicationItemID"].ToString(),
                     AppID = item["ApplicationID"].ToString(),

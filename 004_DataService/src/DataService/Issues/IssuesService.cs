@@ -4,19 +4,14 @@ using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Global;
 using AdminStudio.Trace;
 using AMSBusinessLayer;
-using IWFMCommonServices.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using WFM.Data.ViewModels;
 using System.Web.Mvc;
-using AdminStudio.Handlers;
-using AMSWorkflowComponent.Models.Enums;
 using System.Web;
 using DataService.PersistenceHelper;
-using AMSBusinessLayer.Components;
-using SecurityAndLicensing;
 
 namespace WFM.DataService
 {

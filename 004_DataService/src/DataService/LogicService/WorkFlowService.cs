@@ -80,7 +80,7 @@ namespace WFM.DataService
 
             }
 
-            destpath = destpath + "\\" + srcfileInfo.Name;
+            destpath = Path.Combine(destpath, srcfileInfo.Name);
             return destpath;
         }
 
@@ -91,7 +91,7 @@ namespace WFM.DataService
             foreach (FileInfo file in src.GetFiles())
             {
 
-                FileInfo newfile = new System.IO.FileInfo(dst.FullName + "\\" + file.Name);
+                FileInfo newfile = new System.IO.FileInfo(Path.Combine(dst.FullName, file.Name));
                 if (!newfile.Exists)
                 {
                     file.CopyTo(newfile.FullName, true);

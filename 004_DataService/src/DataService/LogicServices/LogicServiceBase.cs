@@ -2,23 +2,14 @@ using AdminStudio.Data;
 using AdminStudio.Data.BusinessLayer;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Trace;
-using IWFMCommonServices.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using WFM.Data.ViewModels;
-using AMSWorkflowComponent;
 using AMSBusinessLayer;
-using AdminStudio.Data.File;
-using AdminStudio.Data.WMObjects.KeyHolder;
-using AMSBusinessLayer.Components;
 
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using AdminStudio.Data.WMObjects;
-using AdminStudio.Data.WMObjects.ParentChild;
-using IWFMWorkflow;
-using SecurityAndLicensing;
 using WFMCompanyPreferences;
 using WFM.Data;
 using System.Web;
@@ -100,7 +91,7 @@ namespace WFM.DataService
         {
             string retVal = string.Empty;
             
-           using (var companyPreferences = new CompanyPreferences(this.dbProvider, CurrentUser.PersonID,"","", false))
+           using (var companyPreferences = new WFMCompanyPreferences.CompanyPreferences(this.dbProvider, CurrentUser.PersonID,"","", false))
             {
                 retVal = companyPreferences.GetPreferenceValue(key);
             }

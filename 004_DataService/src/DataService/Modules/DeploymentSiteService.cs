@@ -8,9 +8,7 @@ using System.Net.Http;
 using System.Web.Mvc;
 using System.Web.UI;
 using WFM.Data.ViewModels;
-using WFM.Data.Models;
 using WFM.Data;
-using WFM.Data.Model;
 
 
 namespace WFM.DataService

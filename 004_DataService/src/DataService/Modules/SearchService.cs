@@ -5,9 +5,7 @@ using System.Web;
 using System.Web.UI;
 using WFM.Data.ViewModels;
 using WFM.Data;
-using WFM.Data.Models;
 using System.Data;
-using WFM.Data.Model;
 using AdminStudio.Data.RelationalObjects;
 using DataService.Search;
 

@@ -1,4 +1,3 @@
-using WFM.Data.Models;
 using WFM.Data.ViewModels;
 using WFM.DARIntegration;
 namespace WFM.DataService

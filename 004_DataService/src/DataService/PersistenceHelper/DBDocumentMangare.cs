@@ -1,5 +1,4 @@
 using DevExpress.Web;
-using DevExpress.Web.Internal;
 using System.Data.SqlClient;
 
 namespace WFM.DataService.PersistenceHelper

@@ -1,5 +1,4 @@
 using AdminStudio.Data;
-using AdminStudio.Data.Interfaces;
 using AdminStudio.Data.Model.RelationalObjects;
 using AdminStudio.Data.RelationalObjects;
 using AMSBusinessLayer;
@@ -11,7 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using WFM.Data.ViewModels;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 
 
 namespace WFM.DataService.PersistenceHelper

@@ -7,14 +7,12 @@ using System.Linq;
 using System.DirectoryServices;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio;
-using WFM.Data.Model;
 using AdminStudio.Data.Model.RelationalObjects;
 using System.Web.Mvc;
 using static WFM.Data.WFMEnums;
 using WFM.Data.ViewModels;
 using AdminStudio.Global;
 using WFM.Data;
-using WFM.Framework;
 
 namespace WFM.DataService
 {
@@ -206,7 +204,7 @@ namespace WFM.DataService
                             {
                                 var condition = AdminStudio.Data.RelationalObjects.Condition.get_Instance(dbProvider: this.dbProvider, TemplateID: dataParams.TemplateId, WFMajorItemId: dataParams.DataMajorId, WFMinorItemID: dataParams.DataMinorItemID);
                                 var options = AdminStudio.Data.RelationalObjects.ConditionOption.get_All_In_Condition(dbProvider: this.dbProvider, ConditionID: condition.ConditionID);
-                                var branctTolist = this.GetRollbackToSteps(templateId: dataParams.TemplateId);
+                                var branctTolist = this.GetRollbackToSteps(templateid: dataParams.TemplateId);
                                 var dataMinorTextResults = AdminStudio.Data.RelationalObjects.DataMinorItemTextTpl.get_All_In_MinorItem(dbProvider: this.dbProvider, DataMinorItemID: dataParams.DataMinorItemID).Cast<AdminStudio.Data.RelationalObjects.DataMinorItemTextTpl>().ToList();
                                 var optionList = new List<WFMConditionOptions>();
                                 foreach (ConditionOption option in options)

@@ -1,4 +1,3 @@
-using AMS.Provider;
 using AMSBusinessLayer;
 using System;
 using System.Collections;

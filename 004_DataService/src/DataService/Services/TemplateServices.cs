@@ -7,21 +7,9 @@ using System.Text;
 using AdminStudio.Data.Model.RelationalObjects;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Globalization;
-using AdminStudio.WFM.Encodings;
-using AdminStudioDataModel;
-using AdminStudioEntity;
-using AdminStudioLibrary;
-using WFM.Data.BaseClasses;
-using WFM.Data.Model.OpenData.DataContext;
 using WFM.Data.ViewModels;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 using System.Web.Mvc;
-using AdminStudio.Web.ActivationWS;
-using WFM.Data.Model.Workflow;
-using WFM.Data.StaticModels;
-using AdminStudio.Encryption;
-using AdminStudio.WFM.Data;
-using AMSADSIConnect;
 
 namespace WFM.DataService
 {

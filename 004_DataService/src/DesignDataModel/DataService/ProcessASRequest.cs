@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AdminStudioEntity;
 using Newtonsoft.Json;
 using WFM.Data;
 using System.Data;

@@ -10,9 +10,7 @@ using AdminStudio;
 using AdminStudio.Global;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Globalization;
-using AdminStudio.Logging;
 using System.Data;
-using AdminStudio.Globalization.Utilities;
 using AMSBusinessLayer;
 using System.Web.Services;
 using AdminStudio.Reporting.Definition;
@@ -20,9 +18,7 @@ using System.Data.SqlClient;
 using WFM.Data;
 using System.Web.Mvc;
 using WFM.Data.ViewModels;
-using WFM.Common.Core;
 using AdminStudio.Reporting;
-using AdminStudio.Reporting.TableSchema;
 
 namespace WFM.DataService
 {

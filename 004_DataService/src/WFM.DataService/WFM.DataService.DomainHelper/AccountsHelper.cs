@@ -12,7 +12,7 @@ namespace WFM.DataService.DomainHelper
     using AdminStudio.Data;
     using AMSBusinessLayer;
     using WFM.Data.ViewModels;
-    using WFM.Data.WFMEnums;
+    using static WFM.Data.WFMEnums;
     using WFM.DataService.PersistenceHelper;
 
     #endregion NameSpaces

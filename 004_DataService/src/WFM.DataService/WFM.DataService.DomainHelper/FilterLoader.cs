@@ -3,6 +3,7 @@ namespace WFM.DataService.DomainHelper
     #region NameSpace
     using System;
     using System.Collections;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Xml;

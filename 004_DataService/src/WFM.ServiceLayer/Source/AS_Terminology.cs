@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using AdminStudio.Globalization;
-using AdminStudio.Web.Utilities;
 
 namespace WFM.DataService
 {

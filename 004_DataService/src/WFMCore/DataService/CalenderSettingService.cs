@@ -7,7 +7,7 @@ using AdminStudio.Data;
 using AMSBusinessLayer;
 using WFM.Data.ViewModels;
 using WFM.Data;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 
 namespace WFM.DataService
 {

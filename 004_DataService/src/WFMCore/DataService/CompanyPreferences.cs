@@ -12,7 +12,7 @@ namespace WFM.DataService
     using WFM.Data.ViewModels;
     using System.Web.Mvc;
     using WFM.Data;
-    using Data.WFMEnums;
+    using static Data.WFMEnums;
     using WFMCompanyPreferences;
 
     /// <summary>

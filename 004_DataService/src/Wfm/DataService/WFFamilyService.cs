@@ -2,16 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using AdminStudio.Data;
-using WFM.Logging;
 using DataModel = WFM.Data;
 using WFM.Data;
-using AdminStudio.Library.Session;
-using AdminStudio.Library;
-using WFM.WFMCompanyPreferences;
 using WFM.DARIntegration;
-using AdminStudio.Logging;
-using Entity = AdminStudio.Entity;
-using AdminStudio.Library.MsiTasks;
 using AdminStudio.Data.RelationalObjects;
 
 namespace WFM.DataService

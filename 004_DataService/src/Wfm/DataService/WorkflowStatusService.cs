@@ -4,16 +4,9 @@ using System.Linq;
 using System.Data;
 
 using AdminStudio.Data;
-using WFM.Logging;
 using DataModel = WFM.Data;
 using WFM.Data;
-using AdminStudio.Library.Session;
-using AdminStudio.Library;
-using WFM.WFMCompanyPreferences;
 using WFM.DARIntegration;
-using AdminStudio.Logging;
-using Entity = AdminStudio.Entity;
-using AdminStudio.Library.MsiTasks;
 using AdminStudio.Data.RelationalObjects;
 
 namespace WFM.DataService

@@ -93,10 +93,6 @@ namespace WFM.DataService
             return SQLQuery;
         }
 
-        static string EscapeSqlValue(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
 
         #endregion
 

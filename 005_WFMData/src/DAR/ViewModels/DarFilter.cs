@@ -1,6 +1,5 @@
 #region Default Namespace
 using WFM.CommonHelper;
-using WFM.Data.Resources.DesktopAppRationalization;
 #endregion
 
 #region Default Namespace

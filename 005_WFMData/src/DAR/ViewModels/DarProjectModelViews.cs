@@ -3,7 +3,6 @@ using WFM.CommonHelper.DataAnotation;
 using System.ComponentModel.DataAnnotations;
 using System.Collections.Generic;
 using System.Web.Mvc;
-using WFM.Data.Resources.DesktopAppRationalization;
 
 
 namespace WFM.Data.ViewModels

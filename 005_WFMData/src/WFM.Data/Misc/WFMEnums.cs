@@ -56,27 +56,39 @@ namespace WFM.Data
 			GetTestResults,
 			SetPackageProperty,
 			GetApplicationID,
-			PublishPackage
+			PublishPackage,
+			// names used by 004 (WFM.DataService)
+			ImportPackage = ImportMethodId,
+			PublishApplication = PublishPackage,
+			WFM_INTEGRATE_APP_COMPARE_RESULT = ImportMethodId,
+			WFM_INTEGRATE_APP_PUBLISH = PublishPackage
 		}
 
 		public enum ASPropertyType
 		{
 			Set = 1,
-			Get = 2
+			Get = 2,
+			// names used by 004 (WFM.DataService)
+			AssetVariable = Set,
+			Properties = Get
 		}
 
 		public enum ASRequestType
 		{
 			Post,
 			Get,
-			Put
+			Put,
+			// names used by 004 (WFM.DataService)
+			Patch
 		}
 
 		public enum ActionType
 		{
 			Add = 1,
 			Delete = 2,
-			None = 3
+			None = 3,
+			// names used by 004 (WFM.DataService)
+			GetAll = None
 		}
 
 		public enum AllOperator
@@ -124,7 +136,9 @@ namespace WFM.Data
 		{
 			CommerciallyAvailable = 1,
 			Internal = 2,
-			Deployment = 3
+			Deployment = 3,
+			// names used by 004 (WFM.DataService)
+			Admin = Internal
 		}
 
 		public enum AsPackageUploadType
@@ -138,14 +152,23 @@ namespace WFM.Data
 		{
 			InProgress,
 			Completed = 1,
-			ErrorOut = 3
+			ErrorOut = 3,
+			// names used by 004 (WFM.DataService)
+			Success = Completed,
+			SUCCESSFULL = Completed,
+			FAILED = ErrorOut,
+			NeedsPolling = InProgress,
+			Skipped = 2
 		}
 
 		public enum AsWebApivalType
 		{
 			Static,
 			Dynamic,
-			JsonType
+			JsonType,
+			// names used by 004 (WFM.DataService)
+			Constant = Static,
+			Direct = Static
 		}
 
 		public enum AuthenticationType
@@ -153,7 +176,12 @@ namespace WFM.Data
 			Anonymous,
 			LoggedInUserCredentials,
 			CredentialsProvidedExplicitly,
-			SystemAccount
+			SystemAccount,
+			// names used by 004 (WFM.DataService)
+			None = Anonymous,
+			Basic = LoggedInUserCredentials,
+			Integrated = CredentialsProvidedExplicitly,
+			Impersonate = SystemAccount
 		}
 
 		public enum Caller
@@ -177,7 +205,12 @@ namespace WFM.Data
 			[Display(Name="Users")]
 			Users,
 			[Display(Name="Applications")]
-			Applications
+			Applications,
+			// names used by 004 (WFM.DataService)
+			UniqueAppEvidence = CorporateUnit,
+			MachineDevice = MachineName,
+			User = Users,
+			Application = Applications
 		}
 
 		public enum DarProjectStatus
@@ -221,7 +254,9 @@ namespace WFM.Data
 		{
 			New = 1,
 			Existing,
-			Errored
+			Errored,
+			// names used by 004 (WFM.DataService)
+			Completed
 		}
 
 		public enum GenericOperator
@@ -308,7 +343,11 @@ namespace WFM.Data
 		{
 			Add,
 			Edit,
-			Delete
+			Delete,
+			// names used by 004 (WFM.DataService)
+			New = Add,
+			Update = Edit,
+			edit = Edit
 		}
 
 		public enum NotificationMessagePriority
@@ -528,7 +567,9 @@ namespace WFM.Data
 			[Display(Name="New Environment")]
 			RationalizeNewEnv,
 			[Display(Name="Current Environment")]
-			RationalizeCurEnv
+			RationalizeCurEnv,
+			// names used by 004 (WFM.DataService)
+			AppAuditOnly
 		}
 
 		public enum PublishStatus
@@ -557,7 +598,14 @@ namespace WFM.Data
 			WorkflowStepsSLAReport,
 			DynamicReports,
 			ProjectSLAReport,
-			RequestDetailReport
+			RequestDetailReport,
+			// names used by 004 (WFM.DataService)
+			External = StandardReports,
+			StoreProcedure = AdvancedReports,
+			CustomSQL = DynamicReports,
+			SLAStepsWithStatus = WorkflowStepsSLAReport,
+			WindSummary = ProjectSLAReport,
+			LoadSummary = RequestDetailReport
 		}
 
 		public enum RequestSLAReport
@@ -591,7 +639,18 @@ namespace WFM.Data
 			Issues_Open,
 			Issues_Completed,
 			Workflow_Metadata,
-			Workflow_Issue_Text
+			Workflow_Issue_Text,
+			// names used by 004 (WFM.DataService)
+			General = Workflow,
+			WorkflowTemplate = Completed_Workflows,
+			UserLibrary = In_Progress_Workflows,
+			Tasks = Issues,
+			StepTemplate = Issues_Open,
+			WFStorePackage = Issues_Completed,
+			EmailTemplate = Email_Templates,
+			Families = Workflow_Families,
+			ScriptLibrary = Workflow_Metadata,
+			Metadata = Workflow_Issue_Text
 		}
 
 		public enum StringOperator
@@ -618,7 +677,9 @@ namespace WFM.Data
 		public enum TemplateDataGroupType
 		{
 			WFM = 10,
-			AS = 20
+			AS = 20,
+			// names used by 004 (WFM.DataService)
+			ADSI = AS
 		}
 
 		public enum TemplateElementType
@@ -646,7 +707,38 @@ namespace WFM.Data
 			ASPackageFormats = 22,
 			ASTargetEnvironments = 23,
 			ASDistributionConnections = 24,
-			Contact = 25
+			Contact = 25,
+			// names used by 004 (WFM.DataService)
+			TextField = TextEntryBox,
+			Short_Text = TextEntryBox,
+			TextBlock = TextEntryBox,
+			Hidden = TextArea,
+			DropDown = SingleSelection,
+			Dropdownlistbox = SingleSelection,
+			ListBox = MultipleSelection,
+			CheckBoxList = MultipleSelection,
+			RadioButtonList = RadioButton,
+			DatePickler = Date,
+			ActiveDirectorySource = DirectoryService,
+			DropDownPickList = DynamicPickList,
+			PickList = DynamicPickList,
+			SQLDataSource = DBDrivenType,
+			DropdownlistDBSource = DBDrivenType,
+			SOAPConfiguration = WebServiceCall,
+			WEBSERVICE = WebServiceCall,
+			WebServiceList = WebServiceCall,
+			ASBox = ASSetProperty,
+			DataProcedures = ASSetProperty,
+			ADSI_Person = ASSetProperty,
+			AdditionalProperties = ASGetProperty,
+			CommonUsed = ASGetProperty,
+			ADSI_Group = ASGetProperty,
+			PackageFormat = ASPackageFormats,
+			PackageFormatList = ASPackageFormats,
+			ValidateTargetEnvironment = ASTargetEnvironments,
+			EnvironmentType = ASTargetEnvironments,
+			DistributionPackageEnvironment = ASDistributionConnections,
+			DistributionEnvironmentList = ASDistributionConnections
 		}
 
 		public enum TemplateObjectType
@@ -655,7 +747,19 @@ namespace WFM.Data
 			TemplatePhase = 80,
 			TemplatePhaseStep = 83,
 			TemplateDataGroup = 68,
-			TemplateDataElement = 69
+			TemplateDataElement = 69,
+			// names used by 004 (WFM.DataService)
+			WorkflowTemplate = TemplatePhase,
+			Phase = TemplatePhase,
+			WorkFlow = TemplatePhase,
+			WorkflowStep = TemplatePhaseStep,
+			Step = TemplatePhaseStep,
+			Pod = TemplatePhaseStep,
+			DataEntrytemplate = TemplateDataGroup,
+			Documnet = TemplateDataGroup,
+			DataEntryStep = TemplateDataElement,
+			TemplateData = TemplateDataElement,
+			Event = TemplateDataElement
 		}
 
 		public enum TemplatePermission
@@ -668,7 +772,9 @@ namespace WFM.Data
 		public enum TemplateStatus
 		{
 			Active = 1,
-			Inactive = 0
+			Inactive = 0,
+			// names used by 004 (WFM.DataService)
+			Retired = Inactive
 		}
 
 		public enum TemplateType
@@ -713,7 +819,17 @@ namespace WFM.Data
 			ApprovalCount,
 			ApprovalOnBehalfCount,
 			AddedApprovers,
-			ApprovalGroupMember
+			ApprovalGroupMember,
+			// names used by 004 (WFM.DataService)
+			AppItem,
+			AuditTrail,
+			AppAssignment,
+			Contracts,
+			Templates,
+			ASProject,
+			Approvals,
+			ApprovalsOnBehalf,
+			ApprovalsGroupMember
 		}
 
 		public enum WFM_UI_Permission
@@ -803,7 +919,19 @@ namespace WFM.Data
 			AIR_Blacklist_Edit = 3022,
 			AIR_Reports_View = 3031,
 			AIR_Reports_Edit = 3032,
-			TIMEOFF_ADMIN = 4001
+			TIMEOFF_ADMIN = 4001,
+			// names used by 004 (WFM.DataService)
+			WFM_UI_CompanyViewAll = Company_View,
+			Edit_Company = Company_Edit,
+			MANAGE_ALL_COMPANIES = Company_Edit,
+			Manage_Companies = ServicerCompany_Add,
+			AccountGroupsAdministrateGlobalSetup = People_Edit,
+			AdministerRoleAccess = Role_Edit,
+			ADMIN_Tpl_ManageProjects = Project_Edit,
+			EditWF = ApplicationRequest_Edit,
+			APP_PERMISSION_FILE_SHARING = ApplicationRequest_Documents_Upload,
+			AdminReportAccess = Reports_Edit,
+			UPLOAD_SHIFT = TIMEOFF_ADMIN
 		}
 
 		public enum WFMajorItemType
@@ -812,7 +940,12 @@ namespace WFM.Data
 			WorkPhase = 10,
 			CustomerAcceptancePhase = 20,
 			LastPhase = 30,
-			ADMINSTUDIO_PHASE = 40
+			ADMINSTUDIO_PHASE = 40,
+			// names used by 004 (WFM.DataService)
+			NormalPhase = WorkPhase,
+			PhaseBranch = ADMINSTUDIO_PHASE,
+			Branch = 1000,
+			BaseLanguage_en = Branch
 		}
 
 		public enum WFMinorStepType
@@ -832,7 +965,29 @@ namespace WFM.Data
 			CustomAutomatedTask = 22,
 			ASIntegrationStep = 23,
 			ASReportType = 24,
-			ApplicationCatalogReports = 25
+			ApplicationCatalogReports = 25,
+			// names used by 004 (WFM.DataService)
+			DataEntryStep = DataEntryEdit,
+			NativeInventoryStep = DataEntryEdit,
+			NormalStep = Normal,
+			Task = WorkAssignment,
+			UploadFile = ScriptExecution,
+			URI = CustomWebPage,
+			CustomSite = CustomWebPage,
+			Approval = ApprovalTask,
+			ApprovalRequest = ApprovalTask,
+			ImportRecord = AutomatedImport,
+			Validation = AutomatedValidation,
+			ConflictCheck = AutomatedConflictAnalysis,
+			Package = AllocateSoftwareLicense,
+			Deallocate = DeallocateSoftwareLicense,
+			AutomatedTask = CustomAutomatedTask,
+			CustomADSI = ASIntegrationStep,
+			structured_Data = ASReportType,
+			ASCompatibility = ASReportType,
+			Repository = ApplicationCatalogReports,
+			ASReport = ApplicationCatalogReports,
+			CustomADSIGroup = 26
 		}
 
 		public enum WebServiceUiType
@@ -857,7 +1012,24 @@ namespace WFM.Data
 		{
 			InheritFromParent,
 			CopyFromParent,
-			DeleteChildren
+			DeleteChildren,
+			// names used by 004 (WFM.DataService)
+			Remove = InheritFromParent,
+			Inherit = CopyFromParent,
+			Dont_Inherit = DeleteChildren
 		}
+
+		// Used by 004 (WFM.DataService) under these names.
+		public enum ASDataType { DDLPackageType = 24 }
+		public enum ASProcessStatus { Processing = 1, Failed = 3 }
+		public enum AsImportStatus { ImportCompleted = 2 }
+		public enum ASDataTypes { ProcessCategory = 26 }
+		public enum AuditTrailEnum { SLAClockStarted = 400, SLAClockStopped = 401 }
+		public enum ExpectedStepType { AutomatedAdminStudioImportAnalysis = 23 }
+		public enum AuditTypeEnum { BeginStep = 90 }
+		public enum DataType { TABLE_REF = 13, TABLE_REF_MULTI_DIALOG = 14, TABLE_REF_MULTI_LIST = 15, TABLE_REF_MULTI_CHECK = 16 }
+		public enum MajorMinorAvailibilityStatus { Minornotavailable = 0, BothAvailable = 1 }
+		public enum PermissionStatus { HaveNoPermission = 0, HavePermission = 1, UIModelNnotify = 2 }
+		public enum RootAvaililityStatus { NotPresent = 0, Present = 1 }
 	}
 }

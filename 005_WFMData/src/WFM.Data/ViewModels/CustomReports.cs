@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web.Mvc;
 using System.ComponentModel.DataAnnotations;
 using WFM.CommonHelper.DataAnotation;
-using WFM.CommonHelper.Interface;
 
 namespace WFM.Data.ViewModels
 {

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using WFM.Data.Resources.EMailAddress;
 using WFM.CommonHelper.DataAnotation;
 
 namespace WFM.Data.ViewModels

@@ -1,5 +1,4 @@
 using System;
-using WFM.Data.Resources.EMailAddress;
 using WFM.CommonHelper.DataAnotation;
 
 namespace WFM.Data.ViewModels

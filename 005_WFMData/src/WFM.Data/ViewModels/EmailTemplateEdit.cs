@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Web.Mvc;
-using WFM.Data.Resources.EmailTemplate;
 using WFM.CommonHelper.DataAnotation;
 
 namespace WFM.Data.ViewModels

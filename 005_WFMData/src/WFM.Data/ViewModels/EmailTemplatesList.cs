@@ -1,5 +1,4 @@
 using System;
-using WFM.Data.Resources.EmailTemplate;
 using WFM.CommonHelper.DataAnotation;
 
 namespace WFM.Data.ViewModels

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Web.Mvc;
 using WFM.CommonHelper.DataAnotation;
-using WFM.CommonHelper.Interface;
 
 namespace WFM.Data.ViewModels
 {

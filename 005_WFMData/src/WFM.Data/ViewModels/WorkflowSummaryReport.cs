@@ -1,5 +1,4 @@
 using WFM.CommonHelper.DataAnotation;
-using WFM.CommonHelper.Interface;
 using System.Web.Mvc;
 using System;
 

@@ -5,11 +5,11 @@ using System.Text;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.UI.WebControls;
-using ELTATIX.CommonHelper.Helperclasses;
+using WFM.CommonHelper.Helperclasses;
 using System.Reflection;
 using System.ComponentModel.DataAnnotations;
 
-namespace ELTATIX.WebControls
+namespace WFM.WebControls
 {
 
     public class ELTATIXHelper_Layout

@@ -1,6 +1,6 @@
 using System;
 
-namespace ELTATIX.WebControls
+namespace WFM.WebControls
 {
     /// <summary>Used to mark model properties that will consume more than one column width when rendered.</summary>
     [AttributeUsage(AttributeTargets.Property)]

@@ -1,10 +1,10 @@
-namespace ELTATIX.WebControls.Display
+namespace WFM.WebControls.Display
 {
     using DevExpress.Web.Mvc;
     using DevExpress.Web.Mvc.UI;
     using System.Web;
     using System.Web.UI.WebControls;
-    using ELTATIX.CommonHelper.Helperclasses;
+    using WFM.CommonHelper.Helperclasses;
 
     public static class UiHelper_VnavBar
     {

@@ -1,12 +1,12 @@
 using System;
 
-namespace ELTATIX.WebControls
+namespace WFM.WebControls
 {
     interface INavExtension
     {
         string ValidationErrors { get; }
         Boolean IsValid();
-        ELTATIXNav GetNavBar();
+        WFMNav GetNavBar();
 
     }
 }

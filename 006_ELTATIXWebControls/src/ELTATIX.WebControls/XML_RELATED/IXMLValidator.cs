@@ -1,4 +1,4 @@
-namespace ELTATIX.WebControls
+namespace WFM.WebControls
 {
     public interface IXMLValidator
     {

@@ -5,6 +5,7 @@ namespace WFM.WebControls
     using System.Text;
     using System.Web;
     using System.Web.Mvc;
+    using System.Web.Mvc.Html;
     using System.Web.Routing;
     using WFM.CommonHelper.Helperclasses;
 

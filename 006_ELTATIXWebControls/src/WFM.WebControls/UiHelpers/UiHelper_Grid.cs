@@ -10,7 +10,6 @@ namespace WFM.WebControls
     using System.Web.Mvc;
     using DevExpress.Web.Mvc;
     using DevExpress.Web.Mvc.UI;
-    using DevExpress.Web.Mvc.UI.Native;
     using WFM.CommonHelper.Helperclasses;
 
     public static class UiHelper_SelectionGrid

@@ -26,7 +26,7 @@ namespace WFM.WebControls
             Ensure.ArgumentNotNull("icon", icon);
             Ensure.ArgumentNotNull("iconSize", iconSize);
 
-            return new SelectButtonBuilder(ui, fieldName, displayText, htmlAttributes: htmlAttributes, isIconButton: true, icon: icon, iconSize: iconSize);
+            return new SelectButtonBuilder(ui, fieldName, displayText, null, null, null, null, htmlAttributes, false, isIconButton: true, icon: icon, iconSize: iconSize);
         }
     }
 }

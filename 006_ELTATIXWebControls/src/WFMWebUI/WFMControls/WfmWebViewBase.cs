@@ -205,7 +205,7 @@ namespace WFM.WebControls
                         ownResources = new ResourceManager(resourceClassTypeName, resourceType.Assembly);
                     else if(s_ResourceNamesFromExt.Contains(resourceClassTypeName + ".resources"))
                     {
-                        var client = Assembly.LoadFile(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "bin\\WFMWebUI.Resources.dll"));
+                        var client = Assembly.LoadFile(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "bin", "WFMWebUI.Resources.dll"));
                         ownResources = new ResourceManager(resourceClassTypeName, client);
                     }
                         
@@ -240,7 +240,7 @@ namespace WFM.WebControls
                 s_ResourceNames.Add(resource);
 
             s_ResourceNamesFromExt = new HashSet<string>();
-            var resourcePath = Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "bin\\WFMWebUI.Resources.dll");
+            var resourcePath = Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "bin", "WFMWebUI.Resources.dll");
             var client = Assembly.LoadFile(resourcePath);
             foreach (var resource in client.GetManifestResourceNames())
                 s_ResourceNamesFromExt.Add(resource);

@@ -309,7 +309,7 @@ namespace AdminStudio.Public.Automation
                 return;
             }
 
-            string[] files = AR.GetMSIFiles();
+            string[] files = (string[])AR.GetMSIFiles().ToArray(typeof(string));
             foreach (string filename in files)
             {
                 xWriter.WriteStartElement("File");

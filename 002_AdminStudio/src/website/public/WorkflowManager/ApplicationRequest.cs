@@ -1,5 +1,4 @@
 using AdminStudio.Data.RelationalObjects;
-using AdminStudio.Notification;
 using AdminStudio.Public.Session;
 using AdminStudio.Public.WorkflowManager.Exceptions;
 using AdminStudio.Web.FileShare;
@@ -604,7 +603,7 @@ namespace AdminStudio.Public.WorkflowManager
                     CompanyID = objProject.ServicerCompany.CompanyID;
                 }
 
-                ArrayList alAppAssignments = AppAssignments.GetCurrentWorkAssignments(
+                ArrayList alAppAssignments = (ArrayList)AppAssignments.GetCurrentWorkAssignments(
                     _session.Provider, CompanyID, this._arid);
 
                 htAssignments = new Hashtable(alAppAssignments.Count);
@@ -1181,7 +1180,7 @@ namespace AdminStudio.Public.WorkflowManager
 
         private static string GetProjectID(AesSession session, string ProjectName)
         {
-            ArrayList alProjects = Contract.get_InstanceByName(session.Provider, ProjectName);
+            ArrayList alProjects = AdminStudio.Data.RelationalObjects.Contract.get_InstanceByName(session.Provider, ProjectName);
 
             if (alProjects.Count == 0)
                 throw new ProjectNotFound(String.Format(
@@ -1211,7 +1210,7 @@ namespace AdminStudio.Public.WorkflowManager
 
             if (Person.Company.IsServiceCompany)
             {
-                Contract Contract = Contract.get_Instance(dbProvider, ProjectID);
+                Contract Contract = AdminStudio.Data.RelationalObjects.Contract.get_Instance(dbProvider, ProjectID);
 
                 if (Contract != null)
                 {

@@ -6,12 +6,10 @@ using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using System.Linq;
 
-using AMSADSIConnect;
 using AMSBusinessLayer;
 using AdminStudio;
 using AdminStudio.Data.Model.RelationalObjects;
 using AdminStudio.Data.RelationalObjects;
-using AdminStudio.Logging;
 using AdminStudio.Web;
 using AdminStudio.Mail;
 using AdminStudio.Trace;

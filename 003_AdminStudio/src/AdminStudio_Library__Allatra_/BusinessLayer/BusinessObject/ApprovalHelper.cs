@@ -72,13 +72,13 @@ namespace AdminStudio.Data.BusinessLayer
             OnApprovalInitialized(args);
         }
 
-        public void Approve(ApproversInApplicationItem approvalStatusByApproverInApplicationItem)
+        public void Approve(ApplicationItemApprover approvalStatusByApproverInApplicationItem)
         {
             ApprovalEventArgs args = new ApprovalEventArgs(approvalStatusByApproverInApplicationItem);
             OnApproved(args);
         }
 
-        public void Reject(ApproversInApplicationItem rejectionStatusByApproverInApplicationItem)
+        public void Reject(ApplicationItemApprover rejectionStatusByApproverInApplicationItem)
         {
             ApprovalEventArgs args = new ApprovalEventArgs(rejectionStatusByApproverInApplicationItem);
             OnRejected(args);
@@ -108,7 +108,7 @@ namespace AdminStudio.Data.BusinessLayer
         public string ApplicationItemID { get; set; }
         public string ApplicationID { get; set; }
         public string WFMinorItemID { get; set; }
-        public ApproversInApplicationItem ApproversInApplicationItem { get; set; }
+        public ApplicationItemApprover ApproversInApplicationItem { get; set; }
 
         public ApprovalEventArgs(string approvalName)
         {
@@ -122,7 +122,7 @@ namespace AdminStudio.Data.BusinessLayer
             this.ApprovalID = approvalID;
         }
 
-        public ApprovalEventArgs(ApproversInApplicationItem approvalStatus)
+        public ApprovalEventArgs(ApplicationItemApprover approvalStatus)
         {
             this.ApproversInApplicationItem = approvalStatus;
         }

@@ -9,6 +9,7 @@ namespace AdminStudio.Data.BusinessLayer
 		Project_Item = 2,
 		Application_Global = 4,
 		Application_Item = 8,
+		AppAssigned = 16,
 	};
 
 	public enum SubscriptionMethod : int

@@ -76,7 +76,7 @@ namespace AMSBusinessLayer
                             WebTrace.Instance.LogAlways(string.Format("Synching Distinguished Name for user '{0}'. Old DN: {1}. New DN: {2}",
                                 m_oPerson.UserNameEx, m_oPerson.DistinguishedName, strDn));
 
-                            Person person = Person.Instance(m_oDbProvider, m_oPerson.PersonID);
+                            AdminStudio.Data.RelationalObjects.Person person = AdminStudio.Data.RelationalObjects.Person.Instance(m_oDbProvider, m_oPerson.PersonID);
                             person.DistinguishedName = strDn;
                             person.Update();
                             m_oPerson.DistinguishedName = strDn;
@@ -242,7 +242,7 @@ namespace AMSBusinessLayer
 
                     if(m_strUserDistinguishedName != null)
                     {
-                        ArrayList alAdGroups = m_oUtil.GetUserGroups(m_strUserDistinguishedName);
+                        ArrayList alAdGroups = new ArrayList(m_oUtil.GetUserGroups(m_strUserDistinguishedName) ?? new string[0]);
                         foreach (string groupDN in alAdGroups)
                         {
                             object objType = oGroups[groupDN];

@@ -7,13 +7,10 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
 using System.Xml.Xsl;
-using AdminStudio.Enterprise;
 using AdminStudio.Data;
 using System.ComponentModel;
 using AdminStudio.Trace;
-using AdminStudio.PackageTools;
 using AMSBusinessLayer;
-using AdminStudio.PackageTools.PackagePreferences;
 
 namespace AdminStudio.Web.Services
 {

@@ -9,7 +9,6 @@ using System.Text;
 using AdminStudio.Data;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Trace;
-using AMSADSIConnect;
 
 namespace AMSBusinessLayer
 {

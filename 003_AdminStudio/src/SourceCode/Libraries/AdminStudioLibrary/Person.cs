@@ -4,7 +4,6 @@ using System.Collections;
 
 using AdminStudio.Data;
 using AdminStudio.Trace;
-using AdminStudio.UI;
 
 namespace AMSBusinessLayer
 {

@@ -8,14 +8,11 @@ using System.Data;
 using System.Text;
 using System.Linq;
 
-using AdminStudio.Data.WMObjects;
-using AdminStudio.Data.WMObjects.KeyHolder;
 
 
 using WFM.Data.ViewModels;
 using System.Reflection;
 using WFM.DARIntegration;
-using AMSBusinessLayer.Utilities;
 using WFM.Data;
 using System.Web.Mvc;
 using System.DirectoryServices;

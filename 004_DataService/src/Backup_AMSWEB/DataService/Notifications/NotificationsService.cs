@@ -1,7 +1,6 @@
 using AdminStudio.Data.BusinessLayer;
 using AdminStudio.Data.RelationalObjects;
 using AMSBusinessLayer;
-using IWFMCommonServices.Exceptions;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
@@ -9,11 +8,6 @@ using System.Web.Mvc;
 using AdminStudio.Data.Model.RelationalObjects;
 using AdminStudio.Global;
 using AdminStudio.Trace;
-using AMSBusinessLayer.Components;
-using CustomerWrapper.Helpers;
-using IWFMWorkflow;
-using IWFMWorkflow.Exceptions;
-using SecurityAndLicensing;
 using WFM.Data.ViewModels;
 
 namespace WFM.DataService

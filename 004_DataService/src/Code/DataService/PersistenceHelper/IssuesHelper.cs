@@ -3,7 +3,7 @@ using WFM.Data.ViewModels;
 using System.Collections.Generic;
 using AdminStudio.Data;
 using AdminStudio.Data.RelationalObjects;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 using System.Web;
 using System;
 using System.Linq;

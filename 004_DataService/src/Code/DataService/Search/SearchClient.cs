@@ -1,5 +1,5 @@
 using WFM.Data.ViewModels;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 
 namespace DataService.Search
 {

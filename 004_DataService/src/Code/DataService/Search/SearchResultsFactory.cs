@@ -1,6 +1,6 @@
 using AdminStudio.Data;
 using WFM.Data.ViewModels;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 using AdminStudio.Data.RelationalObjects;
 using System.Linq;
 using AdminStudio.Trace;
@@ -98,7 +98,7 @@ namespace DataService.Search
             searchObjectFor.SearchResutls = RelationFactory.GetResults<Ti>(dbProvider,
                                                          typeof(Ti),
                                                          searchObjectFor.SqlQuery).ToList();
-            searchObjectFor.Results.SearchResults = searchObjectFor.SearchResutls;
+            searchObjectFor.Results.SearchResults = searchObjectFor.SearchResutls.Cast<object>();
 
             return searchObjectFor;
         }

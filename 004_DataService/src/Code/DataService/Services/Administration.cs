@@ -1,9 +1,8 @@
 using AdminStudio.Data.RelationalObjects;
 using AMSBusinessLayer;
 using System.Web;
-using WFM.DataService.Adapters;
 using WFM.Data.ViewModels;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 
 namespace WFM.DataService
 {

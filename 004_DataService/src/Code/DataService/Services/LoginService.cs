@@ -1,5 +1,4 @@
 using AdminStudio.Data;
-using AdminStudio.Data.DataHelpers;
 using AdminStudio.Trace;
 using AMSBusinessLayer;
 using System;
@@ -94,7 +93,7 @@ namespace WFM.DataService
                 string encriptedPassword = model.EncriptedPwd;
                 string seed = model.SeedValue;
                 String domainName = string.Empty;
-                string fileName = path + "\\scripts\\WfmScripts\\xorDecrypt.js";
+                string fileName = System.IO.Path.Combine(path, "scripts", "WfmScripts", "xorDecrypt.js");
                 Script script = new Script(fileName);
                 object[] parameters = new object[2];
 

@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using WFM.Data.ViewModels;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 using WFM.Data;
-using AMS.Data;
 using System.Data.SqlClient;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Trace;
@@ -116,7 +115,7 @@ namespace WFM.DataService
             return obj;
         }
 
-        private IEnumerable<AsApiParameters> GetParamValues(ApplicationItem appItem,
+        private IEnumerable<AsApiParameters> GetParamValues(WFM.Data.ViewModels.ApplicationItem appItem,
             IEnumerable<AsApiParameters> parametersList)
         {
             foreach (AsApiParameters param in parametersList)

@@ -7,16 +7,23 @@ using System.IO;
 using System.Xml.XPath;
 using WFM.Data.ViewModels;
 using System.Data.SqlClient;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 using WFM.Data;
 using System.Data;
-using AMS.Data;
 using AMSBusinessLayer;
 
 namespace WFM.DataService
 {
     public class ImportPackage : ASBaseIntegrator
     {
+        /// <summary>
+        /// Calls the import API once with the current parameters and returns its response (no polling).
+        /// </summary>
+        public override ASResponseResults EecuteApiResults()
+        {
+            return RequestExecutor.ExecuteApi();
+        }
+
         public override void PreProcess()
         {
             //base pre process steps
@@ -39,7 +46,7 @@ namespace WFM.DataService
 
         private data GetSupportedExtensions()
         {
-            string path = AppDomain.CurrentDomain.BaseDirectory + "App_Data\\SupportExtensions.xml";
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "SupportExtensions.xml");
             data info = new data();
 
             XmlSerializer mySerializer = new XmlSerializer(typeof(data));

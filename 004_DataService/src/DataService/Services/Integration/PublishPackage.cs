@@ -3,7 +3,7 @@ using System.Linq;
 using System.Web;
 using WFM.Data.ViewModels;
 using System.Data.SqlClient;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 using System.Data;
 using WFM.Data;
 
@@ -17,6 +17,14 @@ namespace WFM.DataService
         internal string SCMConnection;
 
         internal string DistributeConnectionRefId;
+
+        /// <summary>
+        /// Calls the publish API once with the current parameters and returns its response (no polling).
+        /// </summary>
+        public override ASResponseResults EecuteApiResults()
+        {
+            return RequestExecutor.ExecuteApi();
+        }
         /// <summary>
         /// PreProcess 
         /// </summary>

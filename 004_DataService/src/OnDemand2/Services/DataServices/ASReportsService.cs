@@ -2,7 +2,6 @@ using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Search;
 using AdminStudio.Search.Criteria;
 using AMSBusinessLayer;
-using AMSLogging;
 using AMSWebApplication;
 using WFM.Data.ViewModels;
 using System;
@@ -39,8 +38,8 @@ namespace WFM.DataService
                     subCategoryObject.Title = sc.Title;
                     subCategoryObject.Column = sc.Column;
                     subCategoryObject.Table = sc.Table;
-                    subCategoryObject.CriteriaType = sc.Type;
-                    subCategoryObject.sqlOperator =  sc.Operator;
+                    subCategoryObject.CriteriaType = (WFM.Data.ViewModels.CriteriaType)sc.Type;
+                    subCategoryObject.sqlOperator =  (WFM.Data.ViewModels.Comparison)sc.Operator;
                     lstSubCategory.Add(subCategoryObject);
                     
                 }

@@ -8,7 +8,6 @@ using AdminStudio.Data;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Trace;
 using WFM.Data.ViewModels;
-using System.Data.Entity;
 using System.Web.Mvc;
 using System.IO;
 using System.Web.Hosting;
@@ -110,7 +109,7 @@ namespace WFM.DataService
             {
                 var query = ("select [WebAPIId],[WebAPIName],[WebAPIUrl],[RequestType],[NeedtoPoll],[MethodId] from AMS_AsIntegrationMethods WHERE MethodId={0}");
                 query = string.Format(query, MethodId);
-                return RelationFactory.GetObjectResults<ViewModels.ASWebApiMethods>(dbProvider, typeof(ViewModels.ASWebApiMethods), query);
+                return RelationFactory.GetObjectResults<ASWebApiMethods>(dbProvider, typeof(ASWebApiMethods), query);
             }
 
         public IEnumerable<AsPackageProperty> GetASPackagePropertyValuesForstep(string applicationItemId, string applicaitonId)
@@ -162,7 +161,7 @@ namespace WFM.DataService
         public IEnumerable<AsPackageProperty> GetAsSetPropertiesList(string applicationId)
         {
                var query = string.Format(@"select ap.PropertyName as PropertyName,am.ColumnValueName as PropertyValue,am.DataMinorItemID as DataMiniorItemId from AMS_DataMinorItemTpl am  inner join AMS_AsIntegrationProperties ap on ap.PropertyId = am.SelectionValue and ap.PropertyType = 1  inner join AMS_DataMajorItemTpl ad on ad.DataMajorItemID = am.DataMajorItemID and am.DataType = 20 and am.ColumnValueName is not null  inner join AMS_Templates at on at.TemplateID = ad.TemplateID  inner join AMS_Contracts ac on ac.TemplateID = at.TemplateID  inner join AMS_Application app on app.ContractID = ac.ContractID  and ApplicationID = '{0}' ", EscapeSqlLiteral(applicationId));
-                return GetGridResults<ViewModels.AsPackageProperty>(query);
+                return GetGridResults<AsPackageProperty>(query);
 
         }
         
@@ -350,7 +349,7 @@ namespace WFM.DataService
             WorkFlow myWorkFlow = this.GetWorkflowModel(appid);
             var unsPath = GetConfigurationValue("UNCSharePath");
             string folderName = myWorkFlow.Name + "_WF" + myWorkFlow.CompanyAppSeqNo.ToString();
-            string fileTargetLocation = unsPath + "\\" + folderName;
+            string fileTargetLocation = System.IO.Path.Combine(unsPath, folderName);
             return fileTargetLocation;
         }
 
@@ -495,7 +494,7 @@ namespace WFM.DataService
         {
             var query = string.Format(@"select LinkText,LinkUrl,LinkTarget,LinkParameter,ActionName,ControllName from AMS_CustomWorkFlowLink where CompanyID='{0}'", EscapeSqlLiteral(companyId));
                 var reader = dbProvider.ExecuteScalar(CommandType.Text, query);
-            return RelationFactory.GetResults<ViewModels.WorkFlowCustomLinks>(dbProvider, typeof(ViewModels.WorkFlowCustomLinks), query);
+            return RelationFactory.GetResults<WorkFlowCustomLinks>(dbProvider, typeof(WorkFlowCustomLinks), query);
         }
 
         public string GetLastPhaseInworkFlow(string appId)
@@ -510,10 +509,6 @@ inner join(SELECT
             return dbProvider.ExecuteScalar(CommandType.Text, query).ToString();
         }
 
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
         #endregion
     }
 }

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Web.Mvc;
 using AdminStudio.Data;
 using AdminStudio.Data.BusinessLayer;
-using AdminStudio.Data.Model;
 using AdminStudio.Data.Model.RelationalObjects;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Mail;

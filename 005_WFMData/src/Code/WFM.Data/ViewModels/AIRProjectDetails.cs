@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using WFM.CommonHelper.DataAnotation;
-using WFM.CommonHelper.Interface;
 using System.Web.Mvc;
 using System.ComponentModel.DataAnnotations;
-using WFM.Data.Interface.DataEntities;
 
 namespace WFM.Data.ViewModels
 {

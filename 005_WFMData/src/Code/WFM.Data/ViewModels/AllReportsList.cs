@@ -1,5 +1,4 @@
 using WFM.CommonHelper.DataAnotation;
-using WFM.CommonHelper.Interface;
 
 namespace WFM.Data.ViewModels
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using WFM.CommonHelper.DataAnotation;
-using TelraTiaProjectWeb.Helpers;
 
 namespace WFM.Data.ViewModels
 {

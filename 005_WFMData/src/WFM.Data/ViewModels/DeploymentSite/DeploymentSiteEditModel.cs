@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Web.Mvc;
-using WFM.Data.Resources.DeploymentSite;
 using WFM.CommonHelper.DataAnotation;
 
 

@@ -1,7 +1,6 @@
 using System;
 using WFM.CommonHelper.DataAnotation;
 using System.ComponentModel.DataAnnotations;
-using WFM.Data.Resources.DeploymentSite;
 
 
 namespace WFM.Data.ViewModels

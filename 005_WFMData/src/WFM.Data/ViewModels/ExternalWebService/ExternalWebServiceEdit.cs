@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Web.Mvc;
-using WFM.Data.Resources.ExternalWebServices;
 using WFM.CommonHelper.DataAnotation;
 
 

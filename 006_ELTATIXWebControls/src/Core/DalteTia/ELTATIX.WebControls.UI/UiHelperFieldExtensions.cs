@@ -4,13 +4,13 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Mvc.Html;
 using System.Web.Routing;
-using ELTATIX.CommonHelper.Helperclasses;
+using WFM.CommonHelper.Helperclasses;
 using ELTATIX.WebControls.Properties;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.ComponentModel;
 
-namespace ELTATIX.WebControls
+namespace WFM.WebControls
 {
     public static class UiHelper_Field
     {
@@ -59,7 +59,7 @@ namespace ELTATIX.WebControls
             }
             else
             {
-                result = new MvcHtmlString(FieldLabel(ui, expression) + FieldEditor(ui, expression));
+                result = new MvcHtmlString(FieldLabel(ui, expression).ToHtmlString() + FieldEditor(ui, expression));
             }
 
             if (!existingFieldTemplate)
@@ -106,7 +106,7 @@ namespace ELTATIX.WebControls
                 return ui.Field(expression);
             }
 
-            return new MvcHtmlString(ui.FieldLabel(expression) + ui.FieldEditor(expression, editorRazor));
+            return new MvcHtmlString(ui.FieldLabel(expression).ToHtmlString() + ui.FieldEditor(expression, editorRazor));
 
         }
 
@@ -231,7 +231,7 @@ namespace ELTATIX.WebControls
         {
             using ( ui.Html.ViewContext.HttpContext.BeginPushRequestItem(items => items.AlwaysAllowEditOnControls, alwaysAllowEdit) )
             {
-                return new MvcHtmlString( ui.Html.Editor( expression ) + ui.Html.ValidationMessage( expression ) );
+                return new MvcHtmlString( ui.Html.Editor( expression ).ToHtmlString() + ui.Html.ValidationMessage( expression ) );
             }
         }
 

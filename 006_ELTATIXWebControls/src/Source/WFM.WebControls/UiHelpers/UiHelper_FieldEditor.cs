@@ -282,7 +282,7 @@ namespace WFM.WebControls
             }
 
             strid2 = name + "_Option";
-            YesField = Ui.Html.RadioButton(strid2, 1, htmlattributes);
+            YesField = Ui.Html.RadioButton(strid2, 1, (object)htmlattributes);
 
             if (currentRadioValue == true)
             {
@@ -307,7 +307,7 @@ namespace WFM.WebControls
                 }
             }
             strid2 = name + "_Option";
-            NoField = Ui.Html.RadioButton(strid2, 0, htmlattributes);
+            NoField = Ui.Html.RadioButton(strid2, 0, (object)htmlattributes);
             HField = UiHelper_Field.HiddenFieldFor(Ui, expression);
 
 

@@ -250,7 +250,7 @@ namespace AMSBusinessLayer
                     string sUserAlias = ld.GetUserDistinguishedName(sUserName);
                     if (sUserAlias != null)
                     {
-                        ArrayList groups = ld.GetUserGroups(sUserAlias);
+                        ArrayList groups = new ArrayList(ld.GetUserGroups(sUserAlias));
                         foreach (string groupName in groups)
                         {
                             //Returns if group is child of "accepted" groups

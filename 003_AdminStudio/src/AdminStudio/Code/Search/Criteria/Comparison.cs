@@ -9,6 +9,9 @@ namespace AdminStudio.Search.Criteria
     LessThan,
     GreaterThan,
     Equals,
-    IN
+    IN,
+    Equal = Equals,
+    Contains = Like,
+    In = IN
   }
 }

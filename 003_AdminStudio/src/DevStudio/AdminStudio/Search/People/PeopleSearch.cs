@@ -249,7 +249,7 @@ namespace AdminStudio.Search.People
                     drSearch["UserType"] = person.type;
                     drSearch["FullName"] = person.fullName;
 
-                    if (eilCurrent == InformationLevel.eilDetailed && person != null) //adsi with detailed information
+                    if (eilCurrent == InformationLevel.eilDetailed) //adsi with detailed information
                     {
                          drSearch["AppAssignedCount"] = person.applicationcount; 
                     }

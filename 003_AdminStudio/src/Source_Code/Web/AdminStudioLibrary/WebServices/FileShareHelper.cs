@@ -12,7 +12,6 @@ using System.Data.SqlClient;
 using AdminStudio.Data;
 using AdminStudio.Web;
 using AdminStudio.Global;
-using AdminStudio.Data.WFM;
 
 namespace AdminStudio.Web.FileShare
 {
@@ -348,7 +347,7 @@ namespace AdminStudio.Web.FileShare
             else
             {
                 //if APP data does not have Archived folder create one and return it back
-                string path = String.Format("{0}\\ArchivedReports", GetBasePath() );
+                string path = Path.Combine( GetBasePath(), "ArchivedReports" );
                 if (!Directory.Exists( path ) ) 
                     Directory.CreateDirectory( path );
 
@@ -415,7 +414,7 @@ namespace AdminStudio.Web.FileShare
         private static void CreateFolders(string sServiceCompany, string sCustomerCompany, string sApp, string strAppID)
         {
             string fileServerAppPath = GetAppPath( sServiceCompany, sCustomerCompany, sApp, strAppID );
-            string sampleFldrStrPath = GetBasePath() + @"\_____AMS_System_Uses_This_Folder_Do_Not_Modify\_____Sample_Folder_Structure";
+            string sampleFldrStrPath = Path.Combine( GetBasePath(), "_____AMS_System_Uses_This_Folder_Do_Not_Modify", "_____Sample_Folder_Structure" );
 
             DirectoryInfo source = new DirectoryInfo( sampleFldrStrPath );
             DirectoryInfo target = new DirectoryInfo(GetBasePath());
@@ -473,7 +472,7 @@ namespace AdminStudio.Web.FileShare
                     sCustomerCompany = sCustomerCompany.Replace(invalid[i], '_');
                 }
 
-                sReturnAppPath = (sServiceCompany + "\\" + sCustomerCompany + "\\" + sApp + strGUID).Replace('-', '_').Replace(' ', '_');
+                sReturnAppPath = Path.Combine(sServiceCompany, sCustomerCompany, sApp + strGUID).Replace('-', '_').Replace(' ', '_');
             }
             else
             {

@@ -5,13 +5,7 @@ using System.Web;
 using System.Web.Services;
 using System.Web.Security;
 
-using AdminStudio.Security;
 using AdminStudio.Data;
-using AdminStudio.Data.WFM;
-using AdminStudio.Configuration;
-using AdminStudio.Communication;
-using AdminStudio.Security.Authentication;
-using AdminStudio.Encryption;
 using AdminStudio.Global;
 using AdminStudio.Web.Services;
 using AdminStudio.Web.FileShare;

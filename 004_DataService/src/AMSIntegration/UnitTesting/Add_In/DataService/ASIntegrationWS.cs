@@ -8,10 +8,9 @@ namespace WFM.DataService {
     using System.Web.Mvc;
     using System.Xml.Serialization;
     using WFM.Data.ViewModels;
-    using Data.WFMEnums;
+    using static Data.WFMEnums;
     using WFM.Data;
     using System.Configuration;
-    using WFM.IntegrationAS;
     using AdminStudio.Global;
     using AdminStudio.Trace;
 

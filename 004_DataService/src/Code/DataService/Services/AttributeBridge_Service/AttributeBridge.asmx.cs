@@ -57,7 +57,7 @@ namespace ASInterfaceBridge
             string strEADescription = "Admin Studio Extended Attributes";
             string strMajorItemID = "-1";
             AdminStudioWebSvc oASService = new AdminStudioWebSvc();
-            DataAccess dataAccess = new DataAccess();
+            AdminStudio.Web.Services.DataAccess dataAccess = new AdminStudio.Web.Services.DataAccess();
             dsEA = oASService.GetEASchema();
             try
             {

@@ -1,6 +1,5 @@
 using AdminStudio.Data;
 using AdminStudio.Trace;
-using AdminStudio.Data.IdentityServices;
 using AdminStudio.Data.RelationalObjects;
 using System;
 using System.Collections.Generic;

@@ -9,10 +9,7 @@ using WFM.DataService;
 using System.Linq;
 using System.Collections;
 using System.Linq.Expressions;
-using WFM.Data.PersistenceHelper;
-using static WFM.DataService.PersistenceHelper.DbConstants;
 using static WFM.DataService.PersistenceHelper.GridQueryHelper;
-using WFM.Library;
 using WFM.Data.ViewModels;
 using AdminStudio.Data.RelationalObjects;
 

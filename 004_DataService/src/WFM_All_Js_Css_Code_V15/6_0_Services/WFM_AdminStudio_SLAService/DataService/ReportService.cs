@@ -1,7 +1,6 @@
 #region Using Derivatives
 
 using AdminStudio.Trace;
-using AMSADSIConnect;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -16,15 +15,13 @@ using System.Xml;
 using System.Xml.Linq;
 using WFM.Data;
 using WFM.Data.ViewModels;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 using WFM.DataService.PersistenceHelper;
-using WFM.WorkFlow.Engine;
 using System.Diagnostics;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Data;
 using AdminStudio.Globalization;
 using System.Text;
-using AdminStudio.Data.WorkflowReportTables;
 #endregion Using Derivatives
 
 namespace WFM.DataService
@@ -2330,7 +2327,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
 
             if (items.Count() > 0)
             {
-                fieldDetails.FieldData = items;
+                fieldDetails.FieldData = items.ToList();
                 fieldDetails.IsPredefinedValue = true;
             }
 

@@ -4,8 +4,6 @@ namespace AdminStudio.Public.Session
     using System.Collections;
     using AdminStudio.Public;
     using AdminStudio.Data;
-    using AdminStudio.Interfaces;
-    using AdminStudio.Security;
     using AdminStudio.Trace;
     using AdminStudio.Public.WorkflowManager.Exceptions;
     using AMSBusinessLayer;

@@ -7,7 +7,6 @@ using AdminStudio.Public.WorkflowManager.Exceptions;
 using AdminStudio.Public.Session;
 using AMSBusinessLayer;
 using AdminStudio.Data;
-using AdminStudio.Workflow.MaintenanceSchedule;
 
 namespace AdminStudio.Public.WorkflowManager
 {
@@ -72,7 +71,7 @@ namespace AdminStudio.Public.WorkflowManager
         {
             List<WFMProject> projects = new List<WFMProject>();
 
-            string[] contracts = AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active);
+            string[] contracts = (string[])AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active).ToArray(typeof(string));
 
             foreach (string contract in contracts)
             {
@@ -96,7 +95,7 @@ namespace AdminStudio.Public.WorkflowManager
         {
             List<WFMDataGroup> result = new List<WFMDataGroup>();
 
-            string[] contracts = AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active);
+            string[] contracts = (string[])AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active).ToArray(typeof(string));
 
             foreach (string contract in contracts)
             {
@@ -127,7 +126,7 @@ namespace AdminStudio.Public.WorkflowManager
         {
             List<WFMDataElement> result = new List<WFMDataElement>();
 
-            string[] contracts = AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active);
+            string[] contracts = (string[])AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active).ToArray(typeof(string));
 
             foreach (string contract in contracts)
             {
@@ -214,7 +213,7 @@ namespace AdminStudio.Public.WorkflowManager
                 dataTable.Columns.Add(new DataColumn("Value"));
             }
 
-            string[] contracts = AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active);
+            string[] contracts = (string[])AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active).ToArray(typeof(string));
 
             foreach (string contract in contracts)
             {
@@ -243,7 +242,7 @@ namespace AdminStudio.Public.WorkflowManager
                 dataTable.Columns.Add(new DataColumn("Value"));
             }
 
-            string[] contracts = AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active);
+            string[] contracts = (string[])AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active).ToArray(typeof(string));
 
             foreach (string contract in contracts)
             {
@@ -283,7 +282,7 @@ namespace AdminStudio.Public.WorkflowManager
                 dataTable.Columns.Add(new DataColumn("ValidValues"));
             }
 
-            string[] contracts = AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active);
+            string[] contracts = (string[])AMSBusinessLayer.ProjectManager.GetAllProjects(_aesSession.Provider, _aesSession.PersonServicerCompanyId, AMSBusinessLayer.ProjectManager.EProjectStatusFilter.Active).ToArray(typeof(string));
 
             foreach (string contract in contracts)
             {

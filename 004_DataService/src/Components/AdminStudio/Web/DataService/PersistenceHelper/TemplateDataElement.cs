@@ -7,14 +7,13 @@ using System.Web.Mvc;
 using System.DirectoryServices;
 using System.Data;
 using AdminStudio.Data;
-using WFM.Data.WFMEnums;
+using static WFM.Data.WFMEnums;
 using WFM.Data.ViewModels;
 using AMSBusinessLayer;
 using AMSWebApplication;
 using AdminStudio.Data.RelationalObjects;
+using Template = AdminStudio.Data.RelationalObjects.Template;
 using AdminStudio.Data.Model.RelationalObjects;
-using ScriptEntity;
-using AdminStudio.Data.HelperClasses;
 
 
 namespace WFM.DataService.PersistenceHelper

@@ -14,7 +14,7 @@ namespace WFM.DataService.PersistenceHelper
             return RelationFactory.GetResults<T>(dbProvider, typeof(T), query, searchText).ToList();
         }
 
-        public static IList<T> GetGridResults<T>(DBProvider dbProvider, string storedProc, IDataParameter[] commandParameters, string searchText) where T : new()
+        public static IList<T> GetGridResults<T>(DBProvider dbProvider, string storedProc, IDataParameter[] commandParameters, string searchText = null) where T : new()
         {
             return RelationFactory.GetResults<T>(dbProvider, typeof(T), storedProc, commandParameters, searchText).ToList();
         }

@@ -21,10 +21,8 @@ using DevExpress.Web.Mvc;
 using DevExpress.Web.Mvc.UI;
 using DevExpress.Web.Rendering;
 using Newtonsoft.Json;
-using WFM.CommonHelper.Enums;
 using WFM.CommonHelper.Helperclasses;
 using WFM.CommonHelper.Interface;
-using WFM.Data.Helpers;
 using WFM.Data.ViewModels;
 using UiHelper = WFM.CommonHelper.Helperclasses.UiHelper;
 

@@ -2,7 +2,6 @@ using System;
 
 
 using AdminStudio.Data;
-using AMSADSIConnect;
 
 namespace AMSBusinessLayer
 {

@@ -1,20 +1,16 @@
 using AdminStudio.Data;
 using AdminStudio.Trace;
-using DevExpress.Web.Internal;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using WFM.Data;
-using WFM.Data.PersistenceHelper;
 using WFM.Data.ViewModels;
-using static WFM.DataService.PersistenceHelper.DbConstants;
 using static WFM.DataService.PersistenceHelper.GridQueryHelper;
 using WFM.DataService.PersistenceHelper;
 using System.Data;
 using System.Web.Mvc;
 using System.Data.SqlClient;
-using WFMLogging;
 using System.Collections;
 
 namespace WFM.DataService

@@ -67,7 +67,7 @@ namespace AMSBusinessLayer
 
 					// use the full name, in case it is not found.
 					// GetUser() function will take care of auto importing an LDAP user, if required
-					m_oPerson = PersonManager.GetUser(m_oDbProvider, m_strUserName);
+					m_oPerson = PersonManager.GetUser(m_oDbProvider, m_strUserName, null);
 				}
 				else
 				{
@@ -89,7 +89,7 @@ namespace AMSBusinessLayer
                         // maybe the full-username is already imported into our database
                         if (m_oPerson == null)
                         {
-                            m_oPerson = PersonManager.GetUser(m_oDbProvider, m_strUserName);
+                            m_oPerson = PersonManager.GetUser(m_oDbProvider, m_strUserName, null);
                         }
                     }
                 }

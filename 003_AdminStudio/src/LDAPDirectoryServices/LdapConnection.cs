@@ -1,0 +1,108 @@
+using System;
+using System.DirectoryServices;
+
+namespace LDAPDirectoryServices
+{
+	/// <summary>
+	/// A bound connection to an LDAP directory at one distinguished name (the RootNode).
+	/// </summary>
+	public class LdapConnection : IDisposable
+	{
+		private DirectoryEntry		m_oRootNode;
+
+		public LdapConnection( String strHostName, int nHostPort )
+		{
+			HostName			= strHostName;
+			HostPort			= nHostPort;
+			AuthenticationMode	= AuthenticationTypes.Anonymous;
+		}
+
+		public LdapConnection( String strHostName, int nHostPort, String strUserName, String strPassword, AuthenticationTypes eAuthenticationMode )
+		{
+			HostName			= strHostName;
+			HostPort			= nHostPort;
+			UserName			= strUserName;
+			Password			= strPassword;
+			AuthenticationMode	= eAuthenticationMode;
+		}
+
+		public String				HostName			{ get; set; }
+		public int					HostPort			{ get; set; }
+		public String				DistinguishedName	{ get; set; }
+		public String				UserName			{ get; set; }
+		public String				Password			{ get; set; }
+		public AuthenticationTypes	AuthenticationMode	{ get; set; }
+		public String				ErrorMessage		{ get; private set; }
+
+		/// <summary>The entry at DistinguishedName, bound by Connect.</summary>
+		public DirectoryEntry RootNode
+		{
+			get { return m_oRootNode; }
+		}
+
+		public String Path
+		{
+			get
+			{
+				String strServer = HostPort > 0 ? String.Format( "{0}:{1}", HostName, HostPort ) : HostName;
+				return String.IsNullOrEmpty( DistinguishedName ) ? String.Format( "LDAP://{0}", strServer ) : String.Format( "LDAP://{0}/{1}", strServer, DistinguishedName );
+			}
+		}
+
+		/// <summary>
+		/// Binds to the directory at DistinguishedName with the credentials given; false (and ErrorMessage) when the
+		/// server can't be reached, the credentials are refused or the entry does not exist.
+		/// </summary>
+		public bool Connect()
+		{
+			Close();
+			ErrorMessage		= null;
+			try
+			{
+				// Bind and read the entry once (a wrong password or a missing entry fails here); the root node is a
+				// fresh entry with the same credentials, as a read closes the connection it was made on.
+				using (DirectoryEntry oProbe = CreateEntry())
+					oProbe.RefreshCache();
+				m_oRootNode		= CreateEntry();
+				return true;
+			}
+			catch( Exception ex )
+			{
+				ErrorMessage	= ex.Message;
+			}
+			return false;
+		}
+
+		private DirectoryEntry CreateEntry()
+		{
+			return OpenEntry( Path );
+		}
+
+		/// <summary>An entry of this directory (by its LDAP path) opened with this connection's credentials.</summary>
+		public DirectoryEntry OpenEntry( String strPath )
+		{
+			if ( String.IsNullOrEmpty( UserName ) )
+				return new DirectoryEntry( strPath, null, null, AuthenticationTypes.Anonymous );
+			return new DirectoryEntry( strPath, UserName, Password, AuthenticationMode );
+		}
+
+		public void Close()
+		{
+			if ( m_oRootNode != null )
+			{
+				m_oRootNode.Dispose();
+				m_oRootNode	= null;
+			}
+		}
+
+		public void Dispose()
+		{
+			Close();
+		}
+
+		public override string ToString()
+		{
+			return Path;
+		}
+	}
+}

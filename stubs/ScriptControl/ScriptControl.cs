@@ -1,0 +1,55 @@
+// Stand-in for MSScriptControl.ScriptControl (the Windows COM script host): runs JScript code with Jint (served).
+using System;
+using Jint;
+
+namespace MSScriptControl
+{
+    public class ScriptControl
+    {
+        private Engine engine;
+        private string language = "JScript";
+
+        /// <summary>Whether scripts may show UI; the engine has none, so it is only kept.</summary>
+        public bool AllowUI { get; set; }
+
+        /// <summary>The script language: JScript (or JavaScript), the only one this host runs.</summary>
+        public string Language
+        {
+            get { return language; }
+            set
+            {
+                if (!string.Equals(value, "JScript", StringComparison.OrdinalIgnoreCase) && !string.Equals(value, "JavaScript", StringComparison.OrdinalIgnoreCase))
+                    throw new NotSupportedException("Script language not supported: " + value);
+                language = value;
+                Reset();
+            }
+        }
+
+        /// <summary>Drops all code added so far.</summary>
+        public void Reset()
+        {
+            engine = null;
+        }
+
+        /// <summary>Adds code (functions, globals) to the script, running its top-level statements.</summary>
+        public void AddCode(string code)
+        {
+            if (engine == null) engine = new Engine();
+            engine.Execute(code);
+        }
+
+        /// <summary>Evaluates an expression in the script and returns its value.</summary>
+        public object Eval(string expression)
+        {
+            if (engine == null) engine = new Engine();
+            return engine.Evaluate(expression).ToObject();
+        }
+
+        /// <summary>Calls a function of the script with the given arguments and returns its result.</summary>
+        public object Run(string procedureName, ref object[] parameters)
+        {
+            if (engine == null) throw new InvalidOperationException("No script code has been added.");
+            return engine.Invoke(procedureName, parameters ?? new object[0]).ToObject();
+        }
+    }
+}

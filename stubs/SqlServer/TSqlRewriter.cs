@@ -1,0 +1,696 @@
+// Stands in for SQL Server's T-SQL dialect: rewrites the T-SQL that WFM sends into MariaDB's dialect
+// (WITH (NOLOCK), [names], dbo., TOP n, ISNULL, GETDATE/GETUTCDATE, NEWID, CONVERT/CAST types, DATEDIFF/DATEADD,
+// LEN, CHARINDEX, '+' string concatenation, SCOPE_IDENTITY/@@IDENTITY, UPDATE..FROM, DECLARE/SET/IF/WHILE batches,
+// DECLARE @t TABLE -> temporary tables, EXEC -> CALL). Works on tokens, so string literals are left alone.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace WFM.Stubs.SqlServer
+{
+    public static class TSqlRewriter
+    {
+        sealed class Tok
+        {
+            public char K; // ' ' space, 'w' word/name, 's' string, 'n' number, 'p' punctuation, 'v' @variable
+            public string S;
+            public Tok(char k, string s) { K = k; S = s; }
+            public bool Is(string w) => (K == 'w' || K == 'p') && string.Equals(S, w, StringComparison.OrdinalIgnoreCase);
+            public override string ToString() => S;
+        }
+
+        static readonly HashSet<string> StringFuncs = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        { "CONCAT", "LTRIM", "RTRIM", "TRIM", "UPPER", "LOWER", "SUBSTRING", "REPLACE", "LEFT", "RIGHT", "CHAR", "REVERSE", "SPACE", "REPLICATE", "UUID", "DATE_FORMAT" };
+
+        /// <summary>Rewrites a T-SQL batch into MariaDB SQL. Returns the text to hand on to MariaDB.</summary>
+        public static string Rewrite(string tsql)
+        {
+            if (string.IsNullOrWhiteSpace(tsql)) return tsql;
+            var toks = Clean(Lex(tsql));
+            var stmts = Split(toks);
+            var tableVars = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var s in stmts)
+            {
+                var w = s.Where(t => t.K != ' ').ToList();
+                if (w.Count > 2 && w[0].Is("DECLARE") && w[1].K == 'v' && w[2].Is("TABLE")) tableVars[w[1].S] = "tv_" + w[1].S.TrimStart('@');
+            }
+            if (tableVars.Count > 0)
+                foreach (var s in stmts) foreach (var t in s) if (t.K == 'v' && tableVars.TryGetValue(t.S, out var n)) { t.K = 'w'; t.S = n; }
+            bool compound = stmts.Any(s => s[0].Is("IF") || s[0].Is("WHILE") || s[0].Is("BEGIN"));
+            int i = 0;
+            var outp = new List<string>();
+            tableFunctionCalls = new List<string>();
+            while (i < stmts.Count)
+            {
+                var r = Stmt(stmts, ref i);
+                outp.AddRange(tableFunctionCalls); tableFunctionCalls.Clear();
+                if (r.Length > 0) outp.Add(r);
+            }
+            if (outp.Count == 0) return "";
+            if (compound) return "BEGIN NOT ATOMIC " + string.Join("; ", outp) + "; END";
+            return string.Join(";\n", outp);
+        }
+
+        /// <summary>Replaces the marks left for INSERTs without a column list by the first n column names of the table.</summary>
+        public static string ResolveColumnLists(string sql, Func<string, IList<string>> columnsOf)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(sql, @"/\*cols:([\w.]+):(\d+)\*/", m =>
+            {
+                var cols = columnsOf(m.Groups[1].Value);
+                int n = int.Parse(m.Groups[2].Value);
+                return cols == null || cols.Count < n ? "" : "(" + string.Join(", ", cols.Take(n).Select(c => "`" + c + "`")) + ")";
+            });
+        }
+
+        // a table-valued function in FROM (fn_X(a, b) t): MariaDB has none, so procedure fn_X(a, b) fills the temporary
+        // table tv_fn_X, called before the statement, which then reads the table
+        [ThreadStatic] static List<string> tableFunctionCalls;
+
+        // ---------- lexing ----------
+        static List<Tok> Lex(string s)
+        {
+            var r = new List<Tok>();
+            int i = 0, n = s.Length;
+            while (i < n)
+            {
+                char c = s[i];
+                if (char.IsWhiteSpace(c)) { int j = i; while (j < n && char.IsWhiteSpace(s[j])) j++; r.Add(new Tok(' ', " ")); i = j; }
+                else if (c == '-' && i + 1 < n && s[i + 1] == '-') { while (i < n && s[i] != '\n') i++; r.Add(new Tok(' ', " ")); }
+                else if (c == '/' && i + 1 < n && s[i + 1] == '*') { int j = s.IndexOf("*/", i + 2, StringComparison.Ordinal); i = j < 0 ? n : j + 2; r.Add(new Tok(' ', " ")); }
+                else if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < n && s[i + 1] == '\''))
+                {
+                    int j = c == '\'' ? i + 1 : i + 2;
+                    var sb = new StringBuilder("'");
+                    while (j < n) { if (s[j] == '\'') { if (j + 1 < n && s[j + 1] == '\'') { sb.Append("''"); j += 2; continue; } break; } sb.Append(s[j]); j++; }
+                    sb.Append('\''); r.Add(new Tok('s', sb.ToString())); i = Math.Min(j + 1, n);
+                }
+                else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1])))
+                { int j = i; while (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '.')) j++; r.Add(new Tok('n', s.Substring(i, j - i))); i = j; }
+                else if (c == '@')
+                { int j = i + 1; while (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '_' || s[j] == '@' || s[j] == '#' || s[j] == '$')) j++; r.Add(new Tok('v', s.Substring(i, j - i))); i = j; }
+                else if (char.IsLetter(c) || c == '_' || c == '#' || c == '[' || c == '`' || (c == '"' && i + 1 < n))
+                {
+                    if (r.Count > 0 && (r[r.Count - 1].K == 'w' || r[r.Count - 1].K == 'n')) r.Add(new Tok(' ', " ")); // Distinct[UserID]
+                    // a name, possibly dotted and bracketed: [dbo].[AMS_Person], a.b, #tmp
+                    var parts = new List<string>();
+                    int j = i;
+                    while (true)
+                    {
+                        string part;
+                        if (j < n && (s[j] == '[' || s[j] == '`' || s[j] == '"'))
+                        {
+                            char close = s[j] == '[' ? ']' : s[j];
+                            int e = s.IndexOf(close, j + 1); if (e < 0) e = n - 1;
+                            part = s.Substring(j + 1, e - j - 1); j = e + 1;
+                            if (!part.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) part = "`" + part + "`";
+                        }
+                        else if (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '_' || s[j] == '#' || s[j] == '*' && parts.Count > 0))
+                        { int b = j; while (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '_' || s[j] == '#' || s[j] == '$')) j++; if (j == b) j++; part = s.Substring(b, j - b); }
+                        else break;
+                        parts.Add(part.TrimStart('#'));
+                        if (j < n && s[j] == '.' && j + 1 < n && (char.IsLetter(s[j + 1]) || s[j + 1] == '_' || s[j + 1] == '[' || s[j + 1] == '*' || s[j + 1] == '`' || s[j + 1] == '.')) { j++; if (s[j] == '.') parts.Add("dbo"); continue; }
+                        break;
+                    }
+                    if (parts.Count == 0) { r.Add(new Tok('p', c.ToString())); i++; continue; }
+                    // drop the schema dbo (and a database name before it)
+                    int d = parts.FindIndex(p => p.Equals("dbo", StringComparison.OrdinalIgnoreCase));
+                    if (d >= 0 && d < parts.Count - 1) parts = parts.Skip(d + 1).ToList();
+                    r.Add(new Tok('w', string.Join(".", parts))); i = j;
+                }
+                else
+                {
+                    string two = i + 1 < n ? s.Substring(i, 2) : "";
+                    if (two == "<>" || two == "<=" || two == ">=" || two == "!=" || two == "+=" || two == "-=") { r.Add(new Tok('p', two)); i += 2; }
+                    else { r.Add(new Tok('p', c.ToString())); i++; }
+                }
+            }
+            return r;
+        }
+
+        static int Next(List<Tok> t, int i) { i++; while (i < t.Count && t[i].K == ' ') i++; return i; }
+        static int Prev(List<Tok> t, int i) { i--; while (i >= 0 && t[i].K == ' ') i--; return i; }
+        static int Close(List<Tok> t, int open)
+        {
+            int d = 0;
+            for (int i = open; i < t.Count; i++) { if (t[i].S == "(" && t[i].K == 'p') d++; else if (t[i].S == ")" && t[i].K == 'p' && --d == 0) return i; }
+            return t.Count;
+        }
+
+        // table hints WITH (NOLOCK) / (NOLOCK), COLLATE x
+        static List<Tok> Clean(List<Tok> t)
+        {
+            var r = new List<Tok>();
+            for (int i = 0; i < t.Count; i++)
+            {
+                int j = t[i].Is("WITH") ? Next(t, i) : i;
+                if (j < t.Count && t[j].S == "(")
+                {
+                    int k = Next(t, j);
+                    if (k < t.Count && (t[k].Is("NOLOCK") || t[k].Is("READUNCOMMITTED") || t[k].Is("ROWLOCK") || t[k].Is("UPDLOCK") || t[k].Is("HOLDLOCK")))
+                    { i = Close(t, j); r.Add(new Tok(' ', " ")); continue; }
+                }
+                if (t[i].Is("COLLATE")) { i = Next(t, i); continue; }
+                r.Add(t[i]);
+            }
+            return r;
+        }
+
+        // ---------- splitting a batch into statements ----------
+        static readonly string[] Starters = { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "IF", "ELSE", "BEGIN", "END", "WHILE", "EXEC", "EXECUTE", "PRINT", "RETURN", "WITH", "TRUNCATE", "DROP", "CREATE", "BREAK", "CONTINUE" };
+
+        static List<List<Tok>> Split(List<Tok> t)
+        {
+            var res = new List<List<Tok>>();
+            var cur = new List<Tok>();
+            int depth = 0, cases = 0;
+            void Flush() { while (cur.Count > 0 && cur[cur.Count - 1].K == ' ') cur.RemoveAt(cur.Count - 1); if (cur.Count > 0) res.Add(cur); cur = new List<Tok>(); }
+            bool Has(string w) { int dd = 0; foreach (var x in cur) { if (x.S == "(") dd++; else if (x.S == ")") dd--; else if (dd == 0 && x.Is(w)) return true; } return false; }
+            for (int i = 0; i < t.Count; i++)
+            {
+                var x = t[i];
+                if (x.K == ' ' && cur.Count == 0) continue;
+                if (x.K == 'p' && x.S == "(") depth++;
+                else if (x.K == 'p' && x.S == ")") depth--;
+                else if (x.K == 'p' && x.S == ";" && depth == 0) { Flush(); cases = 0; continue; }
+                else if (x.K == 'w' && depth == 0)
+                {
+                    string u = x.S.ToUpperInvariant();
+                    if (u == "CASE") cases++;
+                    else if (u == "END" && cases > 0) { cases--; cur.Add(x); continue; }
+                    else if (u == "ELSE" && cases > 0) { cur.Add(x); continue; }
+                    if (cur.Count > 0 && Array.IndexOf(Starters, u) >= 0)
+                    {
+                        var first = cur[0].S.ToUpperInvariant();
+                        int p = Prev(t, i);
+                        string prev = p >= 0 ? t[p].S.ToUpperInvariant() : "";
+                        bool split = true;
+                        if (u == "SELECT" && (prev == "UNION" || prev == "ALL" || prev == "EXCEPT" || prev == "INTERSECT" || prev == "(" ||
+                            (first == "INSERT" && !Has("VALUES") && !Has("SELECT")) || (first == "WITH" && !Has("SELECT")))) split = false;
+                        if (u == "SET" && first == "UPDATE") split = false;
+                        if ((u == "UPDATE" || u == "DELETE" || u == "INSERT") && (prev == "ON" || first == "WITH" && !Has("SELECT") && !Has("UPDATE") && !Has("DELETE") && !Has("INSERT"))) split = false;
+                        if (u == "WITH") { int a = Next(t, i), b = Next(t, a); split = b < t.Count && (t[b].Is("AS") || t[b].S == "("); }
+                        if (u == "EXEC" && first == "INSERT") split = false;
+                        if (split) { Flush(); cases = 0; }
+                    }
+                }
+                cur.Add(x);
+            }
+            Flush();
+            return res;
+        }
+
+        // ---------- statements ----------
+        static string Stmt(List<List<Tok>> ss, ref int i)
+        {
+            var s = ss[i++];
+            var head = s[0].S.ToUpperInvariant();
+            int a = Next(s, 0);
+            switch (head)
+            {
+                case "IF":
+                    {
+                        var sb = new StringBuilder("IF " + Expr(s.GetRange(a, s.Count - a)) + " THEN ");
+                        sb.Append(Body(ss, ref i));
+                        if (i < ss.Count && ss[i][0].Is("ELSE"))
+                        {
+                            var e = ss[i];
+                            if (e.Count > 1) ss[i] = e.GetRange(Next(e, 0), e.Count - Next(e, 0)); else i++;
+                            sb.Append(" ELSE ").Append(Body(ss, ref i));
+                        }
+                        return sb.Append(" END IF").ToString();
+                    }
+                case "WHILE":
+                    return "WHILE " + Expr(s.GetRange(a, s.Count - a)) + " DO " + Body(ss, ref i) + " END WHILE";
+                case "BEGIN":
+                    {
+                        if (a < s.Count && (s[a].Is("TRAN") || s[a].Is("TRANSACTION"))) return "START TRANSACTION";
+                        var parts = new List<string>();
+                        while (i < ss.Count && !ss[i][0].Is("END")) { var r = Stmt(ss, ref i); if (r.Length > 0) parts.Add(r); }
+                        i++;
+                        return parts.Count == 0 ? "DO 0" : "BEGIN " + string.Join("; ", parts) + "; END";
+                    }
+                case "END": return "";
+                case "ELSE": return "";
+                case "PRINT": return "";
+                case "DECLARE": return Declare(s);
+                case "SET":
+                    if (a < s.Count && (s[a].Is("NOCOUNT") || s[a].Is("ANSI_NULLS") || s[a].Is("QUOTED_IDENTIFIER") || s[a].Is("XACT_ABORT") || s[a].Is("TRANSACTION"))) return "";
+                    return Expr(s);
+                case "EXEC":
+                case "EXECUTE":
+                    {
+                        int b = Next(s, a);
+                        var args = b < s.Count ? SplitCommas(s.GetRange(b, s.Count - b)).Select(g => { int eq = g.FindIndex(x => x.S == "="); return Expr(eq >= 0 && g[0].K == 'v' ? g.GetRange(eq + 1, g.Count - eq - 1) : g); }) : Enumerable.Empty<string>();
+                        return "CALL " + s[a].S + "(" + string.Join(", ", args) + ")";
+                    }
+                case "SELECT": return Select(s);
+                case "INSERT":
+                    {
+                        // INSERT [INTO] t VALUES/SELECT without a column list: SQL Server fills the table's leading
+                        // (non-identity) columns; mark the count so the command can name them (ResolveColumnLists)
+                        int tn = a < s.Count && s[a].Is("INTO") ? Next(s, a) : a, nx = Next(s, tn);
+                        if (tn < s.Count && s[tn].K == 'w' && nx < s.Count && (s[nx].Is("VALUES") || s[nx].Is("SELECT")))
+                        {
+                            int n;
+                            if (s[nx].Is("VALUES")) { int o = Next(s, nx); n = SplitCommas(s.GetRange(o + 1, Close(s, o) - o - 1)).Count; }
+                            else
+                            {
+                                var sel = s.GetRange(nx + 1, s.Count - nx - 1);
+                                int f = -1, d = 0;
+                                for (int k = 0; k < sel.Count && f < 0; k++) { if (sel[k].S == "(") d++; else if (sel[k].S == ")") d--; else if (d == 0 && sel[k].Is("FROM")) f = k; }
+                                n = SplitCommas(f < 0 ? sel : sel.GetRange(0, f)).Count;
+                            }
+                            s.Insert(nx, new Tok('w', "/*cols:" + s[tn].S + ":" + n + "*/ "));
+                        }
+                        return Expr(s);
+                    }
+                case "UPDATE": return Update(s);
+                case "DELETE":
+                    {
+                        if (a < s.Count && !s[a].Is("FROM") && !HasTop(s, "FROM")) { s.Insert(a, new Tok('w', "FROM")); s.Insert(a + 1, new Tok(' ', " ")); }
+                        else if (a < s.Count && !s[a].Is("FROM"))
+                        {
+                            // DELETE t FROM t AS x JOIN ... -> DELETE x FROM t AS x JOIN ...
+                            for (int k = Next(s, a); k < s.Count; k++)
+                                if (s[k].K == 'w' && s[k].S.Equals(s[a].S, StringComparison.OrdinalIgnoreCase) && Prev(s, k) > a)
+                                {
+                                    int al = Next(s, k); if (al < s.Count && s[al].Is("AS")) al = Next(s, al);
+                                    if (al < s.Count && s[al].K == 'w' && !IsKeyword(s[al].S) && !s[al].Is("INNER") && !s[al].Is("LEFT") && !s[al].Is("WHERE")) s[a] = new Tok('w', s[al].S);
+                                    break;
+                                }
+                        }
+                        return Expr(s);
+                    }
+                case "WITH":
+                    {
+                        int b = Next(s, a);
+                        // recursive CTE: the CTE's body names itself
+                        if (b < s.Count)
+                        {
+                            int open = s[b].Is("AS") ? Next(s, b) : b;
+                            if (open < s.Count && s[open].S == "(" && s.GetRange(open, Close(s, open) - open).Any(x => x.K == 'w' && x.S.Equals(s[a].S, StringComparison.OrdinalIgnoreCase)))
+                                return "WITH RECURSIVE " + Expr(s.GetRange(a, s.Count - a));
+                        }
+                        return Expr(s);
+                    }
+                default: return Expr(s);
+            }
+        }
+
+        static string One(List<Tok> s) { int k = 0; return Stmt(new List<List<Tok>> { s }, ref k); }
+
+        static string Body(List<List<Tok>> ss, ref int i) { if (i >= ss.Count) return "DO 0"; var r = Stmt(ss, ref i); return r.Length == 0 ? "DO 0" : r + ";"; }
+
+        static bool HasTop(List<Tok> s, string w)
+        {
+            int d = 0;
+            foreach (var x in s) { if (x.S == "(") d++; else if (x.S == ")") d--; else if (d == 0 && x.Is(w)) return true; }
+            return false;
+        }
+
+        static List<List<Tok>> SplitCommas(List<Tok> t)
+        {
+            var r = new List<List<Tok>> { new List<Tok>() };
+            int d = 0, c = 0;
+            foreach (var x in t)
+            {
+                if (x.S == "(") d++; else if (x.S == ")") d--;
+                else if (x.Is("CASE")) c++; else if (x.Is("END") && c > 0) c--;
+                if (d == 0 && c == 0 && x.K == 'p' && x.S == ",") { r.Add(new List<Tok>()); continue; }
+                r[r.Count - 1].Add(x);
+            }
+            foreach (var g in r) { while (g.Count > 0 && g[0].K == ' ') g.RemoveAt(0); while (g.Count > 0 && g[g.Count - 1].K == ' ') g.RemoveAt(g.Count - 1); }
+            return r;
+        }
+
+        static string Declare(List<Tok> s)
+        {
+            int a = Next(s, 0);
+            var rest = s.GetRange(a, s.Count - a);
+            if (rest.Count > 1 && rest[0].K == 'w' && rest[0].S.StartsWith("tv_"))
+            {
+                // DECLARE @t TABLE (...) -> a temporary table
+                int open = rest.FindIndex(x => x.S == "(");
+                var cols = SplitCommas(rest.GetRange(open + 1, Close(rest, open) - open - 1)).Select(c => Type(c));
+                return "DROP TEMPORARY TABLE IF EXISTS " + rest[0].S + "; CREATE TEMPORARY TABLE " + rest[0].S + " (" + string.Join(", ", cols) + ")";
+            }
+            var sets = new List<string>();
+            foreach (var d in SplitCommas(rest))
+            {
+                if (d.Count == 0 || d[0].K != 'v') continue;
+                int eq = d.FindIndex(x => x.S == "=");
+                sets.Add(d[0].S + " = " + (eq > 0 ? Expr(d.GetRange(eq + 1, d.Count - eq - 1)) : "NULL"));
+            }
+            return sets.Count == 0 ? "" : "SET " + string.Join(", ", sets);
+        }
+
+        // SELECT @a = x, @b = y FROM ... -> SELECT x, y INTO @a, @b FROM ... LIMIT 1
+        static string Select(List<Tok> s)
+        {
+            int a = Next(s, 0);
+            if (a < s.Count && s[a].K == 'v' && Next(s, a) < s.Count && s[Next(s, a)].S == "=")
+            {
+                int from = -1, d = 0;
+                for (int k = a; k < s.Count; k++) { if (s[k].S == "(") d++; else if (s[k].S == ")") d--; else if (d == 0 && s[k].Is("FROM")) { from = k; break; } }
+                var items = SplitCommas(s.GetRange(a, (from < 0 ? s.Count : from) - a));
+                var vars = new List<string>(); var exprs = new List<string>();
+                foreach (var it in items) { int eq = it.FindIndex(x => x.S == "="); vars.Add(it[0].S); exprs.Add(Expr(it.GetRange(eq + 1, it.Count - eq - 1))); }
+                if (from < 0) return "SET " + string.Join(", ", vars.Select((v, k) => v + " = " + exprs[k]));
+                return "SELECT " + string.Join(", ", exprs) + " INTO " + string.Join(", ", vars) + " " + Expr(s.GetRange(from, s.Count - from)) + (HasTop(s, "LIMIT") ? "" : " LIMIT 1");
+            }
+            return Expr(Aliases(s));
+        }
+
+        // SELECT name = expr, ... -> SELECT expr AS name, ...
+        static List<Tok> Aliases(List<Tok> s)
+        {
+            var r = new List<Tok>();
+            int d = 0, c = 0, i = Next(s, 0);
+            r.AddRange(s.GetRange(0, i));
+            while (i < s.Count && (s[i].Is("DISTINCT") || s[i].Is("ALL") || s[i].K == ' ')) r.Add(s[i++]);
+            if (i < s.Count && s[i].Is("TOP"))
+            {
+                int n = Next(s, i); if (n < s.Count && s[n].S == "(") n = Close(s, n);
+                int p = Next(s, n); if (p < s.Count && s[p].Is("PERCENT")) n = p;
+                r.AddRange(s.GetRange(i, n + 1 - i)); i = n + 1;
+            }
+            string alias = null; bool start = true;
+            for (; i < s.Count; i++)
+            {
+                var x = s[i];
+                if (start && x.K != ' ')
+                {
+                    start = false;
+                    int e = Next(s, i);
+                    if (x.K == 'w' && !IsKeyword(x.S) && !x.Is("CASE") && e < s.Count && s[e].K == 'p' && s[e].S == "=") { alias = x.S; i = e; continue; }
+                }
+                if (x.S == "(") d++; else if (x.S == ")") d--; else if (x.Is("CASE")) c++; else if (x.Is("END") && c > 0) c--;
+                bool end = d == 0 && c == 0 && ((x.K == 'p' && x.S == ",") || x.Is("FROM") || x.Is("INTO") || x.Is("UNION"));
+                if (end && alias != null) { r.Add(new Tok('w', " AS " + alias + " ")); alias = null; }
+                if (end && x.S == ",") start = true;
+                if (end && x.S != ",") { r.AddRange(s.GetRange(i, s.Count - i)); return r; }
+                r.Add(x);
+            }
+            if (alias != null) r.Add(new Tok('w', " AS " + alias));
+            return r;
+        }
+
+        // UPDATE x SET ... FROM t x JOIN ... WHERE ... -> UPDATE t x JOIN ... SET ... WHERE ...
+        static string Update(List<Tok> s)
+        {
+            int set = -1, from = -1, where = -1, d = 0;
+            for (int k = 0; k < s.Count; k++)
+            {
+                if (s[k].S == "(") d++; else if (s[k].S == ")") d--;
+                else if (d == 0 && s[k].K == 'w')
+                {
+                    if (set < 0 && s[k].Is("SET")) set = k;
+                    else if (set >= 0 && from < 0 && s[k].Is("FROM")) from = k;
+                    else if (from >= 0 && where < 0 && s[k].Is("WHERE")) where = k;
+                }
+            }
+            if (set < 0 || from < 0) return Expr(s);
+            var target = s.GetRange(1, set - 1).Where(x => x.K != ' ').ToList();
+            int fe = where < 0 ? s.Count : where;
+            var fromToks = s.GetRange(from + 1, fe - from - 1);
+            string tname = target.Count > 0 ? target[0].S : "";
+            int at = fromToks.FindIndex(x => x.K == 'w' && x.S.Equals(tname, StringComparison.OrdinalIgnoreCase));
+            var rest = s.GetRange(set, from - set).Concat(where < 0 ? Enumerable.Empty<Tok>() : s.Skip(where)).ToList();
+            if (at >= 0)
+            {
+                // the target table aliased in FROM: its columns named through the table go through the alias
+                int al = Next(fromToks, at); if (al < fromToks.Count && fromToks[al].Is("AS")) al = Next(fromToks, al);
+                if (al < fromToks.Count && fromToks[al].K == 'w' && !IsKeyword(fromToks[al].S) && !fromToks[al].Is("LEFT") && !fromToks[al].Is("RIGHT"))
+                    foreach (var x in rest)
+                        if (x.K == 'w' && x.S.StartsWith(tname + ".", StringComparison.OrdinalIgnoreCase)) x.S = fromToks[al].S + x.S.Substring(tname.Length);
+            }
+            int w0 = from - set;
+            // SET col = ...: SQL Server's col is the target's; MariaDB's multi-table UPDATE wants it qualified
+            string q = tname;
+            if (at >= 0) { int al = Next(fromToks, at); if (al < fromToks.Count && fromToks[al].Is("AS")) al = Next(fromToks, al); if (al < fromToks.Count && fromToks[al].K == 'w' && !IsKeyword(fromToks[al].S) && !fromToks[al].Is("LEFT") && !fromToks[al].Is("RIGHT")) q = fromToks[al].S; }
+            int dd = 0; bool itemStart = true;
+            for (int k = 1; k < w0; k++)
+            {
+                var x = rest[k];
+                if (x.K == ' ') continue;
+                if (x.S == "(") dd++; else if (x.S == ")") dd--;
+                if (itemStart && x.K == 'w' && !x.S.Contains(".") && Next(rest, k) < w0 && rest[Next(rest, k)].S == "=") x.S = q + "." + x.S;
+                itemStart = dd == 0 && x.K == 'p' && x.S == ",";
+            }
+            return "UPDATE " + (at >= 0 ? "" : tname + ", ") + Expr(fromToks).Trim() + " " + Expr(rest.GetRange(0, w0)).Trim() + (where < 0 ? "" : " " + Expr(rest.GetRange(w0, rest.Count - w0)));
+        }
+
+        // T-SQL type -> MariaDB column type (for temporary tables)
+        static string Type(List<Tok> col)
+        {
+            var sb = new StringBuilder();
+            for (int k = 0; k < col.Count; k++)
+            {
+                var x = col[k];
+                if (k > 0 && x.K == 'w') { var m = ColType(x.S); if (m != null) { sb.Append(m); if (m.Contains("(")) { int n = Next(col, k); if (n < col.Count && col[n].S == "(") k = Close(col, n); } continue; } }
+                if (x.Is("IDENTITY")) { sb.Append("AUTO_INCREMENT PRIMARY KEY"); int n = Next(col, k); if (n < col.Count && col[n].S == "(") k = Close(col, n); continue; }
+                sb.Append(x.S);
+            }
+            return sb.ToString();
+        }
+
+        static string ColType(string t)
+        {
+            switch (t.ToUpperInvariant())
+            {
+                case "UNIQUEIDENTIFIER": return "CHAR(36)";
+                case "NVARCHAR": case "NCHAR": return "VARCHAR";
+                case "BIT": return "TINYINT(1)";
+                case "NTEXT": case "TEXT": return "LONGTEXT";
+                case "IMAGE": return "LONGBLOB";
+                case "MONEY": return "DECIMAL(19,4)";
+                case "SMALLDATETIME": case "DATETIME2": return "DATETIME";
+                default: return null;
+            }
+        }
+
+        // cast target: T-SQL type tokens -> MariaDB CAST type
+        static string CastType(List<Tok> t)
+        {
+            var w = t.Where(x => x.K != ' ').ToList();
+            if (w.Count == 0) return "CHAR";
+            string name = w[0].S.ToUpperInvariant();
+            string len = w.Count >= 3 && w[1].S == "(" ? w[2].S : null;
+            if (len != null && len.Equals("MAX", StringComparison.OrdinalIgnoreCase)) len = null;
+            switch (name)
+            {
+                case "NVARCHAR": case "VARCHAR": case "NCHAR": case "CHAR": case "NTEXT": case "TEXT": case "SYSNAME": return len == null ? "CHAR" : "CHAR(" + len + ")";
+                case "UNIQUEIDENTIFIER": return "CHAR(36)";
+                case "INT": case "BIGINT": case "SMALLINT": case "TINYINT": case "BIT": return "SIGNED";
+                case "DATETIME": case "SMALLDATETIME": case "DATETIME2": return "DATETIME";
+                case "DATE": return "DATE";
+                case "TIME": return "TIME";
+                case "FLOAT": case "REAL": return "DOUBLE";
+                case "MONEY": return "DECIMAL(19,4)";
+                case "DECIMAL": case "NUMERIC": return string.Concat(w.Select(x => x.S)).ToUpperInvariant();
+                case "VARBINARY": case "BINARY": case "IMAGE": return "BINARY";
+                default: return name;
+            }
+        }
+
+        static readonly Dictionary<string, string> Units = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["YEAR"] = "YEAR", ["YY"] = "YEAR", ["YYYY"] = "YEAR", ["QUARTER"] = "QUARTER", ["QQ"] = "QUARTER", ["MONTH"] = "MONTH", ["MM"] = "MONTH", ["M"] = "MONTH",
+            ["DAY"] = "DAY", ["DD"] = "DAY", ["D"] = "DAY", ["DAYOFYEAR"] = "DAY", ["DY"] = "DAY", ["WEEK"] = "WEEK", ["WK"] = "WEEK", ["WW"] = "WEEK", ["WEEKDAY"] = "DAY", ["DW"] = "DAY",
+            ["HOUR"] = "HOUR", ["HH"] = "HOUR", ["MINUTE"] = "MINUTE", ["MI"] = "MINUTE", ["N"] = "MINUTE", ["SECOND"] = "SECOND", ["SS"] = "SECOND", ["S"] = "SECOND",
+            ["MILLISECOND"] = "MICROSECOND", ["MS"] = "MICROSECOND"
+        };
+
+        // ---------- expressions ----------
+        sealed class Unit { public string S; public bool Str, Plus, Space; }
+
+        static string Expr(List<Tok> t)
+        {
+            var us = new List<Unit>();
+            string limit = null;
+            for (int i = 0; i < t.Count; i++)
+            {
+                var x = t[i];
+                if (x.K == ' ') { us.Add(new Unit { S = " ", Space = true }); continue; }
+                if (x.Is("TOP") && i > 0 && Prev(t, i) >= 0 && (t[Prev(t, i)].Is("SELECT") || t[Prev(t, i)].Is("DISTINCT")))
+                {
+                    int n = Next(t, i);
+                    string v;
+                    if (t[n].S == "(") { int c = Close(t, n); v = Expr(t.GetRange(n + 1, c - n - 1)); n = c; } else v = t[n].S;
+                    int p = Next(t, n);
+                    if (p < t.Count && t[p].Is("PERCENT")) n = p; else limit = v;
+                    i = n; continue;
+                }
+                if (x.Is("CASE"))
+                {
+                    int d = 0, e = i;
+                    for (; e < t.Count; e++) { if (t[e].Is("CASE")) d++; else if (t[e].Is("END") && --d == 0) break; }
+                    if (e >= t.Count) e = t.Count - 1;
+                    us.Add(new Unit { S = "CASE " + Expr(t.GetRange(i + 1, e - i - 1)) + " END", Str = false });
+                    i = e; continue;
+                }
+                if (x.K == 'p' && x.S == "(")
+                {
+                    int c = Close(t, i);
+                    var inner = t.GetRange(i + 1, c - i - 1);
+                    int f = Next(inner, -1);
+                    string body = f < inner.Count && (inner[f].Is("SELECT") || inner[f].Is("WITH")) ? One(inner.GetRange(f, inner.Count - f)) : Expr(inner);
+                    int pv = Prev(t, i);
+                    // MariaDB takes no LIMIT in an IN (...) subquery: wrap it in a derived table
+                    if (body.Contains(" LIMIT ") && pv >= 0 && (t[pv].Is("IN") || t[pv].Is("ANY") || t[pv].Is("ALL") || t[pv].Is("SOME")))
+                        body = "SELECT * FROM (" + body + ") AS lim_" + i;
+                    us.Add(new Unit { S = "(" + body + ")", Str = IsStrExpr(inner) });
+                    i = c; continue;
+                }
+                if (x.K == 'w' && Next(t, i) < t.Count && t[Next(t, i)].S == "(" && !IsKeyword(x.S))
+                {
+                    int o = Next(t, i), c = Close(t, o), pf = Prev(t, i);
+                    if (x.S.StartsWith("fn_", StringComparison.OrdinalIgnoreCase) && pf >= 0 && (t[pf].Is("FROM") || t[pf].Is("JOIN")) && tableFunctionCalls != null)
+                    {
+                        tableFunctionCalls.Add("CALL " + Func(x.S, t.GetRange(o + 1, c - o - 1)).S);
+                        us.Add(new Unit { S = "tv_" + x.S });
+                        i = c; continue;
+                    }
+                    us.Add(Func(x.S, t.GetRange(o + 1, c - o - 1)));
+                    i = c; continue;
+                }
+                if (x.K == 'v' && (x.S.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase))) { us.Add(new Unit { S = "LAST_INSERT_ID()" }); continue; }
+                if (x.K == 'v' && (x.S.Equals("@@SPID", StringComparison.OrdinalIgnoreCase))) { us.Add(new Unit { S = "CONNECTION_ID()" }); continue; }
+                if (x.K == 's' && UsDate(x.S, out var iso)) { us.Add(new Unit { S = iso, Str = true }); continue; }
+                if (x.K == 'p' && x.S == "+") { us.Add(new Unit { S = "+", Plus = true }); continue; }
+                us.Add(new Unit { S = x.S, Str = x.K == 's' });
+            }
+            // '+' chains with a string operand -> CONCAT(...)
+            var sig = Enumerable.Range(0, us.Count).Where(k => !us[k].Space).ToList();
+            var outp = new List<Unit>(us);
+            for (int a = 0; a < sig.Count; a++)
+            {
+                if (us[sig[a]].Plus) continue;
+                int b = a;
+                while (b + 2 < sig.Count && us[sig[b + 1]].Plus && !us[sig[b + 2]].Plus) b += 2;
+                if (b == a) continue;
+                bool prevOp = a > 0 && IsOperator(us[sig[a - 1]].S);
+                var ops = Enumerable.Range(0, (b - a) / 2 + 1).Select(k => us[sig[a + 2 * k]]).ToList();
+                if (!prevOp && ops.Any(o => o.Str))
+                {
+                    for (int k = sig[a]; k <= sig[b]; k++) outp[k] = null;
+                    outp[sig[a]] = new Unit { S = "CONCAT(" + string.Join(", ", ops.Select(o => o.S)) + ")", Str = true };
+                }
+                a = b;
+            }
+            var r = string.Concat(outp.Where(u => u != null).Select(u => u.S));
+            return limit != null ? r.TrimEnd() + " LIMIT " + limit : r;
+        }
+
+        // '12/31/2024 5:04:03 PM' (a DateTime formatted into the SQL by the invariant/US culture) -> '2024-12-31 17:04:03'
+        static bool UsDate(string lit, out string iso)
+        {
+            iso = null;
+            var m = System.Text.RegularExpressions.Regex.Match(lit, @"^'(\d{1,2})/(\d{1,2})/(\d{4})(?: (\d{1,2}):(\d{2})(?::(\d{2}))?(?: ?([AaPp][Mm]))?)?'$");
+            if (!m.Success) return false;
+            int h = m.Groups[4].Success ? int.Parse(m.Groups[4].Value) : 0;
+            if (m.Groups[7].Success) { bool pm = char.ToUpperInvariant(m.Groups[7].Value[0]) == 'P'; if (pm && h < 12) h += 12; if (!pm && h == 12) h = 0; }
+            iso = string.Format("'{0}-{1:00}-{2:00} {3:00}:{4}:{5}'", m.Groups[3].Value, int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), h,
+                m.Groups[5].Success ? m.Groups[5].Value : "00", m.Groups[6].Success ? m.Groups[6].Value : "00");
+            return true;
+        }
+
+        static bool IsOperator(string s) => s == "*" || s == "/" || s == "%" || s == "-";
+
+        static bool IsStrExpr(List<Tok> inner)
+        {
+            // a parenthesised operand counts as a string when it is a string chain itself
+            var w = inner.Where(x => x.K != ' ').ToList();
+            return w.Count > 0 && !w[0].Is("SELECT") && w.Any(x => x.K == 's') && w.Any(x => x.S == "+");
+        }
+
+        static readonly HashSet<string> Keywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        { "IN", "EXISTS", "VALUES", "AS", "OVER", "JOIN", "ON", "INNER", "OUTER", "CROSS", "FULL", "WHERE", "GROUP", "ORDER", "HAVING", "CASE", "WHEN", "BETWEEN", "NULL", "ASC", "DESC", "AND", "OR", "NOT", "FROM", "WHERE", "SELECT", "INTO", "TABLE", "THEN", "ELSE", "WHEN", "UNION", "ALL", "ANY", "SOME", "BY", "IS", "LIKE", "SET", "DISTINCT", "RECURSIVE", "USING", "TOP", "WITH", "OUTPUT", "LIMIT" };
+        static bool IsKeyword(string s) => Keywords.Contains(s);
+
+        static Unit Func(string name, List<Tok> argToks)
+        {
+            var args = SplitCommas(argToks);
+            if (args.Count == 1 && args[0].Count == 0) args.Clear();
+            string U = name.ToUpperInvariant();
+            List<string> A() => args.Select(a => Expr(a)).ToList();
+            switch (U)
+            {
+                case "GETDATE": case "SYSDATETIME": case "CURRENT_TIMESTAMP": return new Unit { S = "NOW()" };
+                case "GETUTCDATE": case "SYSUTCDATETIME": return new Unit { S = "UTC_TIMESTAMP()" };
+                case "NEWID": return new Unit { S = "UUID()", Str = true };
+                case "SCOPE_IDENTITY": case "IDENT_CURRENT": return new Unit { S = "LAST_INSERT_ID()" };
+                case "ISNULL": { var a = A(); return new Unit { S = "IFNULL(" + string.Join(", ", a) + ")", Str = args.Any(g => g.Any(x => x.K == 's')) }; }
+                case "LEN": return new Unit { S = "CHAR_LENGTH(RTRIM(" + string.Join(", ", A()) + "))" };
+                case "DATALENGTH": return new Unit { S = "LENGTH(" + string.Join(", ", A()) + ")" };
+                case "CHARINDEX": return new Unit { S = "LOCATE(" + string.Join(", ", A()) + ")" };
+                case "IIF": return new Unit { S = "IF(" + string.Join(", ", A()) + ")" };
+                case "DATEDIFF":
+                    if (args.Count == 3)
+                    {
+                        var unit = Units.TryGetValue(args[0].FirstOrDefault()?.S ?? "", out var u) ? u : "DAY";
+                        return new Unit { S = unit == "DAY" ? "DATEDIFF(" + Expr(args[2]) + ", " + Expr(args[1]) + ")" : "TIMESTAMPDIFF(" + unit + ", " + Expr(args[1]) + ", " + Expr(args[2]) + ")" };
+                    }
+                    break;
+                case "DATEADD":
+                    if (args.Count == 3)
+                    {
+                        var unit = Units.TryGetValue(args[0].FirstOrDefault()?.S ?? "", out var u) ? u : "DAY";
+                        return new Unit { S = "TIMESTAMPADD(" + unit + ", " + Expr(args[1]) + ", " + Expr(args[2]) + ")" };
+                    }
+                    break;
+                case "DATEPART":
+                    if (args.Count == 2)
+                    {
+                        var unit = Units.TryGetValue(args[0].FirstOrDefault()?.S ?? "", out var u) ? u : "DAY";
+                        if (args[0].FirstOrDefault()?.S.Equals("dw", StringComparison.OrdinalIgnoreCase) == true || args[0].FirstOrDefault()?.S.Equals("weekday", StringComparison.OrdinalIgnoreCase) == true)
+                            return new Unit { S = "DAYOFWEEK(" + Expr(args[1]) + ")" };
+                        return new Unit { S = "EXTRACT(" + unit + " FROM " + Expr(args[1]) + ")" };
+                    }
+                    break;
+                case "CONVERT":
+                    if (args.Count >= 2)
+                    {
+                        var ct = CastType(args[0]);
+                        string e = Expr(args[1]);
+                        if (args.Count == 3 && ct.StartsWith("CHAR"))
+                        {
+                            string fmt;
+                            switch (args[2].FirstOrDefault()?.S)
+                            {
+                                case "101": fmt = "%m/%d/%Y"; break;
+                                case "103": fmt = "%d/%m/%Y"; break;
+                                case "104": fmt = "%d.%m.%Y"; break;
+                                case "111": fmt = "%Y/%m/%d"; break;
+                                case "112": fmt = "%Y%m%d"; break;
+                                case "108": fmt = "%H:%i:%s"; break;
+                                case "120": case "20": fmt = "%Y-%m-%d %H:%i:%s"; break;
+                                case "121": case "21": fmt = "%Y-%m-%d %H:%i:%s.%f"; break;
+                                case "126": case "127": fmt = "%Y-%m-%dT%H:%i:%s"; break;
+                                case "23": fmt = "%Y-%m-%d"; break;
+                                default: fmt = null; break;
+                            }
+                            if (fmt != null) return new Unit { S = "DATE_FORMAT(" + e + ", '" + fmt + "')", Str = true };
+                        }
+                        if (args.Count == 3 && ct == "DATETIME" && args[2].FirstOrDefault()?.S == "103") return new Unit { S = "STR_TO_DATE(" + e + ", '%d/%m/%Y')" };
+                        return new Unit { S = "CAST(" + e + " AS " + ct + ")", Str = ct.StartsWith("CHAR") };
+                    }
+                    break;
+                case "CAST":
+                    {
+                        int d = 0, asAt = -1;
+                        for (int k = 0; k < argToks.Count; k++) { if (argToks[k].S == "(") d++; else if (argToks[k].S == ")") d--; else if (d == 0 && argToks[k].Is("AS")) asAt = k; }
+                        if (asAt > 0)
+                        {
+                            var ct = CastType(argToks.GetRange(asAt + 1, argToks.Count - asAt - 1));
+                            return new Unit { S = "CAST(" + Expr(argToks.GetRange(0, asAt)) + " AS " + ct + ")", Str = ct.StartsWith("CHAR") };
+                        }
+                        break;
+                    }
+            }
+            bool isStr = StringFuncs.Contains(U);
+            return new Unit { S = name + "(" + string.Join(", ", A()) + ")", Str = isStr };
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.IO;
+using System.Web;
+using System.Web.SessionState;
+using AdminStudio.Trace;
+using WFM.Tests.Infrastructure;
+
+namespace WFM.Tests.SignIn
+{
+    static class TestHost
+    {
+        /// <summary>Mono's HttpRuntime, first touched by WebTrace, swaps in the web configuration and so drops the
+        /// connection string the fixture set in memory: touch it first, then point DefaultConnectionString again.</summary>
+        public static void UseDatabase(DatabaseFixture db)
+        {
+            WebTrace t = WebTrace.Instance;
+            DatabaseFixture.SetConnectionString("DefaultConnectionString", db.ConnectionString, DatabaseFixture.ProviderName);
+        }
+
+        /// <summary>An HttpContext with an in-process session, as the web application gives each request.</summary>
+        public static HttpContext NewContext()
+        {
+            var ctx = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(ctx, new HttpSessionStateContainer("s", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            return ctx;
+        }
+    }
+}
