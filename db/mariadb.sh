@@ -9,10 +9,10 @@ cmd="$1"; dir="$2"; port="${3:-3306}"
 case "$cmd" in
 start)
   if [ -f "$dir/mariadb.pid" ] && kill -0 "$(cat "$dir/mariadb.pid")" 2>/dev/null; then "$0" stop "$dir"; fi
-  rm -rf "$dir"; mkdir -p "$dir"; dir="$(cd "$dir" && pwd)"
-  mysql_install_db --no-defaults --user=root --datadir="$dir/data" --lower-case-table-names=1 --auth-root-authentication-method=normal >"$dir/install.log" 2>&1 \
+  rm -rf "$dir"; mkdir -p "$dir/tmp"; dir="$(cd "$dir" && pwd)"
+  mysql_install_db --no-defaults --user=root --datadir="$dir/data" --tmpdir="$dir/tmp" --lower-case-table-names=1 --auth-root-authentication-method=normal >"$dir/install.log" 2>&1 \
     || { cat "$dir/install.log" >&2; exit 1; }
-  mariadbd --no-defaults --user=root --datadir="$dir/data" --socket="$dir/mariadb.sock" --pid-file="$dir/mariadb.pid" \
+  mariadbd --no-defaults --user=root --datadir="$dir/data" --tmpdir="$dir/tmp" --socket="$dir/mariadb.sock" --pid-file="$dir/mariadb.pid" \
     --bind-address=127.0.0.1 --port="$port" --lower-case-table-names=1 --character-set-server=utf8mb4 \
     --collation-server=utf8mb4_general_ci --sql-mode=NO_ENGINE_SUBSTITUTION,NO_BACKSLASH_ESCAPES --log-error="$dir/error.log" --skip-log-bin --innodb-buffer-pool-size=64M \
     --max-connections=500 >/dev/null 2>&1 &

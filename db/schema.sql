@@ -18,9 +18,9 @@ CREATE TABLE IF NOT EXISTS ams_appassignments (
   `RoleID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_application (
+  `ApplicationID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ApplicationDuePeriod` INT,
   `ApplicationEndDate` DATETIME,
-  `ApplicationID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ApplicationLName` TEXT,
   `ApplicationRiskPeriod` INT,
   `ApplicationSName` TEXT,
@@ -67,9 +67,9 @@ CREATE TABLE IF NOT EXISTS ams_applicationemails (
   PRIMARY KEY (`ApplicationEmailID`)
 );
 CREATE TABLE IF NOT EXISTS ams_applicationitem (
+  `ApplicationItemID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `AcceptBool` TINYINT(1),
   `ApplicationID` CHAR(36),
-  `ApplicationItemID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ASProjectID` INT,
   `ClientOffset` TEXT,
   `ConditionStatus` INT,
@@ -115,9 +115,9 @@ CREATE TABLE IF NOT EXISTS ams_applicationitemapproval (
   `OverrideByPersonID_` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_applicationitemapprover (
+  `ApplicationItemApproverID` CHAR(36),
   `AddedByRequester_PersonID_` CHAR(36),
   `ApplicationItemApprovalID_` CHAR(36),
-  `ApplicationItemApproverID` CHAR(36),
   `ApprovalStatus` INT,
   `ApprovedByPersonID_` CHAR(36),
   `EmailSent` INT,
@@ -155,14 +155,14 @@ CREATE TABLE IF NOT EXISTS ams_applicationstatus (
   PRIMARY KEY (`StatusID`)
 );
 CREATE TABLE IF NOT EXISTS ams_approvaltemplate (
-  `AllowOverride` TINYINT(1),
   `ApprovalTemplateID` CHAR(36),
+  `AllowOverride` TINYINT(1),
   `Name` TEXT,
   `Type` INT
 );
 CREATE TABLE IF NOT EXISTS ams_approversintemplate (
-  `ApprovalTemplateID_` CHAR(36),
   `ApproversInTemplateID` CHAR(36),
+  `ApprovalTemplateID_` CHAR(36),
   `PersonID_` CHAR(36),
   `RoleID_` CHAR(36)
 );
@@ -255,11 +255,11 @@ CREATE TABLE IF NOT EXISTS ams_asintegrationtransformfiles (
   `UploadPath` LONGTEXT
 );
 CREATE TABLE IF NOT EXISTS ams_audittrail (
+  `AuditTrailID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ApplicationID` CHAR(36),
   `AuditField` TEXT,
   `AuditTable` TEXT,
   `AuditTablePK` TEXT,
-  `AuditTrailID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `AuditTypeCode` INT,
   `ChangedBy` CHAR(36),
   `ChangedDate` DATETIME,
@@ -273,8 +273,8 @@ CREATE TABLE IF NOT EXISTS ams_audittrail (
   PRIMARY KEY (`AuditTrailID`)
 );
 CREATE TABLE IF NOT EXISTS ams_company (
-  `CompanyAppSeqNext` INT,
   `CompanyID` CHAR(36) NOT NULL DEFAULT (UUID()),
+  `CompanyAppSeqNext` INT,
   `CompanyName` VARCHAR(255),
   `CompanyType` INT,
   `CreatedBy` CHAR(36),
@@ -344,19 +344,19 @@ CREATE TABLE IF NOT EXISTS ams_containertypes (
   `ParentObjectTypeGUID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_contractautoassignments (
+  `ContractAutoAssignmentID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ContractID_` CHAR(36),
   `TemplateID_` CHAR(36),
   `DataMinorItemID_` CHAR(36),
   `RoleID_` CHAR(36),
-  `ContractAutoAssignmentID` CHAR(36) NOT NULL DEFAULT (UUID()),
   PRIMARY KEY (`ContractAutoAssignmentID`)
 );
 CREATE TABLE IF NOT EXISTS ams_contracts (
+  `ContractID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `AcceptanceTermValue` INT,
   `AppAssignedCount` INT,
   `ASProjectOwner` TEXT,
   `CompanyID` CHAR(36),
-  `ContractID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ContractLocator` TEXT,
   `ContractName` TEXT,
   `ContractType` INT,
@@ -442,9 +442,9 @@ CREATE TABLE IF NOT EXISTS ams_datamajoritemtpl (
   PRIMARY KEY (`DataMajorItemID`)
 );
 CREATE TABLE IF NOT EXISTS ams_dataminoritemtexttpl (
+  `MinorItemID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `DataMinorItemID` CHAR(36),
   `DefaultItem` TEXT,
-  `MinorItemID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `MinorItemText` LONGTEXT,
   `RollbackWFMinorId` CHAR(36),
   `SortOrder` INT,
@@ -474,13 +474,13 @@ CREATE TABLE IF NOT EXISTS ams_dataminoritemtpl (
   PRIMARY KEY (`DataMinorItemID`)
 );
 CREATE TABLE IF NOT EXISTS ams_directoryservices (
+  `DirectoryServiceID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `AdminPassword` TEXT,
   `AdminUserName` TEXT,
   `AnonymousFlag` TEXT,
   `AuthenticateFlag` TEXT,
   `BaseDN` TEXT,
   `Description` LONGTEXT,
-  `DirectoryServiceID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `DirectoryServiceName` TEXT,
   `DirectoryServiceType` INT,
   `DomainName` TEXT,
@@ -506,16 +506,16 @@ CREATE TABLE IF NOT EXISTS ams_documents (
   `UploadedDate` DATETIME
 );
 CREATE TABLE IF NOT EXISTS ams_emailrepository (
+  `ExternalEmailId` CHAR(36) NOT NULL DEFAULT (UUID()),
   `CompanyID` CHAR(36),
   `ExternalEmailAddress` TEXT,
-  `ExternalEmailId` CHAR(36) NOT NULL DEFAULT (UUID()),
   `PersonID` CHAR(36),
   `UserName` TEXT,
   PRIMARY KEY (`ExternalEmailId`)
 );
 CREATE TABLE IF NOT EXISTS ams_emailtemplates (
-  `EmailTemplateName` TEXT,
   `ID` CHAR(36) NOT NULL DEFAULT (UUID()),
+  `EmailTemplateName` TEXT,
   `EmailTemplateSubject` TEXT,
   `Notification` TEXT,
   `Remarks` TEXT,
@@ -599,6 +599,7 @@ CREATE TABLE IF NOT EXISTS ams_issues (
   `WFMinorItemId` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_itemrole (
+  `ItemRoleID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `Col2` TEXT,
   `ContractID` CHAR(36),
   `DataWFType` INT,
@@ -606,7 +607,6 @@ CREATE TABLE IF NOT EXISTS ams_itemrole (
   `EventType` INT,
   `ExternalEmailId` CHAR(36),
   `ItemID` CHAR(36),
-  `ItemRoleID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `MajorMinorType` INT,
   `MinorEditRoles` TEXT,
   `NonWSet` TEXT,
@@ -642,6 +642,7 @@ CREATE TABLE IF NOT EXISTS ams_messages (
   PRIMARY KEY (`MessageID`)
 );
 CREATE TABLE IF NOT EXISTS ams_notificationexclusions (
+  `NotificationExclusionID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ApplicationEmailID_` CHAR(36),
   `ApplicationItemEmailID_` CHAR(36),
   `EventSource` INT,
@@ -653,7 +654,6 @@ CREATE TABLE IF NOT EXISTS ams_notificationexclusions (
   `ApplicationItemID_` CHAR(36),
   `IsVirtual` INT,
   `WFMinorItemID_` CHAR(36),
-  `NotificationExclusionID` CHAR(36) NOT NULL DEFAULT (UUID()),
   PRIMARY KEY (`NotificationExclusionID`)
 );
 CREATE TABLE IF NOT EXISTS ams_packagepublish (
@@ -673,6 +673,7 @@ CREATE TABLE IF NOT EXISTS ams_permission (
   PRIMARY KEY (`PermissionID`)
 );
 CREATE TABLE IF NOT EXISTS ams_person (
+  `PersonID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `AppAssignedCount` INT,
   `CompanyID` CHAR(36),
   `DirectoryServiceID` CHAR(36),
@@ -686,15 +687,14 @@ CREATE TABLE IF NOT EXISTS ams_person (
   `LName` TEXT,
   `Location` TEXT,
   `Password` VARCHAR(255),
-  `PersonID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `UserName` VARCHAR(255),
   `UserType` INT,
   PRIMARY KEY (`PersonID`)
 );
 CREATE TABLE IF NOT EXISTS ams_personrole (
+  `PersonRoleID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `PersonID` CHAR(36),
   `RoleID` CHAR(36),
-  `PersonRoleID` CHAR(36) NOT NULL DEFAULT (UUID()),
   PRIMARY KEY (`PersonRoleID`)
 );
 CREATE TABLE IF NOT EXISTS ams_policy (
@@ -705,11 +705,11 @@ CREATE TABLE IF NOT EXISTS ams_policy (
   `ShowInValidFiles` TINYINT(1)
 );
 CREATE TABLE IF NOT EXISTS ams_projectemails (
+  `ProjectEmailsID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ContractID_` CHAR(36),
   `EventType` INT,
   `ExternalEmailId` CHAR(36),
   `PersonID_` CHAR(36),
-  `ProjectEmailsID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `RoleID_` CHAR(36),
   PRIMARY KEY (`ProjectEmailsID`)
 );
@@ -722,18 +722,18 @@ CREATE TABLE IF NOT EXISTS ams_reportroles (
   `RoleID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_reporttype (
-  `IsSystem` TINYINT(1),
-  `reporttypeid` INT
+  `reporttypeid` INT,
+  `IsSystem` TINYINT(1)
 );
 CREATE TABLE IF NOT EXISTS ams_rolepermission (
   `PermissionID` INT,
   `RoleID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_roles (
+  `RoleID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `CompanyID` CHAR(36),
   `IsSystem` TINYINT(1),
   `RoleDesc` LONGTEXT,
-  `RoleID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `RoleName` TEXT,
   `SCompanyID` CHAR(36),
   `SecLevel` INT,
@@ -1068,16 +1068,16 @@ CREATE TABLE IF NOT EXISTS ams_smsprograms (
   `WorkingDirectory` TEXT
 );
 CREATE TABLE IF NOT EXISTS ams_subscribers (
+  `SubscriberID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ExternalEmailID_` CHAR(36),
   `PersonID_` CHAR(36),
   `RoleID_` CHAR(36),
-  `SubscriberID` CHAR(36) NOT NULL DEFAULT (UUID()),
   PRIMARY KEY (`SubscriberID`)
 );
 CREATE TABLE IF NOT EXISTS ams_systemuser (
+  `SystemUserID` INT,
   `DomainName` TEXT,
   `Password` TEXT,
-  `SystemUserID` INT,
   `UserName` TEXT
 );
 CREATE TABLE IF NOT EXISTS ams_tasks (
@@ -1110,6 +1110,7 @@ CREATE TABLE IF NOT EXISTS ams_templaterole (
   `Text` LONGTEXT
 );
 CREATE TABLE IF NOT EXISTS ams_templates (
+  `TemplateID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `AppAssignedCount` INT,
   `chJoin` TEXT,
   `chVirtualField` TEXT,
@@ -1136,7 +1137,6 @@ CREATE TABLE IF NOT EXISTS ams_templates (
   `SPPrefixName` TEXT,
   `status` INT,
   `TemplateFilePathURL` LONGTEXT,
-  `TemplateID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `TemplateName` TEXT,
   `TemplateType` INT,
   `Text` LONGTEXT,
@@ -1162,11 +1162,11 @@ CREATE TABLE IF NOT EXISTS ams_timeoff (
   PRIMARY KEY (`TimeOffID`)
 );
 CREATE TABLE IF NOT EXISTS ams_uploadedfiles (
+  `FileID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ApplicationId` CHAR(36),
   `CLIENTFILEPATH` LONGTEXT,
   `cols` TEXT,
   `Dataminoritemid` CHAR(36),
-  `FileID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `FILESIZE` INT,
   `FILETYPE` INT,
   `ServerFilePath` LONGTEXT,
@@ -1184,9 +1184,9 @@ CREATE TABLE IF NOT EXISTS ams_usergridlayout (
   `cols` TEXT
 );
 CREATE TABLE IF NOT EXISTS ams_validationexpression (
+  `ValidationKey` VARCHAR(255) NOT NULL,
   `Expression` LONGTEXT,
   `Message` LONGTEXT,
-  `ValidationKey` VARCHAR(255) NOT NULL,
   `ValidationType` INT,
   `Required` TINYINT(1),
   PRIMARY KEY (`ValidationKey`)

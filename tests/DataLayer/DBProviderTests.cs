@@ -129,6 +129,13 @@ namespace WFM.Tests.DataLayer
                     Assert.False(string.IsNullOrEmpty(sql), name);
                     db.ExecuteDataset(CommandType.Text, string.Format(sql, args));
                 }
+                // a customer company served by the system company: its projects show on the servicer's dashboard
+                Guid customer = db.GetNewID();
+                Exec("INSERT INTO AMS_Company (CompanyID, CompanyName, IsServiceCompany) VALUES ('{0}', 'Dash Co', 0)", customer);
+                Exec("INSERT INTO AMS_ServiceCompanyJoin (CompanyID, ServiceCompanyID) VALUES ('{0}', '{1}')", customer, SystemCompany);
+                Exec("INSERT INTO AMS_Contracts (ContractID, CompanyID, ContractName, IsTestContract) VALUES (UUID(), '{0}', 'Dash project', 0)", customer);
+                DataSet projects = db.ExecuteDataset(CommandType.Text, string.Format(db.GetQueryFromXmlFile("DashBoard_GetCompanyProjectAdmin"), SystemCompany));
+                Assert.Contains(projects.Tables[0].Rows.Cast<DataRow>(), r => (string)r["ProjectName"] == "Dash project" && (string)r["CompanyName"] == "Dash Co");
             }
             finally
             {

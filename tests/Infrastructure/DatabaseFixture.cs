@@ -29,9 +29,6 @@ namespace WFM.Tests.Infrastructure
             int port = FreePort();
             Run("start \"" + dir + "\" " + port);
             ConnectionString = "Server=127.0.0.1;Port=" + port + ";Database=wfm;User ID=root;Pooling=true;Default Command Timeout=60";
-            // Mono's System.Web swaps ConfigurationManager over to the web configuration the first time HttpRuntime is
-            // touched (WebTrace, HttpContext ...); swap it now, so that the settings below stay where the code reads them.
-            var appPath = System.Web.HttpRuntime.AppDomainAppPath;
             SetConnectionString("DefaultConnectionString", ConnectionString, ProviderName);
         }
 
@@ -80,27 +77,62 @@ namespace WFM.Tests.Infrastructure
             }
         }
 
-        /// <summary>Sets a connection string of the running configuration in memory (the config file stays as it is),
-        /// and registers the provider should the config file not have been read.</summary>
+        /// <summary>Sets a connection string of the running configuration in memory (the config file stays as it is) and
+        /// registers the provider. Both are pinned: Mono's System.Web reads the configuration of whichever application path
+        /// the current request has (tests fake several), where neither would be found.</summary>
         public static void SetConnectionString(string name, string connectionString, string providerName)
         {
-            var all = ConfigurationManager.ConnectionStrings;
+            var pinned = Pinned.Install();
+            var all = pinned.ConnectionStrings.ConnectionStrings;
+            Writable(pinned.ConnectionStrings);
             Writable(all);
             var cs = all[name];
             if (cs == null) all.Add(cs = new ConnectionStringSettings(name, connectionString, providerName));
             Writable(cs);
             cs.ConnectionString = connectionString;
             cs.ProviderName = providerName;
-            // the provider's registration: App.config's is gone once the web configuration took over
             var aqn = typeof(WFM.Stubs.SqlServer.SqlServerOnMariaDbFactory).AssemblyQualifiedName;
             var tables = new System.Collections.Generic.List<DataTable>();
-            if (ConfigurationManager.GetSection("system.data") is DataSet ds && ds.Tables["DbProviderFactories"] is DataTable dt) tables.Add(dt);
+            if (pinned.Data?.Tables["DbProviderFactories"] is DataTable dt) tables.Add(dt);
             foreach (var f in typeof(DbProviderFactories).GetFields(BindingFlags.Static | BindingFlags.NonPublic)) // the table it read once
                 if (f.GetValue(null) is DataTable cached) tables.Add(cached);
             foreach (var t in tables)
                 if (t.Select("InvariantName = '" + providerName + "'").Length == 0)
                     t.Rows.Add("SQL Server on MariaDB", "SQL Server stand-in", providerName, aqn);
             DbProviderFactories.GetFactory(providerName);
+        }
+
+        /// <summary>The running configuration with its connection strings and data providers held fixed.</summary>
+        sealed class Pinned : System.Configuration.Internal.IInternalConfigSystem
+        {
+            readonly System.Configuration.Internal.IInternalConfigSystem inner;
+            public readonly ConnectionStringsSection ConnectionStrings;
+            public readonly DataSet Data;
+
+            Pinned(System.Configuration.Internal.IInternalConfigSystem inner)
+            {
+                this.inner = inner;
+                ConnectionStrings = (ConnectionStringsSection)inner.GetSection("connectionStrings");
+                Data = inner.GetSection("system.data") as DataSet;
+            }
+
+            public static Pinned Install()
+            {
+                // Mono's System.Web swaps in the web configuration the first time HttpRuntime is touched: have it done first
+                var appPath = System.Web.HttpRuntime.AppDomainAppPath;
+                var field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)
+                    ?? typeof(ConfigurationManager).GetField("s_configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+                var current = (System.Configuration.Internal.IInternalConfigSystem)field.GetValue(null);
+                if (current is Pinned p) return p;
+                p = new Pinned(current);
+                field.SetValue(null, p);
+                return p;
+            }
+
+            public object GetSection(string configKey) =>
+                configKey == "connectionStrings" ? ConnectionStrings : configKey == "system.data" && Data != null ? Data : inner.GetSection(configKey);
+            public void RefreshConfig(string sectionName) => inner.RefreshConfig(sectionName);
+            public bool SupportsUserConfig => inner.SupportsUserConfig;
         }
 
         static void Writable(object element)

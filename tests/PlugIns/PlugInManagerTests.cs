@@ -50,8 +50,7 @@ public class RecordingPlugin : ISAMS.IPlugin
             }
 
             DBProvider provider = DbProviderFactory.Create(WebTrace.Instance);
-            AppDomain.CurrentDomain.SetData(".appPath", app);
-            HttpContext.Current = TestHost.NewContext();
+            TestHost.EnterRequest(app);
             try
             {
                 HttpContext.Current.Session["DbProvider"] = provider;
@@ -69,8 +68,7 @@ public class RecordingPlugin : ISAMS.IPlugin
             }
             finally
             {
-                HttpContext.Current = null;
-                AppDomain.CurrentDomain.SetData(".appPath", null);
+                TestHost.LeaveRequest();
             }
         }
     }

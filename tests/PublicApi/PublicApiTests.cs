@@ -3,6 +3,8 @@ using System.Data;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using AdminStudio.Public.Automation;
+using AdminStudio.Public.ConflictSolver;
 using AdminStudio.Public.Security;
 using AdminStudio.Public.Session;
 using AdminStudio.Public.WorkflowManager;
@@ -59,7 +61,8 @@ namespace WFM.Tests.PublicApi
             Assert.Equal(new[] { "MSI", "App-V" }, request.GetAvailableChoices("Package Type", Group).Cast<string>());
             Assert.Throws<ArgumentOutOfRangeException>(() => request.SetDataItem("Package Type", Group, "ZIP"));
             Assert.Throws<DataGroupNotFound>(() => request.SetDataItem("Application Name", "No Such Group", "x"));
-            Assert.Throws<ProjectNotFound>(() => ApplicationRequest.Create(request.Session, "No Such Project", "x"));
+            var missing = Assert.Throws<ProjectNotFound>(() => ApplicationRequest.Create(request.Session, "No Such Project", "x"));
+            Assert.Equal("The project 'No Such Project' was not found.", missing.Message); // StringResources.EXP_PRJ_NOT_FOUND
         }
 
         [Fact]
@@ -72,6 +75,41 @@ namespace WFM.Tests.PublicApi
             var items = manager.GetDataGroupElements((string)project["ID"], "00000002-0000-0000-0000-000000000010").Tables[0];
             Assert.Equal("00000002-0000-0000-0000-000000000013~MSI|00000002-0000-0000-0000-000000000014~App-V",
                 items.Rows.Cast<DataRow>().Single(r => (string)r["Value"] == "Package Type")["ValidValues"]);
+        }
+
+        [Fact]
+        public void P4_Package_ReadsTheValidationAndConflictResultsOfARequestsPackage()
+        {
+            const string app = "00000002-0000-0000-0000-000000000040";
+            using (var c = db.Open())
+            using (var cmd = c.CreateCommand())
+            {
+                cmd.CommandText = "INSERT INTO cstblPackage (RowID, ProductName, ImportDate) VALUES (9401, 'Notepad++', GETDATE()); " +
+                    "INSERT INTO asAMSAppRegistrations (AMSAppGUID, PkgRowID_) VALUES ('" + app + "', 9401); " +
+                    "INSERT INTO cstblValidationResults (PkgRowID_, ICERule, Severity, ErrorString) VALUES (9401, 'ICE03', 2, 'Invalid format string'); " +
+                    "INSERT INTO cstblConflictResults (PkgRowID_, ACERule, DisplayString) VALUES (9401, 'ACE04', 'Same file, other version')";
+                cmd.ExecuteNonQuery();
+            }
+            var package = (Package)Assert.Single(Package.GetPackages(SignedIn(), app));
+            Assert.Equal("Notepad++", package.ProductName);
+            Assert.Equal(app, package.GetAssociatedApplicationRequestID());
+            var validation = (Package.ValidationData)Assert.Single(package.GetValidationResults());
+            Assert.Equal(new[] { "ICE03", "2", "Invalid format string" }, new[] { validation.ICE, validation.Severity, validation.Message });
+            var conflict = (Package.ConflictData)Assert.Single(package.GetConflictResults());
+            Assert.Equal(new[] { "ACE04", "Same file, other version" }, new[] { conflict.ACE, conflict.Message });
+        }
+
+        [Fact]
+        public void P5_AutomationServices_NeedsTheAdminStudioInstallToStartTheJobLoader()
+        {
+            var session = SignedIn();
+            session.AESUrl = "http://127.0.0.1:8080/";
+            var request = ApplicationRequest.Create(session, Project, "P5 request " + Guid.NewGuid().ToString("N"));
+            // The job description is built (request, callback, user certificate); JobManagerLoader.exe is looked up
+            // under HKLM\Software\MinoNex\AdminStudio (ASLocation), which only a Windows AdminStudio install has.
+            var ex = Assert.Throws<BaseException>(() => new AutomationServices(session).RunAsyncValidate(request.ID, true));
+            Assert.StartsWith("Could not launch the Async process", ex.Message);
+            Assert.Throws<ArgumentNullException>(() => new AutomationServices(null));
         }
 
         [Fact]

@@ -16,6 +16,24 @@ namespace WFM.Tests.SignIn
             DatabaseFixture.SetConnectionString("DefaultConnectionString", db.ConnectionString, DatabaseFixture.ProviderName);
         }
 
+        /// <summary>Makes the current thread look like a request of a web application in appPath (default: a temp folder):
+        /// Mono's configuration then reads web settings without a hosting environment.</summary>
+        public static HttpContext EnterRequest(string appPath = null)
+        {
+            appPath = appPath ?? Path.Combine(Path.GetTempPath(), "wfm-app") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(appPath);
+            System.AppDomain.CurrentDomain.SetData(".appPath", appPath);
+            System.AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            return HttpContext.Current = NewContext();
+        }
+
+        public static void LeaveRequest()
+        {
+            HttpContext.Current = null;
+            System.AppDomain.CurrentDomain.SetData(".appPath", null);
+            System.AppDomain.CurrentDomain.SetData(".appVPath", null);
+        }
+
         /// <summary>An HttpContext with an in-process session, as the web application gives each request.</summary>
         public static HttpContext NewContext()
         {

@@ -101,8 +101,7 @@ namespace AMSBusinessLayer
 				m_oContract.ContractID = Convert.ToString(m_oDbProvider.GetNewID());
 			if (!m_oContract.Insert())
 				return false;
-			SetRolePermissions();
-			return true;
+			return SetRolePermissions();
 		}
 
 		/// <summary>Writes the project; when its template changed, its role permissions are taken from the new template.</summary>
@@ -116,7 +115,7 @@ namespace AMSBusinessLayer
 		}
 
 		/// <summary>Copies the template's role permissions and notifications (AMS_TemplateRole) to the project (AMS_ItemRole).</summary>
-		public void SetRolePermissions()
+		public bool SetRolePermissions()
 		{
 			IDataParameter contract = m_oDbProvider.CreateParameter("@ContractID", ProjectID);
 			m_oDbProvider.ExecuteNonQuery(CommandType.Text, "DELETE FROM AMS_ItemRole WHERE ContractID = @ContractID", contract);
@@ -132,8 +131,10 @@ namespace AMSBusinessLayer
 				ir.EventType = tr.EventType;
 				ir.MajorMinorType = tr.MajorMinorType;
 				ir.DataWFType = tr.DataWFType;
-				ir.Insert();
+				if (!ir.Insert())
+					return false;
 			}
+			return true;
 		}
 
 		/// <summary>E-mail addresses of the project's subscribers (AMS_ProjectEmails) to the events in eventType.</summary>

@@ -50,16 +50,6 @@ namespace AMSBusinessLayer
 			}
 		}
 
-		/// <summary>The person a live token stands for, else null.</summary>
-		public static string GetPersonID(string cert)
-		{
-			lock (s_tokens)
-			{
-				CertToken token;
-				return cert != null && s_tokens.TryGetValue(cert, out token) && token.ExpiresUtc > DateTime.UtcNow ? token.PersonID : null;
-			}
-		}
-
 		/// <summary>Drops the expired tokens.</summary>
 		public static void HouseKeeping()
 		{

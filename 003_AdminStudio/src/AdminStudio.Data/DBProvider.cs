@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.IO;
-using System.Reflection;
 using System.Xml;
 using AdminStudio.Trace;
 
@@ -318,8 +317,6 @@ namespace AdminStudio.Data
             conn.ConnectionString = m_strConnectionString;
             return conn;
         }
-
-        internal System.Data.Common.DbProviderFactory Factory { get { return m_oFactory; } }
 
         #endregion
 

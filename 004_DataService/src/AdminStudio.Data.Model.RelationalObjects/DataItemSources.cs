@@ -11,7 +11,7 @@ namespace AdminStudio.Data.Model.RelationalObjects
 	{
 		public LDAPAttributes_DataItem(DBProvider provider) : base(provider, "AMS_LDAPAttributes_DataItem", "DataMinorItemID") { }
 		public static LDAPAttributes_DataItem get_New(DBProvider provider) { return new LDAPAttributes_DataItem(provider); }
-		public static LDAPAttributes_DataItem get_Instance(DBProvider provider, string dataMinorItemID) { return (LDAPAttributes_DataItem)RelationFactory.LoadOne(provider, typeof(LDAPAttributes_DataItem), dataMinorItemID); }
+		public static LDAPAttributes_DataItem get_Instance(DBProvider dbProvider, string DataMinorItemID) { return (LDAPAttributes_DataItem)RelationFactory.LoadOne(dbProvider, typeof(LDAPAttributes_DataItem), DataMinorItemID); }
 
 		/// <summary>The directory attribute (AMS_LDAP_Attributes) this data value reads.</summary>
 		public DirectoryServiceAttribute SOURCE_ATTRIBUTES

@@ -43,7 +43,7 @@ namespace AdminStudio.Web.FileShare
             _amsPersonID = personId;
             _amsItemID = ItemID;
 
-            _uploadPathWithFileName = UploadLocation + "\\" + uploadFileName;
+            _uploadPathWithFileName = Path.Combine(UploadLocation, uploadFileName);
             _clientFileWithFullPath = _uploadPathWithFileName;
             _fileName = uploadFileName;
             _amsIssueID = _amsItemID;

@@ -899,7 +899,7 @@ namespace WFM.DataService.PersistenceHelper
             //	create an email item record and add it to the collection
 
             //get list of roles in company
-            AdminStudio.Data.RelationalObjects.Roles rolesCollection = AdminStudio.Data.RelationalObjects.Roles.get_InstanceByCompany(dbProvider, companyID);
+            System.Collections.IList rolesCollection = AdminStudio.Data.RelationalObjects.Roles.get_InstanceByCompany(dbProvider, companyID);
 
             foreach (AdminStudio.Data.RelationalObjects.Roles roleItem in rolesCollection)
             {
@@ -1088,7 +1088,7 @@ namespace WFM.DataService.PersistenceHelper
             //	create an email item record and add it to the collection
 
             //get list of roles in company
-            AdminStudio.Data.RelationalObjects.Roles rolesCollection = AdminStudio.Data.RelationalObjects.Roles.get_InstanceByCompany(dbProvider, companyId);
+            System.Collections.IList rolesCollection = AdminStudio.Data.RelationalObjects.Roles.get_InstanceByCompany(dbProvider, companyId);
             foreach (AdminStudio.Data.RelationalObjects.Roles roleItem in rolesCollection)
             {
                 // does an app email already reference this role?
@@ -1229,7 +1229,7 @@ namespace WFM.DataService.PersistenceHelper
             //	create an email item record and add it to the collection
 
             //get list of roles in company
-            AdminStudio.Data.RelationalObjects.Roles rolesCollection = AdminStudio.Data.RelationalObjects.Roles.get_InstanceByCompany(dbProvider, companyID);
+            System.Collections.IList rolesCollection = AdminStudio.Data.RelationalObjects.Roles.get_InstanceByCompany(dbProvider, companyID);
             foreach (AdminStudio.Data.RelationalObjects.Roles roleItem in rolesCollection)
             {
                 string roleId = roleItem.RoleID;

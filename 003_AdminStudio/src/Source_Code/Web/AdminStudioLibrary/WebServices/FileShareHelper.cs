@@ -492,7 +492,7 @@ namespace AdminStudio.Web.FileShare
             FileInfo[] files = src.GetFiles();
             foreach (FileInfo file in files)
             {
-                file.CopyTo(dst.FullName + @"\" + file.Name, true);
+                file.CopyTo(Path.Combine(dst.FullName, file.Name), true);
             }
 
             DirectoryInfo[] dirs = src.GetDirectories();

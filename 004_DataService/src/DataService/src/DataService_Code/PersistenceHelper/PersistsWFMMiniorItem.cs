@@ -7,6 +7,7 @@ using AdminStudio.Data.Model.RelationalObjects;
 using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Trace;
 using System.Data;
+using WFM.Data;
 using static WFM.Data.WFMEnums;
 using Newtonsoft.Json;
 using System.Web.Script.Serialization;

@@ -1,0 +1,122 @@
+using System;
+using System.Collections;
+using System.Data;
+using AdminStudio.Data;
+using AdminStudio.Data.RelationalObjects;
+using AdminStudio.Trace;
+using AMSBusinessLayer;
+using AMSWebApplication;
+using EncryptionUtility;
+using WFM.Tests.Infrastructure;
+using WFMCompanyPreferences;
+using Xunit;
+
+namespace WFM.Tests.Domain
+{
+    /// <summary>Rules the domain jobs rest on: SLA due dates, item permissions, company preferences, stored passwords, row filters.</summary>
+    [Collection("Database")]
+    public class DomainRuleTests
+    {
+        const string SystemCompany = "00000000-0000-0000-0000-000000000001";
+        const string Admin = "00000000-0000-0000-0000-000000000003";
+        readonly DBProvider db;
+        public DomainRuleTests(DatabaseFixture fixture) { db = DbProviderFactory.Create(WebTrace.Instance); }
+
+        [Fact]
+        public void GetDueDate_SkipsWeekendsAndProjectHolidays()
+        {
+            string contract = Convert.ToString(db.GetNewID());
+            DateTime friday = new DateTime(2026, 12, 4, 9, 0, 0);
+            Assert.Equal(new DateTime(2026, 12, 8, 9, 0, 0), AMS_APP.GetDueDate(db, friday, contract, 2, false, false));
+            Assert.Equal(new DateTime(2026, 12, 6, 9, 0, 0), AMS_APP.GetDueDate(db, friday, contract, 2, true, false));
+            Assert.Equal(new DateTime(2026, 12, 3, 9, 0, 0), AMS_APP.GetDueDate(db, friday, contract, 1, false, true));
+
+            db.ExecuteNonQuery(CommandType.Text, "INSERT INTO AMS_Holidays (ContractID, HolidayName, HolidayDate) VALUES (@C, 'Closed', @D)",
+                db.CreateParameter("@C", contract), db.CreateParameter("@D", new DateTime(2026, 12, 7)));
+            Assert.Equal(new DateTime(2026, 12, 9, 9, 0, 0), AMS_APP.GetDueDate(db, friday, contract, 2, false, false));
+        }
+
+        [Fact]
+        public void CompanyPreferences_CompanyValueOverridesGlobal()
+        {
+            string name = "Pref" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            db.ExecuteNonQuery(CommandType.Text, "INSERT INTO AMS_GlobalCompanyPreferences (PreferenceName, PreferenceValue) VALUES (@N, 'global')", db.CreateParameter("@N", name));
+            using (CompanyPreferences prefs = new CompanyPreferences(db, Admin, "", "", false))
+                Assert.Equal("global", prefs.GetPreferenceValue(name));
+
+            db.ExecuteNonQuery(CommandType.Text, "INSERT INTO AMS_CompanyPreferences (CompanyID, PreferenceName, PreferenceValue) VALUES (@C, @N, 'company')",
+                db.CreateParameter("@C", SystemCompany), db.CreateParameter("@N", name));
+            using (CompanyPreferences prefs = new CompanyPreferences(db, Admin, "", "", false))
+            {
+                Assert.Equal(SystemCompany, prefs.CompanyID, StringComparer.OrdinalIgnoreCase);
+                Assert.Equal("company", prefs.GetPreferenceValue(name));
+                Assert.Equal(string.Empty, prefs.GetPreferenceValue(name + "-none"));
+            }
+        }
+
+        [Fact]
+        public void RelationFactory_NullFilterValueMatchesIsNull()
+        {
+            string contract = Convert.ToString(db.GetNewID());
+            ProjectEmails role = new ProjectEmails(db) { ContractID_ = contract, RoleID_ = Convert.ToString(db.GetNewID()), EventType = 1 };
+            ProjectEmails person = new ProjectEmails(db) { ContractID_ = contract, PersonID_ = Admin, EventType = 2 };
+            role.Insert();
+            person.Insert();
+            Hashtable filter = new Hashtable { { "ContractID_", contract }, { "RoleID_", null } };
+            ArrayList rows = ProjectEmails.get_All_By_Filter(db, filter);
+            Assert.Single(rows);
+            Assert.Equal(person.ProjectEmailsID, ((ProjectEmails)rows[0]).ProjectEmailsID);
+        }
+    }
+
+    public class DomainRuleTestsNoDb
+    {
+        static DataSet RequestData(string permission)
+        {
+            DataSet ds = new DataSet();
+            DataTable items = ds.Tables.Add("AMS_ApplicationItem");
+            items.Columns.Add("ApplicationItemID"); items.Columns.Add("ItemID"); items.Columns.Add("ParentID");
+            items.Rows.Add("phase", "tplPhase", DBNull.Value);
+            items.Rows.Add("step", "tplStep", "phase");
+            DataTable roles = ds.Tables.Add("AMS_ItemRole");
+            roles.Columns.Add("ItemID"); roles.Columns.Add("RoleID"); roles.Columns.Add("Permission");
+            if (permission != null) roles.Rows.Add("tplPhase", "packager", permission);
+            return ds;
+        }
+
+        [Fact]
+        public void NewTestPermission_StepInheritsItsPhasesRolePermission()
+        {
+            string[] packager = { "packager" }, other = { "tester" };
+            Assert.True(AMS_APP.NewTestPermission(RequestData("W"), "step", true, packager));
+            Assert.True(AMS_APP.NewTestPermission(RequestData("R"), "step", false, packager));
+            Assert.False(AMS_APP.NewTestPermission(RequestData("R"), "step", true, packager));
+            Assert.False(AMS_APP.NewTestPermission(RequestData("W"), "step", false, other));
+            Assert.True(AMS_APP.NewTestPermission(RequestData(null), "step", true, other));
+        }
+
+        [Fact]
+        public void Encryptor_RoundTripsOnlyWithTheSameKeys()
+        {
+            string secret = new Encryptor("CORP", "svc-wfm").Encrypt("p@ss word");
+            Assert.NotEqual("p@ss word", secret);
+            Assert.Equal("p@ss word", new Encryptor("CORP", "svc-wfm").Decrypt(secret));
+            string other;
+            try { other = new Encryptor("CORP", "someone").Decrypt(secret); } catch (System.Security.Cryptography.CryptographicException) { other = null; }
+            Assert.NotEqual("p@ss word", other);
+        }
+
+        [Fact]
+        public void Hashlist_KeepsOrderAndFindsByKeyAndPosition()
+        {
+            Hashlist list = new Hashlist();
+            list.Add("12/25/2026", "Christmas");
+            list.Add("1/1/2027", "New year");
+            Assert.Equal(2, list.Count);
+            Assert.Equal("New year", list[1]);
+            Assert.Equal("Christmas", list["12/25/2026"]);
+            Assert.True(list.Contains("1/1/2027"));
+            Assert.False(list.ContainsKey("1/2/2027"));
+        }
+    }
+}
