@@ -25,6 +25,7 @@ mkdir -p "$RUN/logs" "$RUN/mail"
 dotnet build WFM.sln -nologo -v q
 [ -x db/mariadb.sh ] && db/mariadb.sh start "$RUN/mariadb" $DB_PORT
 [ -x ldap/slapd.sh ] && ldap/slapd.sh start "$RUN/ldap" $LDAP_PORT
+sh fileshare/make-share.sh "$RUN/fileshare" >/dev/null
 
 MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$ROOT/WFMWeb/" \
   /socket=tcp:127.0.0.1:$FCGI_PORT /printlog=False >"$RUN/logs/fastcgi.log" 2>&1 &

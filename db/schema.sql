@@ -251,7 +251,6 @@ CREATE TABLE IF NOT EXISTS ams_asintegrationtransformfiles (
   `ApplicationItemID` CHAR(36),
   `TransformFile` TEXT,
   `AsTransformId` CHAR(36),
-  `cols` TEXT,
   `UploadPath` LONGTEXT
 );
 CREATE TABLE IF NOT EXISTS ams_audittrail (
@@ -302,26 +301,23 @@ CREATE TABLE IF NOT EXISTS ams_condition (
   `MinorItemID` CHAR(36),
   `MinorSortOrder` INT,
   `ItemName` TEXT,
-  `cols` TEXT,
   PRIMARY KEY (`ConditionID`)
 );
 CREATE TABLE IF NOT EXISTS ams_conditionoption (
   `ConditionID` CHAR(36),
   `nIndex` INT,
-  `OptionContent` TEXT,
-  `cols` TEXT
+  `OptionContent` TEXT
 );
 CREATE TABLE IF NOT EXISTS ams_contactdata (
   `ID` INT NOT NULL AUTO_INCREMENT,
-  `Name` TEXT,
-  `Email` TEXT,
-  `Phone` TEXT,
-  `Mobile` TEXT,
-  `Username` TEXT,
+  `Name` VARCHAR(255),
+  `Email` VARCHAR(255),
+  `Phone` VARCHAR(100),
+  `Mobile` VARCHAR(100),
+  `Username` VARCHAR(255),
+  `ApplicationID` VARCHAR(36),
   `CompanyID` CHAR(36),
-  `CreatedBy` CHAR(36),
-  `CreatedDate` DATETIME,
-  `cols` TEXT,
+  `ApplicationItemID` VARCHAR(36),
   PRIMARY KEY (`ID`)
 );
 CREATE TABLE IF NOT EXISTS ams_containerentries (
@@ -438,7 +434,6 @@ CREATE TABLE IF NOT EXISTS ams_datamajoritemtpl (
   `ConditionItemID` CHAR(36),
   `SelectionValue` LONGTEXT,
   `UsedByWF` INT,
-  `cols` TEXT,
   PRIMARY KEY (`DataMajorItemID`)
 );
 CREATE TABLE IF NOT EXISTS ams_dataminoritemtexttpl (
@@ -467,7 +462,6 @@ CREATE TABLE IF NOT EXISTS ams_dataminoritemtpl (
   `InputFileName` TEXT,
   `ColumnValueName` TEXT,
   `HelpText` LONGTEXT,
-  `cols` TEXT,
   `DataMinorItemInternalDesc` LONGTEXT,
   `SupportAutoRollback` INT,
   `Validation` TEXT,
@@ -535,7 +529,6 @@ CREATE TABLE IF NOT EXISTS ams_externalsources (
   `Password` TEXT,
   `DBName` TEXT,
   `DBType` INT,
-  `cols` TEXT,
   `ID` INT,
   `Text` LONGTEXT
 );
@@ -666,7 +659,7 @@ CREATE TABLE IF NOT EXISTS ams_packagepublish (
   `ToPublish` TEXT
 );
 CREATE TABLE IF NOT EXISTS ams_permission (
-  `PermissionID` INT NOT NULL AUTO_INCREMENT NOT NULL,
+  `PermissionID` INT NOT NULL AUTO_INCREMENT,
   `Description` LONGTEXT,
   `PermissionValue` INT,
   `TaskID` INT,
@@ -742,7 +735,6 @@ CREATE TABLE IF NOT EXISTS ams_roles (
   PRIMARY KEY (`RoleID`)
 );
 CREATE TABLE IF NOT EXISTS ams_servicecompanyjoin (
-  `cols` TEXT,
   `CompanyID` CHAR(36),
   `ServiceCompanyID` CHAR(36)
 );
@@ -1081,16 +1073,14 @@ CREATE TABLE IF NOT EXISTS ams_systemuser (
   `UserName` TEXT
 );
 CREATE TABLE IF NOT EXISTS ams_tasks (
-  `TaskID` INT NOT NULL AUTO_INCREMENT NOT NULL,
+  `TaskID` INT NOT NULL AUTO_INCREMENT,
   `Parent` INT,
   `TaskName` TEXT,
   PRIMARY KEY (`TaskID`)
 );
 CREATE TABLE IF NOT EXISTS ams_templateemails (
-  `c` TEXT,
   `EventType` INT,
   `ExternalEmailId` CHAR(36),
-  `p` TEXT,
   `PersonID_` CHAR(36),
   `RoleID_` CHAR(36),
   `TemplateID_` CHAR(36)
@@ -1158,14 +1148,12 @@ CREATE TABLE IF NOT EXISTS ams_timeoff (
   `Description` LONGTEXT,
   `LastUpdatedByID` CHAR(36),
   `LastUpdatedDate` DATETIME,
-  `cols` TEXT,
   PRIMARY KEY (`TimeOffID`)
 );
 CREATE TABLE IF NOT EXISTS ams_uploadedfiles (
   `FileID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ApplicationId` CHAR(36),
   `CLIENTFILEPATH` LONGTEXT,
-  `cols` TEXT,
   `Dataminoritemid` CHAR(36),
   `FILESIZE` INT,
   `FILETYPE` INT,
@@ -1180,8 +1168,7 @@ CREATE TABLE IF NOT EXISTS ams_usergridlayout (
   `ID` CHAR(36),
   `PersonID` CHAR(36),
   `GridName` VARCHAR(255),
-  `GridLayout` LONGTEXT,
-  `cols` TEXT
+  `GridLayout` LONGTEXT
 );
 CREATE TABLE IF NOT EXISTS ams_validationexpression (
   `ValidationKey` VARCHAR(255) NOT NULL,
@@ -1214,7 +1201,6 @@ CREATE TABLE IF NOT EXISTS ams_wfmajoritemtpl (
   `NextItemID` CHAR(36),
   `nLinkToBranch` INT,
   `nLinkToMerge` INT,
-  `cols` TEXT,
   `selectionValue` LONGTEXT,
   PRIMARY KEY (`WFMajorItemID`)
 );
@@ -1248,7 +1234,6 @@ CREATE TABLE IF NOT EXISTS ams_wfminoritemtpl (
   `EmailStepCompleted` TINYINT(1),
   `TrackSLA` TINYINT(1),
   `App` TEXT,
-  `cols` TEXT,
   `DuePeriod` INT,
   `EmailTemplateIdEdit` CHAR(36),
   `EmailTemplateIdRollback` CHAR(36),
@@ -1351,7 +1336,7 @@ CREATE TABLE IF NOT EXISTS cstblgroups (
   `RowID` INT
 );
 CREATE TABLE IF NOT EXISTS cstblpackage (
-  `RowID` INT NOT NULL AUTO_INCREMENT NOT NULL,
+  `RowID` INT NOT NULL AUTO_INCREMENT,
   `DisplayedProductName` TEXT,
   `FileName` TEXT,
   `Flags` INT,
@@ -1364,7 +1349,6 @@ CREATE TABLE IF NOT EXISTS cstblpackage (
   `PackageApplicationName` TEXT,
   `PackageTypeDescription` TEXT,
   `NumConflicts` INT,
-  `SoftwareRepositoryFlag` INT,
   PRIMARY KEY (`RowID`)
 );
 CREATE TABLE IF NOT EXISTS cstblvalidationresults (
@@ -1383,33 +1367,8 @@ CREATE TABLE IF NOT EXISTS dar_applicationnoteshistory (
 CREATE TABLE IF NOT EXISTS dar_applicationsstate (
   `EvidenceID` INT,
   `Notes` LONGTEXT,
-  `SoftwareTitleID` INT
-);
-CREATE TABLE IF NOT EXISTS dar_applicationsview (
-  `AppCompat` TEXT,
-  `Category` TEXT,
-  `Classification` TEXT,
-  `Comments` LONGTEXT,
-  `EvidenceID` INT,
-  `ExtendedSupportUntil` TEXT,
-  `FamilyID` INT,
-  `GroupID` INT,
-  `Licensed` TEXT,
-  `MachinesUsageInAllData` LONGTEXT,
-  `Name` TEXT,
-  `Notes` LONGTEXT,
-  `Product` TEXT,
-  `Publisher` TEXT,
-  `ReleaseDate` DATETIME,
-  `RemoteDesktop` TEXT,
   `SoftwareTitleID` INT,
-  `SupportedUntil` TEXT,
-  `UserUsageInAllData` LONGTEXT,
-  `Version` TEXT,
-  `VersionAge` TEXT,
-  `VersionWeight` INT,
-  `VirtReady` TEXT,
-  `WelrotecID` INT
+  `OwnerID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS dar_blacklistapps (
   `BlackListId` CHAR(36),
@@ -1421,7 +1380,6 @@ CREATE TABLE IF NOT EXISTS dar_blacklistapps (
 CREATE TABLE IF NOT EXISTS dar_blacklists (
   `Active` TINYINT(1),
   `BlackListId` CHAR(36),
-  `cols` TEXT,
   `CreatedDate` DATETIME,
   `LastUpdated` DATETIME,
   `Name` TEXT,
@@ -1470,7 +1428,17 @@ CREATE TABLE IF NOT EXISTS dar_fnmsapplicationview (
   `SupportedUntil` TEXT,
   `Version` TEXT,
   `VersionAge` TEXT,
-  `VersionWeight` INT
+  `VersionWeight` INT,
+  `Classification` TEXT,
+  `FamilyID` INT,
+  `GroupID` INT,
+  `Licensed` TEXT,
+  `MachinesUsageInAllData` INT,
+  `UserUsageInAllData` INT,
+  `WelrotecID` INT,
+  `AppCompat` INT,
+  `VirtReady` INT,
+  `RemoteDesktop` INT
 );
 CREATE TABLE IF NOT EXISTS dar_fnmsdevice (
   `DeviceID` INT,
@@ -1541,31 +1509,10 @@ CREATE TABLE IF NOT EXISTS dar_projectapplicationsstate (
   `applicationid` CHAR(36),
   `EvidenceID` INT,
   `Locked` TINYINT(1),
-  `NoOfApps` TEXT,
-  `NoReadyToDeploy` TEXT,
   `ProjectID` CHAR(36),
   `SoftwareTitleID` INT,
-  `SelectedActionID` INT
-);
-CREATE TABLE IF NOT EXISTS dar_projectapplicationsview (
-  `AppCompat` TEXT,
-  `ApplicationID` CHAR(36),
-  `EvidenceID` INT,
-  `Name` TEXT,
-  `Notes` LONGTEXT,
-  `OwnerID` CHAR(36),
-  `Product` TEXT,
-  `ProjectID` CHAR(36),
-  `Publisher` TEXT,
-  `RemoteDesktop` TEXT,
-  `selectedAction` INT,
   `SelectedActionID` INT,
-  `SoftwareTitleID` INT,
-  `Version` TEXT,
-  `VersionAge` TEXT,
-  `VersionWeight` INT,
-  `VirtReady` TEXT,
-  `Classification` TEXT
+  `OwnerID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS dar_projectblacklistid (
   `BlacklistID` CHAR(36),
@@ -1646,7 +1593,7 @@ CREATE TABLE IF NOT EXISTS wftbltemplateworkflow (
   `TemplateID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS wftbluserworkflows (
-  `WorkflowID` INT NOT NULL AUTO_INCREMENT NOT NULL,
+  `WorkflowID` INT NOT NULL AUTO_INCREMENT,
   `Children` TEXT,
   `DateCreated` DATETIME,
   `Description` LONGTEXT,
@@ -1691,6 +1638,22 @@ ALTER TABLE ams_applicationitemapprovermember ADD COLUMN IF NOT EXISTS `Applicat
 CREATE TABLE IF NOT EXISTS ams_applicationitemapproval (`ApplicationItemApprovalID` CHAR(36) NOT NULL PRIMARY KEY, `ApplicationItemID_` CHAR(36), `ApprovalTemplateID_` CHAR(36), `ApprovalStatus` INT, `CreatedDate` DATETIME);
 
 -- Views
+-- DAR: the applications of the FlexNet Manager data (dar_fnmsapplicationview holds what FNMS gives) with their DAR notes/owner,
+-- and a rationalization project's applications with the project's state of each (action, request, lock)
+CREATE OR REPLACE VIEW dar_applicationsview AS
+  SELECT f.SoftwareTitleID, f.EvidenceID, f.Name, f.Product, f.Publisher, f.Version, f.VersionWeight, f.VersionAge, f.Category,
+         IFNULL(f.Classification, f.ClassificationLocalized) AS Classification, f.Comments, f.ReleaseDate, f.SupportedUntil, f.ExtendedSupportUntil,
+         f.FamilyID, f.GroupID, f.Licensed, f.MachinesUsageInAllData, f.UserUsageInAllData, f.WelrotecID, f.AppCompat, f.VirtReady, f.RemoteDesktop,
+         st.Notes, st.OwnerID
+  FROM dar_fnmsapplicationview f
+  LEFT JOIN dar_applicationsstate st ON st.SoftwareTitleID = f.SoftwareTitleID AND st.EvidenceID = f.EvidenceID;
+CREATE OR REPLACE VIEW dar_projectapplicationsview AS
+  SELECT s.ProjectID, s.SoftwareTitleID, s.EvidenceID, s.ApplicationID, s.SelectedActionID, e.EnumDescription AS SelectedAction, s.Locked,
+         a.Name, a.Product, a.Publisher, a.Version, a.VersionWeight, a.VersionAge, a.Classification, a.WelrotecID, a.AppCompat, a.VirtReady,
+         a.RemoteDesktop, a.Notes, IFNULL(s.OwnerID, a.OwnerID) AS OwnerID
+  FROM dar_projectapplicationsstate s
+  LEFT JOIN dar_applicationsview a ON a.SoftwareTitleID = s.SoftwareTitleID AND a.EvidenceID = s.EvidenceID
+  LEFT JOIN dar_enums e ON e.EnumType = 'AIR_Actions' AND e.EnumCode = s.SelectedActionID;
 -- SQL Server's master.dbo.sysprocesses and DB_NAME(), as AMS_FUNCTION asks them for the current database's name
 CREATE OR REPLACE VIEW sysprocesses AS SELECT CONNECTION_ID() AS spid, 1 AS dbid;
 -- each phase of a request and when it (last) began: audit WFPhase_Begin (500) of its item, else the item's creation

@@ -26,6 +26,17 @@ namespace WFM.Stubs.Smtp
             new Thread(AcceptLoop) { IsBackground = true, Name = "PickupSmtpServer" }.Start();
         }
 
+        /// <summary>Starts the server the configuration asks for: appSetting SmtpPickupDirectory (relative to the application
+        /// folder) and the port of &lt;system.net&gt;&lt;mailSettings&gt;&lt;smtp&gt;&lt;network port&gt;; null when no pickup folder is set.</summary>
+        public static PickupSmtpServer StartConfigured(string appFolder)
+        {
+            string folder = System.Configuration.ConfigurationManager.AppSettings["SmtpPickupDirectory"];
+            if (string.IsNullOrEmpty(folder))
+                return null;
+            var smtp = (System.Net.Configuration.SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+            return new PickupSmtpServer(smtp != null ? smtp.Network.Port : 25, Path.Combine(appFolder ?? AppDomain.CurrentDomain.BaseDirectory, folder));
+        }
+
         public int Port { get; private set; }
         public string PickupDirectory { get; private set; }
 

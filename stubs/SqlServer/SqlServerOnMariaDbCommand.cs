@@ -77,8 +77,13 @@ namespace WFM.Stubs.SqlServer
         });
 
         public override int ExecuteNonQuery() { using (var c = Build()) return c.ExecuteNonQuery(); }
-        public override object ExecuteScalar() { using (var c = Build()) return c.ExecuteScalar(); }
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => Build().ExecuteReader(behavior);
+        public override object ExecuteScalar()
+        {
+            using (var r = ExecuteDbDataReader(CommandBehavior.Default))
+                do { if (r.FieldCount > 0) return r.Read() ? r.GetValue(0) : null; } while (r.NextResult());
+            return null;
+        }
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => new SqlServerOnMariaDbDataReader(Build().ExecuteReader(behavior));
     }
 
     public sealed class SqlServerOnMariaDbParameter : DbParameter

@@ -86,7 +86,11 @@ namespace WFM.Stubs.SqlServer
                     sb.Append('\''); r.Add(new Tok('s', sb.ToString())); i = Math.Min(j + 1, n);
                 }
                 else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1])))
-                { int j = i; while (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '.')) j++; r.Add(new Tok('n', s.Substring(i, j - i))); i = j; }
+                {   // 0x.. hex, 1.5e3; a number runs into no keyword (SQL Server reads "nCnt + 1WHERE" as 1 WHERE)
+                    int j = i; bool hex = c == '0' && i + 1 < n && (s[i + 1] == 'x' || s[i + 1] == 'X'); if (hex) j += 2;
+                    while (j < n && (char.IsDigit(s[j]) || s[j] == '.' || hex && Uri.IsHexDigit(s[j]) || (s[j] == 'e' || s[j] == 'E') && j + 1 < n && (char.IsDigit(s[j + 1]) || s[j + 1] == '-' || s[j + 1] == '+') && j++ > 0)) j++;
+                    r.Add(new Tok('n', s.Substring(i, j - i))); i = j;
+                }
                 else if (c == '@')
                 { int j = i + 1; while (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '_' || s[j] == '@' || s[j] == '#' || s[j] == '$')) j++; r.Add(new Tok('v', s.Substring(i, j - i))); i = j; }
                 else if (char.IsLetter(c) || c == '_' || c == '#' || c == '[' || c == '`' || (c == '"' && i + 1 < n))
@@ -359,7 +363,25 @@ namespace WFM.Stubs.SqlServer
                 if (from < 0) return "SET " + string.Join(", ", vars.Select((v, k) => v + " = " + exprs[k]));
                 return "SELECT " + string.Join(", ", exprs) + " INTO " + string.Join(", ", vars) + " " + Expr(s.GetRange(from, s.Count - from)) + (HasTop(s, "LIMIT") ? "" : " LIMIT 1");
             }
+            if (HasTop(s, "UNION")) UnionOrderBy(s);
             return Expr(Aliases(s));
+        }
+
+        // ... UNION ... ORDER BY t.Col: SQL Server matches t.Col with the first SELECT's column, MariaDB wants the bare name
+        static void UnionOrderBy(List<Tok> s)
+        {
+            int d = 0, order = -1;
+            for (int k = 0; k < s.Count; k++)
+            {
+                if (s[k].S == "(") d++; else if (s[k].S == ")") d--;
+                else if (d == 0 && s[k].Is("UNION")) order = -1; else if (d == 0 && order < 0 && s[k].Is("ORDER")) order = k;
+            }
+            d = 0;
+            for (int k = order < 0 ? s.Count : order; k < s.Count; k++)
+            {
+                if (s[k].S == "(") d++; else if (s[k].S == ")") d--;
+                else if (d == 0 && s[k].K == 'w' && s[k].S.IndexOf('.') > 0 && s[k].S.IndexOf('`') < 0) s[k].S = s[k].S.Substring(s[k].S.LastIndexOf('.') + 1);
+            }
         }
 
         // SELECT name = expr, ... -> SELECT expr AS name, ...

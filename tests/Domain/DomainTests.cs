@@ -183,5 +183,87 @@ namespace WFM.Tests.Domain
             Assert.Equal(2, AMS_ApplicationItem.get_All_Minor_For_MajorApplication_Sorted(db, appID, appPhase.ApplicationItemID).Count);
             Assert.Equal(phase.WFMajorItemID, app.CurrentWFMajorItemID, StringComparer.OrdinalIgnoreCase);
         }
+
+        [Fact]
+        public void T2_TemplateChange_MovesCompletedRequestsToACopy()
+        {
+            RO.Template template = NewTemplate(SystemCompany);
+            Project project = new Project(db) { CustomerCompanyID = SystemCompany, TemplateID = template.TemplateID, ContractName = Unique("prj-") };
+            project.CreateProject();
+            string done = AMS_APP.CreateNewApplicationInDB(db, SystemCompany, project.ProjectID, Admin, 1, "done");
+            string open = AMS_APP.CreateNewApplicationInDB(db, SystemCompany, project.ProjectID, Admin, 1, "open");
+            AMS_Application app = AMS_Application.get_Instance(db, done);
+            app.StatusSummary = (int)AMS_Application.StatusSummaryType.Completed;
+            app.Update();
+
+            AMS_APP.HandleCompletedApp(new TemplateItemInfo { strTemplateID = template.TemplateID, strTemplateName = template.TemplateName }, db, "", Admin);
+
+            string copyID = AMS_Application.get_Instance(db, done).TemplateID;
+            Assert.NotEqual(template.TemplateID, copyID, StringComparer.OrdinalIgnoreCase);
+            Assert.Equal(template.TemplateID, AMS_Application.get_Instance(db, open).TemplateID, StringComparer.OrdinalIgnoreCase);
+            WFMajorItemTpl copiedPhase = (WFMajorItemTpl)WFMajorItemTpl.get_All_In_Template(db, copyID)[0];
+            Assert.NotNull(AMS_ApplicationItem.get_WFMajor_For_Application_Sorted(db, done, copiedPhase.WFMajorItemID));
+            Assert.Equal(copiedPhase.WFMajorItemID, AMS_Application.get_Instance(db, done).CurrentWFMajorItemID, StringComparer.OrdinalIgnoreCase);
+            Assert.Equal(0, RO.Template.get_Instance(db, copyID).Status);
+        }
+
+        [Fact]
+        public void R8_ItemRoleNotification_FlagsFromEventTypeAndDeleteByRole()
+        {
+            string contract = Convert.ToString(db.GetNewID()), item = Convert.ToString(db.GetNewID()), role = Convert.ToString(db.GetNewID());
+            ItemRole ir = ItemRole.get_New(db);
+            ir.ContractID = contract;
+            ir.ItemID = item;
+            ir.RoleID = role;
+            ir.EventType = (int)(WFItemNotificationEventType.WFIS_Initiated | WFItemNotificationEventType.WFIS_Edited);
+            ir.MajorMinorType = AMS_ConstantsDO.MINORITEM;
+            Assert.True(ir.Insert());
+
+            ItemRole loaded = ItemRole.get_Instance_For_Role(db, contract, item, role);
+            Assert.True(loaded.NotifyOnInitiated && loaded.NotifyOnEdited);
+            Assert.False(loaded.NotifyOnRolledBack || loaded.NotifyOnCompleted);
+            Assert.Equal(ir.EventType, loaded.GetEventType());
+
+            Assert.True(ItemRole.NotificationExistsForRole(db, contract, item, role));
+            Assert.True(ItemRole.DeleteNotificationForRole(db, contract, item, role));
+            Assert.False(ItemRole.NotificationExistsForRole(db, contract, item, role));
+        }
+
+        [Fact]
+        public void R3_AdvanceWorkflowStep_MovesRequestToTheNextStep()
+        {
+            RO.Template template = NewTemplate(SystemCompany);
+            Project project = new Project(db) { CustomerCompanyID = SystemCompany, TemplateID = template.TemplateID, ContractName = Unique("prj-") };
+            project.CreateProject();
+            string appID = AMS_APP.CreateNewApplicationInDB(db, SystemCompany, project.ProjectID, Admin, 1, "advance");
+            WFMajorItemTpl phase = (WFMajorItemTpl)WFMajorItemTpl.get_All_In_Template(db, template.TemplateID)[0];
+            var steps = WFMinorItemTpl.get_All_In_MajorItem(db, phase.WFMajorItemID).Cast<WFMinorItemTpl>().ToList();
+
+            Assert.True(AdminStudio.Workflow.WorkflowHelper.AdvanceWorkflowStep(db, appID, phase.WFMajorItemID, steps[0].WFMinorItemID, Admin, 2, false));
+            Assert.Equal(steps[1].WFMinorItemID, AMS_Application.get_Instance(db, appID).CurrentWFMinorItemID, StringComparer.OrdinalIgnoreCase);
+            Assert.Equal(1, AMS_ApplicationItem.get_WFMinor_For_Application(db, appID, steps[0].WFMinorItemID).AcceptBool);
+        }
+
+        [Fact]
+        public void HandleAppItem_AddsAndRemovesANewTemplateStepOnOpenRequests()
+        {
+            RO.Template template = NewTemplate(SystemCompany);
+            Project project = new Project(db) { CustomerCompanyID = SystemCompany, TemplateID = template.TemplateID, ContractName = Unique("prj-") };
+            project.CreateProject();
+            string appID = AMS_APP.CreateNewApplicationInDB(db, SystemCompany, project.ProjectID, Admin, 1, "open");
+            WFMajorItemTpl phase = (WFMajorItemTpl)WFMajorItemTpl.get_All_In_Template(db, template.TemplateID)[0];
+            WFMinorItemTpl step = new WFMinorItemTpl(db) { WFMajorItemID = phase.WFMajorItemID, WFMinorItemDesc = "Step 3", WFMinorItemType = 1, SortOrder = 30 };
+            step.InsertMinorItem();
+            TemplateItemInfo info = new TemplateItemInfo { strTemplateID = template.TemplateID, strMajorItemID = phase.WFMajorItemID, strMinorItemID = step.WFMinorItemID,
+                nMajorMinorType = AMS_ConstantsDO.MINORITEM, nDataWFType = AMS_ConstantsDO.TYPE_DATAWF, nSortOrder = 30 };
+
+            AMS_APP.HandleAppItem(info, db, "Add");
+            AMS_ApplicationItem added = AMS_ApplicationItem.get_WFMinor_For_Application(db, appID, step.WFMinorItemID);
+            Assert.Equal(AMS_ApplicationItem.get_WFMajor_For_Application_Sorted(db, appID, phase.WFMajorItemID).ApplicationItemID, added.ParentID);
+            Assert.Equal(3, WFMajorItemTpl.get_Instance(db, phase.WFMajorItemID).WFMinorCnt);
+
+            AMS_APP.HandleAppItem(info, db, "Delete");
+            Assert.Null(AMS_ApplicationItem.get_WFMinor_For_Application(db, appID, step.WFMinorItemID));
+        }
     }
 }

@@ -28,6 +28,7 @@ namespace WFM.Tests.Infrastructure
             dir = Path.Combine(Path.GetTempPath(), "wfm-mariadb-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             int port = FreePort();
             Run("start \"" + dir + "\" " + port);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop(); // also when the runner ends without disposing
             ConnectionString = "Server=127.0.0.1;Port=" + port + ";Database=wfm;User ID=root;Pooling=true;Default Command Timeout=60";
             SetConnectionString("DefaultConnectionString", ConnectionString, ProviderName);
         }
@@ -40,8 +41,11 @@ namespace WFM.Tests.Infrastructure
             return c;
         }
 
-        public void Dispose()
+        public void Dispose() => Stop();
+
+        void Stop()
         {
+            if (!Directory.Exists(dir)) return;
             MySqlConnector.MySqlConnection.ClearAllPools();
             try { Run("stop \"" + dir + "\""); Directory.Delete(dir, true); } catch (Exception) { }
         }

@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Specialized;
+using System.Configuration;
 using System.Data;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using AdminStudio.Public.Automation;
@@ -63,6 +68,47 @@ namespace WFM.Tests.PublicApi
             Assert.Throws<DataGroupNotFound>(() => request.SetDataItem("Application Name", "No Such Group", "x"));
             var missing = Assert.Throws<ProjectNotFound>(() => ApplicationRequest.Create(request.Session, "No Such Project", "x"));
             Assert.Equal("The project 'No Such Project' was not found.", missing.Message); // StringResources.EXP_PRJ_NOT_FOUND
+        }
+
+        [Fact]
+        public void P2_ApplicationRequest_AdvancesTheWorkflowAndTakesWorkAssignments()
+        {
+            var request = ApplicationRequest.Create(SignedIn(), Project, "P2 advance " + Guid.NewGuid().ToString("N"));
+            request.SetDataItem("Application Name", Group, "7-Zip");
+            request.Save();
+            Assert.True(request.AdvanceWorkflow(false));
+            Assert.Equal("Test Package", request.CurrentWorkflowStepName);
+
+            request.SetWorkAssignments(CompanyType.Servicer, "Administrators", "admin");
+            Assert.StartsWith("admin", (string)request.GetWorkAssignments(CompanyType.Servicer)["Administrators"]);
+            Assert.Throws<RoleNotFound>(() => request.SetWorkAssignments(CompanyType.Servicer, "No Such Role", "admin"));
+        }
+
+        [Fact]
+        public void P2_ApplicationRequest_ListsTheUploadedAndCompletedMsiFiles()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "wfm-share-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Process.Start("sh", "\"" + Path.Combine(DatabaseFixture.RepoRoot(), "fileshare", "make-share.sh") + "\" \"" + root + "\"").WaitForExit();
+            NameValueCollection settings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
+            string previous = settings["FileShareRoot"];
+            settings["FileShareRoot"] = root;
+            try
+            {
+                var request = ApplicationRequest.Create(SignedIn(), Project, "P2 files " + Guid.NewGuid().ToString("N"));
+                string upload = AdminStudio.Web.FileShare.FileShareHelper.GetAppUploadPath("", "AMS_SYSTEM", request.Name, request.ID);
+                string download = AdminStudio.Web.FileShare.FileShareHelper.GetDownloadPath("", "AMS_SYSTEM", request.Name, request.ID);
+                File.WriteAllText(Path.Combine(upload, "setup.msi"), "msi");
+                File.WriteAllText(Path.Combine(upload, "readme.txt"), "txt");
+                File.WriteAllText(Path.Combine(download, "packaged.msi"), "msi");
+                Assert.Equal(new[] { Path.Combine(upload, "setup.msi") }, request.GetMSIFiles().Cast<string>());
+                Assert.Equal(new[] { Path.Combine(download, "packaged.msi") }, request.GetCompletedPackageFiles().Cast<string>());
+            }
+            finally
+            {
+                settings["FileShareRoot"] = previous;
+                Directory.Delete(root, true);
+            }
         }
 
         [Fact]

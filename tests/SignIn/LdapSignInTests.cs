@@ -81,6 +81,16 @@ namespace WFM.Tests.SignIn
         }
 
         [Fact]
+        public void A10_DirectoryUserAttributes_ReadFromTheSchemaEntries()
+        {
+            DBProvider provider = DbProviderFactory.Create(WebTrace.Instance);
+            string[] attributes = new DirectoryServiceConnection(provider, DirectoryServiceID(provider)).GetUserAttributes();
+            Assert.Contains("mail", attributes);
+            Assert.Contains("sAMAccountName", attributes);
+            Assert.Contains("telephoneNumber", attributes);
+        }
+
+        [Fact]
         public void DirectoryConnection_RefusesWrongAdminPassword()
         {
             using (var conn = new LdapConnection("127.0.0.1", ldap.Port, DirectoryFixture.AdminDN, "bad", System.DirectoryServices.AuthenticationTypes.Secure))

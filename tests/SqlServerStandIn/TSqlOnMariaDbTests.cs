@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
+using System.Linq;
 using WFM.Stubs.SqlServer;
 using WFM.Tests.Infrastructure;
 using Xunit;
@@ -30,6 +31,13 @@ namespace WFM.Tests.SqlServerStandIn
         // TimeOffService: a DateTime formatted into the text
         [InlineData("INSERT INTO AMS_TimeOff Values ('p','12/31/2024 5:04:03 PM')", "INSERT INTO AMS_TimeOff /*cols:AMS_TimeOff:2*/ Values ('p','2024-12-31 17:04:03')")]
         [InlineData("SELECT LEN(N'abc ')", "SELECT CHAR_LENGTH(RTRIM('abc '))")]
+        // RolesHelper: alias = expression; PersistsTemplatePermission: SET column of the UPDATE's target; WFMTemplatePhase: DELETE t FROM t AS alias
+        [InlineData("select t.ID, isChecked=(CASE WHEN arp.PermissionID is not null THEN 'True' ELSE 'False' END) from t",
+                    "select t.ID, (CASE  WHEN arp.PermissionID is not null THEN 'True' ELSE 'False'  END)  AS isChecked from t")]
+        [InlineData("update t1 set [Permission]=t2.Permission from AMS_ItemRole t1 inner join AMS_TemplateRole t2 on t1.RoleID=t2.RoleID where t2.TemplateID='x'",
+                    "UPDATE AMS_ItemRole t1 inner join AMS_TemplateRole t2 on t1.RoleID=t2.RoleID set t1.Permission=t2.Permission where t2.TemplateID='x'")]
+        [InlineData("DELETE AMS_WFMinorItemTpl FROM AMS_WFMinorItemTpl AS tblmin inner join X AS Tbl ON tblmin.WFMinorItemID = Tbl.WFMinorItemID",
+                    "DELETE tblmin FROM AMS_WFMinorItemTpl AS tblmin inner join X AS Tbl ON tblmin.WFMinorItemID = Tbl.WFMinorItemID")]
         public void Rewrite_TSqlFromTheCode(string tsql, string mariaDb)
         {
             Assert.Equal(mariaDb, TSqlRewriter.Rewrite(tsql));
@@ -63,9 +71,15 @@ namespace WFM.Tests.SqlServerStandIn
                 ELSE
                     INSERT INTO @CompanyIDs SELECT ServiceCompanyID AS CompanyID FROM AMS_ServiceCompanyJoin WHERE  CompanyID = @InputCompanyID
                 Select cast(CompanyID as  varchar(100))  from @CompanyIDs";
-            var t = Table(string.Format(sql, SystemCompany));
-            Assert.Single(t.Rows);
-            Assert.Equal(SystemCompany, t.Rows[0][0]);
+            string servicer = Guid.NewGuid().ToString(), consumer = Guid.NewGuid().ToString();
+            Exec("INSERT INTO AMS_Company (CompanyID, CompanyName, IsServiceCompany) VALUES ('" + servicer + "', 'Servicer', 1), ('" + consumer + "', 'Consumer', 0)");
+            Exec("INSERT INTO AMS_ServiceCompanyJoin (ServiceCompanyID, CompanyID) VALUES ('" + servicer + "', '" + consumer + "')");
+            foreach (var id in new[] { servicer, consumer })
+            {
+                var t = Table(string.Format(sql, id));
+                Assert.Equal(new[] { consumer, servicer }, t.Rows.Cast<DataRow>().Select(r => (string)r[0]).OrderBy(x => x == servicer));
+                Assert.Equal(id, t.Rows[0][0]);
+            }
         }
 
         [Fact]
@@ -98,7 +112,7 @@ namespace WFM.Tests.SqlServerStandIn
                 cmd.Parameters.Add(new SqlParameter("@RoleID", AdminRole)); // the code hands SqlParameter objects to the provider
                 using (var r = cmd.ExecuteReader())
                 {
-                    Assert.True(r.Read());
+                    while (r.Read() && (string)r["UserName"] != "admin") { }
                     Assert.Equal("admin", r["UserName"]);
                     Assert.Equal(Guid.Parse(SystemCompany), r["CompanyID"]); // uniqueidentifier reads back as Guid
                     Assert.Equal(false, r["Disabled"]);                       // bit reads back as bool
@@ -121,6 +135,17 @@ namespace WFM.Tests.SqlServerStandIn
                 tx.Rollback();
             }
             Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM AMS_Company WITH (NOLOCK) WHERE CompanyName = '" + name + "'")));
+        }
+
+        [Fact]
+        public void CountAndSum_ReadBackAsInt()
+        {
+            // DeploymentSiteService: int countDuplicate = (int)dbProvider.ExecuteScalar(CommandType.Text, checkNameQuery)
+            Assert.Equal(1, (int)Scalar("SELECT COUNT(*) FROM AMS_Company WITH (NOLOCK) WHERE CompanyName = 'AMS_SYSTEM'"));
+            var t = Table("SELECT SUM(SecLevel) s, COUNT(RoleID) c, MAX(RoleName) n FROM AMS_Roles");
+            Assert.Equal(typeof(int), t.Columns["s"].DataType);
+            Assert.Equal(typeof(int), t.Columns["c"].DataType);
+            Assert.Equal(typeof(string), t.Columns["n"].DataType);
         }
 
         [Fact]

@@ -219,15 +219,78 @@ namespace AMSWebApplication
 			}
 		}
 
-		/// <summary>The template changed: its completed requests are marked as made from an older template version.</summary>
+		/// <summary>
+		/// The template is about to change: its completed requests are moved to a copy of the template as it is now
+		/// (an inactive template named after the original and the date), their items pointed at the copy's items,
+		/// so that the change leaves the history of completed requests as it was.
+		/// </summary>
 		public static void HandleCompletedApp(TemplateItemInfo info, DBProvider dbProvider, string strComment, string strPersonID)
 		{
-			dbProvider.ExecuteNonQuery(CommandType.Text,
-				"UPDATE AMS_Templates SET LastUpdate = @Now, UpdatedBy = @PersonID WHERE TemplateID = @TemplateID",
-				dbProvider.CreateParameter("@Now", DateTimeHelper.GetUniversalDateTimeEx()),
-				dbProvider.CreateParameter("@PersonID", strPersonID ?? string.Empty),
+			DataSet completed = dbProvider.ExecuteDataset(CommandType.Text,
+				"SELECT ApplicationID FROM AMS_Application WHERE TemplateID = @TemplateID AND StatusSummary = 90",
 				dbProvider.CreateParameter("@TemplateID", info.strTemplateID));
-			WebTrace.Instance.LogInfo(string.Format("Template '{0}' changed; its completed requests keep their items. {1}", info.strTemplateName, strComment));
+			if (completed.Tables[0].Rows.Count == 0)
+				return;
+
+			string name = string.Format("{0} ({1:yyyy-MM-dd HH:mm}){2}", info.strTemplateName, DateTimeHelper.GetUniversalDateTimeEx(),
+				string.IsNullOrEmpty(strComment) ? string.Empty : " " + strComment);
+			object companyID = dbProvider.ExecuteScalar(CommandType.Text, "SELECT SCompanyID FROM AMS_Templates WHERE TemplateID = @TemplateID",
+				dbProvider.CreateParameter("@TemplateID", info.strTemplateID));
+			AdminStudio.Global.CopyTemplateEx copy = new AdminStudio.Global.CopyTemplateEx(dbProvider, info.strTemplateID, name);
+			if (!copy.CopyTemplateToCurrentDatabase(strPersonID, Convert.ToString(companyID), true, true))
+			{
+				WebTrace.Instance.LogError(string.Format("Could not keep the completed requests of template '{0}': copying it failed", info.strTemplateName));
+				return;
+			}
+			string newTemplateID = copy.CopiedTemplateID;
+			dbProvider.ExecuteNonQuery(CommandType.Text, "UPDATE AMS_Templates SET Status = 0 WHERE TemplateID = @TemplateID",
+				dbProvider.CreateParameter("@TemplateID", newTemplateID));
+
+			Hashtable itemMap = MapTemplateItems(dbProvider, info.strTemplateID, newTemplateID);
+			foreach (DataRow row in completed.Tables[0].Rows)
+			{
+				string appID = Convert.ToString(row["ApplicationID"]);
+				foreach (AMS_ApplicationItem item in AMS_ApplicationItem.get_All_For_Application(dbProvider, appID))
+				{
+					if (item.ItemID == null || !itemMap.ContainsKey(item.ItemID)) continue;
+					item.ItemID = (string)itemMap[item.ItemID];
+					item.Update();
+				}
+				AMS_Application app = AMS_Application.get_Instance(dbProvider, appID);
+				app.TemplateID = newTemplateID;
+				if (app.CurrentWFMajorItemID != null && itemMap.ContainsKey(app.CurrentWFMajorItemID)) app.CurrentWFMajorItemID = (string)itemMap[app.CurrentWFMajorItemID];
+				if (app.CurrentWFMinorItemID != null && itemMap.ContainsKey(app.CurrentWFMinorItemID)) app.CurrentWFMinorItemID = (string)itemMap[app.CurrentWFMinorItemID];
+				app.Update();
+			}
+		}
+
+		/// <summary>Pairs the items of a template with those of its copy (same place and name): old item ID -> copy's item ID.</summary>
+		private static Hashtable MapTemplateItems(DBProvider dbProvider, string oldTemplateID, string newTemplateID)
+		{
+			Hashtable map = new Hashtable(StringComparer.OrdinalIgnoreCase);
+			Pair(map, WFMajorItemTpl.get_All_In_Template(dbProvider, oldTemplateID), WFMajorItemTpl.get_All_In_Template(dbProvider, newTemplateID),
+				o => ((WFMajorItemTpl)o).SortOrder + "|" + ((WFMajorItemTpl)o).WFMajorItemName, o => ((WFMajorItemTpl)o).WFMajorItemID);
+			Pair(map, DataMajorItemTpl.get_All_In_Template(dbProvider, oldTemplateID), DataMajorItemTpl.get_All_In_Template(dbProvider, newTemplateID),
+				o => ((DataMajorItemTpl)o).SortOrder + "|" + ((DataMajorItemTpl)o).DataMajorItemName, o => ((DataMajorItemTpl)o).DataMajorItemID);
+			foreach (string oldID in new ArrayList(map.Keys))
+			{
+				string newID = (string)map[oldID];
+				Pair(map, WFMinorItemTpl.get_All_In_MajorItem(dbProvider, oldID), WFMinorItemTpl.get_All_In_MajorItem(dbProvider, newID),
+					o => ((WFMinorItemTpl)o).SortOrder + "|" + ((WFMinorItemTpl)o).WFMinorItemDesc, o => ((WFMinorItemTpl)o).WFMinorItemID);
+				Pair(map, DataMinorItemTpl.get_All_In_MajorItem(dbProvider, oldID), DataMinorItemTpl.get_All_In_MajorItem(dbProvider, newID),
+					o => ((DataMinorItemTpl)o).SortOrder + "|" + ((DataMinorItemTpl)o).DataMinorItemDesc, o => ((DataMinorItemTpl)o).DataMinorItemID);
+			}
+			return map;
+		}
+
+		private static void Pair(Hashtable map, IEnumerable oldItems, IEnumerable newItems, Func<object, string> place, Func<object, string> id)
+		{
+			Hashtable byPlace = new Hashtable();
+			foreach (object n in newItems)
+				if (!byPlace.ContainsKey(place(n))) byPlace[place(n)] = id(n);
+			foreach (object o in oldItems)
+				if (byPlace.ContainsKey(place(o)) && !map.ContainsKey(id(o)))
+					map[id(o)] = byPlace[place(o)];
 		}
 
 		/// <summary>True when the project's template has an AdminStudio workflow phase (requests then need an AdminStudio user).</summary>

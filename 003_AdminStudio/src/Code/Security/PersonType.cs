@@ -31,7 +31,7 @@ namespace AdminStudio.Search.People
 		DatabaseUser = eptDatabase,
 		LDAPUser = eptDirectoryServiceUser,
 		LdapUser = eptDirectoryServiceUser,
-		WindowsUser = eptDirectoryServiceUser,
+		WindowsUser = eptDatabase,
 		LDAPGroup = eptDirectoryServiceGroup,
 		LdapGroup = eptDirectoryServiceGroup
 	}

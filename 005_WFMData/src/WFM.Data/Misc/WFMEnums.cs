@@ -755,7 +755,7 @@ namespace WFM.Data
 			WorkflowStep = TemplatePhaseStep,
 			Step = TemplatePhaseStep,
 			Pod = TemplatePhaseStep,
-			DataEntrytemplate = TemplateDataGroup,
+			DataEntrytemplate = Template,   // TemplateServices.GetTemplateDataGroup asks the next data group sort order of a template as Template
 			Documnet = TemplateDataGroup,
 			DataEntryStep = TemplateDataElement,
 			TemplateData = TemplateDataElement,

@@ -9,6 +9,12 @@ namespace WFM.Data.ViewModels
     [Serializable()]
     public class SLAReports
     {
+        /// <summary>The SLA reports (values of WFMEnums.ReportType).</summary>
+        public enum ReportTypes { ProjectSla = (int)WFMEnums.ReportType.ProjectSLAReport, RequestDetail = (int)WFMEnums.ReportType.RequestDetailReport }
+
+        /// <summary>What an SLA report shows: a project report drills from templates to projects, phases and tasks; a request report from the request to its phases' tasks.</summary>
+        public enum RequestTypes { Template, Project, Phase, Tasks, Request, TasksInPhaseStep, AllTasksInPhase }
+
         public SLAReports()
         {
             TemplatesList = new List<SelectListItem>();

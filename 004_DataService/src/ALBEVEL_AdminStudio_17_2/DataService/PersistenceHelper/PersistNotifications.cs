@@ -942,7 +942,7 @@ namespace WFM.DataService.PersistenceHelper
         private void LoadWFMajorApplicationNotificationsForUserExternalEmails(string applicationID, string wfMajorAppItemID, string companyID, System.Collections.ArrayList applicationItemEmails)
         {
             //get list of item emails in company
-            IEnumerable<ApplicationItemEmail> useremailsCollection = ApplicationItemEmail.get_All_ForCompany(dbProvider, wfMajorAppItemID, companyID);
+            IEnumerable<ApplicationItemEmail> useremailsCollection = ApplicationItemEmail.get_All_ForCompany(dbProvider, wfMajorAppItemID, companyID).Cast<ApplicationItemEmail>();
 
             foreach (ApplicationItemEmail itemEmail in useremailsCollection)
             {
@@ -960,7 +960,7 @@ namespace WFM.DataService.PersistenceHelper
             //	create an email item record and add it to the collection
 
             //get list of emails in application
-            IEnumerable<ApplicationItemEmail> applicationEmailsCollection = ApplicationItemEmail.get_All_ForMajorApplicationCompany(dbProvider, applicationID, companyID);
+            IEnumerable<ApplicationItemEmail> applicationEmailsCollection = ApplicationItemEmail.get_All_ForMajorApplicationCompany(dbProvider, applicationID, companyID).Cast<ApplicationItemEmail>();
             foreach (ApplicationItemEmail applicationEmail in applicationEmailsCollection)
             {
                 // exclude role based subscribers
@@ -1047,7 +1047,7 @@ namespace WFM.DataService.PersistenceHelper
             //	create an email item record and add it to the collection
 
             //get list of emails in application
-            IEnumerable<ApplicationEmail> applicationEmailsCollection = ApplicationEmail.get_All_ForCompany(dbProvider, applicationID, companyID);
+            IEnumerable<ApplicationEmail> applicationEmailsCollection = ApplicationEmail.get_All_ForCompany(dbProvider, applicationID, companyID).Cast<ApplicationEmail>();
             foreach (ApplicationEmail applicationEmail in applicationEmailsCollection)
             {
                 // exclude role based subscribers
@@ -1129,7 +1129,7 @@ namespace WFM.DataService.PersistenceHelper
         private void LoadGeneralApplicationNotificationUserExternalEmails(string applicationId, string companyId, System.Collections.ArrayList applicationEmails)
         {
             //get list of application emails in company
-            IEnumerable<ApplicationEmail> userEmailsCollection = ApplicationEmail.get_All_ForCompany(dbProvider, applicationId, companyId);
+            IEnumerable<ApplicationEmail> userEmailsCollection = ApplicationEmail.get_All_ForCompany(dbProvider, applicationId, companyId).Cast<ApplicationEmail>();
             foreach (ApplicationEmail externalEmail in userEmailsCollection)
             {
                 Subscriber test = AMSBusinessLayer.Subscriber.get_Instance(dbProvider, externalEmail.SubscriberID_);
@@ -1147,7 +1147,7 @@ namespace WFM.DataService.PersistenceHelper
             //	create an email item record and add it to the collection
 
             //get list of emails in application
-            IEnumerable<ApplicationItemEmail> applicationEmailsCollection = ApplicationItemEmail.get_All_ForMajorApplicationCompany(dbProvider, applicationID, companyID);
+            IEnumerable<ApplicationItemEmail> applicationEmailsCollection = ApplicationItemEmail.get_All_ForMajorApplicationCompany(dbProvider, applicationID, companyID).Cast<ApplicationItemEmail>();
             foreach (ApplicationItemEmail applicationItemEmail in applicationEmailsCollection)
             {
                 // exclude role based subscribers
@@ -1274,7 +1274,7 @@ namespace WFM.DataService.PersistenceHelper
         private void LoadWFMinorApplicationNotificationsForUserExternalEmails(string applicationID, string wfAppMinorItemID, string wfAppMajorItemID, string companyID, System.Collections.ArrayList applicationItemEmails)
         {
             //get list of parent item emails in company
-            IEnumerable<ApplicationItemEmail> userEmailsCollection = ApplicationItemEmail.get_All_ForCompany(dbProvider, wfAppMajorItemID, companyID);
+            IEnumerable<ApplicationItemEmail> userEmailsCollection = ApplicationItemEmail.get_All_ForCompany(dbProvider, wfAppMajorItemID, companyID).Cast<ApplicationItemEmail>();
             foreach (ApplicationItemEmail itemEmail in userEmailsCollection)
             {
                 if (itemEmail.Subscriber.SubscriberType != GlobalSubscriberType.Role)

@@ -97,7 +97,9 @@ namespace WFM.DataService
                 Script script = new Script(fileName);
                 object[] parameters = new object[2];
 
-                strPassword = model.Password;
+                parameters[0] = model.Password;
+                parameters[1] = seed;
+                strPassword = Convert.ToString(script.CallFunction("xorDecrypt", ref parameters));
                 if (eSelectedUserType != EUserType.eutSQL)
                 {
                     domainName = directoryService;

@@ -553,7 +553,7 @@ namespace WFM.DataService
         public IList<SelectListItem> GetRolesForCompany(string companyId)
         {
             IList<SelectListItem> roleSelectItems = new List<SelectListItem>();
-            Role[] roles = RoleManager.GetCompanyRoles(dbProvider, companyId).ToArray();
+            Role[] roles = (Role[])RoleManager.GetCompanyRoles(dbProvider, companyId).ToArray(typeof(Role));
             foreach (Role role in roles)
             {
                 roleSelectItems.Add(new SelectListItem

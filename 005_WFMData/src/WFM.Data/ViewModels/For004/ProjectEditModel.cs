@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Web.Mvc;
 using WFM.CommonHelper.DataAnotation;
-using WFM.CommonHelper.Helperclasses;
 
 namespace WFM.Data.ViewModels
 {
