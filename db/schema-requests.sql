@@ -12,3 +12,19 @@ CREATE TABLE ams_documents (
   `UploadedDate` DATETIME,
   PRIMARY KEY (`DocumentID`)
 );
+-- DAR black lists (job I12): DARIntegrationService.SaveBlackList inserts by position in this column order.
+DROP TABLE IF EXISTS dar_blacklists;
+CREATE TABLE dar_blacklists (
+  `BlackListId` CHAR(36) NOT NULL,
+  `Name` VARCHAR(255),
+  `CreatedDate` DATETIME,
+  `LastUpdated` DATETIME,
+  `UpdatedBy` CHAR(36),
+  `Active` TINYINT(1),
+  PRIMARY KEY (`BlackListId`)
+);
+-- Issue counters of a request start at 0 (IssuesService.CloseIssue counts NewIssues down).
+ALTER TABLE ams_application ALTER COLUMN `NewIssues` SET DEFAULT 0;
+ALTER TABLE ams_application ALTER COLUMN `TotalIssues` SET DEFAULT 0;
+-- DAR application notes history (job I13): EditAppNotes leaves the time of the note to the database.
+ALTER TABLE dar_applicationnoteshistory MODIFY `Updated` DATETIME(3) DEFAULT CURRENT_TIMESTAMP(3);

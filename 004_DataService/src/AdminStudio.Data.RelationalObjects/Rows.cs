@@ -43,14 +43,6 @@ namespace AdminStudio.Data.RelationalObjects
 				Provider.CreateParameter("@WFMinorItemID", wfMinorItemID));
 		}
 
-		/// <summary>Adds this role to the step (the object can be reused for the next role).</summary>
-		public override bool Insert()
-		{
-			return new AMS_WfMinorStepRoles(Provider) { WFMajorItemID = WFMajorItemID, WFMinorItemID = WFMinorItemID, RoleID = RoleID }.InsertRow();
-		}
-
-		private bool InsertRow() { return base.Insert(); }
-
 		public string WFMajorItemID { get => S(); set => V(value); }
 		public string WFMinorItemID { get => S(); set => V(value); }
 		public string RoleID { get => S(); set => V(value); }

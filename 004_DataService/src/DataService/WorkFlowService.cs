@@ -541,7 +541,7 @@ namespace WFM.DataService
 		/// <returns>data.</returns>
 		private data GetSupportedExtensions()
 		{
-			var path = System.AppDomain.CurrentDomain.BaseDirectory + @"App_Data\SupportExtensions.xml";
+			var path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "App_Data", "SupportExtensions.xml");
 			var localdata = new data();
 
 			XmlSerializer serializer = new XmlSerializer(typeof(data));

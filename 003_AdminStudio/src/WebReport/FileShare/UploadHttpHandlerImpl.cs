@@ -83,7 +83,7 @@ namespace AdminStudio.Web.FileShare
                 _uploadPathWithFileName = _dbProvider.GetNewID().ToString() + ".txt";
                 _rawTextFileName = _dbProvider.GetNewID().ToString() + ".txt";
 
-                _httpWorkerReq = (HttpWorkerRequest)_httpApp.Context.GetType().GetProperty("WorkerRequest", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_httpApp.Context, null);
+                _httpWorkerReq = (HttpWorkerRequest)((IServiceProvider)_httpApp.Context).GetService(typeof(HttpWorkerRequest));
 
                 _traceLog.LogVerbose("Checking if it is a 'multipart/form-data' POST request");
 
@@ -778,7 +778,7 @@ namespace AdminStudio.Web.FileShare
             
             if (fi.Extension.ToLower().Equals(".pending"))
             {
-                string newFileName = Path.ChangeExtension(fi.FullName, "");
+                string newFileName = Path.ChangeExtension(fi.FullName, null);
                 fi.MoveTo(newFileName);
             }
             

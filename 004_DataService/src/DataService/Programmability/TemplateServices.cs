@@ -246,7 +246,7 @@ namespace WFM.DataService
                     details.ASProperties = this.GetAsProperties(ASPropertyType.Properties);
                     break;
                 case TemplateElementType.DropDownPickList:
-                    string personationDirectory = AppDomain.CurrentDomain.BaseDirectory + @"\DataSourceFiles";
+                    string personationDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataSourceFiles");
                     details = GetDataElementPickList(dataParams.DataMinorItemID, personationDirectory, dataParams.InputFileName, dataParams.ColumnValueName);
                     break;
                 case TemplateElementType.DirectoryService:
@@ -436,14 +436,14 @@ namespace WFM.DataService
                     var filePath = dirPath;
                     if (string.IsNullOrEmpty(inputFileName))
                     {
-                        filePath = $"{filePath}\\{details.PickListFiles.FirstOrDefault().Text}";
+                        filePath = Path.Combine(filePath, details.PickListFiles.FirstOrDefault().Text);
                     }
                     else
                     {
                         var result = details.PickListFiles.SingleOrDefault(m => m.Text.Equals(inputFileName));
                         if (result != null)
                         {
-                            filePath = $"{filePath}\\{result.Text}";
+                            filePath = Path.Combine(filePath, result.Text);
                             details.PickListFilesId = result.Value;
                         }
                     }

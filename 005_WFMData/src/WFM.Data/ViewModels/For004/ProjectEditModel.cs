@@ -22,7 +22,6 @@ namespace WFM.Data.ViewModels
         [DataRowKey("CPNnumber")]
         public string ProjectId { get; set; }
 
-        [DataRowKey("CPNnumber")]
         public string CPNumber { get; set; }
 
         [DataRowKey("ContractName")]

@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Web.Mvc;
+using AdminStudio.Trace;
+using Autofac.Integration.Mvc;
+using Castle.DynamicProxy;
+using WFM.DataService;
+using WFM.Tests.Infrastructure;
+using Xunit;
+
+namespace WFM.Tests.DataService
+{
+    /// <summary>The service layer as the start joins it: IBLogic from the container WFMWeb.ContainerConfig builds from ServiceResolver.</summary>
+    [Collection("Database")]
+    public class BLogicContainerTests
+    {
+        public BLogicContainerTests(DatabaseFixture db)
+        {
+            WebTrace t = WebTrace.Instance;   // Mono's HttpRuntime re-reads the configuration on first use
+            DatabaseFixture.SetConnectionString("DefaultConnectionString", db.ConnectionString, DatabaseFixture.ProviderName);
+            DependencyResolver.SetResolver(new AutofacDependencyResolver(WFMWeb.ContainerConfig.BuildContainer()));
+        }
+
+        static IBLogic NewRequest()
+        {
+            AutofacDependencyResolver.Current.EndRequestLifetimeScope();
+            return DependencyResolver.Current.GetService<IBLogic>();
+        }
+
+        [Fact]
+        public void S3_EveryServiceResolvesAndItsCallsPassTheLoggingInterceptor()
+        {
+            IBLogic logic = NewRequest();
+            Assert.IsType<BLogicImpl>(logic);
+            foreach (PropertyInfo p in typeof(IBLogic).GetProperties().Where(p => typeof(ILogicService).IsAssignableFrom(p.PropertyType)))
+            {
+                object service = p.GetValue(logic);
+                Assert.True(service != null, p.Name + " did not resolve");
+                Assert.True(ProxyUtil.IsProxy(service), p.Name + " is not intercepted");
+                Assert.IsAssignableFrom(p.PropertyType, service);
+            }
+
+            TraceLog trace = WebTrace.Instance;
+            FieldInfo logFile = typeof(TraceLog).GetField("m_strLogName", BindingFlags.NonPublic | BindingFlags.Instance);
+            object oldFile = logFile.GetValue(trace);
+            string log = Path.Combine(Path.GetTempPath(), "wfm-s3-" + Guid.NewGuid().ToString("N") + ".log");
+            var oldLevel = trace.TraceLevel;
+            logFile.SetValue(trace, log);
+            trace.TraceLevel = System.Diagnostics.TraceLevel.Info;
+            try
+            {
+                Assert.Equal(typeof(ICompanyService), logic.CompanyServices.ServiceType);
+                string text = File.ReadAllText(log);
+                Assert.Contains("Method :CompanyService.get_ServiceType", text);
+                int executing = text.IndexOf("Message : Executing"), completed = text.IndexOf("Message : Completed");
+                Assert.True(executing >= 0 && completed > executing, text);
+            }
+            finally
+            {
+                logFile.SetValue(trace, oldFile);
+                trace.TraceLevel = oldLevel;
+                File.Delete(log);
+            }
+        }
+
+        [Fact]
+        public void S3_OneBLogicPerRequestScope()
+        {
+            IBLogic first = NewRequest();
+            Assert.Same(first, DependencyResolver.Current.GetService<IBLogic>());
+            Assert.NotSame(first, NewRequest());
+        }
+    }
+
+    /// <summary>The two ASMX services describe their web methods, as their ?wsdl page shows them.</summary>
+    public class AsmxServiceDescriptionTests
+    {
+        static string[] Operations(Type service)
+        {
+            var reflector = new System.Web.Services.Description.ServiceDescriptionReflector();
+            reflector.Reflect(service, "http://localhost/" + service.Name + ".asmx");
+            return reflector.ServiceDescriptions.Cast<System.Web.Services.Description.ServiceDescription>()
+                .SelectMany(d => d.PortTypes.Cast<System.Web.Services.Description.PortType>())
+                .SelectMany(p => p.Operations.Cast<System.Web.Services.Description.Operation>()).Select(o => o.Name).Distinct().ToArray();
+        }
+
+        [Fact]
+        public void I6_AdminStudioWebSvc_DescribesItsWebMethods()
+        {
+            string[] ops = Operations(typeof(ASDataService.AdminStudioWebSvc));
+            foreach (string op in new[] { "GetEASchema", "RegisterApplicationWithAS", "GetVersion", "IsASInstalled", "GetWorkflowList", "GetProjectList", "GetWorkflowDetails", "CreateProject", "IsProjectComplete" })
+                Assert.Contains(op, ops);
+        }
+
+        [Fact]
+        public void I7_AttributeBridge_DescribesItsWebMethods()
+        {
+            Assert.Equal(new[] { "CreateDataFromAS", "GetASWorkflowList", "GetAdminStudioVersion", "IsAdminStudioAvailable" },
+                Operations(typeof(ASInterfaceBridge.AttributeBridge)).OrderBy(o => o, StringComparer.Ordinal).ToArray());
+        }
+    }
+}
