@@ -28,3 +28,5 @@ ALTER TABLE ams_application ALTER COLUMN `NewIssues` SET DEFAULT 0;
 ALTER TABLE ams_application ALTER COLUMN `TotalIssues` SET DEFAULT 0;
 -- DAR application notes history (job I13): EditAppNotes leaves the time of the note to the database.
 ALTER TABLE dar_applicationnoteshistory MODIFY `Updated` DATETIME(3) DEFAULT CURRENT_TIMESTAMP(3);
+-- Custom reports (job I9): the time a report is saved is the database's.
+ALTER TABLE ams_cviews_reports MODIFY `CurrentDate` DATETIME DEFAULT CURRENT_TIMESTAMP;

@@ -5,3 +5,12 @@ INSERT INTO ams_servicecompanyjoin (CompanyID, ServiceCompanyID) SELECT '0000000
   WHERE NOT EXISTS (SELECT 1 FROM ams_servicecompanyjoin WHERE CompanyID = '00000003-0000-0000-0000-000000000001');
 INSERT IGNORE INTO ams_contracts (ContractID, ContractName, CompanyID, TemplateID, Disabled, EnabledForNewWorkFlows, IsTestContract, RequestPrefix, DefaultDuePeriod, StartDate)
   VALUES ('00000003-0000-0000-0000-000000000002', 'Contoso Packaging', '00000003-0000-0000-0000-000000000001', '00000002-0000-0000-0000-000000000001', 0, 1, 0, 'CON', '5', UTC_TIMESTAMP());
+-- The sender of WFM's notification mails (AMSEmailer.GetSystemEmailAddress).
+INSERT INTO ams_globalcompanypreferences (PreferenceName, PreferenceValue, ValueType, UpdatedDate)
+  SELECT 'AMSEmailAddress', 'wfm@localhost', 'S', UTC_TIMESTAMP() FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM ams_globalcompanypreferences WHERE PreferenceName = 'AMSEmailAddress');
+-- Whether the requester also gets the mails of his request (AMSEmailer.GetEmailIdList reads it as 0/1).
+INSERT INTO ams_globalcompanypreferences (PreferenceName, PreferenceValue, ValueType, EnumType, UpdatedDate)
+  SELECT 'SendEmailRequester', '0', 'E', 'YesNo', UTC_TIMESTAMP() FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM ams_globalcompanypreferences WHERE PreferenceName = 'SendEmailRequester');
+-- Report types (ReportService joins every report to its type): the default and SLA reports are the system's, the others users'.
+INSERT INTO ams_reporttype (reporttypeid, IsSystem) SELECT t.id, t.sys FROM (SELECT 1 id, 1 sys UNION ALL SELECT 2, 1 UNION ALL SELECT 3, 1 UNION ALL SELECT 4, 0
+  UNION ALL SELECT 5, 0 UNION ALL SELECT 6, 1 UNION ALL SELECT 7, 0 UNION ALL SELECT 8, 1 UNION ALL SELECT 9, 1) t WHERE NOT EXISTS (SELECT 1 FROM ams_reporttype);

@@ -1,5 +1,5 @@
 // Stands in for System.Data.SqlClient.SqlConnection: a connection to the MariaDB that stands in for WFM's SQL Server database.
-// The connection string is MySqlConnector's; user variables (@x of rewritten T-SQL batches) are allowed.
+// The connection string is MySqlConnector's (or SQL Server's, Data Source=host,port;Initial Catalog=db); user variables (@x of rewritten T-SQL batches) are allowed.
 using System.Data;
 using System.Data.Common;
 using MySqlConnector;
@@ -20,9 +20,24 @@ namespace WFM.Stubs.SqlServer
             set
             {
                 connectionString = value ?? "";
-                var b = new MySqlConnectionStringBuilder(connectionString) { AllowUserVariables = true, IgnoreCommandTransaction = true, ConvertZeroDateTime = true };
+                var b = new MySqlConnectionStringBuilder(FromSqlServerForm(connectionString)) { AllowUserVariables = true, IgnoreCommandTransaction = true, ConvertZeroDateTime = true, NoBackslashEscapes = true, GuidFormat = MySqlGuidFormat.None }; // CHAR(36) read as text: the data reader gives Guids // server mode NO_BACKSLASH_ESCAPES (T-SQL's literals): parameters keep their backslashes
                 Inner.ConnectionString = b.ConnectionString;
             }
+        }
+        /// <summary>SQL Server's own form (Data Source=host,port; Initial Catalog=db) is taken too: the form SqlConnection also parses.</summary>
+        static string FromSqlServerForm(string cs)
+        {
+            var g = new DbConnectionStringBuilder { ConnectionString = cs };
+            if (!g.ContainsKey("Initial Catalog") && !(g.TryGetValue("Data Source", out object ds) && ds.ToString().Contains(","))) return cs;
+            var m = new DbConnectionStringBuilder();
+            foreach (string key in g.Keys)
+            {
+                string v = g[key].ToString();
+                if (key.Equals("Data Source", System.StringComparison.OrdinalIgnoreCase) && v.Contains(","))
+                { m["Server"] = v.Substring(0, v.IndexOf(',')).Replace("tcp:", ""); m["Port"] = v.Substring(v.IndexOf(',') + 1); }
+                else m[key.Equals("Initial Catalog", System.StringComparison.OrdinalIgnoreCase) ? "Database" : key] = v;
+            }
+            return m.ConnectionString;
         }
         public override string Database => Inner.Database;
         public override string DataSource => Inner.DataSource;

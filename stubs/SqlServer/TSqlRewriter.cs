@@ -406,11 +406,17 @@ namespace WFM.Stubs.SqlServer
                     start = false;
                     int e = Next(s, i);
                     if (x.K == 'w' && !IsKeyword(x.S) && !x.Is("CASE") && e < s.Count && s[e].K == 'p' && s[e].S == "=") { alias = x.S; i = e; continue; }
+                    if (x.K == 's' && e < s.Count && s[e].K == 'p' && s[e].S == "=") { alias = "`" + x.S.Substring(1, x.S.Length - 2) + "`"; i = e; continue; }   // 'name' = expr
                 }
                 if (x.S == "(") d++; else if (x.S == ")") d--; else if (x.Is("CASE")) c++; else if (x.Is("END") && c > 0) c--;
                 bool end = d == 0 && c == 0 && ((x.K == 'p' && x.S == ",") || x.Is("FROM") || x.Is("INTO") || x.Is("UNION"));
                 if (end && alias != null) { r.Add(new Tok('w', " AS " + alias + " ")); alias = null; }
                 if (end && x.S == ",") start = true;
+                if (end && x.Is("UNION"))   // the next SELECT of the UNION gets its aliases too
+                {
+                    int j = Next(s, i); if (j < s.Count && s[j].Is("ALL")) j = Next(s, j);
+                    if (j < s.Count && s[j].Is("SELECT")) { r.AddRange(s.GetRange(i, j - i)); r.AddRange(Aliases(s.GetRange(j, s.Count - j))); return r; }
+                }
                 if (end && x.S != ",") { r.AddRange(s.GetRange(i, s.Count - i)); return r; }
                 r.Add(x);
             }

@@ -30,7 +30,7 @@ namespace WFM.DataService
             {
                 appPath = System.AppDomain.CurrentDomain.BaseDirectory;
             }
-            Initialize(string.Format("{0}log\\arInt.log", appPath), 2);
+            Initialize(Path.Combine(appPath, "log", "arInt.log"), 2);
         }
         bool Initialize(string strLogFileName, long nMaxSizeinMB)
         {

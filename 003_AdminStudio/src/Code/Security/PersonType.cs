@@ -40,7 +40,7 @@ namespace AdminStudio.Search.People
 	{
 		eilUser,
 		eilDetailed,
-		Append = eilUser,
+		Append = eilDetailed,   // ProjectService asks it and reads the appended AppAssignedCount
 		NamePlusEmail = eilDetailed,
 		NamesAndEmail = eilDetailed,
 		NamePlusEmailPlusUserIdentifier = eilDetailed

@@ -509,7 +509,7 @@ namespace AdminStudio.Web.FileShare
             {
                 if (_httpContext.Request.ContentType.IndexOf("multipart/form-data") > -1)
                 {
-                    if (_httpWorkerReq.HasEntityBody())
+                    if (_httpWorkerReq.HasEntityBody() || _httpContext.Request.ContentLength > 0) // Mono's HasEntityBody always answers false
                     {
                         uploadRequest = true;
                     }

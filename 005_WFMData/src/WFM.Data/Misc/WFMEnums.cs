@@ -138,7 +138,7 @@ namespace WFM.Data
 			Internal = 2,
 			Deployment = 3,
 			// names used by 004 (WFM.DataService)
-			Admin = Internal
+			Admin = CommerciallyAvailable   // AMS_Application.ApplicationType 1, a request of its own (the copy and AMS code take other types as deployments under a parent)
 		}
 
 		public enum AsPackageUploadType
