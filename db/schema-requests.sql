@@ -30,3 +30,46 @@ ALTER TABLE ams_application ALTER COLUMN `TotalIssues` SET DEFAULT 0;
 ALTER TABLE dar_applicationnoteshistory MODIFY `Updated` DATETIME(3) DEFAULT CURRENT_TIMESTAMP(3);
 -- Custom reports (job I9): the time a report is saved is the database's.
 ALTER TABLE ams_cviews_reports MODIFY `CurrentDate` DATETIME DEFAULT CURRENT_TIMESTAMP;
+-- AIR (DAR) project reports (job I11, ReportService) over a rationalization project's applications: by publisher, by category,
+-- the applications with their action and the progress of their request (-1: no request yet), the count per action, and a summary
+-- per project (ready to deploy: its request is done).
+DELIMITER $$
+CREATE OR REPLACE PROCEDURE sp_dar_rpt_ProjByPublishers(p_ProjectId CHAR(36))
+  SELECT IFNULL(Publisher, '') AS Publisher, COUNT(*) AS Applications FROM dar_projectapplicationsview
+   WHERE ProjectID = p_ProjectId GROUP BY IFNULL(Publisher, '') ORDER BY Applications DESC, Publisher$$
+CREATE OR REPLACE PROCEDURE sp_dar_rpt_ProjByCategorys(p_ProjectId CHAR(36))
+  SELECT IFNULL(a.Category, '') AS Category, COUNT(*) AS Applications FROM dar_projectapplicationsview p
+    LEFT JOIN dar_applicationsview a ON a.SoftwareTitleID = p.SoftwareTitleID AND a.EvidenceID = p.EvidenceID
+   WHERE p.ProjectID = p_ProjectId GROUP BY IFNULL(a.Category, '') ORDER BY Applications DESC, Category$$
+CREATE OR REPLACE PROCEDURE sp_dar_rpt_ProjDetails(p_ProjectId CHAR(36), p_SelectionId INT)
+  SELECT Publisher, Name, Version, SelectedAction, CASE WHEN ApplicationID IS NULL THEN -1 ELSE fn_workflowprogress(ApplicationID) END AS Progress
+    FROM dar_projectapplicationsview WHERE ProjectID = p_ProjectId AND (p_SelectionId = -1 OR SelectedActionID = p_SelectionId)
+   ORDER BY Publisher, Name, Version$$
+CREATE OR REPLACE PROCEDURE sp_dar_rpt_ProjMetrics(p_ProjectId CHAR(36))
+  SELECT IFNULL(SelectedActionID, 0) AS SelectedActionId, COUNT(*) AS NoOfApps FROM dar_projectapplicationsview
+   WHERE ProjectID = p_ProjectId GROUP BY IFNULL(SelectedActionID, 0) ORDER BY SelectedActionId$$
+CREATE OR REPLACE PROCEDURE sp_dar_rpt_ProjSummary()
+  SELECT t.ContractID, t.ContractName, t.NoOfApps, t.NoReadyToDeploy,
+         CASE WHEN t.NoOfApps = 0 THEN 0 ELSE FLOOR(100 * t.NoReadyToDeploy / t.NoOfApps) END AS PerReadyToDeploy
+    FROM (SELECT c.ContractID, c.ContractName, COUNT(p.SoftwareTitleID) AS NoOfApps,
+                 IFNULL(SUM(p.ApplicationID IS NOT NULL AND fn_workflowprogress(p.ApplicationID) = 100), 0) AS NoReadyToDeploy
+            FROM ams_contracts c LEFT JOIN dar_projectapplicationsview p ON p.ProjectID = c.ContractID
+           WHERE c.ContractType IN (2, 3) AND IFNULL(c.IsTestContract, 0) = 0 GROUP BY c.ContractID, c.ContractName) t
+   ORDER BY t.ContractName$$
+DELIMITER ;
+-- A rationalization project's applications (DARIntegrationService.GetApplicationsToRationalize/ToMigrate, the AIR reports):
+-- db/schema.sql's view with the rest of the columns they read: dates, usage in the project's sample (its devices/users) and in
+-- all data, usage of the last twelve months, category, licence, owner name.
+CREATE OR REPLACE VIEW dar_projectapplicationsview AS
+  SELECT s.ProjectID, s.SoftwareTitleID, s.EvidenceID, s.ApplicationID, s.SelectedActionID, e.EnumDescription AS SelectedAction, s.Locked,
+         a.Name, a.Product, a.Publisher, a.Version, a.VersionWeight, a.VersionAge, a.Classification, a.WelrotecID, a.AppCompat, a.VirtReady,
+         a.RemoteDesktop, a.Notes, IFNULL(s.OwnerID, a.OwnerID) AS OwnerID, a.GroupID, a.ReleaseDate, a.SupportedUntil, a.ExtendedSupportUntil,
+         a.Category, a.Licensed, a.MachinesUsageInAllData, a.UserUsageInAllData AS UsersUsageInAllData,
+         (SELECT COUNT(DISTINCT d.DeviceID) FROM dar_projectdevices d WHERE d.ProjectID = s.ProjectID AND d.SoftwareTitleID = s.SoftwareTitleID AND d.EvidenceID = s.EvidenceID) AS MachinesUsageInSampleGroup,
+         (SELECT COUNT(DISTINCT u.UserID) FROM dar_projectusers u WHERE u.ProjectID = s.ProjectID AND u.SoftwareTitleID = s.SoftwareTitleID AND u.EvidenceID = s.EvidenceID) AS UsersUsageInSampleGroup,
+         (SELECT MAX(pu.UsageLastTwelveMonths) FROM dar_projectusageview pu WHERE pu.ProjectID = s.ProjectID AND pu.SoftwareTitleID = s.SoftwareTitleID AND pu.EvidenceID = s.EvidenceID) AS `Usage`,
+         TRIM(CONCAT(IFNULL(o.OwnerFName, ''), ' ', IFNULL(o.OwnerLName, ''))) AS Owner
+  FROM dar_projectapplicationsstate s
+  LEFT JOIN dar_applicationsview a ON a.SoftwareTitleID = s.SoftwareTitleID AND a.EvidenceID = s.EvidenceID
+  LEFT JOIN dar_enums e ON e.EnumType = 'AIR_Actions' AND e.EnumCode = s.SelectedActionID
+  LEFT JOIN dar_owners o ON o.OwnerID = IFNULL(s.OwnerID, a.OwnerID);

@@ -18,6 +18,5 @@ ALTER TABLE ams_externalwebservice ADD COLUMN IF NOT EXISTS `URL` TEXT, ADD COLU
 ALTER TABLE ams_externalwebservice MODIFY `id` INT NOT NULL AUTO_INCREMENT, ADD UNIQUE INDEX IF NOT EXISTS ux_ams_externalwebservice_id (`id`);
 ALTER TABLE ams_externalwebservice_dataitem MODIFY `ID` INT NOT NULL AUTO_INCREMENT, ADD UNIQUE INDEX IF NOT EXISTS ux_ams_externalwebservice_dataitem_id (`ID`);
 ALTER TABLE ams_externalwebservice_dataitem_parameters ADD COLUMN IF NOT EXISTS `ID` INT NOT NULL AUTO_INCREMENT UNIQUE, ADD COLUMN IF NOT EXISTS `ParameterIndex` INT;
-ALTER TABLE cstblpackage ADD COLUMN IF NOT EXISTS `ApplicationID` CHAR(36);
 -- PersonManager.GetUsers reads the first column of SELECT * FROM AMS_Person as the PersonID (as SQL Server's table has it).
 ALTER TABLE ams_person MODIFY `PersonID` CHAR(36) NOT NULL DEFAULT (UUID()) FIRST;

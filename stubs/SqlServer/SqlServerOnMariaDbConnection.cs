@@ -20,7 +20,8 @@ namespace WFM.Stubs.SqlServer
             set
             {
                 connectionString = value ?? "";
-                var b = new MySqlConnectionStringBuilder(FromSqlServerForm(connectionString)) { AllowUserVariables = true, IgnoreCommandTransaction = true, ConvertZeroDateTime = true, NoBackslashEscapes = true, GuidFormat = MySqlGuidFormat.None }; // CHAR(36) read as text: the data reader gives Guids // server mode NO_BACKSLASH_ESCAPES (T-SQL's literals): parameters keep their backslashes
+                // NoBackslashEscapes: the server runs NO_BACKSLASH_ESCAPES (T-SQL's literals), so parameters must keep their backslashes
+                var b = new MySqlConnectionStringBuilder(FromSqlServerForm(connectionString)) { AllowUserVariables = true, IgnoreCommandTransaction = true, ConvertZeroDateTime = true, NoBackslashEscapes = true, GuidFormat = MySqlGuidFormat.None }; // CHAR(36) read as text: the data reader gives Guids
                 Inner.ConnectionString = b.ConnectionString;
             }
         }

@@ -23,6 +23,12 @@ namespace WFM.Stubs.SqlServer
         static readonly HashSet<string> StringFuncs = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         { "CONCAT", "LTRIM", "RTRIM", "TRIM", "UPPER", "LOWER", "SUBSTRING", "REPLACE", "LEFT", "RIGHT", "CHAR", "REVERSE", "SPACE", "REPLICATE", "UUID", "DATE_FORMAT" };
 
+        // MariaDB's reserved words that T-SQL code uses as [bracketed] names: they keep their quotes
+        static readonly HashSet<string> Reserved = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        { "Usage", "Key", "Keys", "Order", "Group", "Read", "Write", "Range", "Condition", "Desc", "Index", "Lock", "Option", "Release", "Schema",
+          "Signal", "Use", "Interval", "Match", "Change", "Check", "Column", "Default", "Database", "Leading", "Limit", "Lines", "Out", "Primary",
+          "Procedure", "Purge", "References", "Return", "Rows", "Separator", "Show", "Table", "Trigger", "Update", "Using", "With", "Over", "Window" };
+
         /// <summary>Rewrites a T-SQL batch into MariaDB SQL. Returns the text to hand on to MariaDB.</summary>
         public static string Rewrite(string tsql)
         {
@@ -107,7 +113,7 @@ namespace WFM.Stubs.SqlServer
                             char close = s[j] == '[' ? ']' : s[j];
                             int e = s.IndexOf(close, j + 1); if (e < 0) e = n - 1;
                             part = s.Substring(j + 1, e - j - 1); j = e + 1;
-                            if (!part.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) part = "`" + part + "`";
+                            if (!part.All(ch => char.IsLetterOrDigit(ch) || ch == '_') || Reserved.Contains(part)) part = "`" + part + "`";
                         }
                         else if (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '_' || s[j] == '#' || s[j] == '*' && parts.Count > 0))
                         { int b = j; while (j < n && (char.IsLetterOrDigit(s[j]) || s[j] == '_' || s[j] == '#' || s[j] == '$')) j++; if (j == b) j++; part = s.Substring(b, j - b); }

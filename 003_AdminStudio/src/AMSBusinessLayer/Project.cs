@@ -78,8 +78,8 @@ namespace AMSBusinessLayer
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(DeploymentTemplateID) || DeploymentTemplateID == Guid.Empty.ToString()) return null;
-				return new Template(m_oDbProvider, DeploymentTemplateID);
+				// none set: the zero id, which no template has (RolesHelper matches items by it without a check)
+				return new Template(m_oDbProvider, string.IsNullOrEmpty(DeploymentTemplateID) ? Guid.Empty.ToString() : DeploymentTemplateID);
 			}
 		}
 

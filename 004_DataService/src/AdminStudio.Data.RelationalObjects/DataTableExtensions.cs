@@ -4,7 +4,6 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using WFM.CommonHelper.DataAnotation;
 
 namespace AdminStudio.Data.RelationalObjects
 {
@@ -17,15 +16,11 @@ namespace AdminStudio.Data.RelationalObjects
         /// </summary>
         public static List<T> ToGenericList<T>(this DataTable table, string searchText = null, int clientTimeZoneOffset = 0) where T : new()
         {
-            PropertyInfo[] props = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.CanWrite && p.GetIndexParameters().Length == 0).ToArray();
+            PropertyInfo[] props = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
             var map = new List<KeyValuePair<DataColumn, PropertyInfo>>();
             foreach (DataColumn column in table.Columns)
             {
-                PropertyInfo property = props.FirstOrDefault(p => p.GetCustomAttributes(typeof(DataRowKeyAttribute), true)
-                        .Cast<DataRowKeyAttribute>().Any(k => string.Equals(k.Key, column.ColumnName, StringComparison.OrdinalIgnoreCase)))
-                    ?? props.FirstOrDefault(p => string.Equals(p.Name, column.ColumnName, StringComparison.OrdinalIgnoreCase)
-                        && !p.IsDefined(typeof(DataRowKeyAttribute), true));
+                PropertyInfo property = RelationFactory.FindProperty(props, column.ColumnName);
                 if (property != null) map.Add(new KeyValuePair<DataColumn, PropertyInfo>(column, property));
             }
 
@@ -42,22 +37,11 @@ namespace AdminStudio.Data.RelationalObjects
                     if (value == DBNull.Value) continue;
                     if (value is DateTime && clientTimeZoneOffset != 0)
                         value = ((DateTime)value).AddMinutes(-clientTimeZoneOffset);
-                    m.Value.SetValue(item, ConvertValue(value, m.Value.PropertyType), null);
+                    m.Value.SetValue(item, RelationFactory.ConvertValue(value, m.Value.PropertyType), null);
                 }
                 list.Add(item);
             }
             return list;
-        }
-
-        private static object ConvertValue(object value, Type target)
-        {
-            Type t = Nullable.GetUnderlyingType(target) ?? target;
-            if (t.IsInstanceOfType(value)) return value;
-            if (t == typeof(string)) return System.Convert.ToString(value, CultureInfo.CurrentCulture);
-            if (t == typeof(Guid)) return new Guid(System.Convert.ToString(value));
-            if (t.IsEnum) return value is string ? Enum.Parse(t, (string)value, true) : Enum.ToObject(t, System.Convert.ToInt64(value));
-            if (t == typeof(bool) && value is string) return (string)value == "1" || ((string)value).Equals("true", StringComparison.OrdinalIgnoreCase);
-            return System.Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
         }
     }
 }

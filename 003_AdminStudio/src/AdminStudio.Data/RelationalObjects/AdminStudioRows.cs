@@ -36,7 +36,15 @@ namespace AdminStudio.Data.RelationalObjects
 		public string Manufacturer { get => S(); set => V(value); }
 		public string PackageApplicationName { get => S(); set => V(value); }
 		public string PackageTypeDescription { get => S(); set => V(value); }
-		public string ApplicationID { get => S(); set => V(value); }
+		/// <summary>The request the package is registered for (asAMSAppRegistrations), null when none.</summary>
+		public string ApplicationID
+		{
+			get
+			{
+				object id = Provider.ExecuteScalar(System.Data.CommandType.Text, "SELECT AMSAppGUID FROM asAMSAppRegistrations WHERE PkgRowID_ = " + RowID);
+				return id == null || id is DBNull ? null : id.ToString();
+			}
+		}
 		public DateTime ImportDate { get => D(); set => V(value); }
 		public PackageType Flags { get => (PackageType)I(); set => V((int)value); }
 		public int NumConflicts { get => I(); set => V(value); }

@@ -68,7 +68,8 @@ namespace AdminStudio.Data.RelationalObjects
             return result;
         }
 
-        private static PropertyInfo FindProperty(PropertyInfo[] props, string column)
+        /// <summary>The writable property a column fills: the one whose DataRowKey names it, else the one of its name.</summary>
+        public static PropertyInfo FindProperty(PropertyInfo[] props, string column)
         {
             PropertyInfo byName = null;
             foreach (PropertyInfo p in props)
@@ -95,7 +96,7 @@ namespace AdminStudio.Data.RelationalObjects
         }
 
         /// <summary>Converts a column value to a property's type (Guid, enum, bool, numbers, dates, text, nullables).</summary>
-        internal static object ConvertValue(object value, Type target)
+        public static object ConvertValue(object value, Type target)
         {
             Type t = Nullable.GetUnderlyingType(target) ?? target;
             if (t.IsInstanceOfType(value)) return value;

@@ -129,6 +129,9 @@ namespace AdminStudio.Data.Model.RelationalObjects
 		public string Password { get => S(); set => V(value); }
 		public string Domain { get => S(); set => V(value); }
 		public int AuthenticationType { get => I(); set => V(value); }
+
+		/// <summary>Saves the row: a new one (no ID yet) is inserted (ExternalWebService.Save updates new and loaded rows alike).</summary>
+		public override bool Update() { return ID == null ? Insert() : base.Update(); }
 	}
 
 	/// <summary>Row of AMS_ExternalWebService_DataItem: a data value whose choices come from a web method.</summary>
