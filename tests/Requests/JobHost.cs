@@ -44,11 +44,11 @@ namespace WFM.Tests.Requests
 
         public static T As<T>(this T service, WFMUser user) where T : ILogicService { service.CurrentUser = user; return service; }
 
-        /// <summary>A new request on the seeded project, made by WorkFlowService.AddInternalWorkFlow.</summary>
-        public static string NewApplication(string name = null)
+        /// <summary>A new request (default: on the seeded customer project), made by WorkFlowService.AddInternalWorkFlow.</summary>
+        public static string NewApplication(string name = null, string project = Project)
         {
             var user = AdminUser();
-            return NewRequest().Workflows.As(user).AddInternalWorkFlow(new WorkFlow { Name = name ?? "Req " + Guid.NewGuid().ToString("N").Substring(0, 8), ProjectID = Project }, user);
+            return NewRequest().Workflows.As(user).AddInternalWorkFlow(new WorkFlow { Name = name ?? "Req " + Guid.NewGuid().ToString("N").Substring(0, 8), ProjectID = project }, user);
         }
 
         /// <summary>Runs body inside a web request (session) with appSetting FileShareRoot on a fresh share made by fileshare/make-share.sh.</summary>

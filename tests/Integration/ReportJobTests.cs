@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using WFM.Data.ViewModels;
+using WFM.DataService;
+using WFM.Tests.Infrastructure;
+using Xunit;
+using static WFM.Tests.Requests.JobHost;
+
+namespace WFM.Tests.Integration
+{
+    /// <summary>Report jobs (I10 SLA report, I11 AIR project list) of IBLogic's ReportService over the stand-in database.</summary>
+    [Collection("Database")]
+    public class ReportJobTests
+    {
+        readonly DatabaseFixture db;
+        public ReportJobTests(DatabaseFixture db) { this.db = db; Use(db); }
+
+        [Fact]
+        public void I4_CatalogPackageReport_ListsThePackagesOfApplicationGroups()
+        {
+            int group = 8000 + new Random().Next(999), type = group;
+            Exec(db, "INSERT INTO cstblgroups (RowID, GroupName, Properties) VALUES (" + group + ", 'Acrobat Reader', 16)");
+            Exec(db, "INSERT INTO ascmsupportedpackagetypes (OID, PackageTypeDescription, FileExtension) VALUES (" + type + ", 'Windows Installer', 'msi')");
+            Exec(db, "INSERT INTO cstblpackage (DisplayedProductName, ProductName, ProductVersion, Manufacturer, ImportDate, Flags, PkgType) VALUES ('Acrobat Reader DC', 'Acrobat Reader DC', '23.1', 'Adobe', UTC_TIMESTAMP(), 0, " + type + ")");
+            int package = Convert.ToInt32(Scalar(db, "SELECT MAX(RowID) FROM cstblpackage"));
+            Exec(db, "INSERT INTO cstblgrouppackages (ParentGroupCode, PkgRowID_, MEMBERGROUPCODE) VALUES (" + group + ", " + package + ", 0)");
+
+            SearchPackagesList row = NewRequest().ASReportsService.As(AdminUser()).List().Single(p => p.PkgRowID == package.ToString());
+            Assert.Equal("Acrobat Reader", row.PackageApplicationName);
+            Assert.Equal("Windows Installer", row.PackageTypeDescription);
+            Assert.Equal("Adobe", row.Manufacturer);
+
+            // the catalog search (SearchEngine) by a criterion of the search form: manufacturer contains ...
+            Func<string, System.Collections.Generic.List<ASReportsService.SearchUnit>> byManufacturer = text => new System.Collections.Generic.List<ASReportsService.SearchUnit>
+            { new ASReportsService.SearchUnit { iSC = new ASReportsService.SearchCriterionImpl { Title = "Manufacturer", Table = "cstblPackage", Column = "Manufacturer" }, dropDown = text } };
+            SearchPackagesList found = NewRequest().ASReportsService.As(AdminUser()).GetPackagesList(byManufacturer("dob")).Single(p => p.PkgRowID == package.ToString());
+            Assert.Equal("Acrobat Reader DC", found.DisplayedProductName);
+            Assert.Empty(NewRequest().ASReportsService.As(AdminUser()).GetPackagesList(byManufacturer("Microsoft " + group)));
+        }
+
+        [Fact]
+        public void I9_CustomReports_SaveListForTheRoleAndDelete()
+        {
+            const string AdminRole = "00000000-0000-0000-0000-000000000002";
+            var user = AdminUser();
+            user.UserRoles = new[] { AdminRole };
+            string name = "Open requests " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            IReportService reports = NewRequest().Reports.As(user);
+            string id = reports.SaveReport(new CustomReports { ReportName = name, ReportTypeId = (int)WFM.Data.WFMEnums.ReportType.CustomSQL,
+                CustomSQLQuery = "SELECT ApplicationLName FROM AMS_Application", SelectedRoles = AdminRole });
+            Assert.NotEqual("-1", id);
+            AllReportsList listed = NewRequest().Reports.As(user).GetAllReports(user).Single(r => r.ReportId == id);
+            Assert.Equal(name, listed.ReportName);
+            Assert.Equal("Published", listed.Status);
+            Assert.False(listed.IsSystem);
+
+            Assert.True(NewRequest().Reports.As(user).Delete(id));
+            Assert.DoesNotContain(NewRequest().Reports.As(user).GetAllReports(user), r => r.ReportId == id);
+        }
+
+        [Fact]
+        public void I10_SlaReport_ListsALateStepOfARequest()
+        {
+            string app = NewApplication("SLA " + Guid.NewGuid().ToString("N").Substring(0, 6));
+            string item = Convert.ToString(Scalar(db, "SELECT ApplicationItemID FROM ams_applicationitem WHERE ApplicationID = '" + app + "' AND ItemID = '" + Step1 + "'"));
+            Exec(db, "INSERT INTO ams_audittrail (AuditTrailID, AuditTypeCode, AuditTablePK, ApplicationID, ChangedBy, ChangedDate) VALUES (UUID(), 90, '" + item + "', '" + app + "', '" + Admin + "', TIMESTAMPADD(HOUR, -3, UTC_TIMESTAMP()))");
+            Exec(db, "UPDATE ams_wfminoritemtpl SET TrackSLA = 1, DuePeriod = 2 WHERE WFMinorItemID = '" + Step1 + "'");
+            try
+            {
+                WorkflowStepsSLAList row = NewRequest().Reports.As(AdminUser()).GetWorkflowSLAStepsReport(false).Single(r => r.ApplicationItemID == item);
+                Assert.Equal("Contoso Packaging", row.Project);
+                Assert.Equal("Late", row.SLAStatus);   // three hours into a two-hour step
+                Assert.True(string.IsNullOrEmpty(row.EndTime));
+            }
+            finally { Exec(db, "UPDATE ams_wfminoritemtpl SET TrackSLA = 0, DuePeriod = NULL WHERE WFMinorItemID = '" + Step1 + "'"); }
+        }
+
+        [Fact]
+        public void I11_AirReports_ProjectListOverviewMetricsAndDetails()
+        {
+            string project = Guid.NewGuid().ToString(), name = "Win11 " + project.Substring(0, 6);
+            int title = 6000 + new Random().Next(999);
+            Exec(db, "INSERT INTO ams_contracts (ContractID, ContractName, CompanyID, ContractType, IsTestContract, StartDate) VALUES ('" + project + "', '" + name + "', '" + SystemCompany + "', 2, 0, UTC_TIMESTAMP())");
+            Exec(db, "INSERT INTO dar_fnmsapplicationview (SoftwareTitleID, EvidenceID, Name, Publisher, Version, Category) VALUES " +
+                "(" + title + ", 1, 'Reader', 'Adobe', '11', 'Office'), (" + (title + 1) + ", 1, 'Flash', 'Adobe', '32', 'Web'), (" + (title + 2) + ", 1, '7-Zip', 'Igor Pavlov', '19', 'Office')");
+            Exec(db, "INSERT INTO dar_projectapplicationsstate (ProjectID, SoftwareTitleID, EvidenceID, SelectedActionID) VALUES " +
+                "('" + project + "', " + title + ", 1, 3), ('" + project + "', " + (title + 1) + ", 1, 2), ('" + project + "', " + (title + 2) + ", 1, 3)");
+            IReportService reports = NewRequest().Reports.As(AdminUser());
+
+            Assert.Contains(reports.GetAIRProjectsList(), p => p.Value == project && p.Text == name);
+            Assert.DoesNotContain(reports.GetAIRProjectsList(), p => p.Value == Project);   // a WFM project
+            AirProjectOverView overview = reports.ProjectsOVerView().Single(o => o.ProjectId == project);
+            Assert.Equal(3, overview.NoOfApps);
+            Assert.Equal(0, overview.NoReadyToDeploy);
+            Assert.Equal(new[] { "Adobe:2", "Igor Pavlov:1" }, reports.ProjectDetailsByPublisher(project).Cast<AirPublisherDetails>().Select(p => p.Publisher + ":" + p.Applications));
+            Assert.Equal(new[] { "Office:2", "Web:1" }, reports.ProjectDetailsByCategory(project).Cast<AirCategoryDetails>().Select(p => p.Category + ":" + p.Applications));
+            Assert.Equal(new[] { "Retire:1", "Upgrade:2" }, reports.ProjectMetrics(project).Cast<ProjectMetrics>().Select(m => m.ProjectAction + ":" + m.NoOfApps));
+            var upgrades = reports.ProjectDetailsByAction(project, 3).Cast<AirProjetDetailsByAction>().ToList();
+            Assert.Equal(new[] { "Reader", "7-Zip" }, upgrades.Select(u => u.Name));
+            Assert.All(upgrades, u => Assert.Equal("Not Started", u.ProgressStatus));
+            Assert.Equal(3, reports.ProjectDetailsByAction(project).Count());
+        }
+    }
+}

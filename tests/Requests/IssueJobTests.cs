@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+using System.Web;
+using AdminStudio.Data;
+using AdminStudio.Trace;
+using WFM.Data.ViewModels;
+using WFM.DataService;
+using WFM.Tests.Infrastructure;
+using WFM.Tests.SignIn;
+using Xunit;
+using static WFM.Tests.Requests.JobHost;
+
+namespace WFM.Tests.Requests
+{
+    /// <summary>Job R10: issues on a request through IBLogic's IssuesService, inside a web request (the request's data set lives in the session).</summary>
+    [Collection("Database")]
+    public class IssueJobTests
+    {
+        public IssueJobTests(DatabaseFixture db) { Use(db); }
+
+        [Fact]
+        public void R10_Issues_CreateDuplicateListAnswerAndClose()
+        {
+            string app = NewApplication();
+            TestHost.EnterRequest();
+            HttpContext.Current.Session["DbProvider"] = DbProviderFactory.Create(WebTrace.Instance);   // as the sign-in leaves it
+            try
+            {
+                IIssuesService issues = NewRequest().Issues.As(AdminUser());
+                string id = null;
+                Assert.True(issues.Save(new IssueEdit { IssueID = Guid.Empty.ToString(), ApplicationID = app, IssueType = "2", PersonId = Admin, IssueAbstract = "Setup fails", IssueText = "Error 1603" }, Admin, ref id));
+                Assert.False(string.IsNullOrEmpty(id));
+                Assert.True(issues.CheckForDuplicateIssue("Setup fails", app));
+                Assert.False(issues.CheckForDuplicateIssue("Other", app));
+
+                IssueEdit edit = issues.GetIssueForEdit(id);
+                Assert.Equal("Setup fails", edit.IssueAbstract);
+                Assert.True(edit.IsCreaterAServicerUser);
+                IssuesList listed = issues.GetAllIssues(0, false, SystemCompany, Admin, null, app).Single(i => i.IssueID == id);
+                Assert.Equal("Error 1603", listed.IssueText);
+
+                edit.Response = "Run as admin";
+                string reply = null;
+                Assert.True(issues.Save(edit, Admin, ref reply));
+                Assert.True(issues.CloseIssue(id, app));
+                Assert.All(NewRequest().Issues.As(AdminUser()).GetAllIssues(0, false, SystemCompany, Admin, null, app), i => Assert.Equal((int)AdminStudio.Global.AMS_ENUM.IssueStatus.RESOLVLED, i.Status));
+            }
+            finally { TestHost.LeaveRequest(); }
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Linq;
+using WFM.Data.ViewModels;
+using WFM.Tests.Infrastructure;
+using Xunit;
+using static WFM.Tests.Requests.JobHost;
+
+namespace WFM.Tests.Requests
+{
+    /// <summary>Job R11: the site search of IBLogic's SearchService over the database.</summary>
+    [Collection("Database")]
+    public class SiteSearchTests
+    {
+        public SiteSearchTests(DatabaseFixture db) { Use(db); }
+
+        [Fact]
+        public void R11_SiteSearch_FindsRequestsAndProjectsOfTheServicedCompanies()
+        {
+            string token = "Srch" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string app = NewApplication(token + " Acrobat");
+            var search = NewRequest().SearchService.As(AdminUser());
+
+            SearchResults found = search.GetSearchResults(new SearchParams { SearchText = token.ToLower(), SearchIn = "1,4,5", CompanyId = SystemCompany, IsServicerCompany = true });
+            Assert.Equal(new[] { 1, 4, 5 }, found.SearchObjects.Select(s => (int)s.SearchType));
+            var hit = (WorkFlowSearchResults)found.SearchObjects[0].SearchResults.Single();
+            Assert.Equal(app, hit.EditParam);
+            Assert.Equal("AMS_SYSTEM", hit.CompanyName);   // made by the servicer's administrator
+            Assert.Empty(found.SearchObjects[1].SearchResults);                   // not completed
+            Assert.Single(found.SearchObjects[2].SearchResults);                  // in progress
+
+            var projects = search.GetSearchResults(new SearchParams { SearchText = "contoso", SearchIn = "2", CompanyId = SystemCompany, IsServicerCompany = true }).SearchObjects.Single();
+            Assert.Equal("Contoso Packaging", projects.SearchResults.Cast<ProjectSearchResults>().Single().LinkText);
+            // a customer sees only its own company's requests
+            Assert.Empty(search.GetSearchResults(new SearchParams { SearchText = token, SearchIn = "1", CompanyId = Customer, IsServicerCompany = false }).SearchObjects.Single().SearchResults);
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AdminStudio.Data;
+using AdminStudio.Data.RelationalObjects;
+using AdminStudio.Data.Model.RelationalObjects;
+using AdminStudio.Trace;
+using AdminStudio.Workflow;
+using WFM.Data.ViewModels;
+using WFM.DataService;
+using WFM.Tests.Infrastructure;
+using Xunit;
+
+namespace WFM.Tests.Workflow
+{
+    [Collection("Database")]
+    public class ApprovalTests : WorkflowTestBase
+    {
+        public ApprovalTests(DatabaseFixture db) : base(db) { }
+
+        [Fact]
+        public void T8_ApprovalTemplateListEditSaveDelete()
+        {
+            IApprovalsService a = Service(l => l.ApprovalServices);
+            Assert.Contains(a.GetRolesForCompany(SystemCompanyID), r => r.Value == AdminRoleID && r.Text == "Administrators [AMS_SYSTEM]");
+            ApprovalsEditModel m = a.Edit(null);
+            m.Name = Unique("T8 approval");
+            m.Type = "0";
+            m.AllowOverride = 1;
+            m.ApproverList = a.AddAccountOrRole(new List<ApproversList>(), AdminID, "Account");
+            a.AddAccountOrRole((List<ApproversList>)m.ApproverList, AdminRoleID, "Role");
+            Assert.Equal(new[] { "admin", "Administrators" }, m.ApproverList.Select(x => x.Approver.Split(' ')[0]));
+            Assert.True(a.Save(m));
+
+            string id = a.List().Single(x => x.Name == m.Name).ApprovalTemplateID.ToString();
+            ApprovalsEditModel edit = Service(l => l.ApprovalServices).Edit(id);
+            Assert.Equal(m.Name, edit.Name);
+            Assert.Contains(edit.ApproverList, x => x.PersonID == AdminID && x.Level == 1);
+            Assert.Contains(edit.ApproverList, x => x.RoleID == AdminRoleID && x.Level == 2);
+
+            Assert.False(Service(l => l.ApprovalServices).Save(new ApprovalsEditModel { Name = m.Name, Type = "1" }));   // the name is taken
+
+            Assert.True(a.DeleteApproval(id));
+            Assert.DoesNotContain(a.List(), x => x.Name == m.Name);
+        }
+    
+        [Fact]
+        public void T9_ApprovalStepAtRunTime()
+        {
+            IApprovalsService a = Service(l => l.ApprovalServices);
+            ApprovalsEditModel m = a.Edit(null);
+            m.Name = Unique("T9 approvers");
+            m.Type = "0";
+            m.ApproverList = a.AddAccountOrRole(new List<ApproversList>(), AdminID, "Account");
+            Assert.True(a.Save(m));
+            Flow f = NewFlow("T9", a.List().Single(x => x.Name == m.Name).ApprovalTemplateID.ToString());
+            string app = RequestTests.NewRequest(f, Unique("T9 request"));
+
+            DBProvider db = DbProviderFactory.Create(WebTrace.Instance);
+            Assert.True(WorkflowHelper.AdvanceWorkflowStep(db, app, f.PhaseId, f.DataStepId, AdminID, 1));   // on to the approval step: it starts
+            AMS_ApplicationItem step = AMS_ApplicationItem.WFMinor_For_Application(db, app, f.WorkStepId);
+            ApplicationItemApproval approval = ApplicationItemApproval.Instance_By_ApplicationItem(db, step.ApplicationItemID);
+            Assert.NotNull(approval);
+            ApplicationItemApprover first = ApplicationItemApprover.Instance_By_ApplicationItemApproval(db, approval.ApplicationItemApprovalID).Cast<ApplicationItemApprover>().Single();
+            Assert.Equal(AdminID, first.PersonID_);
+
+            string jdoe = Guid.NewGuid().ToString();
+            using (var c = Db.Open()) using (var cmd = c.CreateCommand())
+            {
+                cmd.CommandText = "INSERT INTO ams_person (PersonID, UserName, FName, LName, CompanyID, email, Disabled, IsGroup) VALUES ('" + jdoe + "', 'jdoe" + jdoe.Substring(0, 4) + "', 'John', 'Doe', '" + SystemCompanyID + "', 'jdoe@wfm.local', 0, 0)";
+                cmd.ExecuteNonQuery();
+            }
+            Assert.True(Service(l => l.ApprovalServices).AddAccountToApprover(app, f.WorkStepId, jdoe));   // the requester adds an approver
+            ApplicationItemApprover added = ApplicationItemApprover.Instance_By_ApplicationItemApproval(db, approval.ApplicationItemApprovalID).Cast<ApplicationItemApprover>().Single(x => x.PersonID_ == jdoe);
+            Assert.True(added.AddedByRequester);
+            Assert.Equal(2, added.Level);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Linq;
+using WFM.Data;
+using WFM.Data.ViewModels;
+using WFM.DataService;
+using WFM.Tests.Infrastructure;
+using Xunit;
+
+namespace WFM.Tests.Workflow
+{
+    [Collection("Database")]
+    public class ProjectTests : WorkflowTestBase
+    {
+        public ProjectTests(DatabaseFixture db) : base(db) { }
+
+        [Fact]
+        public void T6_ProjectListEditSaveDelete()
+        {
+            Flow f = NewFlow("T6");
+            IProjectService p = Service(l => l.ProjectServices);
+            Assert.Contains(p.GetProjects(SystemCompanyID, ProjectStatus.All, true), x => x.ContractID == f.ProjectId);
+            Assert.True(p.DoesProjectNameExits(f.ProjectName, "", Admin()));
+            Assert.False(p.DoesProjectNameExits(f.ProjectName, f.ProjectId, Admin()));
+
+            ProjectEditModel edit = p.GetProjectForEdit(f.ProjectId, SystemCompanyID, true);
+            Assert.Equal(f.ProjectName, edit.ProjectName);
+            Assert.Equal(new Guid(f.TemplateId), edit.TemplateId);
+            edit.ProjectName += " renamed";
+            Assert.True(p.Save(edit, SystemCompanyID));
+            Assert.Equal(edit.ProjectName, p.GetProjectForEdit(f.ProjectId, SystemCompanyID, true).ProjectName);
+
+            Assert.True(p.DeleteProject(f.ProjectId));
+            Assert.DoesNotContain(p.GetProjects(SystemCompanyID, ProjectStatus.All, true), x => x.ContractID == f.ProjectId);
+        }
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+using System.Linq;
+using AdminStudio.Data;
+using AdminStudio.Trace;
+using AdminStudio.Workflow;
+using WFM.Data;
+using WFM.Data.ViewModels;
+using WFM.DataService;
+using WFM.Tests.Infrastructure;
+using Xunit;
+
+namespace WFM.Tests.Workflow
+{
+    [Collection("Database")]
+    public class RequestTests : WorkflowTestBase
+    {
+        public RequestTests(DatabaseFixture db) : base(db) { }
+
+        internal static string NewRequest(Flow f, string name)
+        {
+            IWorkFlowService w = Service(l => l.WorkFlowService);
+            string id = w.AddInternalWorkFlow(new WorkFlow { Name = name, ProjectID = f.ProjectId }, Admin());
+            Assert.False(string.IsNullOrEmpty(id));
+            return id;
+        }
+
+        [Fact]
+        public void R1_RequestListCreateDelete()
+        {
+            Flow f = NewFlow("R1");
+            string name = Unique("R1 request");
+            IWorkFlowService w = Service(l => l.WorkFlowService);
+            Assert.False(w.DoesWFNameExits(name, Admin()));
+            string id = NewRequest(f, name);
+            Assert.True(w.DoesWFNameExits(name, Admin()));
+
+            Assert.Contains(w.GetWorkFlow(Admin(), SystemCompanyID), x => x.ApplicationID == new Guid(id) && x.Name == name);
+            Assert.Contains(w.WorkflowListByStatus(SystemCompanyID, f.ProjectId, 0), x => x.ApplicationID == new Guid(id));
+            Assert.Equal(name, w.GetWorkFlowInfo(id).Name);
+            Assert.Equal(f.ProjectId, w.GetWorkflowModel(id).ProjectID);
+
+            Assert.True(w.Delete(id));
+            Assert.DoesNotContain(w.GetWorkFlow(Admin(), SystemCompanyID), x => x.ApplicationID == new Guid(id));
+        }
+    
+        [Fact]
+        public void R2_RequestPropertiesPhasesStepsAndComments()
+        {
+            Flow f = NewFlow("R2");
+            string name = Unique("R2 request"), app = NewRequest(f, name);
+            IWorkFlowService w = Service(l => l.WorkFlowService);
+            WFProperties props = w.GetAppProperties(app, Admin());
+            Assert.Equal(name, props.ApplicationName);
+            Assert.Equal(f.ProjectName, props.ContractName);
+
+            Assert.Equal("Build package", w.GetStep(f.WorkStepId).StepName);
+            var nav = w.GetWorkflowNavigationItems(app).ToList();
+            WorkflowNode phaseNode = nav.Single(n => n.ItemName == "Packaging" && n.ItemParent == nav.Single(r => r.ItemParent == null).ItemId);
+            Assert.Equal(new[] { "Enter package data", "Build package" }, nav.Where(n => n.ItemParent == phaseNode.ItemId).Select(n => n.ItemName));
+
+            ApplicationActiveStatus current = w.GetWorkflowCurrentStep(app);
+            Assert.Equal(f.PhaseId, current.CurrentWFMajorItemID);
+            Assert.Equal(f.DataStepId, current.CurrentWFMinorItemID);
+            Assert.True(w.CheckStepPermission(app, f.DataStepId, f.PhaseId, "W", Admin(), false));
+            Assert.False(w.AreThereCriticalIssues(app, Admin()));
+            Assert.Contains(w.GetRequiredDataItems(app, f.DataStepId, true), d => d.DataMinorName == "Package Name");
+
+            Assert.True(w.SavestepComments("Waiting for the vendor media", f.DataStepId, "", "", app, ""));
+            Assert.Equal("Waiting for the vendor media", Service(l => l.WorkFlowService).GetStepComments(f.DataStepId, app).Comment);
+        }
+    
+        [Fact]
+        public void R3_AdvanceTheWorkflowStepByStep()
+        {
+            Flow f = NewFlow("R3");
+            string app = NewRequest(f, Unique("R3 request"));
+            DBProvider db = DbProviderFactory.Create(WebTrace.Instance);
+            IWorkFlowService w = Service(l => l.WorkFlowService);
+            Assert.True(WorkflowHelper.AdvanceWorkflowStep(db, app, f.PhaseId, f.DataStepId, AdminID, 1));
+            Assert.Equal(f.WorkStepId, w.GetWorkflowCurrentStep(app).CurrentWFMinorItemID);
+            Assert.False(WorkflowHelper.AdvanceWorkflowStep(db, app, f.PhaseId, f.DataStepId, AdminID, 1));   // done already
+
+            Assert.True(WorkflowHelper.AdvanceWorkflowStep(db, app, f.PhaseId, f.WorkStepId, AdminID, 1));
+            Assert.True(new AMSBusinessLayer.Application(db, app).IsComplete());   // the last step done: the request is complete
+        }
+    
+        [Fact]
+        public void R5_CopyARequestWithItsProgress()
+        {
+            Flow f = NewFlow("R5");
+            string source = NewRequest(f, Unique("R5 request"));
+            Assert.True(WorkflowHelper.AdvanceWorkflowStep(DbProviderFactory.Create(WebTrace.Instance), source, f.PhaseId, f.DataStepId, AdminID, 1));
+            string name = Unique("R5 copy");
+            string copy = Service(l => l.WorkFlowService).CopyWorkFlowInfo(new CopyWorkflow
+            {
+                ApplicationId = source, WorkFlowName = name, CopyWorkFlowProgress = true, LinkToSourceWorkFlow = true, SCaller = WFMEnums.Caller.Servicer
+            });
+            Assert.False(string.IsNullOrEmpty(copy));
+            Assert.NotEqual(source, copy);
+            IWorkFlowService w = Service(l => l.WorkFlowService);
+            Assert.Equal(name, w.GetWorkFlowInfo(copy).Name);
+            Assert.Equal(f.WorkStepId, w.GetWorkflowCurrentStep(copy).CurrentWFMinorItemID);   // the progress came along
+            Assert.Contains(w.GetRelatedWorkflows(copy, SystemCompanyID, "Service"), r => r.ApplicationID == source);   // linked to its source
+        }
+
+        [Fact]
+        public void R6_RelatedRequestsAddListDelete()
+        {
+            Flow f = NewFlow("R6");
+            string a = NewRequest(f, Unique("R6 a")), b = NewRequest(f, Unique("R6 b")), c = NewRequest(f, Unique("R6 c"));
+            IWorkFlowService w = Service(l => l.WorkFlowService);
+            var related = w.AddRelatedWorkflows(a, b + "," + c, SystemCompanyID, "Service").ToList();
+            Assert.Equal(new[] { b, c }.OrderBy(x => x), related.Select(r => r.ApplicationID).OrderBy(x => x));
+            RelatedWorkflows model = w.RelatedWorkflows(a, SystemCompanyID, "Service");
+            Assert.Equal(2, model.RelatedWFList.Count());
+            Assert.Equal(new[] { c }, w.DeleteRelatedWorkflows(a, b, SystemCompanyID, "Service").Select(r => r.ApplicationID));
+        }
+    
+        [Fact]
+        public void R4_EnterDataSubmitAndAccept()
+        {
+            Flow f = NewFlow("R4");
+            string app = NewRequest(f, Unique("R4 request"));
+            DBProvider db = DbProviderFactory.Create(WebTrace.Instance);
+            var submission = new DataSubmission(db, app);
+            System.Data.DataSet data = submission.GetApplicationDataSet();
+            var missing = new System.Collections.ArrayList();
+            string major = "";
+            Assert.False(submission.IsAppReqDataDone(data, false, ref missing, ref major));   // the required Package Name is empty
+            bool conditions = false;
+            string item = data.Tables["AMS_ApplicationItem"].Select("ItemID = '" + f.ElementId + "'").Single()["ApplicationItemID"].ToString();
+            Assert.True(submission.UpdateRecord(data, item, AdminID, "Acrobat Reader 11", ref conditions));
+            Assert.True(submission.IsAppReqDataDone(data, false, ref missing, ref major));
+            submission.SubmitApplicationRequestEx(data, AdminID, true);
+
+            IWorkFlowService w = Service(l => l.WorkFlowService);
+            Assert.Contains(w.GetRequiredDataItems(app, f.DataStepId, true), d => d.DataMinorName == "Package Name" && d.DataValue == "Acrobat Reader 11");
+            Assert.Equal(f.WorkStepId, w.GetWorkflowCurrentStep(app).CurrentWFMinorItemID);   // accepted: the data entry step is done
+        }
+    }
+}

@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using WFM.Data;
+using WFM.Data.ViewModels;
+using WFM.DataService;
+using WFM.Tests.Infrastructure;
+using Xunit;
+
+namespace WFM.Tests.Workflow
+{
+    [Collection("Database")]
+    public class TemplateTests : WorkflowTestBase
+    {
+        public TemplateTests(DatabaseFixture db) : base(db) { }
+
+        [Fact]
+        public void T1_TemplateListEditUpdateDelete()
+        {
+            ITemplate svc = Service(l => l.TemplateService);
+            TemplateMain t = svc.GetTemplateForEdit(Guid.Empty.ToString(), WFMEnums.ModelAction.Add).Template;
+            t.TemplateName = Unique("T1 template");
+            string id = svc.InsertTemplate(t).TemplateID;
+            Assert.NotEqual(Guid.Empty.ToString(), id);
+
+            Assert.Contains(svc.GetTemplatesforCompany(SystemCompanyID, 2), x => x.TemplateID.ToString() == id);
+            TemplateEdit edit = svc.GetTemplateForEdit(id, WFMEnums.ModelAction.Edit);
+            Assert.Equal(t.TemplateName, edit.Template.TemplateName);
+            Assert.False(svc.IsSystemTemplate(id));
+
+            edit.Template.TemplateName += " renamed";
+            Assert.True(svc.UpdateTemplate(edit.Template));
+            Assert.Equal(edit.Template.TemplateName, svc.GetTemplateForEdit(id, WFMEnums.ModelAction.Edit).Template.TemplateName);
+
+            Assert.True(svc.DeleteTemplate(id));
+            Assert.DoesNotContain(svc.GetTemplatesforCompany(SystemCompanyID, 2), x => x.TemplateID.ToString() == id);
+        }
+    
+        [Fact]
+        public void T2_TemplatePhasesAndSteps()
+        {
+            ITemplate svc = Service(l => l.TemplateService);
+            string tid = NewTemplate(svc, "T2");
+            TemplatePhase phase = svc.GetTemplatePhase(tid, WFMEnums.ModelAction.Add);
+            phase.WFMajorItemName = "Packaging";
+            phase.WFMajorItemType = WFMEnums.WFMajorItemType.WorkPhase;
+            phase.NextItemID = phase.BranchToList.First().Value;   // the form's default: no branch
+            string pid = svc.InsertTemplatePhase(phase).WFMajorItemID;
+
+            TemplateStep step = svc.GetTemplateStepItem(pid, tid, WFMEnums.ModelAction.Add, null);
+            step.WFMinorItemDesc = "Create package";
+            string sid = svc.InsertTemplateStep(step).WFMinorItemID;
+
+            var nodes = svc.GetTemplatePhaseItems(tid).ToList();
+            Assert.Contains(nodes, n => n.ItemId == pid && n.ItemName == "Packaging");
+            Assert.Contains(nodes, n => n.ItemId == sid && n.ItemParent == pid);
+            Assert.Equal("Packaging", svc.GetTemplatePhase(pid, WFMEnums.ModelAction.Edit).WFMajorItemName);
+
+            TemplateStep edit = svc.GetTemplateStepItem(sid, tid, WFMEnums.ModelAction.Edit, null);
+            Assert.Equal("Create package", edit.WFMinorItemDesc);
+            edit.WFMinorItemDesc = "Build package";
+            svc.UpdateTemplateStep(edit);
+            Assert.Equal("Build package", svc.GetTemplateStepItem(sid, tid, WFMEnums.ModelAction.Edit, null).WFMinorItemDesc);
+            svc.DeleteTemplateStep(edit);
+            Assert.DoesNotContain(svc.GetTemplatePhaseItems(tid), n => n.ItemId == sid);
+        }
+
+        [Fact]
+        public void T3_TemplateDataGroupsAndElements()
+        {
+            ITemplate svc = Service(l => l.TemplateService);
+            string tid = NewTemplate(svc, "T3");
+            TemplateDataMajorItem group = svc.GetTemplateDataGroup(tid, WFMEnums.ModelAction.Add);
+            group.DataMajorItemName = "Package";
+            group.DataMajorItemType = WFMEnums.TemplateDataGroupType.WFM;
+            string gid = svc.InsertDataGroup(group).DataMajorItemID;
+
+            TemplateDataMiniorItem element = svc.GetTemplateDataElement(gid, tid, WFMEnums.ModelAction.Add);
+            element.DataMinorItemDesc = element.DataMinorItemInternalDesc = "Package Name";
+            element.DataType = WFMEnums.TemplateElementType.TextEntryBox;
+            string eid = svc.InsertDataElement(element).DataMinorItemID;
+
+            var nodes = svc.GetTemplateDataItems(tid).ToList();
+            Assert.Contains(nodes, n => n.ItemId == gid && n.ItemName == "Package");
+            Assert.Contains(nodes, n => n.ItemId == eid && n.ItemParent == gid && n.ItemName == "Package Name");
+            TemplateDataMiniorItem saved = svc.GetTemplateDataElement(eid, tid, WFMEnums.ModelAction.Update);
+            Assert.Equal(WFMEnums.TemplateElementType.TextEntryBox, saved.DataType);
+            saved.TemplateID = tid;   // the edit form posts it back
+            Assert.True(svc.DeleteDataElement(saved));
+            Assert.DoesNotContain(svc.GetTemplateDataItems(tid), n => n.ItemId == eid);
+        }
+
+        [Fact]
+        public void T4_TemplatePermissionsAndNotifications()
+        {
+            Flow f = NewFlow("T4");
+            ITemplate svc = Service(l => l.TemplateService);
+            Assert.True(svc.UpdatePermissions(f.PhaseId, f.TemplateId, f.TemplateId, "{\"" + AdminRoleID + "\":{\"View\":true,\"Edit\":false}}", "P"));
+            TemplateObjectPermission admins = Service(l => l.TemplateService).GetObjectPermissions(f.PhaseId, f.TemplateId, f.TemplateId).Single(p => p.RoleId == AdminRoleID);
+            Assert.Equal("R", admins.PermissionValue);
+
+            Assert.True(Service(l => l.TemplateService).UpdatePermissions(f.PhaseId, f.TemplateId, f.TemplateId, "{\"" + AdminRoleID + "\":{\"View\":true,\"Edit\":true}}", "P"));
+            Assert.Equal("W", Service(l => l.TemplateService).GetObjectPermissions(f.PhaseId, f.TemplateId, f.TemplateId).Single(p => p.RoleId == AdminRoleID).PermissionValue);
+
+            // who gets mail on the template's events
+            Assert.Equal(0, Service(l => l.TemplateService).GetTemplateNotifications(f.TemplateId, SystemCompanyID).Single(n => n.RoleId == AdminRoleID).EventType);
+            Assert.True(Service(l => l.TemplateService).UpdateTemplateNotifications(f.TemplateId, "[{\"RoleId\":\"" + AdminRoleID + "\",\"EventType\":3,\"IsPerson\":0}]"));
+            Assert.Equal(3, Service(l => l.TemplateService).GetTemplateNotifications(f.TemplateId, SystemCompanyID).Single(n => n.RoleId == AdminRoleID).EventType);
+        }
+
+        [Fact]
+        public void T5_CopyTemplateAndTestRun()
+        {
+            Flow f = NewFlow("T5");
+            ITemplate svc = Service(l => l.TemplateService);
+            CopyTemplate copy = svc.GetCopyTemplate(SystemCompanyID);
+            Assert.Contains(copy.TemplatesFromList, t => t.Value == f.TemplateId);
+            copy.TemplateFromId = f.TemplateId;
+            copy.TemplateCopyName = Unique("T5 copy");
+            string file = null;
+            Assert.True(svc.SaveCopyTemplate(copy, AdminID, SystemCompanyID, ref file));
+            Assert.False(Service(l => l.TemplateService).SaveCopyTemplate(copy, AdminID, SystemCompanyID, ref file));   // the name is taken
+            var copied = svc.GetTemplatesforCompany(SystemCompanyID, 2).Single(t => t.TemplateName == copy.TemplateCopyName);
+            Assert.Contains(svc.GetTemplatePhaseItems(copied.TemplateID.ToString()), n => n.ItemName == "Build package");
+
+            string app = svc.CreateTestWorkflow(f.TemplateId, "T5", out bool ok);
+            Assert.True(ok, app);
+            Assert.Equal(f.PhaseId, Service(l => l.WorkFlowService).GetWorkflowCurrentStep(app).CurrentWFMajorItemID);
+            string again = Service(l => l.TemplateService).ResetTestTemplate(f.TemplateId, "T5", out ok);
+            Assert.True(ok, again);
+            Assert.NotEqual(app, again);
+            Assert.True(Service(l => l.TemplateService).ClearTestTemplate(f.TemplateId));
+            Assert.Null(Service(l => l.WorkFlowService).GetWorkflowCurrentStep(again).CurrentWFMajorItemID);
+        }
+
+        internal static string NewTemplate(ITemplate svc, string name)
+        {
+            TemplateMain t = svc.GetTemplateForEdit(Guid.Empty.ToString(), WFMEnums.ModelAction.Add).Template;
+            t.TemplateName = Unique(name);
+            return svc.InsertTemplate(t).TemplateID;
+        }
+    }
+}
