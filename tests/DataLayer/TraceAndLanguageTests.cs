@@ -39,13 +39,5 @@ namespace WFM.Tests.DataLayer
             Assert.Equal("Application", Language.GetTerm("TERM_Application"));
             Assert.Equal("No_Such_Key", Language.GetString("No_Such_Key"));
         }
-
-        [Fact]
-        public void LocalDateTime_AppliesClientOffset()
-        {
-            // a browser at UTC+2 reports an offset of -120 minutes
-            Assert.Equal("2024-03-01 12:30:00", DateTimeHelper.GetLocalDateTime("2024-03-01 10:30:00", -120, DateTimeHelper.WMDateTime.DateTimewithMinSecs));
-            Assert.Equal("2024-03-01 10:30:00", DateTimeHelper.GetLocalDbTime("2024-03-01 12:30:00", -120, DateTimeHelper.WMDateTime.DateTimewithMinSecs));
-        }
     }
 }

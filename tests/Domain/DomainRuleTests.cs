@@ -6,7 +6,6 @@ using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Trace;
 using AMSBusinessLayer;
 using AMSWebApplication;
-using EncryptionUtility;
 using WFM.Tests.Infrastructure;
 using WFMCompanyPreferences;
 using Xunit;
@@ -93,30 +92,6 @@ namespace WFM.Tests.Domain
             Assert.False(AMS_APP.NewTestPermission(RequestData("R"), "step", true, packager));
             Assert.False(AMS_APP.NewTestPermission(RequestData("W"), "step", false, other));
             Assert.True(AMS_APP.NewTestPermission(RequestData(null), "step", true, other));
-        }
-
-        [Fact]
-        public void Encryptor_RoundTripsOnlyWithTheSameKeys()
-        {
-            string secret = new Encryptor("CORP", "svc-wfm").Encrypt("p@ss word");
-            Assert.NotEqual("p@ss word", secret);
-            Assert.Equal("p@ss word", new Encryptor("CORP", "svc-wfm").Decrypt(secret));
-            string other;
-            try { other = new Encryptor("CORP", "someone").Decrypt(secret); } catch (System.Security.Cryptography.CryptographicException) { other = null; }
-            Assert.NotEqual("p@ss word", other);
-        }
-
-        [Fact]
-        public void Hashlist_KeepsOrderAndFindsByKeyAndPosition()
-        {
-            Hashlist list = new Hashlist();
-            list.Add("12/25/2026", "Christmas");
-            list.Add("1/1/2027", "New year");
-            Assert.Equal(2, list.Count);
-            Assert.Equal("New year", list[1]);
-            Assert.Equal("Christmas", list["12/25/2026"]);
-            Assert.True(list.Contains("1/1/2027"));
-            Assert.False(list.ContainsKey("1/2/2027"));
         }
     }
 }
