@@ -22,13 +22,7 @@ namespace WFM.Tests.Administration
             Db = db;
             WebTrace t = WebTrace.Instance;   // Mono's HttpRuntime re-reads the configuration on first use
             DatabaseFixture.SetConnectionString("DefaultConnectionString", db.ConnectionString, DatabaseFixture.ProviderName);
-            // as WFMWeb/Web.config: the attribute LdapUtil's user/group look-up matches besides the name (Mono's test host drops appSettings)
-            var settings = System.Configuration.ConfigurationManager.AppSettings;
-            if (settings["GetDisplayName"] == null)
-            {
-                typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(settings, false);
-                settings["GetDisplayName"] = "displayName";
-            }
+            UseAppSettings();
             DependencyResolver.SetResolver(new AutofacDependencyResolver(WFMWeb.ContainerConfig.BuildContainer()));
         }
 
@@ -59,10 +53,23 @@ namespace WFM.Tests.Administration
             return svc;
         }
 
+        /// <summary>As WFMWeb/Web.config: the attribute LdapUtil's user/group look-up matches besides the name (Mono's test host
+        /// drops appSettings). Inside a request Mono reads another (the web application's) configuration, so set there too.</summary>
+        static void UseAppSettings()
+        {
+            var settings = System.Configuration.ConfigurationManager.AppSettings;
+            if (settings["GetDisplayName"] == null)
+            {
+                typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(settings, false);
+                settings["GetDisplayName"] = "displayName";
+            }
+        }
+
         /// <summary>Runs an action inside a web request (HttpContext with session and cache), as a controller would.</summary>
         protected static void InRequest(System.Action action)
         {
             WFM.Tests.SignIn.TestHost.EnterRequest();
+            UseAppSettings();
             try { action(); }
             finally { WFM.Tests.SignIn.TestHost.LeaveRequest(); }
         }

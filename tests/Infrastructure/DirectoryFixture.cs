@@ -10,27 +10,41 @@ namespace WFM.Tests.Infrastructure
     [CollectionDefinition("Directory")]
     public class DirectoryCollection : ICollectionFixture<DirectoryFixture> { }
 
-    /// <summary>A throwaway slapd (ldap/slapd.sh, Active Directory's stand-in) on a free port with ldap/directory.ldif loaded.</summary>
+    /// <summary>A throwaway slapd (ldap/slapd.sh, Active Directory's stand-in) on a free port with ldap/directory.ldif loaded.
+    /// One per run, shared by every class that takes it: the directory services the tests save stay in the database for the
+    /// whole run and are all searched (e.g. by the people search), so their server must live as long as the database.</summary>
     public sealed class DirectoryFixture : IDisposable
     {
         public const string BaseDN = "dc=wfm,dc=local";
         public const string AdminDN = "cn=ldapadmin,ou=Users,dc=wfm,dc=local";
         public const string Password = "Passw0rd!";
         public int Port { get; }
-        readonly string dir, script;
+        static readonly object gate = new object();
+        static string s_dir;
+        static int s_port;
 
         public DirectoryFixture()
         {
-            script = Path.Combine(DatabaseFixture.RepoRoot(), "ldap", "slapd.sh");
-            dir = Path.Combine(Path.GetTempPath(), "wfm-slapd-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            Port = FreePort();
-            Run("start \"" + dir + "\" " + Port);
+            lock (gate)
+            {
+                if (s_dir == null)
+                {
+                    string dir = Path.Combine(Path.GetTempPath(), "wfm-slapd-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+                    int port = FreePort();
+                    Run("start \"" + dir + "\" " + port);
+                    s_dir = dir;
+                    s_port = port;
+                    // the test host may end without running ProcessExit: a detached watcher stops slapd once this process is gone
+                    string script = Path.Combine(DatabaseFixture.RepoRoot(), "ldap", "slapd.sh");
+                    Process.Start(new ProcessStartInfo("setsid", "sh -c \"while kill -0 " + Process.GetCurrentProcess().Id + " 2>/dev/null; do sleep 2; done; sh '"
+                        + script + "' stop '" + dir + "'; rm -rf '" + dir + "'\"") { UseShellExecute = false }).Dispose();
+                }
+                Port = s_port;
+            }
         }
 
-        public void Dispose()
-        {
-            try { Run("stop \"" + dir + "\""); Directory.Delete(dir, true); } catch (Exception) { }
-        }
+        /// <summary>Kept running for the next class; stopped once the test process is gone (stopping it earlier would break the open LDAP connections).</summary>
+        public void Dispose() { }
 
         static int FreePort()
         {
@@ -41,8 +55,9 @@ namespace WFM.Tests.Infrastructure
             return p;
         }
 
-        void Run(string args)
+        static void Run(string args)
         {
+            string script = Path.Combine(DatabaseFixture.RepoRoot(), "ldap", "slapd.sh");
             var psi = new ProcessStartInfo("sh", "\"" + script + "\" " + args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             using (var p = Process.Start(psi))
             {
