@@ -51,6 +51,11 @@ namespace WFM.Stubs.SqlServer
             if (connection == null) throw new InvalidOperationException("Connection property has not been initialized.");
             string text = MariaDbText;
             if (text.Contains("/*cols:")) text = TSqlRewriter.ResolveColumnLists(text, Columns);
+            if (text.Contains("/*blank:")) text = TSqlRewriter.ResolveBlanks(text, (t, col) => numericCache.GetOrAdd(connection.Inner.Database + "." + t + "." + col, k =>
+            {
+                using (var q = new MySqlCommand("SELECT COUNT(*) FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND LOWER(TABLE_NAME) = LOWER(@t) AND LOWER(COLUMN_NAME) = LOWER(@c) AND DATA_TYPE IN ('tinyint','smallint','mediumint','int','bigint','decimal','float','double','bit')", connection.Inner, transaction?.Inner))
+                { q.Parameters.AddWithValue("@t", t); q.Parameters.AddWithValue("@c", col); return Convert.ToInt64(q.ExecuteScalar()) > 0; }
+            }));
             var c = new MySqlCommand(text, connection.Inner, transaction?.Inner) { CommandTimeout = CommandTimeout };
             int i = 0;
             foreach (var p in parameters.Items)
@@ -62,6 +67,7 @@ namespace WFM.Stubs.SqlServer
             return c;
         }
 
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<string, bool> numericCache = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         static readonly System.Collections.Concurrent.ConcurrentDictionary<string, IList<string>> columnCache = new System.Collections.Concurrent.ConcurrentDictionary<string, IList<string>>(StringComparer.OrdinalIgnoreCase);
 
         // the table's columns in order, less the AUTO_INCREMENT (identity) one

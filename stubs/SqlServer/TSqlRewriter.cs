@@ -300,8 +300,9 @@ namespace WFM.Stubs.SqlServer
                         {
                             int open = s[b].Is("AS") ? Next(s, b) : b;
                             if (open < s.Count && s[open].S == "(" && s.GetRange(open, Close(s, open) - open).Any(x => x.K == 'w' && x.S.Equals(s[a].S, StringComparison.OrdinalIgnoreCase)))
-                                return "WITH RECURSIVE " + Expr(s.GetRange(a, s.Count - a));
+                                { if (HasTop(s, "UNION")) UnionBlanks(s); return "WITH RECURSIVE " + Expr(s.GetRange(a, s.Count - a)); }
                         }
+                        if (HasTop(s, "UNION")) UnionBlanks(s);
                         return Expr(s);
                     }
                 default: return Expr(s);
@@ -369,9 +370,56 @@ namespace WFM.Stubs.SqlServer
                 if (from < 0) return "SET " + string.Join(", ", vars.Select((v, k) => v + " = " + exprs[k]));
                 return "SELECT " + string.Join(", ", exprs) + " INTO " + string.Join(", ", vars) + " " + Expr(s.GetRange(from, s.Count - from)) + (HasTop(s, "LIMIT") ? "" : " LIMIT 1");
             }
-            if (HasTop(s, "UNION")) UnionOrderBy(s);
+            if (HasTop(s, "UNION")) { UnionOrderBy(s); UnionBlanks(s); }
             return Expr(Aliases(s));
         }
+
+        // SELECT '' AS x ... UNION SELECT <number> ...: SQL Server types the column by precedence (numbers over strings), so
+        // '' comes back as 0; MariaDB keeps ''. Such '' becomes 0 where another branch gives a number literal or a CASE of numbers,
+        // and a mark where it gives a column t.c (the command makes it 0 when the column is numeric: ResolveBlanks)
+        static void UnionBlanks(List<Tok> s)
+        {
+            var lists = new List<List<List<Tok>>>(); var tables = new List<List<Tok>>();
+            int d = 0;
+            for (int k = 0; k < s.Count; k++)
+            {
+                if (s[k].S == "(") d++; else if (s[k].S == ")") d--;
+                else if (d == 0 && s[k].Is("SELECT"))
+                {
+                    int e = k + 1, dd = 0;
+                    for (; e < s.Count && !(dd == 0 && (s[e].Is("FROM") || s[e].Is("UNION"))); e++) { if (s[e].S == "(") dd++; else if (s[e].S == ")") dd--; }
+                    int f = e; while (f < s.Count && !(s[f].Is("UNION") && dd == 0)) { if (s[f].S == "(") dd++; else if (s[f].S == ")") dd--; f++; }
+                    lists.Add(SplitCommas(s.GetRange(k + 1, e - k - 1)).Select(g => g.Where(x => x.K != ' ').ToList()).ToList());
+                    tables.Add(s.GetRange(e, f - e).Where(x => x.K != ' ').ToList()); k = f - 1;
+                }
+            }
+            if (lists.Count < 2) return;
+            for (int c = 0; c < lists[0].Count; c++)
+            {
+                string num = null;
+                for (int b = 0; b < lists.Count && num == null; b++)
+                {
+                    if (c >= lists[b].Count) return;
+                    var g = lists[b][c]; int n = g.Count;
+                    if (n > 1 && (g[n - 2].Is("AS") || g[n - 1].K == 'w' && !IsKeyword(g[n - 1].S) && (g[n - 2].K == 'n' || g[n - 2].K == 's' || g[n - 2].Is("END") || g[n - 2].K == 'w' && n == 2))) n -= g[n - 2].Is("AS") ? 2 : 1;
+                    if (n == 1 && g[0].K == 'n') num = "0";
+                    else if (n > 2 && g[0].Is("CASE") && g[n - 1].Is("END") && Enumerable.Range(1, n - 2).All(k => !(g[k - 1].Is("THEN") || g[k - 1].Is("ELSE")) || g[k].K == 'n')) num = "0";
+                    else if (n == 1 && g[0].K == 'w' && g[0].S.IndexOf('.') > 0)
+                    {   // t.c: t's table from the branch's FROM (Table [AS] t)
+                        string al = g[0].S.Substring(0, g[0].S.LastIndexOf('.')); var ft = tables[b];
+                        int at = ft.FindIndex(x => x.K == 'w' && x.S.Equals(al, StringComparison.OrdinalIgnoreCase));
+                        if (at > 1 && ft[at - 1].Is("AS")) at--;
+                        string tbl = at > 0 && ft[at - 1].K == 'w' && !IsKeyword(ft[at - 1].S) ? ft[at - 1].S : at > 0 ? al : null;
+                        if (tbl != null) num = "/*blank:" + tbl + "." + g[0].S.Substring(al.Length + 1) + "*/''";
+                    }
+                }
+                if (num != null) foreach (var l in lists) if (l[c].Count > 0 && l[c][0].K == 's' && l[c][0].S == "''" && (l[c].Count == 1 || l[c][1].Is("AS") || l[c].Count == 2 && l[c][1].K == 'w')) { l[c][0].K = 'w'; l[c][0].S = num; }
+            }
+        }
+
+        /// <summary>Makes the marks left by UnionBlanks 0 where the column named is numeric.</summary>
+        public static string ResolveBlanks(string sql, Func<string, string, bool> numeric) =>
+            System.Text.RegularExpressions.Regex.Replace(sql, @"/\*blank:(\w+)\.(\w+)\*/''", m => numeric(m.Groups[1].Value, m.Groups[2].Value) ? "0" : "''");
 
         // ... UNION ... ORDER BY t.Col: SQL Server matches t.Col with the first SELECT's column, MariaDB wants the bare name
         static void UnionOrderBy(List<Tok> s)

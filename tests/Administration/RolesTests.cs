@@ -30,6 +30,16 @@ namespace WFM.Tests.Administration
             var edit = new RolesEditModel { RoleId = roleId, RoleName = added.RoleName, RoleDesc = "Packaging", CompanyId = SystemCompanyID, WFMSelectRolesList = "101P", AIRSelectRolesList = "3011P" };
             Assert.True(Service(l => l.RolesServices).SaveRole(edit));
             Assert.Equal("101,3011", Scalar("SELECT GROUP_CONCAT(PermissionID ORDER BY PermissionID) FROM ams_rolepermission WHERE RoleID = '" + roleId + "'"));
+            // the roles page's permission tree: tasks and permissions in one UNION, the granted one ticked
+            RolesEditModel tree;
+            string web = System.IO.Path.Combine(DatabaseFixture.RepoRoot(), "WFMWeb") + System.IO.Path.DirectorySeparatorChar;   // config/Filter.xml
+            SignIn.TestHost.EnterRequest(web);
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", web, "", "", new System.IO.StringWriter()));
+            try { tree = Service(l => l.RolesServices).GetRoleForEdit(Admin, roleId, SystemCompanyID); }
+            finally { SignIn.TestHost.LeaveRequest(); }
+            Assert.Contains(tree.WFMrolesItemList, r => r.ID == "101P" && r.IsChecked);
+            Assert.Contains(tree.WFMrolesItemList, r => r.PermissionID == "0" && !r.IsChecked);
+            Assert.Equal("101P", tree.WFMSelectRolesList);
 
             RolesCopyModel copy = Service(l => l.RolesServices).CopyRole(Admin, SystemCompanyID);
             Assert.Contains(copy.RolesList, r => r.Value == roleId);
