@@ -38,7 +38,6 @@ CREATE TABLE IF NOT EXISTS ams_application (
   `IncludeWeekends` TINYINT(1),
   `IsTestApplication` TINYINT(1),
   `IsWorkflowFrozen` TINYINT(1),
-  `ItemId` CHAR(36),
   `majorid` CHAR(36),
   `MRNumber` INT,
   `NewIssues` INT,
@@ -110,7 +109,10 @@ CREATE TABLE IF NOT EXISTS ams_applicationitem (
 );
 CREATE TABLE IF NOT EXISTS ams_applicationitemapproval (
   `ApplicationItemApprovalID` CHAR(36),
+  `ApplicationItemID_` CHAR(36),
+  `ApprovalTemplateID_` CHAR(36),
   `ApprovalStatus` INT,
+  `CreatedDate` DATETIME,
   `EndDate` DATETIME,
   `OverrideByPersonID_` CHAR(36)
 );
@@ -1627,15 +1629,12 @@ CREATE TABLE IF NOT EXISTS wftblworkflowtasks (
 CREATE TABLE IF NOT EXISTS ams_roletypetasks (`RoleTypeID` VARCHAR(50), `TaskID` INT);
 CREATE TABLE IF NOT EXISTS ams_knowledgecore (`ApplicationID` CHAR(36), `KnowledgeText` LONGTEXT);
 CREATE TABLE IF NOT EXISTS ams_appasgnrpt (`ApplicationID` CHAR(36), `PersonID` CHAR(36), `RoleID` CHAR(36));
-CREATE TABLE IF NOT EXISTS dar_projectdevices (`ProjectID` CHAR(36), `DeviceID` INT, `SoftwareTitleID` INT, `EvidenceID` INT);
-CREATE TABLE IF NOT EXISTS dar_projectusers (`ProjectID` CHAR(36), `UserID` INT, `SoftwareTitleID` INT, `EvidenceID` INT);
 CREATE TABLE IF NOT EXISTS dar_fnmsinstalledsoftware (`SoftwareTitleID` INT, `EvidenceID` INT, `UserID` INT, `DeviceID` INT);
 CREATE TABLE IF NOT EXISTS wftblcommandlines (`CommandLineID` INT, `CommandLine` LONGTEXT, `ToolID` INT);
 ALTER TABLE ams_approvaltemplate ADD COLUMN IF NOT EXISTS `TemplateID_` CHAR(36);
 ALTER TABLE ams_applicationitemapprover ADD COLUMN IF NOT EXISTS `ApplicationItemApproverID` CHAR(36), ADD COLUMN IF NOT EXISTS `ApplicationItemApprovalID_` CHAR(36),
   ADD COLUMN IF NOT EXISTS `ApprovalStatus` INT, ADD COLUMN IF NOT EXISTS `ApprovedDate` DATETIME;
 ALTER TABLE ams_applicationitemapprovermember ADD COLUMN IF NOT EXISTS `ApplicationItemApproverID_` CHAR(36);
-CREATE TABLE IF NOT EXISTS ams_applicationitemapproval (`ApplicationItemApprovalID` CHAR(36) NOT NULL PRIMARY KEY, `ApplicationItemID_` CHAR(36), `ApprovalTemplateID_` CHAR(36), `ApprovalStatus` INT, `CreatedDate` DATETIME);
 
 -- Views
 -- DAR: the applications of the FlexNet Manager data (dar_fnmsapplicationview holds what FNMS gives) with their DAR notes/owner,
