@@ -19,6 +19,7 @@ namespace WFM.Tests.Workflow
             Flow f = NewFlow("T6");
             IProjectService p = Service(l => l.ProjectServices);
             Assert.Contains(p.GetProjects(SystemCompanyID, ProjectStatus.All, true), x => x.ContractID == f.ProjectId);
+            Assert.Contains(p.GetProjects(SystemCompanyID, ProjectStatus.Active, true), x => x.ContractID == f.ProjectId && x.Status == "Active");
             Assert.True(p.DoesProjectNameExits(f.ProjectName, "", Admin()));
             Assert.False(p.DoesProjectNameExits(f.ProjectName, f.ProjectId, Admin()));
 
@@ -26,8 +27,11 @@ namespace WFM.Tests.Workflow
             Assert.Equal(f.ProjectName, edit.ProjectName);
             Assert.Equal(new Guid(f.TemplateId), edit.TemplateId);
             edit.ProjectName += " renamed";
+            edit.Status = 1;   // disabled
             Assert.True(p.Save(edit, SystemCompanyID));
             Assert.Equal(edit.ProjectName, p.GetProjectForEdit(f.ProjectId, SystemCompanyID, true).ProjectName);
+            Assert.Contains(p.GetProjects(SystemCompanyID, ProjectStatus.Disabled, true), x => x.ContractID == f.ProjectId && x.Status == "Inactive");
+            Assert.DoesNotContain(p.GetProjects(SystemCompanyID, ProjectStatus.Active, true), x => x.ContractID == f.ProjectId);
 
             Assert.True(p.DeleteProject(f.ProjectId));
             Assert.DoesNotContain(p.GetProjects(SystemCompanyID, ProjectStatus.All, true), x => x.ContractID == f.ProjectId);

@@ -92,7 +92,7 @@ namespace WFM.DataService
         {
             string where = string.Empty;
             string newSQL = string.Empty;
-            where = status == ProjectStatus.Active ? "1" : "0";
+            where = status == ProjectStatus.Active ? "0" : "1";
             string condition = string.Format(companyCondition, EscapeSql(companyId));
 
             if (isServiceCompany)
