@@ -71,6 +71,7 @@ namespace WFM.Tests.Workflow
                 cmd.ExecuteNonQuery();
             }
             Assert.True(Service(l => l.ApprovalServices).AddAccountToApprover(app, f.WorkStepId, jdoe));   // the requester adds an approver
+            Assert.False(Service(l => l.ApprovalServices).AddAccountToApprover(app, f.WorkStepId, jdoe));   // not twice
             ApplicationItemApprover added = ApplicationItemApprover.Instance_By_ApplicationItemApproval(db, approval.ApplicationItemApprovalID).Cast<ApplicationItemApprover>().Single(x => x.PersonID_ == jdoe);
             Assert.True(added.AddedByRequester);
             Assert.Equal(2, added.Level);

@@ -570,6 +570,7 @@ namespace WFM.DataService
         public bool AddAccountToApprover(string applicationId, string wfMinorItemId, string selectedPersonID)
         {
             var returnValue = false;
+            _approvers = ApplicationItemApprover.Instance_By_ApplicationItemApproval(dbProvider, ApplicationItemApproval.Instance_By_ApplicationItem(dbProvider, AMS_ApplicationItem.WFMinor_For_Application(dbProvider, applicationId, wfMinorItemId).ApplicationItemID).ApplicationItemApprovalID).Cast<ApplicationItemApprover>().ToList();
             if (!string.IsNullOrEmpty(selectedPersonID) && !(UserExists(selectedPersonID)))
             {
                 var user = AdminStudio.Data.RelationalObjects.Person.Instance(dbProvider, selectedPersonID);
