@@ -47,7 +47,7 @@ namespace WFM.Tests.Administration
             Assert.True(Directory.GetFiles(root, "*_logo.png", SearchOption.AllDirectories).Length == 1);
             Assert.Contains(SystemCompanyID, companies.GetAccessibleCompanyIds(id.ToString()), StringComparer.OrdinalIgnoreCase);
             Assert.Contains(id.ToString(), companies.GetAccessibleCompanyIds(SystemCompanyID), StringComparer.OrdinalIgnoreCase);
-            Assert.NotNull(Service(l => l.CompanyServices).GetServiceCompany(new WFMUser { CompanyId = id.ToString() }));   // serviced
+            Assert.Equal(new Guid(SystemCompanyID), Service(l => l.CompanyServices).GetServiceCompany(new WFMUser { CompanyId = id.ToString() }).CompanyID);   // serviced by it
             Assert.Null(Service(l => l.CompanyServices).GetServiceCompany(Admin));
             Assert.True(companies.IsAdminCompany(SystemCompanyID));
 

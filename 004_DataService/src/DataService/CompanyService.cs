@@ -104,7 +104,7 @@ namespace WFM.DataService
             List<CompanyList> lstCompanyList = dbProvider.ExecuteDataset(CommandType.Text, strCommand).Tables[0].AsEnumerable().Select(
                 item => new CompanyList()
                 {
-                    CompanyID = Guid.Parse(item["CompanyID"].ToString())
+                    CompanyID = Guid.Parse(item["ServiceCompanyID"].ToString())
                 }).ToList();
 
             if (lstCompanyList.Count > 0)
