@@ -122,6 +122,7 @@ namespace WFM.Tests.Administration
             var items = panel.GetPanelNotificationItems(true).ToList();
             Assert.Equal(2, items.Count);
             Assert.Equal("System", items.Single(i => i.Subject == "Step assigned").SentBy);
+            Assert.Equal("System Administrator", items.Single(i => i.Subject == "Issue opened").SentBy);   // from admin
             Assert.True(panel.UpdateReadStatus(items[0].MessageID.ToString()));
             Assert.Equal(1, Service(l => l.UserNotifications, user).GetNewNotificationCount());
             Assert.True(Service(l => l.UserNotifications, user).DeleteNotifications("*," + items[0].MessageID));

@@ -20,7 +20,7 @@ namespace WFM.DataService.UserNotifications
         public IEnumerable<UserNotificationsList> GetPanelNotificationItems(bool isCountSet)
         {
             string strSQL = "SELECT {0} MessageID, MessageType, MessagePriority, MessageStatus, Subject, Message, PersonId, CreatedOn, UpdatedBy, UpdatedOn, MessageFrom,CASE WHEN MessageFrom = '00000000-0000-0000-0000-000000000000' THEN 'System'" +
-                "ELSE(SELECT(FName + ' ' + Lname) AS SentBy FROM AMS_Person WITH (NOLOCK) WHERE PersonID = '{1}') END AS SentBy FROM dbo.AMS_Messages  with (nolock) WHERE PersonId = '{1}' AND MessageStatus <> 2  ";
+                "ELSE(SELECT(FName + ' ' + Lname) AS SentBy FROM AMS_Person WITH (NOLOCK) WHERE PersonID = MessageFrom) END AS SentBy FROM dbo.AMS_Messages  with (nolock) WHERE PersonId = '{1}' AND MessageStatus <> 2  ";
             string personId = CurrentUser.PersonID;
             string count = string.Empty;
             if (isCountSet)
