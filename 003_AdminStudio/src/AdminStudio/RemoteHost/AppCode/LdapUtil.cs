@@ -1074,11 +1074,11 @@ namespace AMSBusinessLayer
 
 									if ( string.IsNullOrEmpty(primaryGroupToken) )
 									{
-										searcher.Filter = string.Format( "(&((objectCategory=person)(displayName={0}))(memberOf:1.2.840.113556.1.4.1941:={1}))", nameFilter, groupDN );
+										searcher.Filter = string.Format( "(&(objectCategory=person)(displayName={0})(memberOf:1.2.840.113556.1.4.1941:={1}))", nameFilter, groupDN );
 									}
 									else
 									{
-										searcher.Filter = string.Format( "(&((objectCategory=person)(displayName={0}))(|(primaryGroupID={1})(memberOf:1.2.840.113556.1.4.1941:={2})))", nameFilter, primaryGroupToken, groupDN );
+										searcher.Filter = string.Format( "(&(objectCategory=person)(displayName={0})(|(primaryGroupID={1})(memberOf:1.2.840.113556.1.4.1941:={2})))", nameFilter, primaryGroupToken, groupDN );
 									}
 
 									int pageSize = 0;
@@ -1174,11 +1174,11 @@ namespace AMSBusinessLayer
 
 				if ( String.IsNullOrEmpty( primaryGroupToken ) )
 				{
-					searcher.Filter = String.Format( "(&((objectClass={0}))(memberOf={1}))", objectClass, groupDn );
+					searcher.Filter = String.Format( "(&(objectClass={0})(memberOf={1}))", objectClass, groupDn );
 				}
 				else
 				{
-					searcher.Filter = String.Format( "(&((objectClass={0}))(|(primaryGroupID={1})(memberOf={2})))", objectClass, primaryGroupToken, groupDn );
+					searcher.Filter = String.Format( "(&(objectClass={0})(|(primaryGroupID={1})(memberOf={2})))", objectClass, primaryGroupToken, groupDn );
 				}
 
 				searcher.PropertiesToLoad.Clear();
