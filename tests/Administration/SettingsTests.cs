@@ -22,7 +22,7 @@ namespace WFM.Tests.Administration
             Assert.False(Service(l => l.EmailAddressService).Save(new EmailAddressEdit { ExternalEmailAddress = mail }));   // duplicate
             Guid id = Service(l => l.EmailAddressService).GetEmailAddress().Single(a => a.ExternalEmailAddress == mail).ExternalEmailId;
             EmailAddressEdit address = Service(l => l.EmailAddressService).Edit(id.ToString());
-            Assert.Equal(mail, address.OldEmailAddress);
+            Assert.Equal((mail, mail), (address.ExternalEmailAddress, address.OldEmailAddress));
             address.ExternalEmailAddress = "servicedesk@contoso.example";
             Assert.True(Service(l => l.EmailAddressService).Save(address));
             Assert.True(Service(l => l.EmailAddressService).Delete(address));
@@ -72,7 +72,7 @@ namespace WFM.Tests.Administration
             Assert.Equal("Active", listed.Status);
 
             WorkflowStatusEdit edit = Service(l => l.WorkflowStatusService).Edit(listed.StatusId.ToString());
-            Assert.Equal((sname, "Waiting for the vendor"), (edit.OldStatusName, edit.Description));
+            Assert.Equal((sname, sname, "Waiting for the vendor"), (edit.StatusName, edit.OldStatusName, edit.Description));
             edit.StatusName = "Parked";
             edit.Status = 0;
             Assert.True(Service(l => l.WorkflowStatusService).Save(edit));

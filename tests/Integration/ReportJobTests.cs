@@ -53,6 +53,8 @@ namespace WFM.Tests.Integration
             Assert.Equal(name, listed.ReportName);
             Assert.Equal("Published", listed.Status);
             Assert.False(listed.IsSystem);
+            CustomReports edit = NewRequest().Reports.As(user).EditCustomReports(id);
+            Assert.Equal((name, "SELECT ApplicationLName FROM AMS_Application"), (edit.ReportName, edit.ReportData));
 
             Assert.True(NewRequest().Reports.As(user).Delete(id));
             Assert.DoesNotContain(NewRequest().Reports.As(user).GetAllReports(user), r => r.ReportId == id);

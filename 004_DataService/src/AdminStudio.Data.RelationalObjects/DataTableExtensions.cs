@@ -10,7 +10,7 @@ namespace AdminStudio.Data.RelationalObjects
     public static class DataTableExtensions
     {
         /// <summary>
-        /// The rows of a table as objects: each column fills the property of its name, or the one whose DataRowKey names it.
+        /// The rows of a table as objects: each column fills the properties whose DataRowKey names it and the one of its name.
         /// With searchText only the rows with a value containing it (ignoring case); with a client offset (minutes, as
         /// the browser reports it) date values, which the database keeps in UTC, are turned into the client's time.
         /// </summary>
@@ -19,10 +19,8 @@ namespace AdminStudio.Data.RelationalObjects
             PropertyInfo[] props = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
             var map = new List<KeyValuePair<DataColumn, PropertyInfo>>();
             foreach (DataColumn column in table.Columns)
-            {
-                PropertyInfo property = RelationFactory.FindProperty(props, column.ColumnName);
-                if (property != null) map.Add(new KeyValuePair<DataColumn, PropertyInfo>(column, property));
-            }
+                foreach (PropertyInfo property in RelationFactory.FindProperties(props, column.ColumnName))
+                    map.Add(new KeyValuePair<DataColumn, PropertyInfo>(column, property));
 
             var list = new List<T>();
             foreach (DataRow row in table.Rows)
@@ -37,7 +35,8 @@ namespace AdminStudio.Data.RelationalObjects
                     if (value == DBNull.Value) continue;
                     if (value is DateTime && clientTimeZoneOffset != 0)
                         value = ((DateTime)value).AddMinutes(-clientTimeZoneOffset);
-                    m.Value.SetValue(item, RelationFactory.ConvertValue(value, m.Value.PropertyType), null);
+                    value = RelationFactory.ConvertValue(value, m.Value.PropertyType);
+                    if (value != null) m.Value.SetValue(item, value, null);
                 }
                 list.Add(item);
             }

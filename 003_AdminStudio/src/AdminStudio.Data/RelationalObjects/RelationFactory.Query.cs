@@ -10,7 +10,7 @@ namespace AdminStudio.Data.RelationalObjects
 {
     /// <summary>
     /// Query side: maps the rows of a query onto objects, column by column to the property of the same name
-    /// or to the property whose DataRowKey names the column.
+    /// and to every property whose DataRowKey names the column.
     /// </summary>
     public partial class RelationFactory
     {
@@ -47,10 +47,8 @@ namespace AdminStudio.Data.RelationalObjects
                 // column ordinal -> property
                 var map = new List<KeyValuePair<int, PropertyInfo>>();
                 for (int i = 0; i < reader.FieldCount; i++)
-                {
-                    PropertyInfo p = FindProperty(props, reader.GetName(i));
-                    if (p != null) map.Add(new KeyValuePair<int, PropertyInfo>(i, p));
-                }
+                    foreach (PropertyInfo p in FindProperties(props, reader.GetName(i)))
+                        map.Add(new KeyValuePair<int, PropertyInfo>(i, p));
                 while (reader.Read())
                 {
                     if (!string.IsNullOrEmpty(searchText) && !RowContains(reader, searchText))
@@ -60,7 +58,8 @@ namespace AdminStudio.Data.RelationalObjects
                     {
                         object value = reader.GetValue(m.Key);
                         if (value == null || value == DBNull.Value) continue;
-                        m.Value.SetValue(item, ConvertValue(value, m.Value.PropertyType), null);
+                        value = ConvertValue(value, m.Value.PropertyType);
+                        if (value != null) m.Value.SetValue(item, value, null);
                     }
                     result.Add((T)item);
                 }
@@ -68,20 +67,18 @@ namespace AdminStudio.Data.RelationalObjects
             return result;
         }
 
-        /// <summary>The writable property a column fills: the one whose DataRowKey names it, else the one of its name.</summary>
-        public static PropertyInfo FindProperty(PropertyInfo[] props, string column)
+        /// <summary>The writable properties a column fills: those whose DataRowKey names it and the one of its name without DataRowKey.</summary>
+        public static List<PropertyInfo> FindProperties(PropertyInfo[] props, string column)
         {
-            PropertyInfo byName = null;
+            var found = new List<PropertyInfo>();
             foreach (PropertyInfo p in props)
             {
                 if (!p.CanWrite || p.GetIndexParameters().Length > 0) continue;
                 var key = (DataRowKeyAttribute)Attribute.GetCustomAttribute(p, typeof(DataRowKeyAttribute));
-                if (key != null && string.Equals(key.Key, column, StringComparison.OrdinalIgnoreCase))
-                    return p;
-                if (byName == null && key == null && string.Equals(p.Name, column, StringComparison.OrdinalIgnoreCase))
-                    byName = p;
+                if (string.Equals(key != null ? key.Key : p.Name, column, StringComparison.OrdinalIgnoreCase))
+                    found.Add(p);
             }
-            return byName;
+            return found;
         }
 
         private static bool RowContains(IDataReader reader, string searchText)
@@ -95,7 +92,8 @@ namespace AdminStudio.Data.RelationalObjects
             return false;
         }
 
-        /// <summary>Converts a column value to a property's type (Guid, enum, bool, numbers, dates, text, nullables).</summary>
+        /// <summary>Converts a column value to a property's type (Guid, enum, bool, numbers, dates, text, nullables);
+        /// null when the type can't take the value (the caller leaves such a property).</summary>
         public static object ConvertValue(object value, Type target)
         {
             Type t = Nullable.GetUnderlyingType(target) ?? target;
@@ -122,6 +120,7 @@ namespace AdminStudio.Data.RelationalObjects
                 return DateTime.Parse((string)value, CultureInfo.CurrentCulture);
             if (t == typeof(TimeSpan) && value is string)
                 return TimeSpan.Parse((string)value, CultureInfo.InvariantCulture);
+            if (!(value is IConvertible) || !typeof(IConvertible).IsAssignableFrom(t)) return null;
             return Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
         }
     }
