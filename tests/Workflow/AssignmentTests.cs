@@ -47,6 +47,12 @@ namespace WFM.Tests.Workflow
             Autoassignment item = Service(l => l.ProjectServices).GetAutoassignmentWorkItems(SystemCompanyID, SystemCompanyID, f.TemplateId, f.ProjectId).Single();
             Assert.Equal(("Package", "Owner", Guid.Empty.ToString()), (item.MajorItme, item.MinorItme, item.SelectedId));
             Assert.Contains(item.RolestoAssign, r => r.Text == "AMS_SYSTEM: Administrators" && r.Value == AdminRoleID);
+
+            // the project's edit page stores the role chosen for it, and shows it again
+            ProjectEditModel project = Service(l => l.ProjectServices).GetProjectForEdit(f.ProjectId, SystemCompanyID, true);
+            project.AutoAssignWorkValues[item.MinorItmeId] = AdminRoleID;
+            Assert.True(Service(l => l.ProjectServices).Save(project, SystemCompanyID));
+            Assert.Equal(AdminRoleID, Service(l => l.ProjectServices).GetAutoassignmentWorkItems(SystemCompanyID, SystemCompanyID, f.TemplateId, f.ProjectId).Single().SelectedId);
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace AdminStudio.Data.RelationalObjects
 		private readonly string _key;
 		private readonly bool _identityKey;
 		private readonly Hashtable _values = new Hashtable(StringComparer.OrdinalIgnoreCase);
+		private bool _inTable;
 
 		protected Relation(DBProvider provider, string table, string key, bool identityKey = false)
 		{
@@ -56,6 +57,7 @@ namespace AdminStudio.Data.RelationalObjects
 			_values.Clear();
 			for (int i = 0; i < record.FieldCount; i++)
 				_values[record.GetName(i)] = record.GetValue(i);
+			_inTable = true;
 		}
 
 		#region column accessors for the subclasses
@@ -147,9 +149,9 @@ namespace AdminStudio.Data.RelationalObjects
 					object id = Provider.InsertRowinTableWithIdentityColumn(CommandType.Text, sql, prams);
 					if (id == null || id == DBNull.Value) return false;
 					SetValue(_key, id);
-					return true;
+					return _inTable = true;
 				}
-				return Provider.ExecuteNonQuery(CommandType.Text, sql, prams) > 0;
+				return _inTable = Provider.ExecuteNonQuery(CommandType.Text, sql, prams) > 0;
 			});
 		}
 
@@ -158,8 +160,10 @@ namespace AdminStudio.Data.RelationalObjects
 			return Update(false);
 		}
 
+		/// <summary>Writes the row's columns; a row not in the table yet (made by get_New) is inserted.</summary>
 		public virtual bool Update(bool useTransaction)
 		{
+			if (!_inTable) return Insert(useTransaction);
 			StringBuilder set = new StringBuilder();
 			List<IDataParameter> prams = new List<IDataParameter>();
 			List<string> keys = new List<string>(_key.Split(','));
