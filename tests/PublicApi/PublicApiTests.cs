@@ -48,13 +48,14 @@ namespace WFM.Tests.PublicApi
         public void P2_ApplicationRequest_CreateSetSaveLoad()
         {
             var session = SignedIn();
-            var created = ApplicationRequest.Create(session, Project, "P2 request " + Guid.NewGuid().ToString("N"));
+            string name = "O'Brien Tool " + Guid.NewGuid().ToString("N");
+            var created = ApplicationRequest.Create(session, Project, name);
             created.SetDataItem("Application Name", Group, "Notepad++ 8.6");
             created.SetDataItem("Package Type", Group, "MSI");
             created.Save();
 
             var loaded = ApplicationRequest.Load(session, created.ID);
-            Assert.Equal(created.Name, loaded.Name);
+            Assert.Equal(name, loaded.Name);
             Assert.Equal("Notepad++ 8.6", loaded.GetDataItem("Application Name", Group));
             Assert.Equal("Package Application", loaded.CurrentWorkflowStepName);
         }

@@ -28,7 +28,7 @@ namespace WFM.Tests.Workflow
         public void R1_RequestListCreateDelete()
         {
             Flow f = NewFlow("R1");
-            string name = Unique("R1 request");
+            string name = Unique("O'Brien Tool");   // stored and found as written
             IWorkFlowService w = Service(l => l.WorkFlowService);
             Assert.False(w.DoesWFNameExits(name, Admin()));
             string id = NewRequest(f, name);

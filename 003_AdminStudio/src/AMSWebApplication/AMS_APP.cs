@@ -31,6 +31,9 @@ namespace AMSWebApplication
 					dbProvider.CreateParameter("@CompanyID", strCompanyID));
 				object status = dbProvider.ExecuteScalar(CommandType.Text, "SELECT MIN(StatusID) FROM AMS_ApplicationStatus WHERE IsActive = 1");
 
+				// the callers escape the name for a SQL literal ('' for '); it is stored through a parameter as they mean it
+				if (strAppName != null)
+					strAppName = strAppName.Replace("''", "'");
 				DateTime now = DateTimeHelper.GetUniversalDateTimeEx();
 				DateTime due = GetDueDate(dbProvider, now, strContractID, contract.DefaultDuePeriod, contract.IncludeWeekends, false);
 				AMS_Application app = AMS_Application.get_New(dbProvider);
