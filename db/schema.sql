@@ -1782,3 +1782,93 @@ CREATE OR REPLACE PROCEDURE amsrpt_GetSLAStepsStatus(p_OnlyCurrentSteps TINYINT(
    WHERE IFNULL(s.TrackSLA, 0) = 1 AND IFNULL(a.IsTestApplication, 0) = 0 AND (p_OnlyCurrentSteps = 0 OR a.CurrentWFMinorItemID = s.WFMinorItemID)
    ORDER BY a.ApplicationID, st.ChangedDate$$
 DELIMITER ;
+
+-- SLA reports (ReportsHelper). Each workflow step of each request: first start (audit 90), end (100 complete / 110 cancel) after its
+-- last start (else still open), who ended it, the minutes it took (to now while open); DuePeriod / RiskPeriod are the step's hours.
+CREATE OR REPLACE VIEW vwSLAStepTimes AS
+  SELECT t.*, TIMESTAMPDIFF(MINUTE, t.StartDate, IFNULL(t.EndDate, UTC_TIMESTAMP())) AS ActualMinutes
+    FROM (SELECT a.ApplicationID, a.ApplicationLName, a.CompanyID, a.ContractID, a.TemplateID, a.UploadDate, ai.ApplicationItemID, ai.ParentID AS PhaseItemID,
+                 s.WFMajorItemID, s.WFMinorItemID, s.WFMinorItemDesc, s.SortOrder, IFNULL(s.TrackSLA, 0) AS TrackSLA,
+                 IFNULL(s.DuePeriod, 0) AS DuePeriod, IFNULL(s.RiskPeriod, 0) AS RiskPeriod, b.StartDate,
+                 (SELECT MAX(e.ChangedDate) FROM ams_audittrail e WHERE e.AuditTablePK = ai.ApplicationItemID AND e.AuditTypeCode IN (100, 110) AND e.ChangedDate >= b.LastStart) AS EndDate,
+                 (SELECT e.ChangedBy FROM ams_audittrail e WHERE e.AuditTablePK = ai.ApplicationItemID AND e.AuditTypeCode IN (100, 110) AND e.ChangedDate >= b.LastStart
+                   ORDER BY e.ChangedDate DESC LIMIT 1) AS EndBy
+            FROM ams_application a JOIN ams_applicationitem ai ON ai.ApplicationID = a.ApplicationID JOIN ams_wfminoritemtpl s ON s.WFMinorItemID = ai.ItemID
+            LEFT JOIN (SELECT AuditTablePK, MIN(ChangedDate) AS StartDate, MAX(ChangedDate) AS LastStart FROM ams_audittrail WHERE AuditTypeCode = 90
+                        GROUP BY AuditTablePK) b ON b.AuditTablePK = ai.ApplicationItemID
+           WHERE IFNULL(a.IsTestApplication, 0) = 0) t;
+
+DELIMITER $$
+-- Project SLA report, drilled down: template -> its projects -> their phases -> steps -> the requests in a step. The requests made
+-- between StartDate and EndDate on the template (all-zero ID: every template). Days: step SLA hours / 24, actual minutes / 1440.
+CREATE OR REPLACE PROCEDURE ams_template_avg_deliverytime(p_TemplateID CHAR(36), p_StartDate DATETIME, p_EndDate DATETIME)
+  SELECT ct.ContractName AS Project, t.TemplateName AS Template, IF(IFNULL(ct.IncludeWeekends, 0) = 1, 'Yes', 'No') AS `Include Weekened for SLA`,
+         COUNT(*) AS `Request Count`, IFNULL(ct.DefaultDuePeriod, 0) AS `SLA Days`,
+         ROUND(AVG(TIMESTAMPDIFF(MINUTE, a.UploadDate, IFNULL(a.ApplicationEndDate, UTC_TIMESTAMP()))) / 1440, 2) AS `Average Actual Days`,
+         ct.ContractID AS ProjectID, ct.StartDate AS `Start Date`, ct.EndDate AS `End Date`
+    FROM ams_application a JOIN ams_contracts ct ON ct.ContractID = a.ContractID LEFT JOIN ams_templates t ON t.TemplateID = a.TemplateID
+   WHERE IFNULL(a.IsTestApplication, 0) = 0 AND p_TemplateID IN ('00000000-0000-0000-0000-000000000000', a.TemplateID)
+     AND a.UploadDate BETWEEN IFNULL(p_StartDate, a.UploadDate) AND IFNULL(p_EndDate, a.UploadDate)
+   GROUP BY ct.ContractID, a.TemplateID ORDER BY ct.ContractName$$
+-- a phase of a request lasts from its first step's start to its last step's end (to now while a step is open)
+CREATE OR REPLACE PROCEDURE ams_phase_avg_deliverytime(p_TemplateID CHAR(36), p_StartDate DATETIME, p_EndDate DATETIME)
+  SELECT m.WFMajorItemName AS Phase, m.SortOrder AS `Sort Order`, n.Steps AS `Steps Count`, COUNT(p.Minutes) AS `Request Count`,
+         ROUND(n.DueHours / 24, 2) AS `SLA Days`, ROUND(AVG(p.Minutes) / 1440, 2) AS `Average Actual Days`,
+         p.ContractID AS ProjectID, CONCAT(p.ContractID, p.WFMajorItemID) AS ProjectPhaseID
+    FROM (SELECT ContractID, WFMajorItemID, TIMESTAMPDIFF(MINUTE, MIN(StartDate), IF(COUNT(EndDate) = COUNT(*), MAX(EndDate), UTC_TIMESTAMP())) AS Minutes
+            FROM vwSLAStepTimes WHERE p_TemplateID IN ('00000000-0000-0000-0000-000000000000', TemplateID)
+             AND UploadDate BETWEEN IFNULL(p_StartDate, UploadDate) AND IFNULL(p_EndDate, UploadDate)
+           GROUP BY ApplicationID, ContractID, WFMajorItemID) p
+    JOIN ams_wfmajoritemtpl m ON m.WFMajorItemID = p.WFMajorItemID
+    JOIN (SELECT WFMajorItemID, COUNT(*) AS Steps, SUM(IF(IFNULL(TrackSLA, 0) = 1, IFNULL(DuePeriod, 0), 0)) AS DueHours FROM ams_wfminoritemtpl
+           GROUP BY WFMajorItemID) n ON n.WFMajorItemID = p.WFMajorItemID
+   GROUP BY p.ContractID, p.WFMajorItemID ORDER BY p.ContractID, m.SortOrder$$
+CREATE OR REPLACE PROCEDURE ams_step_avg_deliverytime(p_TemplateID CHAR(36), p_StartDate DATETIME, p_EndDate DATETIME)
+  SELECT WFMinorItemDesc AS Step, SortOrder AS `Sort Order`, IF(TrackSLA = 1, 'Yes', 'No') AS `Track SLA`, COUNT(StartDate) AS `Request Count`,
+         ROUND(DuePeriod / 24, 2) AS `SLA Days`, RiskPeriod AS `Risk Period`, ROUND(AVG(ActualMinutes) / 1440, 2) AS `Average Actual Days`,
+         CONCAT(ContractID, WFMajorItemID, WFMinorItemID) AS StepID, WFMajorItemID AS PhaseID, CONCAT(ContractID, WFMajorItemID) AS ProjectPhaseID
+    FROM vwSLAStepTimes WHERE p_TemplateID IN ('00000000-0000-0000-0000-000000000000', TemplateID)
+     AND UploadDate BETWEEN IFNULL(p_StartDate, UploadDate) AND IFNULL(p_EndDate, UploadDate)
+   GROUP BY ContractID, WFMajorItemID, WFMinorItemID ORDER BY ContractID, SortOrder$$
+CREATE OR REPLACE PROCEDURE ams_StepWF_deliverytime(p_TemplateID CHAR(36), p_StartDate DATETIME, p_EndDate DATETIME)
+  SELECT ApplicationLName AS `Request Name`, UploadDate AS `Created Date`, TIMESTAMPADD(HOUR, DuePeriod, StartDate) AS `Due Date`,
+         EndDate AS `Completed Date`, ROUND(DuePeriod / 24, 2) AS `SLA Days`, RiskPeriod AS `Risk Period`, ROUND(ActualMinutes / 1440, 2) AS `Actual Days`,
+         TemplateID, ApplicationID AS RequestID, CONCAT(ContractID, WFMajorItemID, WFMinorItemID) AS ProjectPhaseStepID, ApplicationItemID AS RequestItemID
+    FROM vwSLAStepTimes WHERE StartDate IS NOT NULL AND p_TemplateID IN ('00000000-0000-0000-0000-000000000000', TemplateID)
+     AND UploadDate BETWEEN IFNULL(p_StartDate, UploadDate) AND IFNULL(p_EndDate, UploadDate)
+   ORDER BY UploadDate$$
+
+-- Request detail SLA report: the requests (one, or those on the template / company / project made between StartDate and EndDate;
+-- all-zero IDs: every one) -> their phases -> the steps of a phase.
+CREATE OR REPLACE PROCEDURE ams_wf_status(p_TemplateID CHAR(36), p_StartDate DATETIME, p_EndDate DATETIME, p_ApplicationID CHAR(36), p_CompanyID CHAR(36), p_ProjectID CHAR(36))
+  SELECT a.ApplicationLName AS `Request Name`, ct.ContractName AS Project, t.TemplateName AS Template, a.UploadDate AS `Created Date`, p.UserName AS `Created By`,
+         IFNULL(a.ApplicationDuePeriod, 0) AS `SLA Days`, ROUND(TIMESTAMPDIFF(MINUTE, a.UploadDate, IFNULL(a.ApplicationEndDate, UTC_TIMESTAMP())) / 1440, 2) AS `Actual Days`,
+         a.DueDate AS `Due Date`, st.Status_Text AS `Request Status`, a.ApplicationID, CONCAT(IFNULL(ct.RequestPrefix, ''), ' ', a.CompanyAppSeqNo) AS RequestID
+    FROM ams_application a JOIN ams_contracts ct ON ct.ContractID = a.ContractID LEFT JOIN ams_templates t ON t.TemplateID = a.TemplateID
+    LEFT JOIN ams_person p ON p.PersonID = a.UploadBy LEFT JOIN ams_applicationstatus st ON st.StatusID = a.AppStatusID
+   WHERE IFNULL(a.IsTestApplication, 0) = 0 AND p_ApplicationID IN ('00000000-0000-0000-0000-000000000000', a.ApplicationID)
+     AND p_TemplateID IN ('00000000-0000-0000-0000-000000000000', a.TemplateID) AND p_CompanyID IN ('00000000-0000-0000-0000-000000000000', a.CompanyID)
+     AND p_ProjectID IN ('00000000-0000-0000-0000-000000000000', a.ContractID) AND a.UploadDate BETWEEN IFNULL(p_StartDate, a.UploadDate) AND IFNULL(p_EndDate, a.UploadDate)
+   ORDER BY a.UploadDate$$
+CREATE OR REPLACE PROCEDURE ams_wf_phase_status(p_TemplateID CHAR(36), p_StartDate DATETIME, p_EndDate DATETIME, p_ApplicationID CHAR(36), p_CompanyID CHAR(36), p_ProjectID CHAR(36))
+  SELECT m.WFMajorItemName AS Phase, m.SortOrder AS `Sort Order`, COUNT(*) AS `Steps Count`, ROUND(SUM(IF(v.TrackSLA = 1, v.DuePeriod, 0)) / 24, 2) AS `SLA Days`,
+         ROUND(TIMESTAMPDIFF(MINUTE, MIN(v.StartDate), IF(COUNT(v.EndDate) = COUNT(*), MAX(v.EndDate), UTC_TIMESTAMP())) / 1440, 2) AS `Actual Days`,
+         c.ChangedDate AS `Completed On`, p.UserName AS `Completed By`, v.PhaseItemID AS PhaseID, v.ApplicationID
+    FROM vwSLAStepTimes v JOIN ams_wfmajoritemtpl m ON m.WFMajorItemID = v.WFMajorItemID
+    LEFT JOIN ams_audittrail c ON c.AuditTrailID = (SELECT x.AuditTrailID FROM ams_audittrail x WHERE x.AuditTablePK = v.PhaseItemID AND x.AuditTypeCode = 501
+                                                     ORDER BY x.ChangedDate DESC LIMIT 1)
+    LEFT JOIN ams_person p ON p.PersonID = c.ChangedBy
+   WHERE p_ApplicationID IN ('00000000-0000-0000-0000-000000000000', v.ApplicationID)
+     AND p_TemplateID IN ('00000000-0000-0000-0000-000000000000', v.TemplateID) AND p_CompanyID IN ('00000000-0000-0000-0000-000000000000', v.CompanyID)
+     AND p_ProjectID IN ('00000000-0000-0000-0000-000000000000', v.ContractID) AND v.UploadDate BETWEEN IFNULL(p_StartDate, v.UploadDate) AND IFNULL(p_EndDate, v.UploadDate)
+   GROUP BY v.ApplicationID, v.PhaseItemID ORDER BY v.ApplicationID, m.SortOrder$$
+CREATE OR REPLACE PROCEDURE ams_wf_Step_status(p_TemplateID CHAR(36), p_StartDate DATETIME, p_EndDate DATETIME, p_ApplicationID CHAR(36), p_CompanyID CHAR(36), p_ProjectID CHAR(36))
+  SELECT v.WFMinorItemDesc AS Step, v.SortOrder AS `Sort Order`, IF(v.TrackSLA = 1, 'Yes', 'No') AS `Track SLA`, ROUND(v.DuePeriod / 24, 2) AS `SLA Days`,
+         v.RiskPeriod AS `Risk Period`, ROUND(v.ActualMinutes / 1440, 2) AS `Actual Days`, v.EndDate AS `Completed On`, p.UserName AS `Completed By`,
+         v.WFMinorItemID AS StepID, v.PhaseItemID AS PhaseID
+    FROM vwSLAStepTimes v LEFT JOIN ams_person p ON p.PersonID = v.EndBy
+   WHERE p_ApplicationID IN ('00000000-0000-0000-0000-000000000000', v.ApplicationID)
+     AND p_TemplateID IN ('00000000-0000-0000-0000-000000000000', v.TemplateID) AND p_CompanyID IN ('00000000-0000-0000-0000-000000000000', v.CompanyID)
+     AND p_ProjectID IN ('00000000-0000-0000-0000-000000000000', v.ContractID) AND v.UploadDate BETWEEN IFNULL(p_StartDate, v.UploadDate) AND IFNULL(p_EndDate, v.UploadDate)
+   ORDER BY v.ApplicationID, v.SortOrder$$
+DELIMITER ;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using WFM.Data.ViewModels;
 using WFM.DataService;
@@ -73,6 +74,24 @@ namespace WFM.Tests.Integration
                 Assert.Equal("Contoso Packaging", row.Project);
                 Assert.Equal("Late", row.SLAStatus);   // three hours into a two-hour step
                 Assert.True(string.IsNullOrEmpty(row.EndTime));
+
+                // the project SLA report, drilled from the template to the project, phase, step and its requests
+                IEnumerable<T> Level<T>(SLAReports.RequestTypes level, string key) => (IEnumerable<T>)NewRequest().Reports.As(AdminUser()).GetSLAReports(new SLAReports
+                    { ReportType = (int)SLAReports.ReportTypes.ProjectSla, RequestType = (int)level, RequestTypeId = key, SelectedTemplate = "00000002-0000-0000-0000-000000000001", DateFrom = DateTime.Today.AddDays(-1), DateTo = DateTime.Today.AddDays(1) }).DisplayReport;
+                string projectKey = Level<TemplateAvgSLA>(SLAReports.RequestTypes.Template, null).Single(r => r.ProjectID == Project).ProjectID;
+                string phaseKey = Level<ProjectAvgSLA>(SLAReports.RequestTypes.Project, projectKey).Single(r => r.Phase == "Packaging").ProjectPhaseID;
+                StepsAvgSLA step = Level<StepsAvgSLA>(SLAReports.RequestTypes.Phase, phaseKey).Single(r => r.Step == "Package Application");
+                WFSLA late = Level<WFSLA>(SLAReports.RequestTypes.Tasks, step.StepID).Single(r => r.RequestItemID == item);
+                Assert.Equal((app, "0.08", "0.13"), (late.RequestID, late.SLADays, late.ActualDays));   // two hours' SLA, three hours taken
+
+                // the request detail report: the request, its phase and the step in it
+                ViewSLAReports view = NewRequest().Reports.As(AdminUser()).ViewSLAReports(app, null);
+                Assert.Equal(("Contoso Packaging", "admin"), (view.Project, view.CreatedBy));
+                string phase = ((IEnumerable<RequestWFPhaseDetails>)view.DisplayReport).Single(p => p.Phase == "Packaging").PhaseID;
+                RequestWFStepDetails stepOfRequest = ((IEnumerable<RequestWFStepDetails>)NewRequest().Reports.As(AdminUser()).GetSLAReports(new SLAReports
+                    { ReportType = (int)SLAReports.ReportTypes.RequestDetail, RequestID = app, RequestType = (int)SLAReports.RequestTypes.AllTasksInPhase, RequestTypeId = phase }).DisplayReport)
+                    .Single(r => r.Step == "Package Application");
+                Assert.Equal(("0.08", "0.13", null), (stepOfRequest.SLADays, stepOfRequest.ActualDays, stepOfRequest.CompletedOn));
             }
             finally { Exec(db, "UPDATE ams_wfminoritemtpl SET TrackSLA = 0, DuePeriod = NULL WHERE WFMinorItemID = '" + Step1 + "'"); }
         }

@@ -12,8 +12,9 @@ namespace WFM.Data.ViewModels
         /// <summary>The SLA reports (values of WFMEnums.ReportType).</summary>
         public enum ReportTypes { ProjectSla = (int)WFMEnums.ReportType.ProjectSLAReport, RequestDetail = (int)WFMEnums.ReportType.RequestDetailReport }
 
-        /// <summary>What an SLA report shows: a project report drills from templates to projects, phases and tasks; a request report from the request to its phases' tasks.</summary>
-        public enum RequestTypes { Template, Project, Phase, Tasks, Request, TasksInPhaseStep, AllTasksInPhase }
+        /// <summary>What an SLA report shows: a project report drills from templates to projects, phases and tasks; a request report from the request to its phases' tasks.
+        /// Each report numbers its levels from 0, its default (RequestType unset): the template, the request.</summary>
+        public enum RequestTypes { Template = 0, Project, Phase, Tasks, Request = 0, TasksInPhaseStep, AllTasksInPhase }
 
         public SLAReports()
         {
