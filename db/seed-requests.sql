@@ -14,3 +14,6 @@ INSERT INTO ams_globalcompanypreferences (PreferenceName, PreferenceValue, Value
 -- Report types (ReportService joins every report to its type): the default and SLA reports are the system's, the others users'.
 INSERT INTO ams_reporttype (reporttypeid, IsSystem) SELECT t.id, t.sys FROM (SELECT 1 id, 1 sys UNION ALL SELECT 2, 1 UNION ALL SELECT 3, 1 UNION ALL SELECT 4, 0
   UNION ALL SELECT 5, 0 UNION ALL SELECT 6, 1 UNION ALL SELECT 7, 0 UNION ALL SELECT 8, 1 UNION ALL SELECT 9, 1) t WHERE NOT EXISTS (SELECT 1 FROM ams_reporttype);
+-- DAR: the actions chosen for a rationalization project's applications (Dar_Enums AIR_Actions), numbered as WFMEnums.RecommendedAction.
+INSERT INTO dar_enums (EnumType, EnumCode, EnumDescription) SELECT 'AIR_Actions', t.c, t.d FROM (SELECT 0 c, 'No Action' d UNION ALL SELECT 1, 'Research'
+  UNION ALL SELECT 2, 'Retire' UNION ALL SELECT 3, 'Upgrade' UNION ALL SELECT 4, 'Retain') t WHERE NOT EXISTS (SELECT 1 FROM dar_enums WHERE EnumType = 'AIR_Actions');

@@ -246,6 +246,13 @@ namespace WFM.Tests.Integration
             Assert.Equal(new[] { "PC-" + title }, dar.GetAllInventory(false, project).Select(d => d.DeviceName));
             Assert.Contains(dar.GetAllInventory(true), d => d.DeviceName == "PC-" + (title + 1));
             Assert.Contains(dar.GetAllUsers(true), u => u.AccountName == "jroe");
+
+            // an application of the project to migrate, with the action chosen for it
+            Exec(db, "INSERT INTO dar_projectstatus (ProjectID, RationalizationStatus) VALUES ('" + project + "', 1)");
+            Exec(db, "INSERT INTO dar_fnmsapplicationview (SoftwareTitleID, EvidenceID, Name, Publisher, Version) VALUES (" + title + ", 3, 'Reader', 'Adobe', '11')");
+            Exec(db, "INSERT INTO dar_projectapplicationsstate (ProjectID, SoftwareTitleID, EvidenceID, SelectedActionID) VALUES ('" + project + "', " + title + ", 3, " + (int)RecommendedAction.Retain + ")");
+            MigrateApps app = Assert.Single(dar.GetApplicationsToMigrate(project));
+            Assert.Equal(("Reader", "Retain"), (app.Name, app.SelectedAction));
         }
     }
 }

@@ -118,7 +118,7 @@ namespace WFM.Tests.Integration
             Assert.Equal(new[] { "Retire:1", "Upgrade:2" }, reports.ProjectMetrics(project).Cast<ProjectMetrics>().Select(m => m.ProjectAction + ":" + m.NoOfApps));
             var upgrades = reports.ProjectDetailsByAction(project, 3).Cast<AirProjetDetailsByAction>().ToList();
             Assert.Equal(new[] { "Reader", "7-Zip" }, upgrades.Select(u => u.Name));
-            Assert.All(upgrades, u => Assert.Equal("Not Started", u.ProgressStatus));
+            Assert.All(upgrades, u => Assert.Equal(("Upgrade", "Not Started"), (u.SelectedAction, u.ProgressStatus)));
             Assert.Equal(3, reports.ProjectDetailsByAction(project).Count());
         }
     }
