@@ -55,7 +55,7 @@ namespace WFM.Tests.PublicApi
             created.Save();
 
             var loaded = ApplicationRequest.Load(session, created.ID);
-            Assert.Equal(name, loaded.Name);
+            Assert.Equal(new[] { name, name }, new[] { created.Name, loaded.Name });
             Assert.Equal("Notepad++ 8.6", loaded.GetDataItem("Application Name", Group));
             Assert.Equal("Package Application", loaded.CurrentWorkflowStepName);
         }

@@ -160,7 +160,7 @@ namespace AdminStudio.Public.WorkflowManager
             Application application = new Application(aesSession.Provider, ApplicationID);
 
             if (application != null)
-                return new ApplicationRequest(ApplicationID, aesSession, ApplicationName, application.ProgressStatus);
+                return new ApplicationRequest(ApplicationID, aesSession, ApplicationName.Replace("''", "'"), application.ProgressStatus);
 
             return null;
         }
