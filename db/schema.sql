@@ -595,7 +595,6 @@ CREATE TABLE IF NOT EXISTS ams_issues (
 );
 CREATE TABLE IF NOT EXISTS ams_itemrole (
   `ItemRoleID` CHAR(36) NOT NULL DEFAULT (UUID()),
-  `Col2` TEXT,
   `ContractID` CHAR(36),
   `DataWFType` INT,
   `DbProvider` TEXT,
@@ -603,13 +602,9 @@ CREATE TABLE IF NOT EXISTS ams_itemrole (
   `ExternalEmailId` CHAR(36),
   `ItemID` CHAR(36),
   `MajorMinorType` INT,
-  `MinorEditRoles` TEXT,
-  `NonWSet` TEXT,
   `Permission` VARCHAR(10),
   `PersonID_` CHAR(36),
   `RoleID` CHAR(36),
-  `WriteAccess` TEXT,
-  `WSet` TEXT,
   PRIMARY KEY (`ItemRoleID`)
 );
 CREATE TABLE IF NOT EXISTS ams_ldap_attributes (

@@ -370,9 +370,57 @@ namespace WFM.Stubs.SqlServer
                 if (from < 0) return "SET " + string.Join(", ", vars.Select((v, k) => v + " = " + exprs[k]));
                 return "SELECT " + string.Join(", ", exprs) + " INTO " + string.Join(", ", vars) + " " + Expr(s.GetRange(from, s.Count - from)) + (HasTop(s, "LIMIT") ? "" : " LIMIT 1");
             }
+            s = AntiJoin(Unwrap(s));
             if (HasTop(s, "UNION")) { UnionOrderBy(s); UnionBlanks(s); }
             return Expr(Aliases(s));
         }
+
+        // MariaDB's derived tables (subqueries in FROM) see no columns of the outer query, SQL Server's do. The two shapes WFM sends so (a
+        // request's phase and step lists: may the user's roles edit the step) become subqueries in WHERE, which see them. The first:
+        // SELECT .. FROM (SELECT TOP 1 k AS c FROM ..) a -> SELECT .. FROM (SELECT k AS c) a WHERE EXISTS (SELECT TOP 1 k AS c FROM ..)
+        static List<Tok> Unwrap(List<Tok> s)
+        {
+            int o = Next(s, Top(s, "FROM", 0)), c = At(s, o, "(") ? Close(s, o) : -1, a = Next(s, c), top = Next(s, Next(s, o)), k = Next(s, Next(s, top)), col = Next(s, Next(s, k));
+            if (c < 0 || a >= s.Count || Next(s, a) < s.Count || !At(s, top, "TOP") || !At(s, Next(s, top), "1") || !At(s, Next(s, k), "AS") || !At(s, Next(s, col), "FROM") || s[k].K != 'n') return s;
+            return s.GetRange(0, o).Concat(Seq("(SELECT", s[k].S, "AS", s[col].S, ")", s[a].S, "WHERE EXISTS")).Concat(s.GetRange(o, c - o + 1)).ToList();
+        }
+
+        // the second, the rows of w without a row in n: FROM (SELECT .. FROM (SELECT .. FROM t x WHERE p) w LEFT JOIN (SELECT .. FROM t2 y WHERE q) n
+        // ON cond WHERE z IS NULL) d WHERE r -> FROM t d WHERE (p) AND NOT EXISTS (SELECT 1 FROM t2 y WHERE (q) AND cond) AND r, cond's w.
+        // read as d. and n. as y.; d keeps only t's columns and w's DISTINCT is dropped (the TOP 1 of the queries that send it sees neither)
+        static List<Tok> AntiJoin(List<Tok> s)
+        {
+            int o = Next(s, Top(s, "FROM", 0)), c = At(s, o, "(") ? Close(s, o) : -1, d = Next(s, c), o1 = Next(s, Top(s, "FROM", o + 1));
+            int w = At(s, o1, "(") ? Next(s, Close(s, o1)) : -1, o2 = Next(s, Next(s, Next(s, w))), n = At(s, o2, "(") ? Next(s, Close(s, o2)) : -1, on = Next(s, n), z = Top(s, "WHERE", on);
+            List<Tok> p = Simple(s, o1, out string t, out string x), q = Simple(s, o2, out string t2, out string y);
+            if (c < 0 || p == null || q == null || !At(s, Next(s, w), "LEFT") || !At(s, on, "ON") || z < 0 || z > c || !At(s, Prev(s, c), "NULL") || !At(s, Next(s, d), "WHERE")) return s;
+            var cond = Rename(Rename(s.GetRange(on + 1, z - on - 1), s[w].S, s[d].S), s[n].S, y);
+            return s.GetRange(0, o).Concat(Seq(t, s[d].S, "WHERE (", Rename(p, x, s[d].S), ") AND NOT EXISTS (SELECT 1 FROM", t2, y, "WHERE (", q, ") AND", cond, ") AND"))
+                .Concat(s.Skip(Next(s, d) + 1)).ToList();
+        }
+
+        // "(SELECT .. FROM table alias WHERE cond)" at s[o]: cond, else null
+        static List<Tok> Simple(List<Tok> s, int o, out string table, out string alias)
+        {
+            int c = At(s, o, "(") ? Close(s, o) : -1, f = Top(s, "FROM", o + 1), tb = Next(s, f), al = Next(s, tb), w = Next(s, al);
+            table = tb < s.Count ? s[tb].S : null; alias = al < s.Count ? s[al].S : null;
+            return c < 0 || f < 0 || w > c || !At(s, w, "WHERE") ? null : s.GetRange(w + 1, c - w - 1);
+        }
+
+        // index of word w at the top level of t from t[from] on, up to the parenthesis that closes around it; -1 if none
+        static int Top(List<Tok> t, string w, int from)
+        {
+            int d = 0;
+            for (int k = Math.Max(from, 0); k < t.Count; k++) { if (t[k].S == "(") d++; else if (t[k].S == ")" && --d < 0) return -1; else if (d == 0 && t[k].Is(w)) return k; }
+            return -1;
+        }
+
+        static bool At(List<Tok> t, int i, string w) => i >= 0 && i < t.Count && t[i].S.Equals(w, StringComparison.OrdinalIgnoreCase);
+
+        static List<Tok> Rename(List<Tok> t, string from, string to) =>
+            t.Select(x => x.K == 'w' && x.S.StartsWith(from + ".", StringComparison.OrdinalIgnoreCase) ? new Tok('w', to + x.S.Substring(from.Length)) : x).ToList();
+
+        static List<Tok> Seq(params object[] parts) => parts.SelectMany(p => new[] { new Tok(' ', " ") }.Concat(p as List<Tok> ?? Lex((string)p))).Concat(new[] { new Tok(' ', " ") }).ToList();
 
         // SELECT '' AS x ... UNION SELECT <number> ...: SQL Server types the column by precedence (numbers over strings), so
         // '' comes back as 0; MariaDB keeps ''. Such '' becomes 0 where another branch gives a number literal or a CASE of numbers,

@@ -67,6 +67,15 @@ namespace WFM.Tests.Workflow
 
             Assert.True(w.SavestepComments("Waiting for the vendor media", f.DataStepId, "", "", app, ""));
             Assert.Equal("Waiting for the vendor media", Service(l => l.WorkFlowService).GetStepComments(f.DataStepId, app).Comment);
+
+            WFPhases phase = w.GetApplicationPhases(app, Admin()).Single();
+            Assert.Equal(("Packaging", true, true), (phase.PhaseName, phase.CurrentPhase, phase.CurrentStepEditable));   // the administrators have W on the phase
+            var steps = w.GetStepsForPhase(app, f.PhaseId, Admin()).ToList();
+            Assert.Equal(new[] { ("Enter package data", true, true), ("Build package", false, true) }, steps.Select(s => (s.StepName, s.CurrentStep, s.StepEditable)));
+            // read only on the current step: W on the phase no longer makes it editable
+            WFM.Tests.Requests.JobHost.Exec(Db, "INSERT INTO ams_itemrole (ContractID, ItemID, RoleID, Permission) VALUES ('" + f.ProjectId + "', '" + f.DataStepId + "', '" + AdminRoleID + "', 'R')");
+            Assert.False(w.GetApplicationPhases(app, Admin()).Single().CurrentStepEditable);
+            Assert.Equal(new[] { false, true }, w.GetStepsForPhase(app, f.PhaseId, Admin()).Select(s => s.StepEditable));
         }
     
         [Fact]
