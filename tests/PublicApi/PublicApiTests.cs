@@ -96,8 +96,8 @@ namespace WFM.Tests.PublicApi
             try
             {
                 var request = ApplicationRequest.Create(SignedIn(), Project, "P2 files " + Guid.NewGuid().ToString("N"));
-                string upload = AdminStudio.Web.FileShare.FileShareHelper.GetAppUploadPath("", "AMS_SYSTEM", request.Name, request.ID);
-                string download = AdminStudio.Web.FileShare.FileShareHelper.GetDownloadPath("", "AMS_SYSTEM", request.Name, request.ID);
+                string upload = AdminStudio.Web.FileShare.FileShareHelper.GetAppUploadPath("AMS_SYSTEM", "Contoso", request.Name, request.ID);
+                string download = AdminStudio.Web.FileShare.FileShareHelper.GetDownloadPath("AMS_SYSTEM", "Contoso", request.Name, request.ID);
                 File.WriteAllText(Path.Combine(upload, "setup.msi"), "msi");
                 File.WriteAllText(Path.Combine(upload, "readme.txt"), "txt");
                 File.WriteAllText(Path.Combine(download, "packaged.msi"), "msi");
