@@ -41,10 +41,6 @@ namespace WFM.Tests.Administration
             return Service(l => l.DirectoryService).GetDirectoryServices().Single(d => d.DirectoryServiceName == ds.DirectoryServiceName).DirectoryServiceID.ToString();
         }
 
-        /// <summary>What the login page posts: each character XORed with the seed's, four hex digits each.</summary>
-        static string Scramble(string password, string seed) =>
-            string.Concat(password.Select((ch, i) => ((int)(ch ^ seed[i % seed.Length])).ToString("x4")));
-
         static string WebApp()
         {
             string dir = Path.Combine(DatabaseFixture.RepoRoot(), "WFMWeb");   // LoginService loads scripts/WfmScripts/xorDecrypt.js from here
@@ -56,7 +52,7 @@ namespace WFM.Tests.Administration
         {
             LoginViewModel model = Service(l => l.LoginService).GetEmptyLogin();
             model.SeedValue = seed;
-            model.Password = Scramble(password, seed);
+            model.Password = password;
             model.EncriptedPwd = AMSBusinessLayer.PasswordManager.EncodeSha1(AMSBusinessLayer.PasswordManager.EncodeSha1(password) + seed);
             return model;
         }
@@ -78,7 +74,7 @@ namespace WFM.Tests.Administration
             var identity = new System.Security.Principal.GenericIdentity(admin.PersonID, "Forms");
             Assert.Contains(Service(l => l.LoginService).GetloginUserPermission(identity, new[] { "00000000-0000-0000-0000-000000000002" }), p => p.Key == (int)WFMEnums.WFM_UI_Permission.TIMEOFF_ADMIN);
 
-            // the directory user's password arrives scrambled; xorDecrypt.js undoes it before the LDAP bind
+            // the directory user's password, as posted, binds to the directory
             string jdoe = Guid.NewGuid().ToString();
             Scalar("INSERT INTO ams_person (PersonID, UserName, FName, LName, CompanyID, Disabled, IsGroup, IsAutoImported, DirectoryServiceID, DistinguishedName) VALUES ('" +
                 jdoe + "', 'jdoe', 'John', 'Doe', '" + SystemCompanyID + "', 0, 0, 0, '" + dsId + "', 'cn=John Doe,ou=Users,dc=wfm,dc=local')");

@@ -97,9 +97,7 @@ namespace WFM.DataService
                 Script script = new Script(fileName);
                 object[] parameters = new object[2];
 
-                parameters[0] = model.Password;
-                parameters[1] = seed;
-                strPassword = Convert.ToString(script.CallFunction("xorDecrypt", ref parameters));
+                strPassword = model.Password;
                 if (eSelectedUserType != EUserType.eutSQL)
                 {
                     domainName = directoryService;
