@@ -13,4 +13,5 @@ INSERT INTO ams_globalcompanypreferences (PreferenceName, PreferenceValue, Value
   SELECT 'SendEmailRequester', '0', 'E', 'YesNo', UTC_TIMESTAMP() FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM ams_globalcompanypreferences WHERE PreferenceName = 'SendEmailRequester');
 -- Report types (ReportService joins every report to its type): the default and SLA reports are the system's, the others users'.
 INSERT INTO ams_reporttype (reporttypeid, IsSystem) SELECT t.id, t.sys FROM (SELECT 1 id, 1 sys UNION ALL SELECT 2, 1 UNION ALL SELECT 3, 1 UNION ALL SELECT 4, 0
-  UNION ALL SELECT 5, 0 UNION ALL SELECT 6, 1 UNION ALL SELECT 7, 0 UNION ALL SELECT 8, 1 UNION ALL SELECT 9, 1) t WHERE NOT EXISTS (SELECT 1 FROM ams_reporttype);
+  UNION ALL SELECT 5, 0 UNION ALL SELECT 6, 1 UNION ALL SELECT 7, 0 UNION ALL SELECT 8, 1 UNION ALL SELECT 9, 1
+  UNION ALL SELECT 10, 0 UNION ALL SELECT 11, 0 UNION ALL SELECT 12, 0 UNION ALL SELECT 13, 1 UNION ALL SELECT 14, 0 UNION ALL SELECT 15, 0) t WHERE NOT EXISTS (SELECT 1 FROM ams_reporttype);

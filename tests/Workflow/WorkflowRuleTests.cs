@@ -49,6 +49,7 @@ namespace WFM.Tests.Workflow
             Flow f = NewFlow("Rules no edit");
             WFMUser viewer = Admin();
             viewer.UserPermissions = viewer.UserPermissions.Where(p => p.Key != (int)WFMEnums.WFM_UI_Permission.EditWF).ToList();
+            Assert.Contains(viewer.UserPermissions, p => p.Key == (int)WFMEnums.WFM_UI_Permission.ApplicationRequest_Edit);   // EditWF is a permission of its own
             string name = Unique("Rules request");
             Assert.Equal("", Service(l => l.WorkFlowService).AddInternalWorkFlow(new WorkFlow { Name = name, ProjectID = f.ProjectId }, viewer));
             Assert.False(Service(l => l.WorkFlowService).DoesWFNameExits(name, viewer));

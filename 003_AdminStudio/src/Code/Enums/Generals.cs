@@ -26,9 +26,9 @@ namespace AMSBusinessLayer
         LOGGED_IN_USER,
         USE_PROVIDED_CREDENTIALS,
         USE_SYSTEM_ACCOUNT,
-        Integrated = LOGGED_IN_USER,
-        Basic = USE_PROVIDED_CREDENTIALS,
-        Impersonate = USE_PROVIDED_CREDENTIALS,
+        Basic = LOGGED_IN_USER,
+        Integrated = USE_PROVIDED_CREDENTIALS,
+        Impersonate = USE_SYSTEM_ACCOUNT,
         System = USE_SYSTEM_ACCOUNT,
         ImpersonateSystemDefined = USE_SYSTEM_ACCOUNT
     }

@@ -40,9 +40,9 @@ namespace AdminStudio.Search.People
 	{
 		eilUser,
 		eilDetailed,
-		Append = eilDetailed,   // ProjectService asks it and reads the appended AppAssignedCount
-		NamePlusEmail = eilDetailed,
-		NamesAndEmail = eilDetailed,
-		NamePlusEmailPlusUserIdentifier = eilDetailed
+		NamePlusEmail,
+		NamesAndEmail,
+		NamePlusEmailPlusUserIdentifier,
+		Append = eilDetailed   // ProjectService asks it and reads the appended AppAssignedCount
 	}
 }

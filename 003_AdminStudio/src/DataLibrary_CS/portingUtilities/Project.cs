@@ -18,7 +18,7 @@ namespace AMSBusinessLayer
             epsfInactive = 1,
             epsfActive = 0,
             epsfAll = 2,
-            Active = epsfActive
+            Active
         }
         
         #endregion

@@ -69,8 +69,8 @@ namespace WFM.Data
 			Set = 1,
 			Get = 2,
 			// names used by 004 (WFM.DataService)
-			AssetVariable = Set,
-			Properties = Get
+			AssetVariable,
+			Properties
 		}
 
 		public enum ASRequestType
@@ -88,7 +88,7 @@ namespace WFM.Data
 			Delete = 2,
 			None = 3,
 			// names used by 004 (WFM.DataService)
-			GetAll = None
+			GetAll
 		}
 
 		public enum AllOperator
@@ -154,10 +154,10 @@ namespace WFM.Data
 			Completed = 1,
 			ErrorOut = 3,
 			// names used by 004 (WFM.DataService)
-			Success = Completed,
-			SUCCESSFULL = Completed,
-			FAILED = ErrorOut,
-			NeedsPolling = InProgress,
+			Success,
+			SUCCESSFULL,
+			FAILED,
+			NeedsPolling,
 			Skipped = 2
 		}
 
@@ -167,8 +167,8 @@ namespace WFM.Data
 			Dynamic,
 			JsonType,
 			// names used by 004 (WFM.DataService)
-			Constant = Static,
-			Direct = Static
+			Constant,
+			Direct = Constant
 		}
 
 		public enum AuthenticationType
@@ -345,7 +345,7 @@ namespace WFM.Data
 			Edit,
 			Delete,
 			// names used by 004 (WFM.DataService)
-			New = Add,
+			New,
 			Update = Edit,
 			edit = Edit
 		}
@@ -600,12 +600,12 @@ namespace WFM.Data
 			ProjectSLAReport,
 			RequestDetailReport,
 			// names used by 004 (WFM.DataService)
-			External = StandardReports,
-			StoreProcedure = AdvancedReports,
-			CustomSQL = DynamicReports,
-			SLAStepsWithStatus = WorkflowStepsSLAReport,
-			WindSummary = ProjectSLAReport,
-			LoadSummary = RequestDetailReport
+			External,
+			StoreProcedure,
+			CustomSQL,
+			SLAStepsWithStatus,
+			WindSummary,
+			LoadSummary
 		}
 
 		public enum RequestSLAReport
@@ -709,14 +709,23 @@ namespace WFM.Data
 			ASDistributionConnections = 24,
 			Contact = 25,
 			// names used by 004 (WFM.DataService)
+			Short_Text,
+			Hidden,
+			DropDown,
+			CheckBoxList,
+			ASBox,
+			DataProcedures,
+			ADSI_Person,
+			AdditionalProperties,
+			CommonUsed,
+			ADSI_Group,
+			PackageFormat,
+			ValidateTargetEnvironment,
+			DistributionPackageEnvironment,
 			TextField = TextEntryBox,
-			Short_Text = TextEntryBox,
 			TextBlock = TextEntryBox,
-			Hidden = TextArea,
-			DropDown = SingleSelection,
 			Dropdownlistbox = SingleSelection,
-			ListBox = MultipleSelection,
-			CheckBoxList = MultipleSelection,
+			ListBox = SingleSelection,
 			RadioButtonList = RadioButton,
 			DatePickler = Date,
 			ActiveDirectorySource = DirectoryService,
@@ -727,18 +736,9 @@ namespace WFM.Data
 			SOAPConfiguration = WebServiceCall,
 			WEBSERVICE = WebServiceCall,
 			WebServiceList = WebServiceCall,
-			ASBox = ASSetProperty,
-			DataProcedures = ASSetProperty,
-			ADSI_Person = ASSetProperty,
-			AdditionalProperties = ASGetProperty,
-			CommonUsed = ASGetProperty,
-			ADSI_Group = ASGetProperty,
-			PackageFormat = ASPackageFormats,
-			PackageFormatList = ASPackageFormats,
-			ValidateTargetEnvironment = ASTargetEnvironments,
-			EnvironmentType = ASTargetEnvironments,
-			DistributionPackageEnvironment = ASDistributionConnections,
-			DistributionEnvironmentList = ASDistributionConnections
+			PackageFormatList = PackageFormat,
+			EnvironmentType = ValidateTargetEnvironment,
+			DistributionEnvironmentList = DistributionPackageEnvironment
 		}
 
 		public enum TemplateObjectType
@@ -749,16 +749,16 @@ namespace WFM.Data
 			TemplateDataGroup = 68,
 			TemplateDataElement = 69,
 			// names used by 004 (WFM.DataService)
-			WorkflowTemplate = TemplatePhase,
-			Phase = TemplatePhase,
+			WorkflowTemplate = 85,
+			WorkflowStep,
+			DataEntryStep,
+			Phase = WorkflowTemplate,
+			Step = WorkflowStep,
+			TemplateData = DataEntryStep,
 			WorkFlow = TemplatePhase,
-			WorkflowStep = TemplatePhaseStep,
-			Step = TemplatePhaseStep,
 			Pod = TemplatePhaseStep,
-			DataEntrytemplate = Template,   // TemplateServices.GetTemplateDataGroup asks the next data group sort order of a template as Template
+			DataEntrytemplate = Template,
 			Documnet = TemplateDataGroup,
-			DataEntryStep = TemplateDataElement,
-			TemplateData = TemplateDataElement,
 			Event = TemplateDataElement
 		}
 
@@ -774,7 +774,7 @@ namespace WFM.Data
 			Active = 1,
 			Inactive = 0,
 			// names used by 004 (WFM.DataService)
-			Retired = Inactive
+			Retired = 2
 		}
 
 		public enum TemplateType
@@ -921,17 +921,17 @@ namespace WFM.Data
 			AIR_Reports_Edit = 3032,
 			TIMEOFF_ADMIN = 4001,
 			// names used by 004 (WFM.DataService)
-			WFM_UI_CompanyViewAll = Company_View,
-			Edit_Company = Company_Edit,
-			MANAGE_ALL_COMPANIES = Company_Edit,
-			Manage_Companies = ServicerCompany_Add,
-			AccountGroupsAdministrateGlobalSetup = People_Edit,
-			AdministerRoleAccess = Role_Edit,
-			ADMIN_Tpl_ManageProjects = Project_Edit,
-			EditWF = ApplicationRequest_Edit,
-			APP_PERMISSION_FILE_SHARING = ApplicationRequest_Documents_Upload,
-			AdminReportAccess = Reports_Edit,
-			UPLOAD_SHIFT = TIMEOFF_ADMIN
+			WFM_UI_CompanyViewAll = 105,
+			Edit_Company = 106,
+			MANAGE_ALL_COMPANIES = 107,
+			Manage_Companies = 108,
+			AccountGroupsAdministrateGlobalSetup = 116,
+			AdministerRoleAccess = 125,
+			ADMIN_Tpl_ManageProjects = 165,
+			EditWF = 1011,
+			APP_PERMISSION_FILE_SHARING = 1395,
+			AdminReportAccess = 1235,
+			UPLOAD_SHIFT = 4002
 		}
 
 		public enum WFMajorItemType
@@ -942,10 +942,10 @@ namespace WFM.Data
 			LastPhase = 30,
 			ADMINSTUDIO_PHASE = 40,
 			// names used by 004 (WFM.DataService)
-			NormalPhase = WorkPhase,
+			NormalPhase,
 			PhaseBranch = ADMINSTUDIO_PHASE,
 			Branch = 1000,
-			BaseLanguage_en = Branch
+			BaseLanguage_en
 		}
 
 		public enum WFMinorStepType
@@ -969,10 +969,7 @@ namespace WFM.Data
 			// names used by 004 (WFM.DataService)
 			DataEntryStep = DataEntryEdit,
 			NativeInventoryStep = DataEntryEdit,
-			NormalStep = Normal,
-			Task = WorkAssignment,
 			UploadFile = ScriptExecution,
-			URI = CustomWebPage,
 			CustomSite = CustomWebPage,
 			Approval = ApprovalTask,
 			ApprovalRequest = ApprovalTask,
@@ -987,7 +984,10 @@ namespace WFM.Data
 			ASCompatibility = ASReportType,
 			Repository = ApplicationCatalogReports,
 			ASReport = ApplicationCatalogReports,
-			CustomADSIGroup = 26
+			CustomADSIGroup = 26,
+			NormalStep,
+			Task,
+			URI
 		}
 
 		public enum WebServiceUiType

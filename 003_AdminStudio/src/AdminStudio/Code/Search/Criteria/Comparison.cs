@@ -10,8 +10,8 @@ namespace AdminStudio.Search.Criteria
     GreaterThan,
     Equals,
     IN,
-    Equal = Equals,
-    Contains = Like,
-    In = IN
+    Equal,
+    Contains,
+    In
   }
 }
