@@ -36,18 +36,18 @@ CREATE TABLE IF NOT EXISTS ams_application (
   `CurrentWFMinorItemID` CHAR(36),
   `DueDate` DATETIME,
   `IncludeWeekends` TINYINT(1),
-  `IsTestApplication` TINYINT(1),
+  `IsTestApplication` TINYINT(1) DEFAULT 0,
   `IsWorkflowFrozen` TINYINT(1),
   `majorid` CHAR(36),
   `MRNumber` INT,
-  `NewIssues` INT,
+  `NewIssues` INT DEFAULT 0,
   `ParentApplicationID` CHAR(36),
   `PhaseSortOrder` INT,
   `RiskDate` DATETIME,
   `SendEmailsAtAppRisk` TINYINT(1),
   `StatusSummary` INT,
   `TemplateID` CHAR(36),
-  `TotalIssues` INT,
+  `TotalIssues` INT DEFAULT 0,
   `UploadBy` CHAR(36),
   `UploadDate` DATETIME,
   `UploadFileArea` TEXT,
@@ -77,7 +77,7 @@ CREATE TABLE IF NOT EXISTS ams_applicationitem (
   `DataWFType` INT,
   `Event` TEXT,
   `Inherited` TEXT,
-  `IsCondition` TINYINT(1),
+  `IsCondition` INT,
   `IsVirtual` TINYINT(1),
   `ItemID` CHAR(36),
   `LastUpdateAccept` DATETIME,
@@ -114,7 +114,10 @@ CREATE TABLE IF NOT EXISTS ams_applicationitemapproval (
   `ApprovalStatus` INT,
   `CreatedDate` DATETIME,
   `EndDate` DATETIME,
-  `OverrideByPersonID_` CHAR(36)
+  `OverrideByPersonID_` CHAR(36),
+  `Name` TEXT,
+  `Type` INT,
+  `AllowOverride` TINYINT(1)
 );
 CREATE TABLE IF NOT EXISTS ams_applicationitemapprover (
   `ApplicationItemApproverID` CHAR(36),
@@ -126,11 +129,15 @@ CREATE TABLE IF NOT EXISTS ams_applicationitemapprover (
   `EmailSentDate` DATETIME,
   `EndDate` DATETIME,
   `PersonID_` CHAR(36),
-  `StartDate` DATETIME
+  `StartDate` DATETIME,
+  `ApprovedDate` DATETIME,
+  `Level` INT,
+  `AddedByRequester` TINYINT(1)
 );
 CREATE TABLE IF NOT EXISTS ams_applicationitemapprovermember (
   `ApplicationItemApproverID_` CHAR(36),
-  `PersonID_` CHAR(36)
+  `PersonID_` CHAR(36),
+  `ApplicationItemApproverMemberID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_applicationitememails (
   `ApplicationItemEmailID` CHAR(36) NOT NULL DEFAULT (UUID()),
@@ -160,13 +167,21 @@ CREATE TABLE IF NOT EXISTS ams_approvaltemplate (
   `ApprovalTemplateID` CHAR(36),
   `AllowOverride` TINYINT(1),
   `Name` TEXT,
-  `Type` INT
+  `Type` INT,
+  `TemplateID_` CHAR(36)
+);
+CREATE TABLE IF NOT EXISTS ams_approvalwfstep (
+  `ApprovalWFStepID` CHAR(36) NOT NULL,
+  `WFMinorItemID_` CHAR(36),
+  `ApprovalTemplateID_` CHAR(36),
+  PRIMARY KEY (`ApprovalWFStepID`)
 );
 CREATE TABLE IF NOT EXISTS ams_approversintemplate (
   `ApproversInTemplateID` CHAR(36),
   `ApprovalTemplateID_` CHAR(36),
   `PersonID_` CHAR(36),
-  `RoleID_` CHAR(36)
+  `RoleID_` CHAR(36),
+  `Level` INT
 );
 CREATE TABLE IF NOT EXISTS ams_asintegrationmethod_dataitem (
   `APIURL` LONGTEXT,
@@ -328,7 +343,7 @@ CREATE TABLE IF NOT EXISTS ams_containerentries (
   `ContainerObjectTypeGUID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_containers (
-  `ContainerGUID` CHAR(36),
+  `ContainerGUID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ContainerName` TEXT,
   `ContainerTypeGUID` CHAR(36),
   `Deployed` TINYINT(1),
@@ -337,7 +352,7 @@ CREATE TABLE IF NOT EXISTS ams_containers (
 );
 CREATE TABLE IF NOT EXISTS ams_containertypes (
   `CompanyID` CHAR(36),
-  `ContainerTypeGUID` CHAR(36),
+  `ContainerTypeGUID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `ContainerTypeName` TEXT,
   `ParentObjectTypeGUID` CHAR(36)
 );
@@ -365,7 +380,7 @@ CREATE TABLE IF NOT EXISTS ams_contracts (
   `EnabledForNewWorkFlows` TINYINT(1),
   `EndDate` DATETIME,
   `FNMPUserIDCustomViews` TEXT,
-  `IsTestContract` TINYINT(1),
+  `IsTestContract` TINYINT(1) DEFAULT 0,
   `OnlyViewAssignments` INT,
   `PrimaryClientContact` TEXT,
   `PrimarySCContact` TEXT,
@@ -415,7 +430,7 @@ CREATE TABLE IF NOT EXISTS ams_cviews_fields (
 CREATE TABLE IF NOT EXISTS ams_cviews_reports (
   `chReportDesc` LONGTEXT,
   `chReportName` TEXT,
-  `CurrentDate` DATETIME,
+  `CurrentDate` DATETIME DEFAULT CURRENT_TIMESTAMP,
   `guidReportID` CHAR(36),
   `lobMetaDataInfo` TEXT,
   `lobParamReportData` LONGTEXT,
@@ -490,16 +505,18 @@ CREATE TABLE IF NOT EXISTS ams_directoryservices (
   `UserNameAttribute` TEXT,
   PRIMARY KEY (`DirectoryServiceID`)
 );
+-- Request documents (R7): a document row has ParentFileID -1, its earlier versions point at it; Content holds the file.
 CREATE TABLE IF NOT EXISTS ams_documents (
+  `DocumentID` INT NOT NULL AUTO_INCREMENT,
   `ApplicationID` CHAR(36),
-  `Content` LONGTEXT,
-  `DocumentID` CHAR(36),
-  `FileVersion` TEXT,
-  `Name` TEXT,
-  `ParentFileID` CHAR(36),
+  `ParentFileID` INT NOT NULL DEFAULT -1,
+  `Name` VARCHAR(255),
   `Size` INT,
-  `UploadedBy` TEXT,
-  `UploadedDate` DATETIME
+  `FileVersion` INT NOT NULL DEFAULT 1,
+  `Content` LONGBLOB,
+  `UploadedBy` CHAR(36),
+  `UploadedDate` DATETIME,
+  PRIMARY KEY (`DocumentID`)
 );
 CREATE TABLE IF NOT EXISTS ams_emailrepository (
   `ExternalEmailId` CHAR(36) NOT NULL DEFAULT (UUID()),
@@ -523,16 +540,16 @@ CREATE TABLE IF NOT EXISTS ams_enums (
   `Enumcode` INT,
   `EnumType` VARCHAR(100)
 );
+-- Inserted by position (ID, SourceName, ...); AMS_ExternalSources_DataItem.SourceID points at the ID.
 CREATE TABLE IF NOT EXISTS ams_externalsources (
-  `SourceID` CHAR(36),
+  `ID` CHAR(36) NOT NULL,
   `SourceName` TEXT,
   `ServerName` TEXT,
   `Username` TEXT,
   `Password` TEXT,
   `DBName` TEXT,
   `DBType` INT,
-  `ID` INT,
-  `Text` LONGTEXT
+  PRIMARY KEY (`ID`)
 );
 CREATE TABLE IF NOT EXISTS ams_externalsources_dataitem (
   `DATAMINORITEMID` CHAR(36),
@@ -542,22 +559,32 @@ CREATE TABLE IF NOT EXISTS ams_externalsources_dataitem (
 );
 CREATE TABLE IF NOT EXISTS ams_externalwebservice (
   `ExternalWebServiceName` TEXT,
-  `id` INT
+  `id` INT NOT NULL AUTO_INCREMENT,
+  `URL` TEXT,
+  `UserName` TEXT,
+  `Password` TEXT,
+  `Domain` TEXT,
+  `AuthenticationType` INT,
+  UNIQUE KEY `ux_ams_externalwebservice_id` (`id`)
 );
 CREATE TABLE IF NOT EXISTS ams_externalwebservice_dataitem (
   `DataMinorItemID_` CHAR(36),
   `DetailsURL` LONGTEXT,
   `ExternalWebServiceID_` CHAR(36),
-  `ID` INT,
+  `ID` INT NOT NULL AUTO_INCREMENT,
   `SearchParameterName` TEXT,
   `UiType` INT,
-  `WebMethod` TEXT
+  `WebMethod` TEXT,
+  UNIQUE KEY `ux_ams_externalwebservice_dataitem_id` (`ID`)
 );
 CREATE TABLE IF NOT EXISTS ams_externalwebservice_dataitem_parameters (
   `ExternalWebService_DataItem_ID_` CHAR(36),
   `ParameterName` TEXT,
   `ParameterType` INT,
-  `ParameterValue` LONGTEXT
+  `ParameterValue` LONGTEXT,
+  `ID` INT NOT NULL AUTO_INCREMENT,
+  `ParameterIndex` INT,
+  UNIQUE KEY `ID` (`ID`)
 );
 CREATE TABLE IF NOT EXISTS ams_globalemails (
   `CompanyID` CHAR(36),
@@ -614,16 +641,17 @@ CREATE TABLE IF NOT EXISTS ams_itemrole (
 );
 CREATE TABLE IF NOT EXISTS ams_ldap_attributes (
   `AttributeAlias` TEXT,
-  `AttributeID` CHAR(36),
+  `AttributeID` INT NOT NULL AUTO_INCREMENT,
   `AttributeName` TEXT,
-  `DirectoryServiceID` CHAR(36)
+  `DirectoryServiceID` CHAR(36),
+  PRIMARY KEY (`AttributeID`)
 );
 CREATE TABLE IF NOT EXISTS ams_ldapattributes_dataitem (
-  `AttributeID` CHAR(36),
+  `AttributeID` INT,
   `DataMinorItemID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_messages (
-  `MessageID` INT NOT NULL AUTO_INCREMENT,
+  `MessageID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `CreatedOn` DATETIME,
   `Message` LONGTEXT,
   `MessageFrom` CHAR(36),
@@ -667,6 +695,7 @@ CREATE TABLE IF NOT EXISTS ams_permission (
   `TaskID` INT,
   PRIMARY KEY (`PermissionID`)
 );
+-- PersonManager.GetUsers reads the first column of SELECT * as the PersonID.
 CREATE TABLE IF NOT EXISTS ams_person (
   `PersonID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `AppAssignedCount` INT,
@@ -727,7 +756,7 @@ CREATE TABLE IF NOT EXISTS ams_rolepermission (
 CREATE TABLE IF NOT EXISTS ams_roles (
   `RoleID` CHAR(36) NOT NULL DEFAULT (UUID()),
   `CompanyID` CHAR(36),
-  `IsSystem` TINYINT(1),
+  `IsSystem` INT,
   `RoleDesc` LONGTEXT,
   `RoleName` TEXT,
   `SCompanyID` CHAR(36),
@@ -1085,7 +1114,8 @@ CREATE TABLE IF NOT EXISTS ams_templateemails (
   `ExternalEmailId` CHAR(36),
   `PersonID_` CHAR(36),
   `RoleID_` CHAR(36),
-  `TemplateID_` CHAR(36)
+  `TemplateID_` CHAR(36),
+  `TemplateEmailID` CHAR(36)
 );
 CREATE TABLE IF NOT EXISTS ams_templaterole (
   `TemplateRoleID` CHAR(36),
@@ -1127,7 +1157,7 @@ CREATE TABLE IF NOT EXISTS ams_templates (
   `SLA` TEXT,
   `SLAStatus` INT,
   `SPPrefixName` TEXT,
-  `status` INT,
+  `status` INT DEFAULT 0,
   `TemplateFilePathURL` LONGTEXT,
   `TemplateName` TEXT,
   `TemplateType` INT,
@@ -1257,7 +1287,7 @@ CREATE TABLE IF NOT EXISTS asamsappregistrations (
   `AMSAppName` TEXT,
   `AMSAppOtherDetails` LONGTEXT,
   `AMSAppVersion` TEXT,
-  `DateRegistered` DATETIME,
+  `DateRegistered` DATETIME DEFAULT CURRENT_TIMESTAMP,
   `PkgRowID_` INT
 );
 CREATE TABLE IF NOT EXISTS asamsworkflowprojects (
@@ -1351,6 +1381,7 @@ CREATE TABLE IF NOT EXISTS cstblpackage (
   `PackageApplicationName` TEXT,
   `PackageTypeDescription` TEXT,
   `NumConflicts` INT,
+  `PackageCode` VARCHAR(64),
   PRIMARY KEY (`RowID`)
 );
 CREATE TABLE IF NOT EXISTS cstblvalidationresults (
@@ -1364,7 +1395,7 @@ CREATE TABLE IF NOT EXISTS dar_applicationnoteshistory (
   `Notes` LONGTEXT,
   `PersonID` CHAR(36),
   `SoftwareTitleID` INT,
-  `Updated` TEXT
+  `Updated` DATETIME(3) DEFAULT CURRENT_TIMESTAMP(3)
 );
 CREATE TABLE IF NOT EXISTS dar_applicationsstate (
   `EvidenceID` INT,
@@ -1379,13 +1410,15 @@ CREATE TABLE IF NOT EXISTS dar_blacklistapps (
   `SoftwareTitleID` INT,
   `UpdatedBy` CHAR(36)
 );
+-- DARIntegrationService.SaveBlackList inserts by position in this column order.
 CREATE TABLE IF NOT EXISTS dar_blacklists (
-  `Active` TINYINT(1),
-  `BlackListId` CHAR(36),
+  `BlackListId` CHAR(36) NOT NULL,
+  `Name` VARCHAR(255),
   `CreatedDate` DATETIME,
   `LastUpdated` DATETIME,
-  `Name` TEXT,
-  `updatedby` CHAR(36)
+  `UpdatedBy` CHAR(36),
+  `Active` TINYINT(1),
+  PRIMARY KEY (`BlackListId`)
 );
 CREATE TABLE IF NOT EXISTS dar_enums (
   `AppCompatStatus` INT,
@@ -1576,11 +1609,14 @@ CREATE TABLE IF NOT EXISTS sysmanagedcatalog (
   `Url` LONGTEXT
 );
 CREATE TABLE IF NOT EXISTS wftbltemplates (
-  `TemplateID` CHAR(36)
+  `TemplateID` INT NOT NULL,
+  `Name` VARCHAR(255),
+  `Description` LONGTEXT,
+  `Children` TEXT
 );
 CREATE TABLE IF NOT EXISTS wftbltemplatetasks (
   `CommandLineID` INT,
-  `TemplateID` CHAR(36),
+  `TemplateID` INT,
   `TaskID` INT,
   `Description` TEXT,
   `ParentTaskID` INT,
@@ -1592,12 +1628,14 @@ CREATE TABLE IF NOT EXISTS wftbltemplatetasks (
   `Children` INT
 );
 CREATE TABLE IF NOT EXISTS wftbltemplateworkflow (
-  `TemplateID` CHAR(36)
+  `TemplateID` INT,
+  `TaskID` INT,
+  `NextTaskID` INT
 );
 CREATE TABLE IF NOT EXISTS wftbluserworkflows (
   `WorkflowID` INT NOT NULL AUTO_INCREMENT,
   `Children` TEXT,
-  `DateCreated` DATETIME,
+  `DateCreated` INT,
   `Description` LONGTEXT,
   `Name` TEXT,
   `OutputDir` TEXT,
@@ -1611,7 +1649,7 @@ CREATE TABLE IF NOT EXISTS wftblworkflowtasks (
   `Arguments` TEXT,
   `Children` TEXT,
   `CommandLineID` INT,
-  `DateCompleted` DATETIME,
+  `DateCompleted` INT,
   `Description` LONGTEXT,
   `HelpFile` TEXT,
   `IsCompleted` TINYINT(1),
@@ -1631,10 +1669,6 @@ CREATE TABLE IF NOT EXISTS ams_knowledgecore (`ApplicationID` CHAR(36), `Knowled
 CREATE TABLE IF NOT EXISTS ams_appasgnrpt (`ApplicationID` CHAR(36), `PersonID` CHAR(36), `RoleID` CHAR(36));
 CREATE TABLE IF NOT EXISTS dar_fnmsinstalledsoftware (`SoftwareTitleID` INT, `EvidenceID` INT, `UserID` INT, `DeviceID` INT);
 CREATE TABLE IF NOT EXISTS wftblcommandlines (`CommandLineID` INT, `CommandLine` LONGTEXT, `ToolID` INT);
-ALTER TABLE ams_approvaltemplate ADD COLUMN IF NOT EXISTS `TemplateID_` CHAR(36);
-ALTER TABLE ams_applicationitemapprover ADD COLUMN IF NOT EXISTS `ApplicationItemApproverID` CHAR(36), ADD COLUMN IF NOT EXISTS `ApplicationItemApprovalID_` CHAR(36),
-  ADD COLUMN IF NOT EXISTS `ApprovalStatus` INT, ADD COLUMN IF NOT EXISTS `ApprovedDate` DATETIME;
-ALTER TABLE ams_applicationitemapprovermember ADD COLUMN IF NOT EXISTS `ApplicationItemApproverID_` CHAR(36);
 
 -- Views
 -- DAR: the applications of the FlexNet Manager data (dar_fnmsapplicationview holds what FNMS gives) with their DAR notes/owner,

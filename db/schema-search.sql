@@ -1,2 +1,0 @@
--- The catalog package search's PackageCode criterion (AdminStudio.Search.Criteria.PackageCode) reads this column.
-ALTER TABLE cstblpackage ADD COLUMN IF NOT EXISTS `PackageCode` VARCHAR(64);
