@@ -18,16 +18,17 @@ namespace WFM.Stubs.AdminStudioServer
     {
         readonly HttpListener listener = new HttpListener();
         readonly ConcurrentDictionary<string, ConcurrentDictionary<string, string>> packages = new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>();
-        public int Port { get; }
         /// <summary>The base address to put into ARAPIServer (ends with a slash, so API paths resolve under it).</summary>
-        public string BaseUrl => "http://127.0.0.1:" + Port + "/api/";
+        public string BaseUrl { get; }
         /// <summary>The ConnectionInfo header of the last call.</summary>
         public string LastConnectionInfo { get; private set; }
 
-        public AdminStudioServerStandIn(int port = 0)
+        public AdminStudioServerStandIn()
         {
-            if (port == 0) { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); }
-            Port = port;
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            BaseUrl = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/api/";
+            l.Stop();
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();

@@ -13,7 +13,7 @@ namespace Autofac
     public static class InterceptionRegistrationExtensions
     {
         /// <summary>Metadata key under which a registration keeps the services of its interceptors.</summary>
-        public const string InterceptorsPropertyName = "Autofac.Extras.DynamicProxy.RegistrationExtensions.InterceptorsPropertyName";
+        private const string InterceptorsPropertyName = "Autofac.Extras.DynamicProxy.RegistrationExtensions.InterceptorsPropertyName";
 
         private static readonly ProxyGenerator ProxyGenerator = new ProxyGenerator();
 
@@ -21,8 +21,6 @@ namespace Autofac
         public static IRegistrationBuilder<TLimit, TActivatorData, TStyle> InterceptedBy<TLimit, TActivatorData, TStyle>(
             this IRegistrationBuilder<TLimit, TActivatorData, TStyle> builder, params Type[] interceptorServiceTypes)
         {
-            if (interceptorServiceTypes == null || interceptorServiceTypes.Length == 0)
-                throw new ArgumentNullException(nameof(interceptorServiceTypes));
             object existing;
             var services = builder.RegistrationData.Metadata.TryGetValue(InterceptorsPropertyName, out existing)
                 ? ((IEnumerable<Service>)existing).ToList() : new List<Service>();

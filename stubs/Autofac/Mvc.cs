@@ -6,78 +6,19 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Autofac.Core;
 using Autofac.Core.Lifetime;
 
 namespace Autofac.Integration.Mvc
 {
-    /// <summary>Hands out and ends the lifetime scope of the current request.</summary>
-    public interface ILifetimeScopeProvider
-    {
-        ILifetimeScope ApplicationContainer { get; }
-        ILifetimeScope GetLifetimeScope(Action<ContainerBuilder> configurationAction);
-        void EndLifetimeScope();
-    }
-
-    /// <summary>
-    /// Keeps the request scope in HttpContext.Items; where no HttpContext exists (a background thread, a test),
-    /// one scope per thread stands for the request until EndLifetimeScope.
-    /// </summary>
-    public class RequestLifetimeScopeProvider : ILifetimeScopeProvider
+    public class AutofacDependencyResolver : IDependencyResolver
     {
         private static readonly object ScopeKey = typeof(ILifetimeScope);
         [ThreadStatic] private static ILifetimeScope threadScope;
-
-        public RequestLifetimeScopeProvider(ILifetimeScope container)
-        {
-            if (container == null) throw new ArgumentNullException(nameof(container));
-            ApplicationContainer = container;
-        }
-
-        public ILifetimeScope ApplicationContainer { get; private set; }
-
-        public ILifetimeScope GetLifetimeScope(Action<ContainerBuilder> configurationAction)
-        {
-            HttpContext context = HttpContext.Current;
-            ILifetimeScope scope = context != null ? context.Items[ScopeKey] as ILifetimeScope : threadScope;
-            if (scope == null)
-            {
-                scope = configurationAction == null
-                    ? ApplicationContainer.BeginLifetimeScope(MatchingScopeLifetimeTags.RequestLifetimeScopeTag)
-                    : ApplicationContainer.BeginLifetimeScope(MatchingScopeLifetimeTags.RequestLifetimeScopeTag, configurationAction);
-                if (context != null) context.Items[ScopeKey] = scope; else threadScope = scope;
-            }
-            return scope;
-        }
-
-        public void EndLifetimeScope()
-        {
-            HttpContext context = HttpContext.Current;
-            ILifetimeScope scope = context != null ? context.Items[ScopeKey] as ILifetimeScope : threadScope;
-            if (scope == null) return;
-            if (context != null) context.Items.Remove(ScopeKey); else threadScope = null;
-            scope.Dispose();
-        }
-    }
-
-    public class AutofacDependencyResolver : IDependencyResolver
-    {
-        private readonly ILifetimeScopeProvider lifetimeScopeProvider;
-        private readonly Action<ContainerBuilder> configurationAction;
+        private readonly ILifetimeScope container;
 
         public AutofacDependencyResolver(ILifetimeScope container)
-            : this(container, new RequestLifetimeScopeProvider(container)) { }
-
-        public AutofacDependencyResolver(ILifetimeScope container, ILifetimeScopeProvider lifetimeScopeProvider)
-            : this(container, lifetimeScopeProvider, null) { }
-
-        public AutofacDependencyResolver(ILifetimeScope container, ILifetimeScopeProvider lifetimeScopeProvider, Action<ContainerBuilder> configurationAction)
         {
-            if (container == null) throw new ArgumentNullException(nameof(container));
-            if (lifetimeScopeProvider == null) throw new ArgumentNullException(nameof(lifetimeScopeProvider));
-            ApplicationContainer = container;
-            this.lifetimeScopeProvider = lifetimeScopeProvider;
-            this.configurationAction = configurationAction;
+            this.container = container;
         }
 
         /// <summary>The resolver MVC currently uses, when it is this one.</summary>
@@ -86,11 +27,23 @@ namespace Autofac.Integration.Mvc
             get { return DependencyResolver.Current as AutofacDependencyResolver; }
         }
 
-        public ILifetimeScope ApplicationContainer { get; private set; }
-
-        public ILifetimeScope RequestLifetimeScope
+        /// <summary>
+        /// The request's scope, kept in HttpContext.Items; where no HttpContext exists (a background thread, a test),
+        /// one scope per thread stands for the request until EndRequestLifetimeScope.
+        /// </summary>
+        private ILifetimeScope RequestLifetimeScope
         {
-            get { return lifetimeScopeProvider.GetLifetimeScope(configurationAction); }
+            get
+            {
+                HttpContext context = HttpContext.Current;
+                ILifetimeScope scope = context != null ? context.Items[ScopeKey] as ILifetimeScope : threadScope;
+                if (scope == null)
+                {
+                    scope = container.BeginLifetimeScope(MatchingScopeLifetimeTags.RequestLifetimeScopeTag);
+                    if (context != null) context.Items[ScopeKey] = scope; else threadScope = scope;
+                }
+                return scope;
+            }
         }
 
         public object GetService(Type serviceType)
@@ -107,7 +60,11 @@ namespace Autofac.Integration.Mvc
         /// <summary>Ends the current request's scope (disposing what it made).</summary>
         public void EndRequestLifetimeScope()
         {
-            lifetimeScopeProvider.EndLifetimeScope();
+            HttpContext context = HttpContext.Current;
+            ILifetimeScope scope = context != null ? context.Items[ScopeKey] as ILifetimeScope : threadScope;
+            if (scope == null) return;
+            if (context != null) context.Items.Remove(ScopeKey); else threadScope = null;
+            scope.Dispose();
         }
     }
 

@@ -21,14 +21,8 @@ namespace MSScriptControl
                 if (!string.Equals(value, "JScript", StringComparison.OrdinalIgnoreCase) && !string.Equals(value, "JavaScript", StringComparison.OrdinalIgnoreCase))
                     throw new NotSupportedException("Script language not supported: " + value);
                 language = value;
-                Reset();
+                engine = null;
             }
-        }
-
-        /// <summary>Drops all code added so far.</summary>
-        public void Reset()
-        {
-            engine = null;
         }
 
         /// <summary>Adds code (functions, globals) to the script, running its top-level statements.</summary>
@@ -36,13 +30,6 @@ namespace MSScriptControl
         {
             if (engine == null) engine = new Engine();
             engine.Execute(code);
-        }
-
-        /// <summary>Evaluates an expression in the script and returns its value.</summary>
-        public object Eval(string expression)
-        {
-            if (engine == null) engine = new Engine();
-            return engine.Evaluate(expression).ToObject();
         }
 
         /// <summary>Calls a function of the script with the given arguments and returns its result.</summary>

@@ -15,10 +15,11 @@ namespace WFM.Stubs.Smtp
     {
         private readonly TcpListener _listener;
         private volatile bool _stopped;
+        private readonly string _pickupDirectory;
 
         public PickupSmtpServer(int port, string pickupDirectory)
         {
-            PickupDirectory = pickupDirectory;
+            _pickupDirectory = pickupDirectory;
             Directory.CreateDirectory(pickupDirectory);
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
@@ -38,7 +39,6 @@ namespace WFM.Stubs.Smtp
         }
 
         public int Port { get; private set; }
-        public string PickupDirectory { get; private set; }
 
         private void AcceptLoop()
         {
@@ -78,7 +78,7 @@ namespace WFM.Stubs.Smtp
                                 var message = new StringBuilder();
                                 while ((line = reader.ReadLine()) != null && line != ".")
                                     message.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
-                                string file = Path.Combine(PickupDirectory, Guid.NewGuid().ToString("N") + ".eml");
+                                string file = Path.Combine(_pickupDirectory, Guid.NewGuid().ToString("N") + ".eml");
                                 File.WriteAllText(file + ".tmp", message.ToString(), Encoding.ASCII);
                                 File.Move(file + ".tmp", file);
                                 writer.WriteLine("250 OK queued");

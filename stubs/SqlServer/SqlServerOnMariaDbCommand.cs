@@ -17,9 +17,6 @@ namespace WFM.Stubs.SqlServer
         SqlServerOnMariaDbConnection connection;
         SqlServerOnMariaDbTransaction transaction;
 
-        public SqlServerOnMariaDbCommand() { }
-        public SqlServerOnMariaDbCommand(string text, SqlServerOnMariaDbConnection c) { CommandText = text; connection = c; }
-
         public override string CommandText { get; set; }
         public override int CommandTimeout { get; set; } = 30;
         public override CommandType CommandType { get; set; } = CommandType.Text;
@@ -33,7 +30,7 @@ namespace WFM.Stubs.SqlServer
         protected override DbParameter CreateDbParameter() => new SqlServerOnMariaDbParameter();
 
         /// <summary>The MariaDB SQL this command sends.</summary>
-        public string MariaDbText
+        string MariaDbText
         {
             get
             {

@@ -11,9 +11,6 @@ namespace WFM.Stubs.SqlServer
         string connectionString = "";
         internal readonly MySqlConnection Inner = new MySqlConnection();
 
-        public SqlServerOnMariaDbConnection() { }
-        public SqlServerOnMariaDbConnection(string connectionString) { ConnectionString = connectionString; }
-
         public override string ConnectionString
         {
             get => connectionString;

@@ -6,19 +6,15 @@ namespace WFM.Stubs.SqlServer
 {
     public sealed class SqlServerOnMariaDbFactory : DbProviderFactory
     {
-        public const string InvariantName = "WFM.SqlServerOnMariaDB";
         public static readonly SqlServerOnMariaDbFactory Instance = new SqlServerOnMariaDbFactory();
 
         public override DbConnection CreateConnection() => new SqlServerOnMariaDbConnection();
         public override DbCommand CreateCommand() => new SqlServerOnMariaDbCommand();
         public override DbParameter CreateParameter() => new SqlServerOnMariaDbParameter();
         public override DbDataAdapter CreateDataAdapter() => new SqlServerOnMariaDbDataAdapter();
-        public override DbConnectionStringBuilder CreateConnectionStringBuilder() => new MySqlConnector.MySqlConnectionStringBuilder();
     }
 
     public sealed class SqlServerOnMariaDbDataAdapter : DbDataAdapter
     {
-        public SqlServerOnMariaDbDataAdapter() { }
-        public SqlServerOnMariaDbDataAdapter(DbCommand select) { SelectCommand = select; }
     }
 }

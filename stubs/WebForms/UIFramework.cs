@@ -12,14 +12,15 @@ namespace UIFramework
     /// <summary>A text box with a link that opens a picker page in a window; the page sets the box's value.</summary>
     public class TextBoxLink : TextBox
     {
+        private readonly string url;
+        private readonly string linkText;
+
         public TextBoxLink(string url, string linkText)
         {
-            Url = url;
-            LinkText = linkText;
+            this.url = url;
+            this.linkText = linkText;
         }
 
-        public string Url { get; set; }
-        public string LinkText { get; set; }
         /// <summary>Title of the picker window.</summary>
         public string windowTitle { get; set; }
 
@@ -28,14 +29,14 @@ namespace UIFramework
             base.Render(writer);
             if (!Enabled)
                 return;
-            string url = Url + (Url.Contains("?") ? "&" : "?") + "TargetControl=" + HttpUtility.UrlEncode(ClientID);
+            string target = url + (url.Contains("?") ? "&" : "?") + "TargetControl=" + HttpUtility.UrlEncode(ClientID);
             writer.AddAttribute(HtmlTextWriterAttribute.Href, "#");
             writer.AddAttribute(HtmlTextWriterAttribute.Title, windowTitle ?? string.Empty);
             writer.AddAttribute(HtmlTextWriterAttribute.Onclick, string.Format(
                 "window.open('{0}', '{1}', 'width=600,height=450,resizable=yes,scrollbars=yes'); return false;",
-                HttpUtility.JavaScriptStringEncode(url), HttpUtility.JavaScriptStringEncode(PickerName(windowTitle))));
+                HttpUtility.JavaScriptStringEncode(target), HttpUtility.JavaScriptStringEncode(PickerName(windowTitle))));
             writer.RenderBeginTag(HtmlTextWriterTag.A);
-            writer.WriteEncodedText(LinkText ?? string.Empty);
+            writer.WriteEncodedText(linkText ?? string.Empty);
             writer.RenderEndTag();
         }
 
