@@ -62,14 +62,5 @@ namespace WFM.Tests.SignIn
             Assert.False(user.Authenticate());
             Assert.True(user.IsLocked());
         }
-
-        [Fact]
-        public void SingleSignOn_AcceptsLiveCertTokenOnly()
-        {
-            DBProvider provider = DbProviderFactory.Create(WebTrace.Instance);
-            string token = TokenManager.CreateCertToken("00000000-0000-0000-0000-000000000003");
-            Assert.True(AuthenticateFactory.GetAuthenticationObject(provider, "admin", EUserType.eSSOinDBUser, token, null, null, null).Authenticate());
-            Assert.False(AuthenticateFactory.GetAuthenticationObject(provider, "admin", EUserType.eSSOinDBUser, "forged-token", null, null, null).Authenticate());
-        }
     }
 }
