@@ -242,7 +242,7 @@ namespace AMSBusinessLayer
 
                     if(m_strUserDistinguishedName != null)
                     {
-                        ArrayList alAdGroups = new ArrayList(m_oUtil.GetUserGroups(m_strUserDistinguishedName) ?? new string[0]);
+                        ArrayList alAdGroups = new ArrayList(m_oUtil.GetUserGroups(m_strUserDistinguishedName));
                         foreach (string groupDN in alAdGroups)
                         {
                             object objType = oGroups[groupDN];
