@@ -19,8 +19,16 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			get { return AttributeID == 0 ? null : new DirectoryServiceAttribute(Provider, AttributeID); }
 		}
 
-		public string DataMinorItemID { get => S(); set => V(value); }
-		public int AttributeID { get => I(); set => V(value); }
+		public string DataMinorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int AttributeID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ExternalSources_DataItem: a data value whose choices come from a query on an external database.</summary>
@@ -31,9 +39,25 @@ namespace AdminStudio.Data.Model.RelationalObjects
 		public static ExternalSources_DataItem get_New(DBProvider provider) { return new ExternalSources_DataItem(provider); }
 		public static ExternalSources_DataItem get_Instance(DBProvider provider, string dataMinorItemID) { return (ExternalSources_DataItem)RelationFactory.LoadOne(provider, typeof(ExternalSources_DataItem), dataMinorItemID); }
 
-		public string DataMinorItemID { get => S(); set => V(value); }
-		public string SourceID { get => S(); set => V(value); }
-		public string SQLQuery { get => S(); set => V(value); }
-		public string PersistedColumn { get => S(); set => V(value); }
+		public string DataMinorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string SourceID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string SQLQuery
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersistedColumn
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 }

@@ -21,9 +21,21 @@ namespace AdminStudio.Data.RelationalObjects
 			return RelationFactory.Load(dbProvider, typeof(ConditionOption), where, "nIndex").Cast<ConditionOption>().ToList();
 		}
 
-		public string ConditionID { get => S(); set => V(value); }
-		public int nIndex { get => I(); set => V(value); }
-		public string OptionContent { get => S(); set => V(value); }
+		public string ConditionID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int nIndex
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string OptionContent
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_WfMinorStepRoles: a role a work-assignment step may be assigned to.</summary>
@@ -43,9 +55,21 @@ namespace AdminStudio.Data.RelationalObjects
 				Provider.CreateParameter("@WFMinorItemID", wfMinorItemID));
 		}
 
-		public string WFMajorItemID { get => S(); set => V(value); }
-		public string WFMinorItemID { get => S(); set => V(value); }
-		public string RoleID { get => S(); set => V(value); }
+		public string WFMajorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string WFMinorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of asAMSAppRegistrations: a request registered with AdminStudio, with its package.</summary>
@@ -60,12 +84,36 @@ namespace AdminStudio.Data.RelationalObjects
 			return RelationFactory.Load(provider, typeof(asAMSAppRegistrations), "AMSAppGUID", amsAppGUID).Cast<asAMSAppRegistrations>().ToArray();
 		}
 
-		public string AMSAppGUID { get => S(); set => V(value); }
-		public string AMSAppName { get => S(); set => V(value); }
-		public string AMSAppVersion { get => S(); set => V(value); }
-		public string AMSAppOtherDetails { get => S(); set => V(value); }
-		public DateTime DateRegistered { get => D(); set => V(value); }
-		public int PkgRowID_ { get => I(); set => V(value); }
+		public string AMSAppGUID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string AMSAppName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string AMSAppVersion
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string AMSAppOtherDetails
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public DateTime DateRegistered
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public int PkgRowID_
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_Issues: an issue (note, question, reply...) raised on a request.</summary>
@@ -76,19 +124,75 @@ namespace AdminStudio.Data.RelationalObjects
 		public static Issues GetInstance(DBProvider provider, string issueID) { return (Issues)RelationFactory.LoadOne(provider, typeof(Issues), issueID); }
 		public static Issues get_New(DBProvider provider) { return new Issues(provider); }
 
-		public string IssueID { get => S(); set => V(value); }
-		public string OriginalIssueID { get => S(); set => V(value); }
-		public string ApplicationID { get => S(); set => V(value); }
-		public int IssueType { get => I(); set => V(value); }
-		public int Status { get => I(); set => V(value); }
-		public string IssueAbstract { get => S(); set => V(value); }
-		public string IssueText { get => S(); set => V(value); }
-		public string CreatedBy { get => S(); set => V(value); }
-		public DateTime CreateDate { get => D(); set => V(value); }
-		public DateTime? DueDate { get => DN(); set => V(value); }
-		public string PersonID { get => S(); set => V(value); }
-		public string ClosedBy { get => S(); set => V(value); }
-		public string WFMajorItemId { get => S(); set => V(value); }
-		public string WFMinorItemId { get => S(); set => V(value); }
+		public string IssueID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string OriginalIssueID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int IssueType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int Status
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string IssueAbstract
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string IssueText
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string CreatedBy
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public DateTime CreateDate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public DateTime? DueDate
+		{
+			get { return DN(); }
+			set { V(value); }
+		}
+		public string PersonID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ClosedBy
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string WFMajorItemId
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string WFMinorItemId
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 }

@@ -34,28 +34,116 @@ namespace AdminStudio.Data.RelationalObjects
 			return RelationFactory.Load(provider, typeof(AMS_Application), filter);
 		}
 
-		public string ApplicationID { get => S(); set => V(value); }
-		public string ApplicationLName { get => S(); set => V(value); }
-		public string ApplicationSName { get => S(); set => V(value); }
-		public string ContractID { get => S(); set => V(value); }
-		public string CompanyID { get => S(); set => V(value); }
-		public string TemplateID { get => S(); set => V(value); }
-		public string UploadBy { get => S(); set => V(value); }
-		public DateTime UploadDate { get => D(); set => V(value); }
-		public DateTime ApplicationEndDate { get => D(); set => V(value == DateTime.MinValue ? (object)null : value); }
-		public DateTime DueDate { get => D(); set => V(value == DateTime.MinValue ? (object)null : value); }
-		public DateTime RiskDate { get => D(); set => V(value == DateTime.MinValue ? (object)null : value); }
-		public int ApplicationDuePeriod { get => I(); set => V(value); }
-		public int ApplicationRiskPeriod { get => I(); set => V(value); }
-		public int SendEmailsAtAppRisk { get => I(); set => V(value); }
-		public int IncludeWeekends { get => I(); set => V(value); }
-		public int WFIterationCount { get => I(); set => V(value); }
-		public int CompanyAppSeqNo { get => I(); set => V(value); }
-		public int AppStatusID { get => I(); set => V(value); }
-		public int StatusSummary { get => I(); set => V(value); }
-		public string CurrentWFMajorItemID { get => S(); set => V(value); }
-		public string CurrentWFMinorItemID { get => S(); set => V(value); }
-		public string ASUsername { get => S(); set => V(value); }
+		public string ApplicationID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationLName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationSName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ContractID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string CompanyID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string UploadBy
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public DateTime UploadDate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public DateTime ApplicationEndDate
+		{
+			get { return D(); }
+			set { V(value == DateTime.MinValue ? (object)null : value); }
+		}
+		public DateTime DueDate
+		{
+			get { return D(); }
+			set { V(value == DateTime.MinValue ? (object)null : value); }
+		}
+		public DateTime RiskDate
+		{
+			get { return D(); }
+			set { V(value == DateTime.MinValue ? (object)null : value); }
+		}
+		public int ApplicationDuePeriod
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int ApplicationRiskPeriod
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int SendEmailsAtAppRisk
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int IncludeWeekends
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int WFIterationCount
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int CompanyAppSeqNo
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int AppStatusID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int StatusSummary
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string CurrentWFMajorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string CurrentWFMinorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ASUsername
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 
 		/// <summary>The request's number as users see it: the project's request prefix and the company sequence number.</summary>
 		public string RequestNumber
@@ -151,17 +239,61 @@ namespace AdminStudio.Data.RelationalObjects
 			return list.Count > 0 ? (AMS_ApplicationItem)list[0] : null;
 		}
 
-		public string ApplicationItemID { get => S(); set => V(value); }
-		public string ApplicationID { get => S(); set => V(value); }
-		public string ParentID { get => S(); set => V(value); }
-		public string ItemID { get => S(); set => V(value); }
-		public int MajorMinorType { get => I(); set => V(value); }
-		public int DataWFType { get => I(); set => V(value); }
-		public string DataText { get => S(); set => V(value); }
-		public int SortOrder { get => I(); set => V(value); }
-		public int SubmitBool { get => I(); set => V(value); }
-		public int AcceptBool { get => I(); set => V(value); }
-		public int ASProjectID { get => I(); set => V(value); }
+		public string ApplicationItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ParentID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int MajorMinorType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int DataWFType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string DataText
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int SortOrder
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int SubmitBool
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int AcceptBool
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int ASProjectID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Values of AMS_ApplicationItem.MajorMinorType and DataWFType (and of the template items' notifications).</summary>

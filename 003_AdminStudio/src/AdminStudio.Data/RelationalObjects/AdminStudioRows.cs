@@ -29,13 +29,41 @@ namespace AdminStudio.Data.RelationalObjects
 		public static Package get_Instance(DBProvider provider, int rowID) { return (Package)RelationFactory.LoadOne(provider, typeof(Package), rowID); }
 		public static Package get_Instance(DBProvider provider, long rowID) { return (Package)RelationFactory.LoadOne(provider, typeof(Package), rowID); }
 
-		public int RowID { get => I(); set => V(value); }
-		public string ProductName { get => S(); set => V(value); }
-		public string DisplayedProductName { get => S(); set => V(value); }
-		public string ProductVersion { get => S(); set => V(value); }
-		public string Manufacturer { get => S(); set => V(value); }
-		public string PackageApplicationName { get => S(); set => V(value); }
-		public string PackageTypeDescription { get => S(); set => V(value); }
+		public int RowID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string ProductName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DisplayedProductName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ProductVersion
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Manufacturer
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PackageApplicationName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PackageTypeDescription
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 		/// <summary>The request the package is registered for (asAMSAppRegistrations), null when none.</summary>
 		public string ApplicationID
 		{
@@ -45,10 +73,26 @@ namespace AdminStudio.Data.RelationalObjects
 				return id == null || id is DBNull ? null : id.ToString();
 			}
 		}
-		public DateTime ImportDate { get => D(); set => V(value); }
-		public PackageType Flags { get => (PackageType)I(); set => V((int)value); }
-		public int NumConflicts { get => I(); set => V(value); }
-		public SoftwareRepositoryState SoftwareRepositoryFlag { get => (SoftwareRepositoryState)I(); set => V((int)value); }
+		public DateTime ImportDate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public PackageType Flags
+		{
+			get { return (PackageType)I(); }
+			set { V((int)value); }
+		}
+		public int NumConflicts
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public SoftwareRepositoryState SoftwareRepositoryFlag
+		{
+			get { return (SoftwareRepositoryState)I(); }
+			set { V((int)value); }
+		}
 	}
 
 	/// <summary>Row of asAMSWorkflowProjects: the AdminStudio workflow project made for a phase of a request.</summary>
@@ -61,9 +105,21 @@ namespace AdminStudio.Data.RelationalObjects
 			return (asAMSWorkflowProjects[])RelationFactory.Load(provider, typeof(asAMSWorkflowProjects), "AMSAppGUID_", applicationID).ToArray(typeof(asAMSWorkflowProjects));
 		}
 
-		public string AMSAppGUID_ { get => S(); set => V(value); }
-		public string AMSWFMjrItemGUID_ { get => S(); set => V(value); }
-		public int ASProjectID_ { get => I(); set => V(value); }
+		public string AMSAppGUID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string AMSWFMjrItemGUID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int ASProjectID_
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of wftblUserWorkflows: an AdminStudio workflow.</summary>
@@ -73,9 +129,21 @@ namespace AdminStudio.Data.RelationalObjects
 		public wftblUserWorkflows(DBProvider provider) : base(provider, "wftblUserWorkflows", "WorkflowID", true) { }
 		public static wftblUserWorkflows get_Instance(DBProvider provider, int workflowID) { return (wftblUserWorkflows)RelationFactory.LoadOne(provider, typeof(wftblUserWorkflows), workflowID); }
 
-		public int WorkflowID { get => I(); set => V(value); }
-		public string Name { get => S(); set => V(value); }
-		public string UserName { get => S(); set => V(value); }
+		public int WorkflowID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string Name
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string UserName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of wftblWorkflowTasks: a task of an AdminStudio workflow (Status 0: open).</summary>
@@ -97,9 +165,25 @@ namespace AdminStudio.Data.RelationalObjects
 			return list.Count > 0 ? (wftblWorkflowTasks)list[0] : null;
 		}
 
-		public int WorkflowID { get => I(); set => V(value); }
-		public int TaskID { get => I(); set => V(value); }
-		public string Description { get => S(); set => V(value); }
-		public int Status { get => I(); set => V(value); }
+		public int WorkflowID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int TaskID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string Description
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int Status
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 }

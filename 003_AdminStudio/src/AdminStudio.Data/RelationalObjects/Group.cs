@@ -15,7 +15,15 @@ namespace AdminStudio.Data.RelationalObjects
         public Group(DBProvider provider) : base(provider, "cstblGroups", "RowID", true) { }
         public static Group get_Instance(DBProvider provider, int rowId) { return (Group)RelationFactory.LoadOne(provider, typeof(Group), rowId); }
 
-        public long RowID { get => L(); set => V(value); }
-        public string GroupName { get => S(); set => V(value); }
+        public long RowID
+        {
+            get { return L(); }
+            set { V(value); }
+        }
+        public string GroupName
+        {
+            get { return S(); }
+            set { V(value); }
+        }
     }
 }

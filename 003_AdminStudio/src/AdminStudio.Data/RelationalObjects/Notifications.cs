@@ -29,16 +29,56 @@ namespace AdminStudio.Data.RelationalObjects
 			_notifyOnCompleted = (EventType & 0x8) > 0;
 		}
 
-		public string ItemRoleID { get => S(); set => V(value); }
-		public string ItemID { get => S(); set => V(value); }
-		public string ContractID { get => S(); set => V(value); }
-		public string RoleID { get => S(); set => V(value); }
-		public string PersonID_ { get => S(); set => V(value); }
-		public string ExternalEmailId { get => S(); set => V(value); }
-		public string Permission { get => S(); set => V(value); }
-		public int EventType { get => I(); set => V(value); }
-		public int MajorMinorType { get => I(); set => V(value); }
-		public int DataWFType { get => I(); set => V(value); }
+		public string ItemRoleID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ContractID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ExternalEmailId
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Permission
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int EventType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int MajorMinorType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int DataWFType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_Subscribers: who gets a notification: a role, a person (or group) or an external address.</summary>
@@ -48,10 +88,26 @@ namespace AdminStudio.Data.RelationalObjects
 		public _Subscribers(DBProvider provider) : base(provider, "AMS_Subscribers", "SubscriberID") { }
 		public static ArrayList get_By_Filter(DBProvider provider, Hashtable filter) { return RelationFactory.Load(provider, typeof(_Subscribers), filter); }
 
-		public string SubscriberID { get => S(); set => V(value); }
-		public string RoleID_ { get => S(); set => V(value); }
-		public string PersonID_ { get => S(); set => V(value); }
-		public string ExternalEmailID_ { get => S(); set => V(value); }
+		public string SubscriberID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ExternalEmailID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ApplicationEmails: a subscriber's notification settings for one request.</summary>
@@ -61,10 +117,26 @@ namespace AdminStudio.Data.RelationalObjects
 		public _ApplicationEmails(DBProvider provider) : base(provider, "AMS_ApplicationEmails", "ApplicationEmailID") { }
 		public static ArrayList get_By_Filter(DBProvider provider, Hashtable filter) { return RelationFactory.Load(provider, typeof(_ApplicationEmails), filter); }
 
-		public string ApplicationEmailID { get => S(); set => V(value); }
-		public string ApplicationID_ { get => S(); set => V(value); }
-		public string SubscriberID_ { get => S(); set => V(value); }
-		public int EventType { get => I(); set => V(value); }
+		public string ApplicationEmailID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string SubscriberID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int EventType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ApplicationItemEmails: a subscriber's notification settings for one item of a request.</summary>
@@ -74,10 +146,26 @@ namespace AdminStudio.Data.RelationalObjects
 		public _ApplicationItemEmails(DBProvider provider) : base(provider, "AMS_ApplicationItemEmails", "ApplicationItemEmailID") { }
 		public static ArrayList get_All_ByFilter(DBProvider provider, Hashtable filter) { return RelationFactory.Load(provider, typeof(_ApplicationItemEmails), filter); }
 
-		public string ApplicationItemEmailID { get => S(); set => V(value); }
-		public string ApplicationItemID_ { get => S(); set => V(value); }
-		public string SubscriberID_ { get => S(); set => V(value); }
-		public int EventType { get => I(); set => V(value); }
+		public string ApplicationItemEmailID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationItemID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string SubscriberID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int EventType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_AppAssignments: the person a request is assigned to for a role (one per request and role).</summary>
@@ -87,10 +175,26 @@ namespace AdminStudio.Data.RelationalObjects
 		public _AppAssignments(DBProvider provider) : base(provider, "AMS_AppAssignments", "ApplicationID,RoleID") { }
 		public static ArrayList get_by_filter(DBProvider provider, Hashtable filter) { return RelationFactory.Load(provider, typeof(_AppAssignments), filter); }
 
-		public string ApplicationID { get => S(); set => V(value); }
-		public string RoleID { get => S(); set => V(value); }
-		public string PersonID { get => S(); set => V(value); }
-		public int Priority { get => I(); set => V(value); }
+		public string ApplicationID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersonID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int Priority
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ProjectEmails: a subscriber's notification settings for a project.</summary>
@@ -102,12 +206,36 @@ namespace AdminStudio.Data.RelationalObjects
 		public static ArrayList get_All_By_Filter(DBProvider provider, Hashtable filter) { return RelationFactory.Load(provider, typeof(ProjectEmails), filter); }
 		public static ArrayList get_All_For_Contract(DBProvider provider, string contractID) { return RelationFactory.Load(provider, typeof(ProjectEmails), "ContractID_", contractID); }
 
-		public string ProjectEmailsID { get => S(); set => V(value); }
-		public string ContractID_ { get => S(); set => V(value); }
-		public string RoleID_ { get => S(); set => V(value); }
-		public string PersonID_ { get => S(); set => V(value); }
-		public string ExternalEmailId { get => S(); set => V(value); }
-		public int EventType { get => I(); set => V(value); }
+		public string ProjectEmailsID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ContractID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ExternalEmailId
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int EventType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_NotificationExclusions: a notification a person has switched off for himself.</summary>
@@ -117,17 +245,61 @@ namespace AdminStudio.Data.RelationalObjects
 		public NotificationExclusions(DBProvider provider) : base(provider, "AMS_NotificationExclusions", "NotificationExclusionID") { }
 		public static ArrayList get_All_By_Filter(DBProvider provider, Hashtable filter) { return RelationFactory.Load(provider, typeof(NotificationExclusions), filter); }
 
-		public string PersonID_ { get => S(); set => V(value); }
-		public int EventSource { get => I(); set => V(value); }
-		public int EventType { get => I(); set => V(value); }
-		public int IsVirtual { get => I(); set => V(value); }
-		public string ProjectEmailsID_ { get => S(); set => V(value); }
-		public string WFMinorItemID_ { get => S(); set => V(value); }
-		public string ItemRolesID_ { get => S(); set => V(value); }
-		public string ApplicationEmailID_ { get => S(); set => V(value); }
-		public string ApplicationItemEmailID_ { get => S(); set => V(value); }
-		public string ApplicationID_ { get => S(); set => V(value); }
-		public string ApplicationItemID_ { get => S(); set => V(value); }
+		public string PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int EventSource
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int EventType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int IsVirtual
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string ProjectEmailsID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string WFMinorItemID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ItemRolesID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationEmailID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationItemEmailID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationItemID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_EmailRepository: an external e-mail address that can subscribe to notifications.</summary>
@@ -143,8 +315,16 @@ namespace AdminStudio.Data.RelationalObjects
 			return RelationFactory.Load(provider, typeof(EmailRepository), "ExternalEmailAddress", address);
 		}
 
-		public string ExternalEmailId { get => S(); set => V(value); }
-		public string ExternalEmailAddress { get => S(); set => V(value); }
+		public string ExternalEmailId
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ExternalEmailAddress
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_EmailTemplates: the subject and body (Notification) of a notification mail.</summary>
@@ -163,13 +343,41 @@ namespace AdminStudio.Data.RelationalObjects
 
 		public static EmailTemplates GetInstanceByName(DBProvider provider, string name) { return get_InstanceByName(provider, name); }
 
-		public string id { get => S(); set => V(value); }
-		public string EmailTemplateName { get => S(); set => V(value); }
-		public string EmailTemplateSubject { get => S(); set => V(value); }
-		public string Notification { get => S(); set => V(value); }
-		public string Remarks { get => S(); set => V(value); }
-		public DateTime CreateDate { get => D(); set => V(value); }
-		public DateTime LastUpdate { get => D(); set => V(value); }
+		public string id
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string EmailTemplateName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string EmailTemplateSubject
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Notification
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Remarks
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public DateTime CreateDate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public DateTime LastUpdate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_UploadedFiles: a file uploaded for a request.</summary>
@@ -179,15 +387,55 @@ namespace AdminStudio.Data.RelationalObjects
 		public UploadedFiles(DBProvider provider) : base(provider, "AMS_UploadedFiles", "FileID") { }
 		public static UploadedFiles New(DBProvider provider) { return new UploadedFiles(provider); }
 
-		public string FileID { get => S(); set => V(value); }
-		public string ApplicationID { get => S(); set => V(value); }
-		public string DataMinorItemId { get => S(); set => V(value); }
-		public string ClientFilePath { get => S(); set => V(value); }
-		public string ServerFilePath { get => S(); set => V(value); }
-		public DateTime UploadDate { get => D(); set => V(value); }
-		public int FileSize { get => I(); set => V(value); }
-		public string UserID { get => S(); set => V(value); }
-		public int Status { get => I(); set => V(value); }
-		public int FileType { get => I(); set => V(value); }
+		public string FileID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMinorItemId
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ClientFilePath
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ServerFilePath
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public DateTime UploadDate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public int FileSize
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string UserID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int Status
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int FileType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 }

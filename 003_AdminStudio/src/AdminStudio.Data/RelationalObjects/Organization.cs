@@ -13,8 +13,16 @@ namespace AdminStudio.Data.RelationalObjects
 		public static AMS_Company get_New(DBProvider provider) { return new AMS_Company(provider); }
 		public static ArrayList get_All(DBProvider provider) { return RelationFactory.Load(provider, typeof(AMS_Company), (Hashtable)null, "CompanyName"); }
 
-		public string CompanyID { get => S(); set => V(value); }
-		public string CompanyName { get => S(); set => V(value); }
+		public string CompanyID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string CompanyName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_Person: a user or (IsGroup) a directory group.</summary>
@@ -63,17 +71,61 @@ namespace AdminStudio.Data.RelationalObjects
 			return p.PersonID;
 		}
 
-		public string PersonID { get => S(); set => V(value); }
-		public string CompanyID { get => S(); set => V(value); }
-		public string UserName { get => S(); set => V(value); }
-		public string Email { get => S("email"); set => V(value, "email"); }
-		public string FName { get => S(); set => V(value); }
-		public string Lname { get => S(); set => V(value); }
-		public string DistinguishedName { get => S(); set => V(value); }
-		public string DirectoryServiceID { get => S(); set => V(value); }
-		public bool Disabled { get => B(); set => V(value); }
-		public int IsGroup { get => I(); set => V(value); }
-		public int IsAutoImported { get => I(); set => V(value); }
+		public string PersonID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string CompanyID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string UserName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Email
+		{
+			get { return S("email"); }
+			set { V(value, "email"); }
+		}
+		public string FName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Lname
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DistinguishedName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DirectoryServiceID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public bool Disabled
+		{
+			get { return B(); }
+			set { V(value); }
+		}
+		public int IsGroup
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int IsAutoImported
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_Roles.</summary>
@@ -93,9 +145,21 @@ namespace AdminStudio.Data.RelationalObjects
 			return list.Count > 0 ? (Roles)list[0] : null;
 		}
 
-		public string RoleID { get => S(); set => V(value); }
-		public string RoleName { get => S(); set => V(value); }
-		public string CompanyID { get => S(); set => V(value); }
+		public string RoleID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string CompanyID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 
 		public string CompanyName
 		{
@@ -120,8 +184,16 @@ namespace AdminStudio.Data.RelationalObjects
 			return n != null && n != DBNull.Value && Convert.ToInt32(n) > 0;
 		}
 
-		public string PersonID { get => S(); set => V(value); }
-		public string RoleID { get => S(); set => V(value); }
+		public string PersonID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_Tasks: a task (area) of the product that permissions belong to.</summary>
@@ -137,9 +209,21 @@ namespace AdminStudio.Data.RelationalObjects
 			return list.Count > 0 ? (Task)list[0] : null;
 		}
 
-		public int TaskID { get => I(); set => V(value); }
-		public string TaskName { get => S(); set => V(value); }
-		public int Parent { get => I(); set => V(value); }
+		public int TaskID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string TaskName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int Parent
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_Permission: one permission of a task; PermissionValue is what the code tests.</summary>
@@ -158,10 +242,26 @@ namespace AdminStudio.Data.RelationalObjects
 			return list.Count > 0 ? (Permission)list[0] : null;
 		}
 
-		public int PermissionID { get => I(); set => V(value); }
-		public int TaskID { get => I(); set => V(value); }
-		public int PermissionValue { get => I(); set => V(value); }
-		public string Description { get => S(); set => V(value); }
+		public int PermissionID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int TaskID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int PermissionValue
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string Description
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_DirectoryServices: an LDAP / Active Directory server users sign in against.</summary>
@@ -178,10 +278,26 @@ namespace AdminStudio.Data.RelationalObjects
 			return list.Count > 0 ? (DirectoryServices)list[0] : null;
 		}
 
-		public string DirectoryServiceID { get => S(); set => V(value); }
-		public string DirectoryServiceName { get => S(); set => V(value); }
-		public string DomainName { get => S(); set => V(value); }
-		public string HostName { get => S(); set => V(value); }
+		public string DirectoryServiceID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DirectoryServiceName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DomainName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string HostName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_Contracts: a project, using one template, owned by a (customer) company.</summary>
@@ -204,28 +320,120 @@ namespace AdminStudio.Data.RelationalObjects
 			return RelationFactory.Load(provider, typeof(Contract), "ContractName", contractName);
 		}
 
-		public string ContractID { get => S(); set => V(value); }
-		public string ContractName { get => S(); set => V(value); }
-		public string CompanyID { get => S(); set => V(value); }
-		public string TemplateID { get => S(); set => V(value); }
-		public string RequestPrefix { get => S(); set => V(value); }
-		public string DeploymentTemplateID { get => S(); set => V(value); }
-		public string CPNnumber { get => S(); set => V(value); }
-		public string ContractLocator { get => S(); set => V(value); }
-		public int ContractType { get => I(); set => V(value); }
-		public DateTime StartDate { get => D(); set => V(value); }
-		public DateTime EndDate { get => D(); set => V(value); }
-		public string PrimaryClientContact { get => S(); set => V(value); }
-		public string PrimarySCContact { get => S(); set => V(value); }
-		public int AcceptanceTermValue { get => I(); set => V(value); }
-		public int OnlyViewAssignments { get => I(); set => V(value); }
-		public int DefaultDuePeriod { get => I(); set => V(value); }
-		public int DefaultRiskPeriod { get => I(); set => V(value); }
-		public bool IncludeWeekends { get => B(); set => V(value); }
-		public int SendEmailsAtAppRisk { get => I(); set => V(value); }
-		public bool SendEmailWithoutWorkAssignment { get => B(); set => V(value); }
-		public bool Disabled { get => B(); set => V(value); }
-		public bool IsTestContract { get => B(); set => V(value); }
-		public bool EnabledForNewWorkFlows { get => B(); set => V(value); }
+		public string ContractID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ContractName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string CompanyID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RequestPrefix
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DeploymentTemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string CPNnumber
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ContractLocator
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int ContractType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public DateTime StartDate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public DateTime EndDate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public string PrimaryClientContact
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PrimarySCContact
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int AcceptanceTermValue
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int OnlyViewAssignments
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int DefaultDuePeriod
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int DefaultRiskPeriod
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public bool IncludeWeekends
+		{
+			get { return B(); }
+			set { V(value); }
+		}
+		public int SendEmailsAtAppRisk
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public bool SendEmailWithoutWorkAssignment
+		{
+			get { return B(); }
+			set { V(value); }
+		}
+		public bool Disabled
+		{
+			get { return B(); }
+			set { V(value); }
+		}
+		public bool IsTestContract
+		{
+			get { return B(); }
+			set { V(value); }
+		}
+		public bool EnabledForNewWorkFlows
+		{
+			get { return B(); }
+			set { V(value); }
+		}
 	}
 }

@@ -37,17 +37,61 @@ namespace AdminStudio.Data.RelationalObjects
 				parentTable, countColumn, childTable, parentKey), provider.CreateParameter("@ParentID", parentID));
 		}
 
-		public string WFMajorItemID { get => S(); set => V(value); }
-		public string TemplateID { get => S(); set => V(value); }
-		public int ASWorkflowID { get => I(); set => V(value); }
-		public string WFMajorItemName { get => S(); set => V(value); }
-		public int WFMajorItemType { get => I(); set => V(value); }
-		public int WFMinorCnt { get => I(); set => V(value); }
-		public int SortOrder { get => I(); set => V(value); }
-		public string PreviousItemID { get => S(); set => V(value); }
-		public string NextItemID { get => S(); set => V(value); }
-		public int nLinkToBranch { get => I(); set => V(value); }
-		public int nLinkToMerge { get => I(); set => V(value); }
+		public string WFMajorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int ASWorkflowID
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string WFMajorItemName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int WFMajorItemType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int WFMinorCnt
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int SortOrder
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string PreviousItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string NextItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int nLinkToBranch
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int nLinkToMerge
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_WFMinorItemTpl: a step of a phase.</summary>
@@ -85,38 +129,166 @@ namespace AdminStudio.Data.RelationalObjects
 			}
 		}
 
-		public string WFMinorItemID { get => S(); set => V(value); }
-		public string WFMajorItemID { get => S(); set => V(value); }
-		public string WFMinorItemDesc { get => S(); set => V(value); }
-		public int WFMinorItemType { get => I(); set => V(value); }
-		public string PopupFileNameURL { get => S(); set => V(value); }
-		public int PopupWindowHeight { get => I(); set => V(value); }
-		public int PopupWindowWidth { get => I(); set => V(value); }
-		public int Required { get => I(); set => V(value); }
-		public int SortOrder { get => I(); set => V(value); }
-		public int TimeSpentIncrement { get => I(); set => V(value); }
-		public int ConditionStatus { get => I(); set => V(value); }
-		public string ConditionItemID { get => S(); set => V(value); }
-		public string SelectionValue { get => S(); set => V(value); }
-		public string PreviousItemID { get => S(); set => V(value); }
-		public string NextItemID { get => S(); set => V(value); }
-		public string WFDataMajorItem { get => S(); set => V(value); }
-		public string PreferredRoleToNotify { get => S(); set => V(value); }
-		public bool LimitToAssingedUsers { get => B(); set => V(value); }
-		public int SendNoticeCustomer { get => I(); set => V(value); }
-		public int SendNoticeSC { get => I(); set => V(value); }
-		public int TrackSLA { get => I(); set => V(value); }
-		public int TrackStepSLA { get => I(); set => V(value); }
-		public int? DuePeriod { get => GetValue("DuePeriod") == DBNull.Value ? (int?)null : I(); set => V(value); }
-		public int? RiskPeriod { get => GetValue("RiskPeriod") == DBNull.Value ? (int?)null : I(); set => V(value); }
-		public string EmailEdit { get => S(); set => V(value); }
-		public string EmailRollback { get => S(); set => V(value); }
-		public string EmailStepComplete { get => S(); set => V(value); }
-		public string EmailStepCompleted { get => S(); set => V(value); }
-		public string EmailTemplateIdEdit { get => S(); set => V(value); }
-		public string EmailTemplateIdRollback { get => S(); set => V(value); }
-		public string EmailTemplateIdStepComplete { get => S(); set => V(value); }
-		public string EmailTemplateIdStepCompleted { get => S(); set => V(value); }
+		public string WFMinorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string WFMajorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string WFMinorItemDesc
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int WFMinorItemType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string PopupFileNameURL
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int PopupWindowHeight
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int PopupWindowWidth
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int Required
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int SortOrder
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int TimeSpentIncrement
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int ConditionStatus
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string ConditionItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string SelectionValue
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PreviousItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string NextItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string WFDataMajorItem
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PreferredRoleToNotify
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public bool LimitToAssingedUsers
+		{
+			get { return B(); }
+			set { V(value); }
+		}
+		public int SendNoticeCustomer
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int SendNoticeSC
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int TrackSLA
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int TrackStepSLA
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int? DuePeriod
+		{
+			get { return GetValue("DuePeriod") == DBNull.Value ? (int?)null : I(); }
+			set { V(value); }
+		}
+		public int? RiskPeriod
+		{
+			get { return GetValue("RiskPeriod") == DBNull.Value ? (int?)null : I(); }
+			set { V(value); }
+		}
+		public string EmailEdit
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string EmailRollback
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string EmailStepComplete
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string EmailStepCompleted
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string EmailTemplateIdEdit
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string EmailTemplateIdRollback
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string EmailTemplateIdStepComplete
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string EmailTemplateIdStepCompleted
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_DataMajorItemTpl: a data group of a template.</summary>
@@ -156,17 +328,61 @@ namespace AdminStudio.Data.RelationalObjects
 			return true;
 		}
 
-		public string DataMajorItemID { get => S(); set => V(value); }
-		public string TemplateID { get => S(); set => V(value); }
-		public string DataMajorItemName { get => S(); set => V(value); }
-		public string DataMajorItemSampleFileURL { get => S(); set => V(value); }
-		public int DataMajorItemType { get => I(); set => V(value); }
-		public int DataMinorCnt { get => I(); set => V(value); }
-		public int SortOrder { get => I(); set => V(value); }
-		public int ConditionStatus { get => I(); set => V(value); }
-		public string ConditionItemID { get => S(); set => V(value); }
-		public string SelectionValue { get => S(); set => V(value); }
-		public int UsedByWF { get => I(); set => V(value); }
+		public string DataMajorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMajorItemName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMajorItemSampleFileURL
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int DataMajorItemType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int DataMinorCnt
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int SortOrder
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int ConditionStatus
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string ConditionItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string SelectionValue
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int UsedByWF
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_DataMinorItemTpl: a data value (field) of a data group.</summary>
@@ -202,25 +418,101 @@ namespace AdminStudio.Data.RelationalObjects
 			}
 		}
 
-		public string DataMinorItemID { get => S(); set => V(value); }
-		public string DataMajorItemID { get => S(); set => V(value); }
-		public string DataMinorItemDesc { get => S(); set => V(value); }
-		public string DataMinorItemExtDesc { get => S(); set => V(value); }
-		public string DataMinorItemInternalDesc { get => S(); set => V(value); }
-		public int DataType { get => I(); set => V(value); }
-		public int Required { get => I(); set => V(value); }
-		public int SortOrder { get => I(); set => V(value); }
-		public int IsCondition { get => I(); set => V(value); }
-		public int ConditionStatus { get => I(); set => V(value); }
-		public string ConditionItemID { get => S(); set => V(value); }
-		public string SelectionValue { get => S(); set => V(value); }
-		public int Validate { get => I(); set => V(value); }
-		public string Validation { get => S(); set => V(value); }
-		public string ValidationExpression { get => S(); set => V(value); }
-		public string InputFileName { get => S(); set => V(value); }
-		public string ColumnValueName { get => S(); set => V(value); }
-		public string HelpText { get => S(); set => V(value); }
-		public int SupportAutoRollback { get => I(); set => V(value); }
+		public string DataMinorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMajorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMinorItemDesc
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMinorItemExtDesc
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMinorItemInternalDesc
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int DataType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int Required
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int SortOrder
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int IsCondition
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int ConditionStatus
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string ConditionItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string SelectionValue
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int Validate
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string Validation
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ValidationExpression
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string InputFileName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ColumnValueName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string HelpText
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int SupportAutoRollback
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_DataMinorItemTextTpl: an option of a list data value.</summary>
@@ -231,12 +523,36 @@ namespace AdminStudio.Data.RelationalObjects
 		public static DataMinorItemTextTpl get_New(DBProvider provider) { return new DataMinorItemTextTpl(provider); }
 		public static ArrayList get_All_In_MinorItem(DBProvider dbProvider, string DataMinorItemID) { return RelationFactory.Load(dbProvider, typeof(DataMinorItemTextTpl), WFMajorItemTpl.Where("DataMinorItemID", DataMinorItemID), "SortOrder"); }
 
-		public string MinorItemID { get => S(); set => V(value); }
-		public string DataMinorItemID { get => S(); set => V(value); }
-		public string MinorItemText { get => S(); set => V(value); }
-		public int SortOrder { get => I(); set => V(value); }
-		public string DefaultItem { get => S(); set => V(value); }
-		public string RollbackWFMinorId { get => S(); set => V(value); }
+		public string MinorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMinorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string MinorItemText
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int SortOrder
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string DefaultItem
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RollbackWFMinorId
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ValidationExpression: the check a data value's input must pass.</summary>
@@ -247,11 +563,31 @@ namespace AdminStudio.Data.RelationalObjects
 		public static ValidationExpression get_Instance(DBProvider provider, string id) { return (ValidationExpression)RelationFactory.LoadOne(provider, typeof(ValidationExpression), id); }
 		public static ValidationExpression get_New(DBProvider provider) { return new ValidationExpression(provider); }
 
-		public string ValidationKey { get => S(); set => V(value); }
-		public string Expression { get => S(); set => V(value); }
-		public string Message { get => S(); set => V(value); }
-		public int ValidationType { get => I(); set => V(value); }
-		public bool Required { get => B(); set => V(value); }
+		public string ValidationKey
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Expression
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Message
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int ValidationType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public bool Required
+		{
+			get { return B(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_Condition: a branch condition on a template item.</summary>
@@ -272,14 +608,46 @@ namespace AdminStudio.Data.RelationalObjects
 			return list.Count > 0 ? (Condition)list[0] : null;
 		}
 
-		public string ConditionID { get => S(); set => V(value); }
-		public string TemplateID { get => S(); set => V(value); }
-		public string MajorItemID { get => S(); set => V(value); }
-		public string MinorItemID { get => S(); set => V(value); }
-		public int MajorSortOrder { get => I(); set => V(value); }
-		public int MinorSortOrder { get => I(); set => V(value); }
-		public string ItemName { get => S(); set => V(value); }
-		public int DataOrWF { get => I(); set => V(value); }
+		public string ConditionID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string MajorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string MinorItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int MajorSortOrder
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int MinorSortOrder
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string ItemName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int DataOrWF
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ContractAutoAssignments: the role a project assigns requests to when a data value is chosen.</summary>
@@ -307,10 +675,26 @@ namespace AdminStudio.Data.RelationalObjects
 			return list.Count > 0 ? (ContractAutoAssignments)list[0] : null;
 		}
 
-		public string ContractID_ { get => S(); set => V(value); }
-		public string TemplateID_ { get => S(); set => V(value); }
-		public string DataMinorItemID_ { get => S(); set => V(value); }
-		public string RoleID_ { get => S(); set => V(value); }
+		public string ContractID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMinorItemID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 }
 
@@ -339,16 +723,60 @@ namespace AdminStudio.Data.RelationalObjects
 		/// <summary>Number of the template's requests that are completed.</summary>
 		public int CompletedApplicationCount { get { return Count(" AND StatusSummary = 90"); } }
 
-		public string TemplateID { get => S(); set => V(value); }
-		public string TemplateName { get => S(); set => V(value); }
-		public string SCompanyID { get => S(); set => V(value); }
-		public int TemplateType { get => I(); set => V(value); }
-		public int Status { get => I(); set => V(value); }
-		public bool IsGlobal { get => B(); set => V(value); }
-		public string OriginalTemplateID { get => S(); set => V(value); }
-		public string TemplateFilePathURL { get => S(); set => V(value); }
-		public string UpdatedBy { get => S(); set => V(value); }
-		public int DataMajorCnt { get => I(); set => V(value); }
-		public int WFMajorCnt { get => I(); set => V(value); }
+		public string TemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string SCompanyID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int TemplateType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int Status
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public bool IsGlobal
+		{
+			get { return B(); }
+			set { V(value); }
+		}
+		public string OriginalTemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateFilePathURL
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string UpdatedBy
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int DataMajorCnt
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int WFMajorCnt
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 }

@@ -36,10 +36,26 @@ namespace AdminStudio.Data.Model.RelationalObjects
 		public static Approval Instance(DBProvider provider, string id) { return get_Instance(provider, id); }
 		public static Approval New(DBProvider provider) { return new Approval(provider); }
 
-		public string ApprovalTemplateID { get => S(); set => V(value); }
-		public string Name { get => S(); set => V(value); }
-		public int Type { get => I(); set => V(value); }
-		public bool AllowOverride { get => B(); set => V(value); }
+		public string ApprovalTemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Name
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int Type
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public bool AllowOverride
+		{
+			get { return B(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ApproversInTemplate: a role or account in an approval list, at a level.</summary>
@@ -77,11 +93,31 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			}
 		}
 
-		public string ApproversInTemplateID { get => S(); set => V(value); }
-		public string ApprovalTemplateID_ { get => S(); set => V(value); }
-		public string RoleID_ { get => S(); set => V(value); }
-		public string PersonID_ { get => S(); set => V(value); }
-		public int Level { get => I(); set => V(value); }
+		public string ApproversInTemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApprovalTemplateID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int Level
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ApprovalWFStep: the approval list an approval step uses.</summary>
@@ -97,9 +133,21 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return list.Count > 0 ? (AMS_ApprovalWFStep)list[0] : null;
 		}
 
-		public string ApprovalWFStepID { get => S(); set => V(value); }
-		public string WFMinorItemID_ { get => S(); set => V(value); }
-		public string ApprovalTemplateID_ { get => S(); set => V(value); }
+		public string ApprovalWFStepID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string WFMinorItemID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApprovalTemplateID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ApplicationItemApproval: the approval running on one approval step of a request.</summary>
@@ -119,11 +167,31 @@ namespace AdminStudio.Data.Model.RelationalObjects
 
 		public ApprovalType TemplateApprovalType { get { return (ApprovalType)Type; } }
 
-		public string ApplicationItemApprovalID { get => S(); set => V(value); }
-		public string ApplicationItemID_ { get => S(); set => V(value); }
-		public string Name { get => S(); set => V(value); }
-		public int Type { get => I(); set => V(value); }
-		public bool AllowOverride { get => B(); set => V(value); }
+		public string ApplicationItemApprovalID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationItemID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Name
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int Type
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public bool AllowOverride
+		{
+			get { return B(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ApplicationItemApprover: an approver (person) of a request's approval, at a level.</summary>
@@ -176,15 +244,51 @@ namespace AdminStudio.Data.Model.RelationalObjects
 
 		public UserApprovalStatus StatusOfApproval { get { return (UserApprovalStatus)I("ApprovalStatus"); } set { V((int)value, "ApprovalStatus"); } }
 
-		public string ApplicationItemApproverID { get => S(); set => V(value); }
-		public string ApplicationItemApprovalID_ { get => S(); set => V(value); }
-		public string PersonID_ { get => S(); set => V(value); }
-		public int Level { get => I(); set => V(value); }
-		public bool EmailSent { get => B(); set => V(value); }
-		public DateTime EmailSentDate { get => D(); set => V(value); }
-		public DateTime StartDate { get => D(); set => V(value); }
-		public bool AddedByRequester { get => B(); set => V(value); }
-		public string AddedByRequester_PersonID_ { get => S(); set => V(value); }
+		public string ApplicationItemApproverID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationItemApprovalID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int Level
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public bool EmailSent
+		{
+			get { return B(); }
+			set { V(value); }
+		}
+		public DateTime EmailSentDate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public DateTime StartDate
+		{
+			get { return D(); }
+			set { V(value); }
+		}
+		public bool AddedByRequester
+		{
+			get { return B(); }
+			set { V(value); }
+		}
+		public string AddedByRequester_PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ApplicationItemApproverMember: a person who approves as a member of a group approver.</summary>
@@ -204,8 +308,20 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return n != null && n != DBNull.Value && Convert.ToInt32(n) > 0;
 		}
 
-		public string ApplicationItemApproverMemberID { get => S(); set => V(value); }
-		public string ApplicationItemApproverID_ { get => S(); set => V(value); }
-		public string PersonID_ { get => S(); set => V(value); }
+		public string ApplicationItemApproverMemberID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ApplicationItemApproverID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 }

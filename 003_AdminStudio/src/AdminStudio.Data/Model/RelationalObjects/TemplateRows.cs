@@ -51,20 +51,52 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return tr == null ? 0 : tr.EventType;
 		}
 
-		public string TemplateRoleID { get => S(); set => V(value); }
-		public string TemplateID { get => S(); set => V(value); }
-		public string ItemID { get => S(); set => V(value); }
-		public string RoleID { get => S(); set => V(value); }
-		public string PersonID_ { get => S(); set => V(value); }
+		public string TemplateRoleID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ItemID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 		/// <summary>The permission letter, ' ' when none is set.</summary>
 		public char Permission
 		{
 			get { string p = S(); return string.IsNullOrEmpty(p) ? ' ' : p[0]; }
 			set { V(value == ' ' || value == '\0' ? null : value.ToString()); }
 		}
-		public int EventType { get => I(); set => V(value); }
-		public int MajorMinorType { get => I(); set => V(value); }
-		public int DataWFType { get => I(); set => V(value); }
+		public int EventType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int MajorMinorType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public int DataWFType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_TemplateEmails: a role's or person's notifications on a whole template.</summary>
@@ -104,12 +136,36 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return Find(provider, "PersonID_", personID, templateID);
 		}
 
-		public string TemplateEmailID { get => S(); set => V(value); }
-		public string TemplateID_ { get => S(); set => V(value); }
-		public string RoleID_ { get => S(); set => V(value); }
-		public string PersonID_ { get => S(); set => V(value); }
-		public string ExternalEmailId { get => S(); set => V(value); }
-		public int EventType { get => I(); set => V(value); }
+		public string TemplateEmailID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string TemplateID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string RoleID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string PersonID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ExternalEmailId
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int EventType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ExternalWebService: a web service data values can be read from.</summary>
@@ -122,13 +178,41 @@ namespace AdminStudio.Data.Model.RelationalObjects
 		public static ExternalWebServiceSources New(DBProvider provider) { return new ExternalWebServiceSources(provider); }
 		public static ArrayList get_All(DBProvider provider) { return RelationFactory.Load(provider, typeof(ExternalWebServiceSources), (Hashtable)null, "ExternalWebServiceName"); }
 
-		public string ID { get => S(); set => V(value); }
-		public string ExternalWebServiceName { get => S(); set => V(value); }
-		public string URL { get => S(); set => V(value); }
-		public string UserName { get => S(); set => V(value); }
-		public string Password { get => S(); set => V(value); }
-		public string Domain { get => S(); set => V(value); }
-		public int AuthenticationType { get => I(); set => V(value); }
+		public string ID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ExternalWebServiceName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string URL
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string UserName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Password
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string Domain
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int AuthenticationType
+		{
+			get { return I(); }
+			set { V(value); }
+		}
 
 		/// <summary>Saves the row: a new one (no ID yet) is inserted (ExternalWebService.Save updates new and loaded rows alike).</summary>
 		public override bool Update() { return ID == null ? Insert() : base.Update(); }
@@ -153,13 +237,41 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			get { return string.IsNullOrEmpty(ExternalWebServiceID_) ? null : ExternalWebServiceSources.get_Instance(Provider, ExternalWebServiceID_); }
 		}
 
-		public string ID { get => S(); set => V(value); }
-		public string DataMinorItemID_ { get => S(); set => V(value); }
-		public string ExternalWebServiceID_ { get => S(); set => V(value); }
-		public string WebMethod { get => S(); set => V(value); }
-		public string UIType { get => S(); set => V(value); }
-		public string DetailsURL { get => S(); set => V(value); }
-		public string SearchParameterName { get => S(); set => V(value); }
+		public string ID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DataMinorItemID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ExternalWebServiceID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string WebMethod
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string UIType
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string DetailsURL
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string SearchParameterName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 
 	/// <summary>Row of AMS_ExternalWebService_DataItem_Parameters: a parameter passed to the web method.</summary>
@@ -174,11 +286,35 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return RelationFactory.Load(provider, typeof(ExternalWebServiceParameters), WFMajorItemTpl.Where("ExternalWebService_DataItem_ID_", dataItemID), "ParameterIndex");
 		}
 
-		public string ID { get => S(); set => V(value); }
-		public string ExternalWebService_DataItem_ID_ { get => S(); set => V(value); }
-		public int ParameterIndex { get => I(); set => V(value); }
-		public string ParameterName { get => S(); set => V(value); }
-		public string ParameterType { get => S(); set => V(value); }
-		public string ParameterValue { get => S(); set => V(value); }
+		public string ID
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ExternalWebService_DataItem_ID_
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public int ParameterIndex
+		{
+			get { return I(); }
+			set { V(value); }
+		}
+		public string ParameterName
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ParameterType
+		{
+			get { return S(); }
+			set { V(value); }
+		}
+		public string ParameterValue
+		{
+			get { return S(); }
+			set { V(value); }
+		}
 	}
 }
