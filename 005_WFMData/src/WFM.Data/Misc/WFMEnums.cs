@@ -1020,16 +1020,68 @@ namespace WFM.Data
 		}
 
 		// Used by 004 (WFM.DataService) under these names.
-		public enum ASDataType { DDLPackageType = 24 }
-		public enum ASProcessStatus { Processing = 1, Failed = 3 }
-		public enum AsImportStatus { ImportCompleted = 2 }
-		public enum ASDataTypes { ProcessCategory = 26 }
-		public enum AuditTrailEnum { SLAClockStarted = 400, SLAClockStopped = 401 }
-		public enum ExpectedStepType { AutomatedAdminStudioImportAnalysis = 23 }
-		public enum AuditTypeEnum { BeginStep = 90 }
-		public enum DataType { TABLE_REF = 13, TABLE_REF_MULTI_DIALOG = 14, TABLE_REF_MULTI_LIST = 15, TABLE_REF_MULTI_CHECK = 16 }
-		public enum MajorMinorAvailibilityStatus { Minornotavailable = 0, BothAvailable = 1 }
-		public enum PermissionStatus { HaveNoPermission = 0, HavePermission = 1, UIModelNnotify = 2 }
-		public enum RootAvaililityStatus { NotPresent = 0, Present = 1 }
+		public enum ASDataType
+		{
+			DDLPackageType = 24
+		}
+
+		public enum ASProcessStatus
+		{
+			Processing = 1,
+			Failed = 3
+		}
+
+		public enum AsImportStatus
+		{
+			ImportCompleted = 2
+		}
+
+		public enum ASDataTypes
+		{
+			ProcessCategory = 26
+		}
+
+		public enum AuditTrailEnum
+		{
+			SLAClockStarted = 400,
+			SLAClockStopped = 401
+		}
+
+		public enum ExpectedStepType
+		{
+			AutomatedAdminStudioImportAnalysis = 23
+		}
+
+		public enum AuditTypeEnum
+		{
+			BeginStep = 90
+		}
+
+		public enum DataType
+		{
+			TABLE_REF = 13,
+			TABLE_REF_MULTI_DIALOG = 14,
+			TABLE_REF_MULTI_LIST = 15,
+			TABLE_REF_MULTI_CHECK = 16
+		}
+
+		public enum MajorMinorAvailibilityStatus
+		{
+			Minornotavailable = 0,
+			BothAvailable = 1
+		}
+
+		public enum PermissionStatus
+		{
+			HaveNoPermission = 0,
+			HavePermission = 1,
+			UIModelNnotify = 2
+		}
+
+		public enum RootAvaililityStatus
+		{
+			NotPresent = 0,
+			Present = 1
+		}
 	}
 }
