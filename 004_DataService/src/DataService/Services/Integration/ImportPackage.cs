@@ -14,16 +14,8 @@ using AMSBusinessLayer;
 
 namespace WFM.DataService
 {
-    public class ImportPackage : ASBaseIntegrator
+    public class ImportPackage : ExecuteRequest
     {
-        /// <summary>
-        /// Calls the import API once with the current parameters and returns its response (no polling).
-        /// </summary>
-        public override ASResponseResults EecuteApiResults()
-        {
-            return RequestExecutor.ExecuteApi();
-        }
-
         public override void PreProcess()
         {
             //base pre process steps

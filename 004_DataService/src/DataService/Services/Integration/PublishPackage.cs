@@ -12,19 +12,11 @@ namespace WFM.DataService
     /// <summary>
     /// The responsibility of this class is to publish the application.
     /// </summary>
-    public class PublishPackage : ASBaseIntegrator
+    public class PublishPackage : ExecuteRequest
     {
         internal string SCMConnection;
 
         internal string DistributeConnectionRefId;
-
-        /// <summary>
-        /// Calls the publish API once with the current parameters and returns its response (no polling).
-        /// </summary>
-        public override ASResponseResults EecuteApiResults()
-        {
-            return RequestExecutor.ExecuteApi();
-        }
         /// <summary>
         /// PreProcess 
         /// </summary>
