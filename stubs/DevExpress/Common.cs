@@ -4,13 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Web;
 using System.Web.Mvc;
-using System.Web.UI.WebControls;
 
 namespace DevExpress.Utils
 {
-    public enum DefaultBoolean { True, False, Default }
+    public enum DefaultBoolean { True, False }
 }
 
 namespace DevExpress.Data
@@ -21,15 +19,15 @@ namespace DevExpress.Data
 namespace DevExpress.Web
 {
     public enum GridViewSelectAllCheckBoxMode { None, Page, AllPages }
-    public enum GridViewStatusBarMode { Auto, Hidden, Visible }
+    public enum GridViewStatusBarMode { Hidden, Visible }
     public enum GridViewFilterRowMode { Auto, OnClick }
-    public enum GridViewLoadingPanelMode { Default, ShowAsPopup, ShowOnStatusBar, Disabled }
+    public enum GridViewLoadingPanelMode { ShowOnStatusBar }
     public enum ClientLayoutMode { Loading, Saving }
-    public enum CloseAction { OuterMouseClick, CloseButton, MouseOut, None }
-    public enum AnimationType { Auto, None, Fade, Slide }
-    public enum PopupHorizontalAlign { NotSet, LeftSides, Center, RightSides, WindowCenter }
-    public enum PopupVerticalAlign { NotSet, TopSides, Middle, BottomSides, WindowCenter }
-    public enum FileListView { Thumbnails, Details }
+    public enum CloseAction { CloseButton }
+    public enum AnimationType { Fade }
+    public enum PopupHorizontalAlign { WindowCenter }
+    public enum PopupVerticalAlign { WindowCenter }
+    public enum FileListView { Thumbnails }
 
     /// <summary>A file posted through an upload control.</summary>
     public class UploadedFile
@@ -41,54 +39,27 @@ namespace DevExpress.Web
             FileBytes = fileBytes ?? new byte[0];
         }
 
-        public UploadedFile(HttpPostedFileBase file) : this(file.FileName, file.ContentType, ReadAll(file.InputStream)) { }
-
         public string FileName { get; private set; }
         public string ContentType { get; private set; }
         public byte[] FileBytes { get; private set; }
-        public long ContentLength { get { return FileBytes.LongLength; } }
-        public bool IsValid { get { return FileName.Length > 0; } }
-        public void SaveAs(string path) { File.WriteAllBytes(path, FileBytes); }
-
-        static byte[] ReadAll(Stream s) { var ms = new MemoryStream(); s.CopyTo(ms); return ms.ToArray(); }
     }
 
+    /// <summary>A style's paddings. WFM only resets them (to NullPaddings); the plain HTML here sets none, so there is nothing to copy.</summary>
     public class Paddings
     {
         public static readonly Paddings NullPaddings = new Paddings();
-        public Unit Padding { get; set; }
-        public Unit PaddingLeft { get; set; }
-        public Unit PaddingTop { get; set; }
-        public Unit PaddingRight { get; set; }
-        public Unit PaddingBottom { get; set; }
-
-        public void Assign(Paddings source)
-        {
-            Padding = source.Padding; PaddingLeft = source.PaddingLeft; PaddingTop = source.PaddingTop;
-            PaddingRight = source.PaddingRight; PaddingBottom = source.PaddingBottom;
-        }
-
-        internal string ToCss()
-        {
-            var parts = new List<string>();
-            Action<string, Unit> add = (n, u) => { if (!u.IsEmpty) parts.Add(n + ":" + u); };
-            add("padding", Padding); add("padding-left", PaddingLeft); add("padding-top", PaddingTop);
-            add("padding-right", PaddingRight); add("padding-bottom", PaddingBottom);
-            return string.Join(";", parts);
-        }
+        public void Assign(Paddings source) { }
     }
 
     public class AppearanceStyle
     {
-        private Paddings m_Paddings;
+        private readonly Paddings m_Paddings = new Paddings();
         public string CssClass { get; set; }
-        public Paddings Paddings { get { return m_Paddings ?? (m_Paddings = new Paddings()); } }
+        public Paddings Paddings { get { return m_Paddings; } }
 
         internal void ApplyTo(TagBuilder tag)
         {
             if (!string.IsNullOrWhiteSpace(CssClass)) tag.AddCssClass(CssClass.Trim());
-            string css = m_Paddings == null ? "" : m_Paddings.ToCss();
-            if (css.Length > 0) tag.MergeAttribute("style", css);
         }
     }
 
@@ -102,7 +73,6 @@ namespace DevExpress.Web
             if (!m_Styles.TryGetValue(name, out s)) m_Styles[name] = s = new AppearanceStyle();
             return s;
         }
-        internal string Css(string name) { AppearanceStyle s; return m_Styles.TryGetValue(name, out s) ? s.CssClass : null; }
     }
 
     /// <summary>Client-side event handlers (JavaScript), emitted with the control's markup.</summary>

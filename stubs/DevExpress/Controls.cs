@@ -46,7 +46,6 @@ namespace DevExpress.Web.Mvc
         public PopupControlSettings() { ShowHeader = true; ShowShadow = true; }
         public Dictionary<string, string> Attributes { get { return m_Attributes; } }
         public PopupControlStyles Styles { get { return m_Styles; } }
-        public string HeaderText { get; set; }
         public bool AllowDragging { get; set; }
         public CloseAction CloseAction { get; set; }
         public AnimationType PopupAnimationType { get; set; }
@@ -88,13 +87,7 @@ namespace DevExpress.Web.Mvc
             root.MergeAttribute("data-align", s.PopupHorizontalAlign + " " + s.PopupVerticalAlign);
             if (s.ShowShadow) root.AddCssClass("shadow");
             Open(root);
-            if (s.ShowHeader)
-            {
-                Writer.Write("<div class=\"dxpc-header\">");
-                Text(s.HeaderText);
-                if (s.CloseAction == CloseAction.CloseButton) Writer.Write("<button type=\"button\" class=\"dxpc-close\">&times;</button>");
-                Writer.Write("</div>");
-            }
+            if (s.ShowHeader) Writer.Write("<div class=\"dxpc-header\"><button type=\"button\" class=\"dxpc-close\">&times;</button></div>");
             var content = Styled("div", s.Styles.Content);
             Open(content);
             if (s.Content != null) s.Content();
@@ -132,7 +125,7 @@ namespace DevExpress.Web.Mvc
             string folder = m_Folder;
             if (folder != null && (folder.StartsWith("~") || folder.StartsWith("/")) && HostingEnvironment.IsHosted) folder = HostingEnvironment.MapPath(folder);
             var root = Root("div", s, "FileManager", "dxfm");
-            root.AddCssClass(s.SettingsFileList.View == FileListView.Thumbnails ? "thumbnails" : "details");
+            root.AddCssClass(s.SettingsFileList.View.ToString().ToLowerInvariant());
             if (!string.IsNullOrEmpty(s.Settings.ThumbnailFolder)) root.MergeAttribute("data-thumbnail-folder", s.Settings.ThumbnailFolder);
             Open(root);
             Writer.Write("<div class=\"dxfm-toolbar\">");

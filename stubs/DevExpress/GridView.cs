@@ -27,7 +27,6 @@ namespace DevExpress.Web
     public class GridViewColumn
     {
         public GridViewColumn() { Visible = true; }
-        public string Name { get; set; }
         public string Caption { get; set; }
         public bool Visible { get; set; }
         public bool ShowInCustomizationForm { get; set; }
@@ -129,29 +128,16 @@ namespace DevExpress.Web
         public MVCxGridViewColumn Column { get; private set; }
         public int VisibleIndex { get; private set; }
         public object DataItem { get; private set; }
-        public object KeyValue { get { return Grid.GetRowKey(DataItem); } }
     }
 
-    public class GridViewHeaderTemplateContainer
-    {
-        internal GridViewHeaderTemplateContainer(GridViewColumn column) { Column = column; }
-        public GridViewColumn Column { get; private set; }
-    }
+    public class GridViewHeaderTemplateContainer { internal GridViewHeaderTemplateContainer() { } }
 
-    public class GridViewTitleTemplateContainer
-    {
-        internal GridViewTitleTemplateContainer(MVCxGridView grid) { Grid = grid; }
-        public MVCxGridView Grid { get; private set; }
-    }
+    public class GridViewTitleTemplateContainer { internal GridViewTitleTemplateContainer() { } }
 
     public class ASPxGridViewTableRowEventArgs : EventArgs
     {
-        public ASPxGridViewTableRowEventArgs(TableRow row, int visibleIndex, object keyValue)
-        {
-            Row = row; VisibleIndex = visibleIndex; KeyValue = keyValue;
-        }
+        internal ASPxGridViewTableRowEventArgs(TableRow row, object keyValue) { Row = row; KeyValue = keyValue; }
         public TableRow Row { get; private set; }
-        public int VisibleIndex { get; private set; }
         public object KeyValue { get; private set; }
     }
     public delegate void ASPxGridViewTableRowEventHandler(object sender, ASPxGridViewTableRowEventArgs e);
@@ -172,10 +158,7 @@ namespace DevExpress.Web
     {
         private readonly HashSet<string> m_Keys = new HashSet<string>();
         public void SelectRowByKey(object key) { if (key != null) m_Keys.Add(key.ToString()); }
-        public void UnselectRowByKey(object key) { if (key != null) m_Keys.Remove(key.ToString()); }
-        public void UnselectAll() { m_Keys.Clear(); }
-        public bool IsRowSelectedByKey(object key) { return key != null && m_Keys.Contains(key.ToString()); }
-        public int Count { get { return m_Keys.Count; } }
+        internal bool IsRowSelectedByKey(object key) { return key != null && m_Keys.Contains(key.ToString()); }
     }
 }
 
@@ -207,7 +190,6 @@ namespace DevExpress.Web.Mvc
         public int Count { get { return m_Columns.Count; } }
         /// <summary>The grid the columns belong to; set while the grid renders.</summary>
         public MVCxGridView Grid { get; internal set; }
-        public MVCxGridViewColumn this[int index] { get { return m_Columns[index]; } }
 
         public MVCxGridViewColumn Add(Action<MVCxGridViewColumn> method)
         {
@@ -319,7 +301,7 @@ namespace DevExpress.Web.Mvc
         public GridViewSelection Selection { get { return m_Selection; } }
         public string KeyFieldName { get { return m_Settings.KeyFieldName; } }
         public string FilterExpression { get; set; }
-        public int PageIndex { get; set; }
+        internal int PageIndex { get; set; }
         public IEnumerable<GridViewColumn> AllColumns { get { return m_Settings.Columns.Cast<GridViewColumn>(); } }
         public int VisibleRowCount { get { return Ordered.Count; } }
         public int GroupCount { get { return GetGroupedColumns().Count; } }
@@ -346,7 +328,7 @@ namespace DevExpress.Web.Mvc
         public object GetRow(int visibleIndex) { return visibleIndex >= 0 && visibleIndex < Ordered.Count ? Ordered[visibleIndex] : null; }
 
         /// <summary>The row's key; a key of several fields ("A;B") gives their values joined by '|'.</summary>
-        public object GetRowKey(object row)
+        internal object GetRowKey(object row)
         {
             if (string.IsNullOrEmpty(KeyFieldName) || row == null) return null;
             var fields = KeyFieldName.Split(';');
@@ -478,7 +460,7 @@ namespace DevExpress.Web.Mvc
             if (s.Settings.ShowTitlePanel && s.TitlePanelTemplate != null)
             {
                 var title = Styled("div", s.Styles.TitlePanel);
-                Open(title); s.TitlePanelTemplate(new GridViewTitleTemplateContainer(grid)); Close(title);
+                Open(title); s.TitlePanelTemplate(new GridViewTitleTemplateContainer()); Close(title);
             }
             var grouped = grid.GetGroupedColumns();
             if (s.Settings.ShowGroupPanel)
@@ -515,7 +497,7 @@ namespace DevExpress.Web.Mvc
                 if (c.SortIndex >= 0 && c.SortOrder != ColumnSortOrder.None) th.MergeAttribute("data-sort", c.SortOrder == ColumnSortOrder.Descending ? "desc" : "asc");
                 if (c.Settings.AllowSort == DefaultBoolean.False) th.MergeAttribute("data-allow-sort", "false");
                 Open(th);
-                if (c.HeaderCaptionTemplate != null) c.HeaderCaptionTemplate(new GridViewHeaderTemplateContainer(c)); else Text(c.Caption ?? c.FieldName);
+                if (c.HeaderCaptionTemplate != null) c.HeaderCaptionTemplate(new GridViewHeaderTemplateContainer()); else Text(c.Caption ?? c.FieldName);
                 Close(th);
             }
             Close(head);
@@ -558,7 +540,7 @@ namespace DevExpress.Web.Mvc
                 int index = grid.IndexOf(row);
                 object keyValue = grid.GetRowKey(row);
                 var rowInfo = grid.NewRow();
-                if (s.HtmlRowPrepared != null) s.HtmlRowPrepared(grid, new ASPxGridViewTableRowEventArgs(rowInfo, index, keyValue));
+                if (s.HtmlRowPrepared != null) s.HtmlRowPrepared(grid, new ASPxGridViewTableRowEventArgs(rowInfo, keyValue));
                 bool selected = grid.Selection.IsRowSelectedByKey(keyValue);
                 var trow = new TagBuilder("tr");
                 foreach (string key in rowInfo.Attributes.Keys) trow.MergeAttribute(key, rowInfo.Attributes[key]);

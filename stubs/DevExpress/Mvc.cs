@@ -99,7 +99,6 @@ namespace DevExpress.Web.Mvc.UI
         public GridViewExtension GridView(GridViewSettings settings) { return new GridViewExtension(settings, m_Html); }
         public GridViewExtension GridView(Action<GridViewSettings> method) { return GridView(Configure(new GridViewSettings(), method)); }
         public TreeListExtension TreeList(TreeListSettings settings) { return new TreeListExtension(settings, m_Html); }
-        public TreeListExtension TreeList(Action<TreeListSettings> method) { return TreeList(Configure(new TreeListSettings(), method)); }
         public PopupControlExtension PopupControl(Action<PopupControlSettings> method) { return new PopupControlExtension(Configure(new PopupControlSettings(), method), m_Html); }
         public FileManagerExtension FileManager(Action<FileManagerSettings> method) { return new FileManagerExtension(Configure(new FileManagerSettings(), method), m_Html); }
         public NavBarExtension NavBar(Action<NavBarSettings> method) { return new NavBarExtension(Configure(new NavBarSettings(), method), m_Html); }

@@ -25,18 +25,17 @@ namespace DevExpress.Web.ASPxTreeList
     public class TreeListNode
     {
         private readonly List<TreeListNode> m_Children = new List<TreeListNode>();
-        internal TreeListNode(string key, object dataItem, int level, TreeListNode parent)
+        internal TreeListNode(string key, object dataItem, int level)
         {
-            Key = key; DataItem = dataItem; Level = level; ParentNode = parent;
+            Key = key; DataItem = dataItem; Level = level;
         }
         public string Key { get; private set; }
         public object DataItem { get; private set; }
         public int Level { get; private set; }
-        public TreeListNode ParentNode { get; private set; }
         public bool Selected { get; set; }
-        public bool Expanded { get; set; }
+        internal bool Expanded { get; set; }
         public bool HasChildren { get { return m_Children.Count > 0; } }
-        public IList<TreeListNode> ChildNodes { get { return m_Children; } }
+        internal IList<TreeListNode> ChildNodes { get { return m_Children; } }
     }
 
     public class TreeListSettingsSelection
@@ -87,19 +86,14 @@ namespace DevExpress.Web.ASPxTreeList
 
     public class TreeListDataCellTemplateContainer
     {
-        internal TreeListDataCellTemplateContainer(TreeListNode node, DevExpress.Web.Mvc.MVCxTreeListColumn column) { Node = node; Column = column; }
-        public TreeListNode Node { get; private set; }
-        public DevExpress.Web.Mvc.MVCxTreeListColumn Column { get; private set; }
-        public object DataItem { get { return Node.DataItem; } }
-        public string NodeKey { get { return Node.Key; } }
-        public int Level { get { return Node.Level; } }
+        internal TreeListDataCellTemplateContainer(TreeListNode node) { DataItem = node.DataItem; }
+        public object DataItem { get; private set; }
     }
 
     public class TreeListHtmlRowEventArgs : EventArgs
     {
-        internal TreeListHtmlRowEventArgs(TreeListNode node, TableRow row) { Node = node; Row = row; }
-        public TreeListNode Node { get; private set; }
-        public string NodeKey { get { return Node.Key; } }
+        internal TreeListHtmlRowEventArgs(TreeListNode node, TableRow row) { NodeKey = node.Key; Row = row; }
+        public string NodeKey { get; private set; }
         public TableRow Row { get; private set; }
     }
     public delegate void TreeListHtmlRowEventHandler(object sender, TreeListHtmlRowEventArgs e);
@@ -124,7 +118,6 @@ namespace DevExpress.Web.Mvc
     public class MVCxTreeListColumnCollection : IEnumerable<MVCxTreeListColumn>
     {
         private readonly List<MVCxTreeListColumn> m_Columns = new List<MVCxTreeListColumn>();
-        public int Count { get { return m_Columns.Count; } }
         public MVCxTreeListColumn Add(Action<MVCxTreeListColumn> method)
         {
             var column = new MVCxTreeListColumn();
@@ -179,16 +172,16 @@ namespace DevExpress.Web.Mvc
                 string p = get(r, settings.ParentFieldName);
                 return string.IsNullOrEmpty(p) || p == root || !keys.Contains(p);
             };
-            foreach (var r in rows.Where(isRoot)) m_Roots.Add(Build(settings, rows, r, null, 1, get, new HashSet<string>()));
+            foreach (var r in rows.Where(isRoot)) m_Roots.Add(Build(settings, rows, r, 1, get, new HashSet<string>()));
         }
 
-        private TreeListNode Build(TreeListSettings s, List<object> rows, object row, TreeListNode parent, int level, Func<object, string, string> get, HashSet<string> path)
+        private TreeListNode Build(TreeListSettings s, List<object> rows, object row, int level, Func<object, string, string> get, HashSet<string> path)
         {
-            var node = new TreeListNode(get(row, s.KeyFieldName), row, level, parent);
+            var node = new TreeListNode(get(row, s.KeyFieldName), row, level);
             m_All.Add(node);
             if (node.Key == null || !path.Add(node.Key)) return node;
             foreach (var child in rows.Where(r => get(r, s.ParentFieldName) == node.Key && !ReferenceEquals(r, row)))
-                node.ChildNodes.Add(Build(s, rows, child, node, level + 1, get, path));
+                node.ChildNodes.Add(Build(s, rows, child, level + 1, get, path));
             path.Remove(node.Key);
             return node;
         }
@@ -256,7 +249,7 @@ namespace DevExpress.Web.Mvc
                 foreach (var c in cols)
                 {
                     Writer.Write("<span class=\"cell\">");
-                    if (c.DataCellTemplate != null) c.DataCellTemplate(new TreeListDataCellTemplateContainer(node, c));
+                    if (c.DataCellTemplate != null) c.DataCellTemplate(new TreeListDataCellTemplateContainer(node));
                     else Text(string.IsNullOrEmpty(c.FieldName) ? null : DataBinder.Eval(node.DataItem, c.FieldName));
                     Writer.Write("</span>");
                 }
