@@ -1,5 +1,7 @@
 // Stand-in for the DevExpress ASP.NET MVC GridView (commercial, not served): settings, columns, events and a grid
 // that renders the bound rows as a plain HTML table (sorted, grouped, paged, with selection and the callers' templates).
+// Its pager and column headers are plain links back to the page carrying what the grid's callback posts
+// (DXCallbackName, the pager's "PN<page>" argument, WFM's cp_SortColumn), so paging and sorting need no script.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -441,15 +443,19 @@ namespace DevExpress.Web.Mvc
         {
             var s = m_Settings;
             var grid = new MVCxGridView(s, m_Data);
+            string name = string.IsNullOrEmpty(s.Name) ? "GridView" : s.Name;
             var layout = new ASPxClientLayoutArgs(ClientLayoutMode.Loading, string.Empty);
             if (s.ClientLayout != null) { s.ClientLayout(grid, layout); grid.LoadLayout(layout.LayoutData); }
+            var request = Html.ViewContext.HttpContext.Request;
+            string argument = request.Params["DXCallbackArgument"];
+            int page;
+            if (request.Params["DXCallbackName"] == name && argument != null && argument.StartsWith("PN") && int.TryParse(argument.Substring(2), out page)) grid.PageIndex = page;
             if (s.DataBound != null) s.DataBound(grid, EventArgs.Empty);
             if (s.PreRender != null) s.PreRender(grid, EventArgs.Empty);
             if (DevExpressHelper.IsCallback && s.BeforeGetCallbackResult != null) s.BeforeGetCallbackResult(grid, EventArgs.Empty);
             var jsArgs = new ASPxGridViewClientJSPropertiesEventArgs();
             if (s.CustomJSProperties != null) s.CustomJSProperties(grid, jsArgs);
 
-            string name = string.IsNullOrEmpty(s.Name) ? "GridView" : s.Name;
             var root = Root("div", s, "GridView", "dxgv");
             if (!string.IsNullOrEmpty(s.KeyFieldName)) root.MergeAttribute("data-key-field", s.KeyFieldName);
             root.MergeAttribute("data-client-events", s.ClientSideEvents.ToJson());
@@ -497,7 +503,10 @@ namespace DevExpress.Web.Mvc
                 if (c.SortIndex >= 0 && c.SortOrder != ColumnSortOrder.None) th.MergeAttribute("data-sort", c.SortOrder == ColumnSortOrder.Descending ? "desc" : "asc");
                 if (c.Settings.AllowSort == DefaultBoolean.False) th.MergeAttribute("data-allow-sort", "false");
                 Open(th);
+                bool sortLink = c.Settings.AllowSort != DefaultBoolean.False && !string.IsNullOrEmpty(c.FieldName);
+                if (sortLink) Writer.Write("<a href=\"" + CallbackLink(name, "cp_SortColumn", c.FieldName) + "\">");
                 if (c.HeaderCaptionTemplate != null) c.HeaderCaptionTemplate(new GridViewHeaderTemplateContainer()); else Text(c.Caption ?? c.FieldName);
+                if (sortLink) Writer.Write("</a>");
                 Close(th);
             }
             Close(head);
@@ -577,12 +586,23 @@ namespace DevExpress.Web.Mvc
             {
                 Writer.Write("<div class=\"dxgv-pager\">");
                 for (int p = 0; p < pageCount; p++)
-                    Writer.Write(p == grid.PageIndex ? "<b class=\"page current\">" + (p + 1) + "</b>" : "<a class=\"page\" href=\"#\" data-page=\"" + p + "\">" + (p + 1) + "</a>");
+                    Writer.Write(p == grid.PageIndex ? "<b class=\"page current\">" + (p + 1) + "</b>" : "<a class=\"page\" href=\"" + CallbackLink(name, "DXCallbackArgument", "PN" + p) + "\">" + (p + 1) + "</a>");
                 Writer.Write("</div>");
             }
             Close(root);
 
             if (s.ClientLayout != null) s.ClientLayout(grid, new ASPxClientLayoutArgs(ClientLayoutMode.Saving, grid.SaveLayout()));
+        }
+
+        /// <summary>The current page's address with the grid's callback values set (the rest of its query kept), attribute-encoded.</summary>
+        private string CallbackLink(string name, string key, string value)
+        {
+            var request = Html.ViewContext.HttpContext.Request;
+            var query = HttpUtility.ParseQueryString(string.Empty);
+            query.Add(request.QueryString);
+            query["DXCallbackName"] = name;
+            query[key] = value;
+            return HttpUtility.HtmlAttributeEncode(request.Path + "?" + query);
         }
     }
 }

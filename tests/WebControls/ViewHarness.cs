@@ -9,7 +9,7 @@ using WFM.CommonHelper.Helperclasses;
 
 namespace WFM.Tests.WebControls
 {
-    /// <summary>A view's helpers over a plain HttpContext (GET /Test/Index), with partial views written as their names.</summary>
+    /// <summary>A view's helpers over a plain HttpContext (GET /Test/Index?query), with partial views written as their names.</summary>
     public sealed class ViewHarness<TModel> : IDisposable
     {
         public readonly StringWriter Writer = new StringWriter();
@@ -18,14 +18,14 @@ namespace WFM.Tests.WebControls
         private readonly List<IViewEngine> m_Engines;
         private readonly string m_App;
 
-        public ViewHarness(TModel model)
+        public ViewHarness(TModel model, string query = "")
         {
             // Outside a host, System.Web reads its configuration only when the app domain has an application path (reset on Dispose).
             string app = m_App = Path.Combine(Path.GetTempPath(), "wfm-app-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(app, "bin"));
             AppDomain.CurrentDomain.SetData(".appPath", app + Path.DirectorySeparatorChar);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/Test/Index", ""), new HttpResponse(new StringWriter()));
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/Test/Index", query), new HttpResponse(new StringWriter()));
             var http = new RootedContext(HttpContext.Current);
             var route = new RouteData();
             route.Values["controller"] = "Test";

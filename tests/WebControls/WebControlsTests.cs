@@ -51,6 +51,22 @@ namespace WFM.Tests.WebControls
         }
 
         [Fact]
+        public void W1_HeaderAndPagerLinksSortAndPageTheGrid()
+        {
+            // 13 values named S99 (id 1) down to S87 (id 13); ten rows a page
+            var rows = Enumerable.Range(1, 13).Select(i => new WorkflowStatusList { StatusId = i, StatusName = "S" + (100 - i), Status = "Active" }).ToList();
+            Func<string, string> page = query => { using (var view = new ViewHarness<List<WorkflowStatusList>>(rows, query)) return view.Render(ui => ui.WFMGrid(rows, persistFilter: false)); };
+            Func<string, string, string> link = (html, pattern) => System.Web.HttpUtility.HtmlDecode(Regex.Match(html, pattern + " href=\"/Test/Index\\?([^\"]*)\"").Groups[1].Value);
+            Func<string, string> ids = html => string.Join(",", Regex.Matches(html, "/WorkflowStatus/Edit/(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
+
+            string first = page("");
+            Assert.Equal("1,2,3,4,5,6,7,8,9,10", ids(first));
+            string sorted = page(link(first, "<th data-field=\"StatusName\"><a"));
+            Assert.Equal("13,12,11,10,9,8,7,6,5,4", ids(sorted));
+            Assert.Equal("3,2,1", ids(page(link(sorted, "</b><a class=\"page\""))));   // the last page, still by name
+        }
+
+        [Fact]
         public void W1_LinkColumnLinksToItsActionWithTheRowId()
         {
             Guid id = Guid.NewGuid();

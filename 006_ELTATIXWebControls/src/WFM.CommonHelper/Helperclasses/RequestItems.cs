@@ -69,9 +69,10 @@ namespace WFM.CommonHelper.Helperclasses
             return !string.Equals(context.Request.HttpMethod, "POST", StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>The posted form; for a request that is not a post (a link, e.g. a grid's pager or header), its query.</summary>
         public static NameValueCollection GetForm(this HttpContextBase context)
         {
-            return context.Request.Form ?? new NameValueCollection();
+            return (context.IsFirstLoad() ? context.Request.QueryString : context.Request.Form) ?? new NameValueCollection();
         }
 
         public static string GetFormValue(this HttpContextBase context, string name, string defaultValue = null)
