@@ -90,6 +90,9 @@ namespace WFM.Tests.WebControls
             Assert.StartsWith("<span class='wfmmanditoryfield-symbol'>*</span><label for=\"Company\">Company/Business Unit Name</label>:", required);
             Assert.Matches("<input [^>]*name=\"Company\"[^>]*value=\"ACME\"", required);
             Assert.StartsWith("<label for=\"CRMID\">Company ID</label>:", optional);
+
+            using (var view = new ViewHarness<CompanyEditModel>(model))
+                Assert.Equal(typeof(CompanyEditModel).GetProperties().Length, Regex.Matches(view.Render(ui => ui.WFMFieldsfor()), "\\[FieldHelper\\]").Count);
         }
 
         class IssueEditView : WfmWebViewBase<object, WFMWebUI.TestViewResources>

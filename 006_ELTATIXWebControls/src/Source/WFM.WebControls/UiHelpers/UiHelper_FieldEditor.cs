@@ -28,7 +28,7 @@ namespace WFM.WebControls
             foreach (PropertyInfo item in Ui.Html.ViewData.Model.GetType().GetProperties())
             {
                 var Expr = GetExpression<Tmodel>(item.Name);
-                UiHelper_Utility.Write(Ui, WFMFieldfor(Ui, Expr));
+                UiHelper_Utility.Write(Ui, WFMFieldfor(Ui, (dynamic)Expression.Lambda(((UnaryExpression)Expr.Body).Operand, Expr.Parameters)));
 
             }
             return retStr;
