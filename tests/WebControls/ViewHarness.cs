@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -9,7 +10,8 @@ using WFM.CommonHelper.Helperclasses;
 
 namespace WFM.Tests.WebControls
 {
-    /// <summary>A view's helpers over a plain HttpContext (GET /Test/Index?query), with partial views written as their names.</summary>
+    /// <summary>A view's helpers over a plain HttpContext (GET /Test/Index?query), with partial views written as their names;
+    /// holding the web application's bin assemblies, as a view of the running web application does.</summary>
     public sealed class ViewHarness<TModel> : IDisposable
     {
         public readonly StringWriter Writer = new StringWriter();
@@ -25,6 +27,8 @@ namespace WFM.Tests.WebControls
             Directory.CreateDirectory(Path.Combine(app, "bin"));
             AppDomain.CurrentDomain.SetData(".appPath", app + Path.DirectorySeparatorChar);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            foreach (string dll in Directory.GetFiles(Path.Combine(Infrastructure.DatabaseFixture.RepoRoot(), "WFMWeb", "bin"), "*.dll"))
+                Assembly.Load(AssemblyName.GetAssemblyName(dll));
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/Test/Index", query), new HttpResponse(new StringWriter()));
             var http = new RootedContext(HttpContext.Current);
             var route = new RouteData();

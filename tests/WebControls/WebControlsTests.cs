@@ -141,15 +141,19 @@ namespace WFM.Tests.WebControls
         [Fact]
         public void W4_ActionButtonNavigatesAndIsLeftOutWithoutAccess()
         {
-            string open, secured;
+            string open, secured, submit;
             using (var view = new ViewHarness<object>(null))
             {
                 open = view.Render(ui => ui.PrimaryActionButton("open", "Open", "Edit", "Company"));
                 secured = view.Render(ui => ui.PrimaryActionButton("edit", "Edit", "Edit", "Secured"));
+                // the current action's controller is looked for among the loaded assemblies, System.Web.Helpers among them
+                submit = view.Render(ui => new System.Web.HtmlString(ui.PrimarySubmitButton("submit", "Submit") + "" + ui.PrimarySubmitSaveButton("save", "Save") + ui.CancelButton("cancel", "Cancel", "Index")));
             }
 
             Assert.Equal("<button class=\"default\" id=\"open\" name=\"open\" onclick=\"javascript: UtilCore.navigateTo(&#39;/Company/Edit&#39;);\" type=\"button\">Open</button>", open);
             Assert.Equal("", secured);                                               // no logged-in user with the role
+            Assert.Equal("<input class=\"default\" id=\"submit\" name=\"submit\" type=\"submit\" value=\"Submit\" /><input class=\"btn md default\" id=\"save\" name=\"save\" type=\"submit\" value=\"Save\" />"
+                + "<button class=\"btn md\" id=\"cancel\" name=\"cancel\" onclick=\"javascript: UtilCore.navigateTo(&#39;/Test&#39;);\" type=\"button\">Cancel</button>", submit);
         }
 
         [Fact]

@@ -172,9 +172,13 @@ namespace WFM.CommonHelper.Helperclasses
                 return null;
             Type type = s_Controllers.GetOrAdd(controller, name => AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                .FirstOrDefault(t => typeof(System.Web.Mvc.Controller).IsAssignableFrom(t) && !t.IsAbstract
-                    && string.Equals(t.Name, name + "Controller", StringComparison.OrdinalIgnoreCase)));
+                .SelectMany(a =>
+                {
+                    // An assembly whose types can't be read (under Mono a plain TypeLoadException, e.g. System.Web.Helpers without System.Web.DataVisualization) is skipped.
+                    try { return a.GetTypes().Where(t => typeof(System.Web.Mvc.Controller).IsAssignableFrom(t)).ToArray(); }
+                    catch (Exception e) when (e is System.Reflection.ReflectionTypeLoadException || e is TypeLoadException) { return new Type[0]; }
+                })
+                .FirstOrDefault(t => !t.IsAbstract && string.Equals(t.Name, name + "Controller", StringComparison.OrdinalIgnoreCase)));
             if (type == null)
                 return null;
             return type.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)
