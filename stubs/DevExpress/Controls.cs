@@ -116,14 +116,14 @@ namespace DevExpress.Web.Mvc
         private string m_Folder;
         public FileManagerExtension(FileManagerSettings settings, HtmlHelper html) : base(html) { m_Settings = settings; }
 
-        /// <summary>Binds to a folder: a virtual path (~/...) or a physical one.</summary>
+        /// <summary>Binds to a folder: a virtual path (~/...) or a physical one (on Linux, also starting with "/").</summary>
         public FileManagerExtension BindToFolder(string rootFolder) { m_Folder = rootFolder; return this; }
 
         protected override void Render()
         {
             var s = m_Settings;
             string folder = m_Folder;
-            if (folder != null && (folder.StartsWith("~") || folder.StartsWith("/")) && HostingEnvironment.IsHosted) folder = HostingEnvironment.MapPath(folder);
+            if (folder != null && folder.StartsWith("~") && HostingEnvironment.IsHosted) folder = HostingEnvironment.MapPath(folder);
             var root = Root("div", s, "FileManager", "dxfm");
             root.AddCssClass(s.SettingsFileList.View.ToString().ToLowerInvariant());
             if (!string.IsNullOrEmpty(s.Settings.ThumbnailFolder)) root.MergeAttribute("data-thumbnail-folder", s.Settings.ThumbnailFolder);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
 using WFM.CommonHelper.Helperclasses;
@@ -11,7 +12,7 @@ using WFM.CommonHelper.Helperclasses;
 namespace WFM.Tests.WebControls
 {
     /// <summary>A view's helpers over a plain HttpContext (GET /Test/Index?query), with partial views written as their names;
-    /// holding the web application's bin assemblies, as a view of the running web application does.</summary>
+    /// hosted and holding the web application's bin assemblies, as a view of the running web application is.</summary>
     public sealed class ViewHarness<TModel> : IDisposable
     {
         public readonly StringWriter Writer = new StringWriter();
@@ -27,6 +28,7 @@ namespace WFM.Tests.WebControls
             Directory.CreateDirectory(Path.Combine(app, "bin"));
             AppDomain.CurrentDomain.SetData(".appPath", app + Path.DirectorySeparatorChar);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            s_IsHosted.SetValue(null, true);
             foreach (string dll in Directory.GetFiles(Path.Combine(Infrastructure.DatabaseFixture.RepoRoot(), "WFMWeb", "bin"), "*.dll"))
                 Assembly.Load(AssemblyName.GetAssemblyName(dll));
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/Test/Index", query), new HttpResponse(new StringWriter()));
@@ -50,10 +52,14 @@ namespace WFM.Tests.WebControls
             ViewEngines.Engines.Clear();
             foreach (var engine in m_Engines) ViewEngines.Engines.Add(engine);
             HttpContext.Current = null;
+            s_IsHosted.SetValue(null, false);
             AppDomain.CurrentDomain.SetData(".appPath", null);
             AppDomain.CurrentDomain.SetData(".appVPath", null);
             try { Directory.Delete(m_App, true); } catch (IOException) { }
         }
+
+        /// <summary>Mono's HostingEnvironment.IsHosted (set by the ASP.NET host; its setter is internal).</summary>
+        private static readonly PropertyInfo s_IsHosted = typeof(HostingEnvironment).GetProperty("IsHosted");
 
         /// <summary>What the helper returned after what it wrote to the view.</summary>
         public string Render(Func<UiHelper<TModel>, IHtmlString> helper)
