@@ -301,7 +301,7 @@ namespace DevExpress.Web.Mvc
         public GridViewStyles Styles { get { return m_Settings.Styles; } }
         public ASPxGridViewPagerSettings SettingsPager { get { return m_Settings.SettingsPager; } }
         public GridViewSelection Selection { get { return m_Selection; } }
-        public string KeyFieldName { get { return m_Settings.KeyFieldName; } }
+        internal string KeyFieldName { get { return m_Settings.KeyFieldName; } }
         public string FilterExpression { get; set; }
         internal int PageIndex { get; set; }
         public IEnumerable<GridViewColumn> AllColumns { get { return m_Settings.Columns.Cast<GridViewColumn>(); } }
