@@ -1,5 +1,7 @@
 // Stand-in for the DevExpress ASP.NET MVC GridView (commercial, not served): settings, columns, events and a grid
 // that renders the bound rows as a plain HTML table (sorted, grouped, paged, with selection and the callers' templates).
+// Its pager and column headers are plain links back to the page carrying what the grid's callback posts
+// (DXCallbackName, the pager's "PN<page>" argument, WFM's cp_SortColumn), so paging and sorting need no script.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,7 +29,6 @@ namespace DevExpress.Web
     public class GridViewColumn
     {
         public GridViewColumn() { Visible = true; }
-        public string Name { get; set; }
         public string Caption { get; set; }
         public bool Visible { get; set; }
         public bool ShowInCustomizationForm { get; set; }
@@ -129,29 +130,16 @@ namespace DevExpress.Web
         public MVCxGridViewColumn Column { get; private set; }
         public int VisibleIndex { get; private set; }
         public object DataItem { get; private set; }
-        public object KeyValue { get { return Grid.GetRowKey(DataItem); } }
     }
 
-    public class GridViewHeaderTemplateContainer
-    {
-        internal GridViewHeaderTemplateContainer(GridViewColumn column) { Column = column; }
-        public GridViewColumn Column { get; private set; }
-    }
+    public class GridViewHeaderTemplateContainer { internal GridViewHeaderTemplateContainer() { } }
 
-    public class GridViewTitleTemplateContainer
-    {
-        internal GridViewTitleTemplateContainer(MVCxGridView grid) { Grid = grid; }
-        public MVCxGridView Grid { get; private set; }
-    }
+    public class GridViewTitleTemplateContainer { internal GridViewTitleTemplateContainer() { } }
 
     public class ASPxGridViewTableRowEventArgs : EventArgs
     {
-        public ASPxGridViewTableRowEventArgs(TableRow row, int visibleIndex, object keyValue)
-        {
-            Row = row; VisibleIndex = visibleIndex; KeyValue = keyValue;
-        }
+        internal ASPxGridViewTableRowEventArgs(TableRow row, object keyValue) { Row = row; KeyValue = keyValue; }
         public TableRow Row { get; private set; }
-        public int VisibleIndex { get; private set; }
         public object KeyValue { get; private set; }
     }
     public delegate void ASPxGridViewTableRowEventHandler(object sender, ASPxGridViewTableRowEventArgs e);
@@ -172,10 +160,7 @@ namespace DevExpress.Web
     {
         private readonly HashSet<string> m_Keys = new HashSet<string>();
         public void SelectRowByKey(object key) { if (key != null) m_Keys.Add(key.ToString()); }
-        public void UnselectRowByKey(object key) { if (key != null) m_Keys.Remove(key.ToString()); }
-        public void UnselectAll() { m_Keys.Clear(); }
-        public bool IsRowSelectedByKey(object key) { return key != null && m_Keys.Contains(key.ToString()); }
-        public int Count { get { return m_Keys.Count; } }
+        internal bool IsRowSelectedByKey(object key) { return key != null && m_Keys.Contains(key.ToString()); }
     }
 }
 
@@ -207,7 +192,6 @@ namespace DevExpress.Web.Mvc
         public int Count { get { return m_Columns.Count; } }
         /// <summary>The grid the columns belong to; set while the grid renders.</summary>
         public MVCxGridView Grid { get; internal set; }
-        public MVCxGridViewColumn this[int index] { get { return m_Columns[index]; } }
 
         public MVCxGridViewColumn Add(Action<MVCxGridViewColumn> method)
         {
@@ -317,9 +301,9 @@ namespace DevExpress.Web.Mvc
         public GridViewStyles Styles { get { return m_Settings.Styles; } }
         public ASPxGridViewPagerSettings SettingsPager { get { return m_Settings.SettingsPager; } }
         public GridViewSelection Selection { get { return m_Selection; } }
-        public string KeyFieldName { get { return m_Settings.KeyFieldName; } }
+        internal string KeyFieldName { get { return m_Settings.KeyFieldName; } }
         public string FilterExpression { get; set; }
-        public int PageIndex { get; set; }
+        internal int PageIndex { get; set; }
         public IEnumerable<GridViewColumn> AllColumns { get { return m_Settings.Columns.Cast<GridViewColumn>(); } }
         public int VisibleRowCount { get { return Ordered.Count; } }
         public int GroupCount { get { return GetGroupedColumns().Count; } }
@@ -346,7 +330,7 @@ namespace DevExpress.Web.Mvc
         public object GetRow(int visibleIndex) { return visibleIndex >= 0 && visibleIndex < Ordered.Count ? Ordered[visibleIndex] : null; }
 
         /// <summary>The row's key; a key of several fields ("A;B") gives their values joined by '|'.</summary>
-        public object GetRowKey(object row)
+        internal object GetRowKey(object row)
         {
             if (string.IsNullOrEmpty(KeyFieldName) || row == null) return null;
             var fields = KeyFieldName.Split(';');
@@ -459,15 +443,19 @@ namespace DevExpress.Web.Mvc
         {
             var s = m_Settings;
             var grid = new MVCxGridView(s, m_Data);
+            string name = string.IsNullOrEmpty(s.Name) ? "GridView" : s.Name;
             var layout = new ASPxClientLayoutArgs(ClientLayoutMode.Loading, string.Empty);
             if (s.ClientLayout != null) { s.ClientLayout(grid, layout); grid.LoadLayout(layout.LayoutData); }
+            var request = Html.ViewContext.HttpContext.Request;
+            string argument = request.Params["DXCallbackArgument"];
+            int page;
+            if (request.Params["DXCallbackName"] == name && argument != null && argument.StartsWith("PN") && int.TryParse(argument.Substring(2), out page)) grid.PageIndex = page;
             if (s.DataBound != null) s.DataBound(grid, EventArgs.Empty);
             if (s.PreRender != null) s.PreRender(grid, EventArgs.Empty);
             if (DevExpressHelper.IsCallback && s.BeforeGetCallbackResult != null) s.BeforeGetCallbackResult(grid, EventArgs.Empty);
             var jsArgs = new ASPxGridViewClientJSPropertiesEventArgs();
             if (s.CustomJSProperties != null) s.CustomJSProperties(grid, jsArgs);
 
-            string name = string.IsNullOrEmpty(s.Name) ? "GridView" : s.Name;
             var root = Root("div", s, "GridView", "dxgv");
             if (!string.IsNullOrEmpty(s.KeyFieldName)) root.MergeAttribute("data-key-field", s.KeyFieldName);
             root.MergeAttribute("data-client-events", s.ClientSideEvents.ToJson());
@@ -478,7 +466,7 @@ namespace DevExpress.Web.Mvc
             if (s.Settings.ShowTitlePanel && s.TitlePanelTemplate != null)
             {
                 var title = Styled("div", s.Styles.TitlePanel);
-                Open(title); s.TitlePanelTemplate(new GridViewTitleTemplateContainer(grid)); Close(title);
+                Open(title); s.TitlePanelTemplate(new GridViewTitleTemplateContainer()); Close(title);
             }
             var grouped = grid.GetGroupedColumns();
             if (s.Settings.ShowGroupPanel)
@@ -515,7 +503,10 @@ namespace DevExpress.Web.Mvc
                 if (c.SortIndex >= 0 && c.SortOrder != ColumnSortOrder.None) th.MergeAttribute("data-sort", c.SortOrder == ColumnSortOrder.Descending ? "desc" : "asc");
                 if (c.Settings.AllowSort == DefaultBoolean.False) th.MergeAttribute("data-allow-sort", "false");
                 Open(th);
-                if (c.HeaderCaptionTemplate != null) c.HeaderCaptionTemplate(new GridViewHeaderTemplateContainer(c)); else Text(c.Caption ?? c.FieldName);
+                bool sortLink = c.Settings.AllowSort != DefaultBoolean.False && !string.IsNullOrEmpty(c.FieldName);
+                if (sortLink) Writer.Write("<a href=\"" + CallbackLink(name, "cp_SortColumn", c.FieldName) + "\">");
+                if (c.HeaderCaptionTemplate != null) c.HeaderCaptionTemplate(new GridViewHeaderTemplateContainer()); else Text(c.Caption ?? c.FieldName);
+                if (sortLink) Writer.Write("</a>");
                 Close(th);
             }
             Close(head);
@@ -558,7 +549,7 @@ namespace DevExpress.Web.Mvc
                 int index = grid.IndexOf(row);
                 object keyValue = grid.GetRowKey(row);
                 var rowInfo = grid.NewRow();
-                if (s.HtmlRowPrepared != null) s.HtmlRowPrepared(grid, new ASPxGridViewTableRowEventArgs(rowInfo, index, keyValue));
+                if (s.HtmlRowPrepared != null) s.HtmlRowPrepared(grid, new ASPxGridViewTableRowEventArgs(rowInfo, keyValue));
                 bool selected = grid.Selection.IsRowSelectedByKey(keyValue);
                 var trow = new TagBuilder("tr");
                 foreach (string key in rowInfo.Attributes.Keys) trow.MergeAttribute(key, rowInfo.Attributes[key]);
@@ -595,12 +586,23 @@ namespace DevExpress.Web.Mvc
             {
                 Writer.Write("<div class=\"dxgv-pager\">");
                 for (int p = 0; p < pageCount; p++)
-                    Writer.Write(p == grid.PageIndex ? "<b class=\"page current\">" + (p + 1) + "</b>" : "<a class=\"page\" href=\"#\" data-page=\"" + p + "\">" + (p + 1) + "</a>");
+                    Writer.Write(p == grid.PageIndex ? "<b class=\"page current\">" + (p + 1) + "</b>" : "<a class=\"page\" href=\"" + CallbackLink(name, "DXCallbackArgument", "PN" + p) + "\">" + (p + 1) + "</a>");
                 Writer.Write("</div>");
             }
             Close(root);
 
             if (s.ClientLayout != null) s.ClientLayout(grid, new ASPxClientLayoutArgs(ClientLayoutMode.Saving, grid.SaveLayout()));
+        }
+
+        /// <summary>The current page's address with the grid's callback values set (the rest of its query kept), attribute-encoded.</summary>
+        private string CallbackLink(string name, string key, string value)
+        {
+            var request = Html.ViewContext.HttpContext.Request;
+            var query = HttpUtility.ParseQueryString(string.Empty);
+            query.Add(request.QueryString);
+            query["DXCallbackName"] = name;
+            query[key] = value;
+            return HttpUtility.HtmlAttributeEncode(request.Path + "?" + query);
         }
     }
 }

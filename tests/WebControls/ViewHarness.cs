@@ -2,14 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
 using WFM.CommonHelper.Helperclasses;
 
 namespace WFM.Tests.WebControls
 {
-    /// <summary>A view's helpers over a plain HttpContext (GET /Test/Index), with partial views written as their names.</summary>
+    /// <summary>A view's helpers over a plain HttpContext (GET /Test/Index?query), with partial views written as their names;
+    /// hosted and holding the web application's bin assemblies, as a view of the running web application is.</summary>
     public sealed class ViewHarness<TModel> : IDisposable
     {
         public readonly StringWriter Writer = new StringWriter();
@@ -18,14 +21,17 @@ namespace WFM.Tests.WebControls
         private readonly List<IViewEngine> m_Engines;
         private readonly string m_App;
 
-        public ViewHarness(TModel model)
+        public ViewHarness(TModel model, string query = "")
         {
             // Outside a host, System.Web reads its configuration only when the app domain has an application path (reset on Dispose).
             string app = m_App = Path.Combine(Path.GetTempPath(), "wfm-app-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(app, "bin"));
             AppDomain.CurrentDomain.SetData(".appPath", app + Path.DirectorySeparatorChar);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/Test/Index", ""), new HttpResponse(new StringWriter()));
+            s_IsHosted.SetValue(null, true);
+            foreach (string dll in Directory.GetFiles(Path.Combine(Infrastructure.DatabaseFixture.RepoRoot(), "WFMWeb", "bin"), "*.dll"))
+                Assembly.Load(AssemblyName.GetAssemblyName(dll));
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/Test/Index", query), new HttpResponse(new StringWriter()));
             var http = new RootedContext(HttpContext.Current);
             var route = new RouteData();
             route.Values["controller"] = "Test";
@@ -46,10 +52,14 @@ namespace WFM.Tests.WebControls
             ViewEngines.Engines.Clear();
             foreach (var engine in m_Engines) ViewEngines.Engines.Add(engine);
             HttpContext.Current = null;
+            s_IsHosted.SetValue(null, false);
             AppDomain.CurrentDomain.SetData(".appPath", null);
             AppDomain.CurrentDomain.SetData(".appVPath", null);
             try { Directory.Delete(m_App, true); } catch (IOException) { }
         }
+
+        /// <summary>Mono's HostingEnvironment.IsHosted (set by the ASP.NET host; its setter is internal).</summary>
+        private static readonly PropertyInfo s_IsHosted = typeof(HostingEnvironment).GetProperty("IsHosted");
 
         /// <summary>What the helper returned after what it wrote to the view.</summary>
         public string Render(Func<UiHelper<TModel>, IHtmlString> helper)

@@ -51,6 +51,22 @@ namespace WFM.Tests.WebControls
         }
 
         [Fact]
+        public void W1_HeaderAndPagerLinksSortAndPageTheGrid()
+        {
+            // 13 values named S99 (id 1) down to S87 (id 13); ten rows a page
+            var rows = Enumerable.Range(1, 13).Select(i => new WorkflowStatusList { StatusId = i, StatusName = "S" + (100 - i), Status = "Active" }).ToList();
+            Func<string, string> page = query => { using (var view = new ViewHarness<List<WorkflowStatusList>>(rows, query)) return view.Render(ui => ui.WFMGrid(rows, persistFilter: false)); };
+            Func<string, string, string> link = (html, pattern) => System.Web.HttpUtility.HtmlDecode(Regex.Match(html, pattern + " href=\"/Test/Index\\?([^\"]*)\"").Groups[1].Value);
+            Func<string, string> ids = html => string.Join(",", Regex.Matches(html, "/WorkflowStatus/Edit/(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
+
+            string first = page("");
+            Assert.Equal("1,2,3,4,5,6,7,8,9,10", ids(first));
+            string sorted = page(link(first, "<th data-field=\"StatusName\"><a"));
+            Assert.Equal("13,12,11,10,9,8,7,6,5,4", ids(sorted));
+            Assert.Equal("3,2,1", ids(page(link(sorted, "</b><a class=\"page\""))));   // the last page, still by name
+        }
+
+        [Fact]
         public void W1_LinkColumnLinksToItsActionWithTheRowId()
         {
             Guid id = Guid.NewGuid();
@@ -74,6 +90,9 @@ namespace WFM.Tests.WebControls
             Assert.StartsWith("<span class='wfmmanditoryfield-symbol'>*</span><label for=\"Company\">Company/Business Unit Name</label>:", required);
             Assert.Matches("<input [^>]*name=\"Company\"[^>]*value=\"ACME\"", required);
             Assert.StartsWith("<label for=\"CRMID\">Company ID</label>:", optional);
+
+            using (var view = new ViewHarness<CompanyEditModel>(model))
+                Assert.Equal(typeof(CompanyEditModel).GetProperties().Length, Regex.Matches(view.Render(ui => ui.WFMFieldsfor()), "\\[FieldHelper\\]").Count);
         }
 
         class IssueEditView : WfmWebViewBase<object, WFMWebUI.TestViewResources>
@@ -122,15 +141,19 @@ namespace WFM.Tests.WebControls
         [Fact]
         public void W4_ActionButtonNavigatesAndIsLeftOutWithoutAccess()
         {
-            string open, secured;
+            string open, secured, submit;
             using (var view = new ViewHarness<object>(null))
             {
                 open = view.Render(ui => ui.PrimaryActionButton("open", "Open", "Edit", "Company"));
                 secured = view.Render(ui => ui.PrimaryActionButton("edit", "Edit", "Edit", "Secured"));
+                // the current action's controller is looked for among the loaded assemblies, System.Web.Helpers among them
+                submit = view.Render(ui => new System.Web.HtmlString(ui.PrimarySubmitButton("submit", "Submit") + "" + ui.PrimarySubmitSaveButton("save", "Save") + ui.CancelButton("cancel", "Cancel", "Index")));
             }
 
             Assert.Equal("<button class=\"default\" id=\"open\" name=\"open\" onclick=\"javascript: UtilCore.navigateTo(&#39;/Company/Edit&#39;);\" type=\"button\">Open</button>", open);
             Assert.Equal("", secured);                                               // no logged-in user with the role
+            Assert.Equal("<input class=\"default\" id=\"submit\" name=\"submit\" type=\"submit\" value=\"Submit\" /><input class=\"btn md default\" id=\"save\" name=\"save\" type=\"submit\" value=\"Save\" />"
+                + "<button class=\"btn md\" id=\"cancel\" name=\"cancel\" onclick=\"javascript: UtilCore.navigateTo(&#39;/Test&#39;);\" type=\"button\">Cancel</button>", submit);
         }
 
         [Fact]
