@@ -20,7 +20,7 @@ namespace AdminStudio.Search.People
 		estDirectoryService,
 		Users = estDatabase,
 		StartsWith = estDatabase,
-		Anywhere = estDirectoryService
+		Anywhere = estDatabase
 	}
 
 	public enum PersonType:int

@@ -1183,7 +1183,6 @@ namespace AMSBusinessLayer
 
 				searcher.PropertiesToLoad.Clear();
 				searcher.PropertiesToLoad.AddRange( new[] { "objectGUID", "sAMAccountName", "distinguishedName", "mail", "displayname" } );
-				searcher.Sort = new SortOption( "sAMAccountName", SortDirection.Ascending );
 
 				searcher.SizeLimit = sizeLimit;
 
