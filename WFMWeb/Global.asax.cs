@@ -2,6 +2,7 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
 using Autofac.Integration.Mvc;
+using AdminStudio.Data;
 using AdminStudio.Trace;
 using AdminStudio.Web;
 
@@ -26,6 +27,16 @@ namespace WFMWeb
 
             s_smtp = WFM.Stubs.Smtp.PickupSmtpServer.StartConfigured(HttpRuntime.AppDomainAppPath);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
+        }
+
+        /// <summary>Every session holds the web application's database provider, its connection string and the AMS mark,
+        /// which the first commit's code reads from the session; the sign-in adds the user's own keys.</summary>
+        protected void Session_Start()
+        {
+            DBProvider provider = DbProviderFactory.Create(WebTrace.Instance);
+            HttpContext.Current.Session["DbProvider"] = provider;
+            HttpContext.Current.Session["ConnectionString"] = provider.GetConnectionString();
+            HttpContext.Current.Session["AMS"] = "true";
         }
     }
 }

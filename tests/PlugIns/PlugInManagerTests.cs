@@ -1,9 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
 using System.IO;
-using System.Web;
-using AdminStudio.Data;
-using AdminStudio.Trace;
 using AMSWebApplication;
 using Microsoft.CSharp;
 using WFM.Tests.Infrastructure;
@@ -49,11 +46,9 @@ public class RecordingPlugin : ISAMS.IPlugin
                 cmd.ExecuteNonQuery();
             }
 
-            DBProvider provider = DbProviderFactory.Create(WebTrace.Instance);
             TestHost.EnterRequest(app);
             try
             {
-                HttpContext.Current.Session["DbProvider"] = provider;
                 // A fresh manager (the Instance singleton loads once per process, maybe before this test).
                 var manager = (PlugInManager)Activator.CreateInstance(typeof(PlugInManager), true);
                 Assert.Equal(1, manager.TypeCount);

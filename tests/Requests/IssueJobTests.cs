@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using System.Web;
-using AdminStudio.Data;
-using AdminStudio.Trace;
 using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
@@ -23,7 +20,6 @@ namespace WFM.Tests.Requests
         {
             string app = NewApplication();
             TestHost.EnterRequest();
-            HttpContext.Current.Session["DbProvider"] = DbProviderFactory.Create(WebTrace.Instance);   // as the sign-in leaves it
             try
             {
                 IIssuesService issues = NewRequest().Issues.As(AdminUser());

@@ -1,7 +1,6 @@
 using System.Web;
 using System.Web.Security;
 using AdminStudio.Data;
-using AdminStudio.Trace;
 using AdminStudio.Web;
 using AMSBusinessLayer;
 using WFM.Tests.Infrastructure;
@@ -18,11 +17,9 @@ namespace WFM.Tests.SignIn
         [Fact]
         public void I16_SessionManager_LoginFillsSessionLogoutClearsIt()
         {
-            DBProvider provider = DbProviderFactory.Create(WebTrace.Instance);
             TestHost.EnterRequest();
             try
             {
-                HttpContext.Current.Session["DbProvider"] = provider;
                 string error = null, salt = "s4lt";
                 string sent = PasswordManager.EncodeSha1(PasswordManager.EncodeSha1("admin") + salt);
 

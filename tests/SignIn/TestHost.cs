@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Web;
 using System.Web.SessionState;
 using AdminStudio.Trace;
@@ -24,7 +25,10 @@ namespace WFM.Tests.SignIn
             Directory.CreateDirectory(appPath);
             System.AppDomain.CurrentDomain.SetData(".appPath", appPath);
             System.AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            return HttpContext.Current = NewContext();
+            HttpContext.Current = NewContext();
+            // the session begins as the web application begins each one (Global.asax Session_Start, called by name as ASP.NET calls it)
+            typeof(WFMWeb.MvcApplication).GetMethod("Session_Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new WFMWeb.MvcApplication(), null);
+            return HttpContext.Current;
         }
 
         public static void LeaveRequest()
