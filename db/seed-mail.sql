@@ -7,3 +7,6 @@ INSERT IGNORE INTO ams_emailtemplates (ID, EmailTemplateName, EmailTemplateSubje
   ('00000000-0000-0000-0000-0000000000e9', 'New Request', 'New request %%#Application Name#%%', '<p>Request %%#Application Name#%% was created.</p>', UTC_TIMESTAMP(), UTC_TIMESTAMP()),
   ('00000000-0000-0000-0000-0000000000ea', 'SLA At Risk', 'Request %%#Application Name#%% is at risk of missing its SLA', '<p>Request %%#Application Name#%% is nearing its due date.</p>', UTC_TIMESTAMP(), UTC_TIMESTAMP()),
   ('00000000-0000-0000-0000-0000000000eb', 'SLA Broken', 'Request %%#Application Name#%% is past its SLA', '<p>Request %%#Application Name#%% is past its due date.</p>', UTC_TIMESTAMP(), UTC_TIMESTAMP());
+-- The approval mail's template (AMSEmailer.SendApprovalEmail asks for it by this name); the mailer fills its tokens.
+INSERT IGNORE INTO ams_emailtemplates (ID, EmailTemplateName, EmailTemplateSubject, Notification, CreateDate, LastUpdate) VALUES
+  ('00000000-0000-0000-0000-0000000000ec', 'ApprovalTask.txt', 'Request [ApplicationName]', '<p>Request [ApplicationName] waits for your approval.</p><p><a href="[Approve]">Approve</a> | <a href="[Reject]">Reject</a></p><p><a href="[Workflow Progress]">Workflow Progress</a></p>', UTC_TIMESTAMP(), UTC_TIMESTAMP());

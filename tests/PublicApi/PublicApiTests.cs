@@ -42,6 +42,15 @@ namespace WFM.Tests.PublicApi
             var refused = new AesSession(db.ConnectionString);
             Assert.False(refused.AuthenticateUser("admin", "wrong"));
             Assert.Throws<UnauthorizedAccessException>(() => refused.ValidateAuthentication());
+
+            // inside the web application: the session the start began, with the user the sign-in put there
+            WFM.Tests.SignIn.TestHost.EnterRequest();
+            try
+            {
+                System.Web.HttpContext.Current.Session["PersonID"] = "00000000-0000-0000-0000-000000000003";
+                WFM.Tests.SignIn.TestHost.WithWebSettings(() => AesSession.LoadFromWebSession().ValidateAuthentication(), "AMSWebServer");
+            }
+            finally { WFM.Tests.SignIn.TestHost.LeaveRequest(); }
         }
 
         [Fact]

@@ -1,20 +1,18 @@
-using System;
-using System.Collections.Specialized;
-using System.Configuration;
-using System.IO;
+using System.Data;
 using System.Linq;
-using System.Net.Configuration;
-using System.Reflection;
+using AdminStudio.Data;
+using AdminStudio.Trace;
+using AdminStudio.Workflow;
 using WFM.Data.ViewModels;
-using WFM.Stubs.Smtp;
 using WFM.Tests.Infrastructure;
+using WFM.Tests.SignIn;
 using Xunit;
 using static WFM.Tests.Requests.JobHost;
 
 namespace WFM.Tests.Requests
 {
-    /// <summary>Job R13 as the program sends it: a subscriber of a request's status changes gets the status-change mail
-    /// (AMSEmailer, AMSTemplateEmailer, AMSTokenHelper) when the request's status is saved.</summary>
+    /// <summary>Job R13 as the program sends it: a subscriber of a request's status and data changes gets the mails web.config names
+    /// (AMSEmailer, AMSTemplateEmailer, AMSTokenHelper) when the request's status is saved and when its data change after acceptance.</summary>
     [Collection("Database")]
     public class NotificationMailTests
     {
@@ -22,47 +20,32 @@ namespace WFM.Tests.Requests
         public NotificationMailTests(DatabaseFixture db) { this.db = db; Use(db); }
 
         [Fact]
-        public void R13_NotificationMail_StatusChangeMailsTheSubscriber()
+        public void R13_NotificationMail_StatusAndDataChangesMailTheSubscriber()
         {
-            string app = NewApplication(), template = "Status changed " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            Exec(db, "INSERT INTO ams_emailtemplates (ID, EmailTemplateName, EmailTemplateSubject, Notification) VALUES (UUID(), '" + template + "', 'Request status changed', '<p>%%#Application Name#%% has a new status</p>')");
+            string app = NewApplication();
             Exec(db, "UPDATE ams_applicationitem SET DataText = 'Acrobat Reader' WHERE ApplicationID = '" + app + "' AND ItemID = '" + NameItem + "'");
             var wf = NewRequest().Workflows.As(AdminUser());
             wf.OverrideNotifications(app, true);
             wf.InsertNotificationforUser(new WorkflowObjectNotification { ApplicationId = app, Id = app, NodeType = "R", SubscriberType = "1", PersonID = Admin, companyId = SystemCompany });
             string subscriber = wf.GetWorkflowNotifications(app, null, "R", app, SystemCompany).WorkflowRootNotifications.Single(r => r.CompanyName != "Role").RoleId;
-            wf.UpdateWorkflowNotifications(app, "[{\"RoleId\":\"" + subscriber + "\",\"EventType\":1}]");   // 1: request status changed
+            wf.UpdateWorkflowNotifications(app, "[{\"RoleId\":\"" + subscriber + "\",\"EventType\":3}]");   // flags: 1 status changed, 2 data changed
 
-            string pickup = Path.Combine(Path.GetTempPath(), "wfm-pickup-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
-            string[] keys = { "ApplicationStatusChangedTemplate", "AMSSMTPServer" };
-            string[] previous = keys.Select(k => settings[k]).ToArray();
-            settings["ApplicationStatusChangedTemplate"] = template;   // web.config's appSettings in the web application
-            settings["AMSSMTPServer"] = "127.0.0.1";
-            var section = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
-            int port = section.Network.Port;
-            try
+            string[] mails = TestHost.Mails(() =>
             {
-                using (var smtp = new PickupSmtpServer(0, pickup))
-                {
-                    section.Network.Port = smtp.Port;
-                    WFProperties props = wf.GetAppProperties(app, AdminUser());
-                    props.Status = "2";
-                    wf.SaveAppProperties(props, AdminUser());
+                WFProperties props = wf.GetAppProperties(app, AdminUser());
+                props.Status = "2";
+                wf.SaveAppProperties(props, AdminUser());
 
-                    string mail = File.ReadAllText(Directory.GetFiles(pickup, "*.eml").Single());
-                    Assert.Contains("Request status changed", mail);
-                    Assert.Contains("admin@localhost", mail);
-                    Assert.Contains("Acrobat Reader has a new status", mail);
-                }
-            }
-            finally
-            {
-                section.Network.Port = port;
-                for (int i = 0; i < keys.Length; i++) settings[keys[i]] = previous[i];
-                if (Directory.Exists(pickup)) Directory.Delete(pickup, true);
-            }
+                var submission = new DataSubmission(DbProviderFactory.Create(WebTrace.Instance), app);
+                DataSet data = submission.GetApplicationDataSet();
+                submission.SubmitApplicationRequestEx(data, Admin, true);   // submitted and accepted
+                bool conditions = false;
+                submission.UpdateRecord(data, data.Tables["AMS_ApplicationItem"].Select("ItemID = '" + NameItem + "'").Single()["ApplicationItemID"].ToString(), Admin, "Acrobat Reader 12", ref conditions);
+                submission.SubmitApplicationRequestEx(data, Admin, true);   // its data changed
+            }, "ApplicationStatusChangedTemplate", "DataChangedTemplate");
+
+            Assert.Contains(mails, m => m.Contains("To: admin@localhost") && m.Contains("Subject: Request Acrobat Reader status changed") && m.Contains("The status of request Acrobat Reader has changed."));
+            Assert.Contains(mails, m => m.Contains("To: admin@localhost") && m.Contains("Subject: Data of request Acrobat Reader 12 changed") && m.Contains("The data of request Acrobat Reader 12 has changed."));
         }
     }
 }

@@ -54,11 +54,16 @@ namespace WFM.Tests.Workflow
             m.ApproverList = a.AddAccountOrRole(new List<ApproversList>(), AdminID, "Account");
             Assert.True(a.Save(m));
             Flow f = NewFlow("T9", a.List().Single(x => x.Name == m.Name).ApprovalTemplateID.ToString());
-            string app = RequestTests.NewRequest(f, Unique("T9 request"));
+            string name = Unique("T9 request"), app = RequestTests.NewRequest(f, name);
 
             DBProvider db = DbProviderFactory.Create(WebTrace.Instance);
-            Assert.True(WorkflowHelper.AdvanceWorkflowStep(db, app, f.PhaseId, f.DataStepId, AdminID, 1));   // on to the approval step: it starts
+            string mail = Assert.Single(WFM.Tests.SignIn.TestHost.Mails(() =>
+                Assert.True(WorkflowHelper.AdvanceWorkflowStep(db, app, f.PhaseId, f.DataStepId, AdminID, 1))));   // on to the approval step: it starts, the approver gets the mail
             AMS_ApplicationItem step = AMS_ApplicationItem.WFMinor_For_Application(db, app, f.WorkStepId);
+            Assert.Contains("Subject: Request " + name + " - Approval Needed", mail);
+            Assert.Contains("<a href=\"http://127.0.0.1:8080/ASPX/ApprovalEmail.aspx?ApprovalStatus=Approved&ApplicationItemID=" + step.ApplicationItemID, mail);
+            Assert.Contains("<a href=\"http://127.0.0.1:8080/ASPX/ApprovalEmail.aspx?ApprovalStatus=Rejected&ApplicationItemID=" + step.ApplicationItemID, mail);
+            Assert.Contains("<a href=\"http://127.0.0.1:8080/aspx/emailresponse.aspx?ATTYPE=204&APPID=" + app + "&IID=0\">Workflow Progress</a>", mail);
             ApplicationItemApproval approval = ApplicationItemApproval.Instance_By_ApplicationItem(db, step.ApplicationItemID);
             Assert.NotNull(approval);
             ApplicationItemApprover first = ApplicationItemApprover.Instance_By_ApplicationItemApproval(db, approval.ApplicationItemApprovalID).Cast<ApplicationItemApprover>().Single();
