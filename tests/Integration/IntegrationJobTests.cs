@@ -81,6 +81,8 @@ namespace WFM.Tests.Integration
                 FilesListinUncpath files = wf.GetFileListfromUNCpath(app);
                 Assert.Equal(target, files.UncPath);
                 Assert.Equal(new[] { Path.Combine(target, "app.msi") }, files.FilesList.Select(f => f.FilePath));
+                File.WriteAllText(Path.Combine(target, "fr-FR.mst"), "mst");   // the package's transform (App_Data/SupportExtensions.xml)
+                Assert.Equal(new[] { Path.Combine(target, "fr-FR.mst") }, wf.GetTransformFiles("app.msi", app).FilesList.Select(f => f.FilePath));
             }
             finally
             {
