@@ -9,8 +9,11 @@ namespace WFM.Tests.Sccm
 {
     /// <summary>SCCM distribution (job I14): ProviderBrowser reads the web application's provider .config files and hands out
     /// the SCCM provider's pages (the SCCM server itself, over WMI, needs Windows).</summary>
+    [Collection("Database")]
     public class ProviderBrowserTests
     {
+        public ProviderBrowserTests(DatabaseFixture db) { TestHost.UseDatabase(db); }   // the web application's sessions hold its database
+
         [Fact]
         public void I14_ProviderBrowser_LoadsSccmProviderFromItsConfigFile()
         {
