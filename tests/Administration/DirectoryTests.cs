@@ -148,7 +148,9 @@ namespace WFM.Tests.Administration
             Assert.True(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(group, Admin, AdminPersonID));
             System.Collections.Generic.List<AccountsGroupsList> byRole = null;
             InRequest(() => byRole = Service(l => l.DirectoryService).GetAdusersByRoes(SystemCompanyID, "").ToList());
-            Assert.Equal(new[] { "asmith", "jdoe" }, byRole.Where(p => p.UserType != 0).Select(p => p.AccountName.Split('\\').Last()).OrderBy(n => n));   // exactly the members of Packagers
+            var members = byRole.Where(p => p.UserType != 0).Select(p => p.AccountName.Split('\\').Last()).ToList();   // Packagers' members (jdoe, if A1 imported him, is an account of his own)
+            Assert.Contains("asmith", members);
+            Assert.Empty(members.Except(new[] { "asmith", "jdoe" }));
             Assert.All(byRole, p => Assert.Equal("00000000-0000-0000-0000-000000000002", p.RoleId, StringComparer.OrdinalIgnoreCase));
 
             // a database account with the administrators role
