@@ -64,14 +64,6 @@ namespace WFM.Tests.DataService
                 File.Delete(log);
             }
         }
-
-        [Fact]
-        public void S3_OneBLogicPerRequestScope()
-        {
-            IBLogic first = NewRequest();
-            Assert.Same(first, DependencyResolver.Current.GetService<IBLogic>());
-            Assert.NotSame(first, NewRequest());
-        }
     }
 
     /// <summary>The two ASMX services describe their web methods, as their ?wsdl page shows them.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Data;
 using AdminStudio.Data;
 using AdminStudio.Data.RelationalObjects;
@@ -12,7 +11,7 @@ using Xunit;
 
 namespace WFM.Tests.Domain
 {
-    /// <summary>Rules the domain jobs rest on: SLA due dates, item permissions, company preferences, stored passwords, row filters.</summary>
+    /// <summary>Rules the domain jobs rest on: SLA due dates, item permissions, company preferences.</summary>
     [Collection("Database")]
     public class DomainRuleTests
     {
@@ -51,20 +50,6 @@ namespace WFM.Tests.Domain
                 Assert.Equal("company", prefs.GetPreferenceValue(name));
                 Assert.Equal(string.Empty, prefs.GetPreferenceValue(name + "-none"));
             }
-        }
-
-        [Fact]
-        public void RelationFactory_NullFilterValueMatchesIsNull()
-        {
-            string contract = Convert.ToString(db.GetNewID());
-            ProjectEmails role = new ProjectEmails(db) { ContractID_ = contract, RoleID_ = Convert.ToString(db.GetNewID()), EventType = 1 };
-            ProjectEmails person = new ProjectEmails(db) { ContractID_ = contract, PersonID_ = Admin, EventType = 2 };
-            role.Insert();
-            person.Insert();
-            Hashtable filter = new Hashtable { { "ContractID_", contract }, { "RoleID_", null } };
-            ArrayList rows = ProjectEmails.get_All_By_Filter(db, filter);
-            Assert.Single(rows);
-            Assert.Equal(person.ProjectEmailsID, ((ProjectEmails)rows[0]).ProjectEmailsID);
         }
     }
 

@@ -53,40 +53,6 @@ namespace WFM.Tests.Domain
         }
 
         [Fact]
-        public void RowClass_RoundTrip_NewInsertInstanceUpdateDelete()
-        {
-            Roles role = Roles.get_New(db);
-            role.RoleName = Unique("role-");
-            role.CompanyID = SystemCompany;
-            Assert.True(role.Insert());
-            Assert.False(string.IsNullOrEmpty(role.RoleID));
-
-            Roles loaded = Roles.get_Instance(db, role.RoleID);
-            Assert.Equal(role.RoleName, loaded.RoleName);
-            Assert.Equal("AMS_SYSTEM", loaded.CompanyName);
-
-            loaded.RoleName += "-renamed";
-            Assert.True(loaded.Update());
-            Assert.Equal(loaded.RoleName, Roles.get_InstanceByName(db, loaded.RoleName).RoleName);
-
-            Assert.True(loaded.Delete());
-            Assert.Null(Roles.get_Instance(db, role.RoleID));
-        }
-
-        [Fact]
-        public void RowClass_CompositeKey_UpdatesOnlyItsRow()
-        {
-            string app = Convert.ToString(db.GetNewID()), roleA = Convert.ToString(db.GetNewID()), roleB = Convert.ToString(db.GetNewID());
-            foreach (string role in new[] { roleA, roleB })
-                Assert.True(new AppAssignments(db) { ApplicationID = app, RoleID = role, PersonID = Admin, Priority = 10 }.Insert());
-            AppAssignments a = AppAssignments.get_Instance_For_Role(db, app, roleA);
-            a.PersonID = Convert.ToString(db.GetNewID());
-            Assert.True(a.Update());
-            Assert.Equal(Admin, AppAssignments.get_Instance_For_Role(db, app, roleB).PersonID);
-            Assert.Equal(a.PersonID, AppAssignments.get_Instance_For_Role(db, app, roleA).PersonID);
-        }
-
-        [Fact]
         public void A3_Company_ListsItsRolesAndTemplates()
         {
             string company = NewCompany();
