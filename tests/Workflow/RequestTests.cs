@@ -34,7 +34,7 @@ namespace WFM.Tests.Workflow
             string id = NewRequest(f, name);
             Assert.True(w.DoesWFNameExits(name, Admin()));
 
-            Assert.Contains(w.GetWorkFlow(Admin(), SystemCompanyID), x => x.ApplicationID == new Guid(id) && x.Name == name);
+            Assert.Contains(w.GetWorkFlow(Admin(), SystemCompanyID), x => x.ApplicationID == new Guid(id) && x.Name == name && x.WFNumber.StartsWith("AR "));   // the new project's prefix, unlicensed
             Assert.Contains(w.WorkflowListByStatus(SystemCompanyID, f.ProjectId, 0), x => x.ApplicationID == new Guid(id));
             Assert.Equal(name, w.GetWorkFlowInfo(id).Name);
             Assert.Equal(f.ProjectId, w.GetWorkflowModel(id).ProjectID);

@@ -38,14 +38,11 @@ namespace WFM.Tests.Workflow
         [Fact]
         public void T2_TemplatePhasesAndSteps()
         {
+            Flow f = NewFlow("T2");   // its phase made by InsertTemplatePhase
+            string open = RequestTests.NewRequest(f, Unique("T2 open")), done = RequestTests.NewRequest(f, Unique("T2 done"));
+            WFM.Tests.Requests.JobHost.Exec(Db, "UPDATE ams_application SET StatusSummary = 90 WHERE ApplicationID = '" + done + "'");   // completed
             ITemplate svc = Service(l => l.TemplateService);
-            string tid = NewTemplate(svc, "T2");
-            TemplatePhase phase = svc.GetTemplatePhase(tid, WFMEnums.ModelAction.Add);
-            phase.WFMajorItemName = "Packaging";
-            phase.WFMajorItemType = WFMEnums.WFMajorItemType.WorkPhase;
-            phase.NextItemID = phase.BranchToList.First().Value;   // the form's default: no branch
-            string pid = svc.InsertTemplatePhase(phase).WFMajorItemID;
-
+            string tid = f.TemplateId, pid = f.PhaseId;
             TemplateStep step = svc.GetTemplateStepItem(pid, tid, WFMEnums.ModelAction.Add, null);
             step.WFMinorItemDesc = "Create package";
             string sid = svc.InsertTemplateStep(step).WFMinorItemID;
@@ -54,14 +51,21 @@ namespace WFM.Tests.Workflow
             Assert.Contains(nodes, n => n.ItemId == pid && n.ItemName == "Packaging");
             Assert.Contains(nodes, n => n.ItemId == sid && n.ItemParent == pid);
             Assert.Equal("Packaging", svc.GetTemplatePhase(pid, WFMEnums.ModelAction.Edit).WFMajorItemName);
+            // the open request gets the new step; the completed one keeps its steps, moved to an inactive copy of the template
+            Assert.Contains(Service(l => l.WorkFlowService).GetWorkflowNavigationItems(open), n => n.ItemName == "Create package" && n.ItemId != null);   // an item of the request
+            Assert.DoesNotContain(Service(l => l.WorkFlowService).GetWorkflowNavigationItems(done), n => n.ItemName == "Create package");
+            string copy = WFM.Tests.Requests.JobHost.Scalar(Db, "SELECT TemplateID FROM ams_application WHERE ApplicationID = '" + done + "'").ToString();
+            Assert.NotEqual(tid, copy, StringComparer.OrdinalIgnoreCase);
+            Assert.Equal(0, Convert.ToInt32(WFM.Tests.Requests.JobHost.Scalar(Db, "SELECT Status FROM ams_templates WHERE TemplateID = '" + copy + "'")));
 
             TemplateStep edit = svc.GetTemplateStepItem(sid, tid, WFMEnums.ModelAction.Edit, null);
             Assert.Equal("Create package", edit.WFMinorItemDesc);
-            edit.WFMinorItemDesc = "Build package";
+            edit.WFMinorItemDesc = "Sign package";
             svc.UpdateTemplateStep(edit);
-            Assert.Equal("Build package", svc.GetTemplateStepItem(sid, tid, WFMEnums.ModelAction.Edit, null).WFMinorItemDesc);
+            Assert.Equal("Sign package", svc.GetTemplateStepItem(sid, tid, WFMEnums.ModelAction.Edit, null).WFMinorItemDesc);
             svc.DeleteTemplateStep(edit);
             Assert.DoesNotContain(svc.GetTemplatePhaseItems(tid), n => n.ItemId == sid);
+            Assert.Equal(0L, Convert.ToInt64(WFM.Tests.Requests.JobHost.Scalar(Db, "SELECT COUNT(*) FROM ams_applicationitem WHERE ApplicationID = '" + open + "' AND ItemID = '" + sid + "'")));   // and leaves the open request
         }
 
         [Fact]
@@ -121,6 +125,7 @@ namespace WFM.Tests.Workflow
             Assert.False(Service(l => l.TemplateService).SaveCopyTemplate(copy, AdminID, SystemCompanyID, ref file));   // the name is taken
             var copied = svc.GetTemplatesforCompany(SystemCompanyID, 2).Single(t => t.TemplateName == copy.TemplateCopyName);
             Assert.Contains(svc.GetTemplatePhaseItems(copied.TemplateID.ToString()), n => n.ItemName == "Build package");
+            Assert.Contains(svc.GetTemplateDataItems(copied.TemplateID.ToString()), n => n.ItemName == "Package Name");
 
             string app = svc.CreateTestWorkflow(f.TemplateId, "T5", out bool ok);
             Assert.True(ok, app);
