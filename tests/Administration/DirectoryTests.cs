@@ -95,6 +95,9 @@ namespace WFM.Tests.Administration
             ApplicationUser wrong = login.Login("admin", null, "0", EUserType.eutSQL, Form("wrong"), WebApp());
             Assert.False(wrong.IsAuthenticated);
             Assert.Null(wrong.ErrorStatus);
+            ApplicationUser nobody = Service(l => l.LoginService).Login("nobody", null, "0", EUserType.eutSQL, Form("admin"), WebApp());
+            Assert.False(nobody.IsAuthenticated);
+            Assert.Null(nobody.ErrorStatus);   // not locked
 
             string name = Unique("locked");
             Scalar("INSERT INTO ams_person (PersonID, UserName, Password, CompanyID, Disabled, IsGroup, IsAutoImported) VALUES (UUID(), '" + name + "', 'SHA1" +
@@ -141,6 +144,15 @@ namespace WFM.Tests.Administration
             var users = Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dsId, false, true, null);
             var anna = users.Single(u => u.Text.Contains("Anna Smith") || u.Value.Contains("Anna Smith"));
             Assert.Contains(Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dsId, true, true, null), g => g.Value.Contains("Packagers") || g.Text.Contains("Packagers"));
+            // the look-ups beneath: a user's groups and mail by his name in the directory, a user by domain\name, the groups named after the directory service
+            var util = new AMSBusinessLayer.LdapUtil(new AMSBusinessLayer.DirectoryServiceConnection(AdminStudio.Data.DbProviderFactory.Create(AdminStudio.Trace.WebTrace.Instance), dsId));
+            string[] groups = util.GetUserGroups("cn=John Doe,ou=Users,dc=wfm,dc=local");
+            Assert.Contains("cn=WFM Admins,ou=Groups,dc=wfm,dc=local", groups);
+            Assert.Contains("cn=Packagers,ou=Groups,dc=wfm,dc=local", groups);
+            Assert.Equal("jdoe@wfm.local", util.GetEmailAddress("cn=John Doe,ou=Users,dc=wfm,dc=local"));
+            AMSBusinessLayer.LdapUser found = util.GetLdapUserInfo("WFM\\asmith");
+            Assert.Equal(("cn=Anna Smith,ou=Users,dc=wfm,dc=local", "Anna Smith"), (found.DistinguishedName, found.DisplayName));
+            Assert.True(util.GetAllGroups().ContainsKey(Service(l => l.DirectoryService).DirectoryServiceEdit(dsId).DirectoryServiceName + "\\Packagers"));
 
             // the directory group imported as a group account holding the administrators role: its people are found by role
             var group = new AccountsGroupsEditModel { DistinguishedName = "cn=Packagers,ou=Groups,dc=wfm,dc=local", DirectoryServiceID = dsId, UserName = "Packagers", IsGroup = 1, CompanyId = SystemCompanyID };
