@@ -1,6 +1,8 @@
+using System;
 using System.Data;
 using System.Linq;
 using AdminStudio.Data;
+using AdminStudio.Mail;
 using AdminStudio.Trace;
 using AdminStudio.Workflow;
 using WFM.Data.ViewModels;
@@ -24,11 +26,14 @@ namespace WFM.Tests.Requests
         {
             string app = NewApplication();
             Exec(db, "UPDATE ams_applicationitem SET DataText = 'Acrobat Reader' WHERE ApplicationID = '" + app + "' AND ItemID = '" + NameItem + "'");
+            string watcher = Guid.NewGuid().ToString(), mail = "w" + watcher.Substring(0, 6) + "@wfm.local";
+            Exec(db, "INSERT INTO ams_person (PersonID, UserName, CompanyID, email, Disabled, IsGroup, IsAutoImported) VALUES ('" + watcher + "', '" + mail + "', '" + SystemCompany + "', '" + mail + "', 0, 0, 0)");
             var wf = NewRequest().Workflows.As(AdminUser());
             wf.OverrideNotifications(app, true);
-            wf.InsertNotificationforUser(new WorkflowObjectNotification { ApplicationId = app, Id = app, NodeType = "R", SubscriberType = "1", PersonID = Admin, companyId = SystemCompany });
-            string subscriber = wf.GetWorkflowNotifications(app, null, "R", app, SystemCompany).WorkflowRootNotifications.Single(r => r.CompanyName != "Role").RoleId;
-            wf.UpdateWorkflowNotifications(app, "[{\"RoleId\":\"" + subscriber + "\",\"EventType\":3}]");   // flags: 1 status changed, 2 data changed
+            foreach (string person in new[] { Admin, watcher })
+                wf.InsertNotificationforUser(new WorkflowObjectNotification { ApplicationId = app, Id = app, NodeType = "R", SubscriberType = "1", PersonID = person, companyId = SystemCompany });
+            var subscribers = wf.GetWorkflowNotifications(app, null, "R", app, SystemCompany).WorkflowRootNotifications.Where(r => r.CompanyName != "Role").Select(r => "{\"RoleId\":\"" + r.RoleId + "\",\"EventType\":3}");
+            wf.UpdateWorkflowNotifications(app, "[" + string.Join(",", subscribers) + "]");   // flags: 1 status changed, 2 data changed
 
             string[] mails = TestHost.Mails(() =>
             {
@@ -44,8 +49,9 @@ namespace WFM.Tests.Requests
                 submission.SubmitApplicationRequestEx(data, Admin, true);   // its data changed
             }, "ApplicationStatusChangedTemplate", "DataChangedTemplate");
 
-            Assert.Contains(mails, m => m.Contains("To: admin@localhost") && m.Contains("Subject: Request Acrobat Reader status changed") && m.Contains("The status of request Acrobat Reader has changed."));
+            Assert.Contains(mails, m => m.Contains("To: admin@localhost") && m.Contains(mail) && m.Contains("Subject: Request Acrobat Reader status changed") && m.Contains("The status of request Acrobat Reader has changed."));   // one mail to both
             Assert.Contains(mails, m => m.Contains("To: admin@localhost") && m.Contains("Subject: Data of request Acrobat Reader 12 changed") && m.Contains("The data of request Acrobat Reader 12 has changed."));
+            Assert.Equal("Unknown Field", new AMSTokenHelper(DbProviderFactory.Create(WebTrace.Instance), app).ReplaceTokens("%%#Unknown Field#%%"));   // a token naming no data item
         }
     }
 }
