@@ -6,14 +6,15 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
     /// <summary>Companies, their workflow families, preferences, SLA calendar and deployment sites (A2-A7).</summary>
     [Collection("Database")]
-    public class CompanyTests : AdminTestBase
+    public class CompanyTests
     {
-        public CompanyTests(DatabaseFixture db) : base(db) { }
+        public CompanyTests(DatabaseFixture db) { Use(db); }
 
         sealed class PostedFile : HttpPostedFileBase
         {
@@ -92,17 +93,12 @@ namespace WFM.Tests.Administration
             string name = Unique("Adatum");
             Guid company = AddCompany(name);
             string contract = Guid.NewGuid().ToString(), phase = Guid.NewGuid().ToString();
-            using (var c = Db.Open())
-            using (var cmd = c.CreateCommand())
-            {
-                cmd.CommandText = "INSERT INTO ams_contracts (ContractID, ContractName, CompanyID, TemplateID, IsTestContract) VALUES ('" + contract + "', 'Desktop refresh', '" + company + "', UUID(), 0);" +
-                    "INSERT INTO ams_wfmajoritemtpl (WFMajorItemID, WFMajorItemName, SortOrder) VALUES ('" + phase + "', 'Packaging', 2);" +
-                    "INSERT INTO ams_application (ApplicationLName, CompanyID, ContractID, CurrentWFMajorItemID, StatusSummary, IsTestApplication, DueDate, RiskDate, UploadBy) VALUES " +
-                    "('Visio 2019', '" + company + "', '" + contract + "', '" + phase + "', 10, 0, DATE_ADD(NOW(), INTERVAL -1 DAY), DATE_ADD(NOW(), INTERVAL -2 DAY), '" + AdminPersonID + "')," +
-                    "('Acrobat', '" + company + "', '" + contract + "', '" + phase + "', 90, 0, NOW(), NOW(), '" + AdminPersonID + "');" +
-                    "UPDATE ams_application SET ApplicationEndDate = NOW() WHERE ApplicationLName = 'Acrobat'";
-                cmd.ExecuteNonQuery();
-            }
+            Exec("INSERT INTO ams_contracts (ContractID, ContractName, CompanyID, TemplateID, IsTestContract) VALUES ('" + contract + "', 'Desktop refresh', '" + company + "', UUID(), 0);" +
+                "INSERT INTO ams_wfmajoritemtpl (WFMajorItemID, WFMajorItemName, SortOrder) VALUES ('" + phase + "', 'Packaging', 2);" +
+                "INSERT INTO ams_application (ApplicationLName, CompanyID, ContractID, CurrentWFMajorItemID, StatusSummary, IsTestApplication, DueDate, RiskDate, UploadBy) VALUES " +
+                "('Visio 2019', '" + company + "', '" + contract + "', '" + phase + "', 10, 0, DATE_ADD(NOW(), INTERVAL -1 DAY), DATE_ADD(NOW(), INTERVAL -2 DAY), '" + AdminID + "')," +
+                "('Acrobat', '" + company + "', '" + contract + "', '" + phase + "', 90, 0, NOW(), NOW(), '" + AdminID + "');" +
+                "UPDATE ams_application SET ApplicationEndDate = NOW() WHERE ApplicationLName = 'Acrobat'");
             IDashboardService dashboard = Service(l => l.DashboardServices);
             Assert.Contains(dashboard.GetCompanyProjectNames(Admin, SystemCompanyID), p => p.CompanyName == name && p.ProjectName == "Desktop refresh");
             var running = Assert.Single(dashboard.GetRequestData(Admin, SystemCompanyID), r => r.CompanyName == name);
@@ -141,22 +137,22 @@ namespace WFM.Tests.Administration
             string name = Unique("Woodgrove");
             Guid company = AddCompany(name);
             IDeploymentSiteService sites = Service(l => l.DeploymentServices);
-            DeploymentSiteEditModel site = sites.DeploymentSiteForEdit(null, AdminPersonID);
+            DeploymentSiteEditModel site = sites.DeploymentSiteForEdit(null, AdminID);
             Assert.Contains(site.CompaniesList, c => c.Text == name);
             site.Companies = company.ToString();
             string berlin = Unique("Berlin"), munich = Unique("Munich");
             site.DeploymentSiteName = berlin;
-            Assert.True(sites.SaveDeploymentSite(site, AdminPersonID));
-            Assert.False(Service(l => l.DeploymentServices).SaveDeploymentSite(site, AdminPersonID));   // same name again
-            DeploymentSiteList listed = Service(l => l.DeploymentServices).GetDeploymentSiteList(AdminPersonID).Single(d => d.ContainerName == berlin);
+            Assert.True(sites.SaveDeploymentSite(site, AdminID));
+            Assert.False(Service(l => l.DeploymentServices).SaveDeploymentSite(site, AdminID));   // same name again
+            DeploymentSiteList listed = Service(l => l.DeploymentServices).GetDeploymentSiteList(AdminID).Single(d => d.ContainerName == berlin);
             Assert.Equal((name, "Active", "Yes"), (listed.CompanyName, listed.Disabled, listed.Deployed));
 
-            DeploymentSiteEditModel edit = Service(l => l.DeploymentServices).DeploymentSiteForEdit(listed.DeploymentSiteId.ToString(), AdminPersonID);
+            DeploymentSiteEditModel edit = Service(l => l.DeploymentServices).DeploymentSiteForEdit(listed.DeploymentSiteId.ToString(), AdminID);
             Assert.Equal(berlin, edit.DeploymentSiteName);
             edit.DeploymentSiteName = munich;
             edit.Status = 1;
-            Assert.True(Service(l => l.DeploymentServices).SaveDeploymentSite(edit, AdminPersonID));
-            Assert.Equal("Inactive", Service(l => l.DeploymentServices).GetDeploymentSiteList(AdminPersonID).Single(d => d.ContainerName == munich).Disabled);
+            Assert.True(Service(l => l.DeploymentServices).SaveDeploymentSite(edit, AdminID));
+            Assert.Equal("Inactive", Service(l => l.DeploymentServices).GetDeploymentSiteList(AdminID).Single(d => d.ContainerName == munich).Disabled);
         }
     }
 

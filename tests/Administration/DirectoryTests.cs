@@ -8,15 +8,16 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
     /// <summary>Sign-in through LoginService, directory services and accounts against the throwaway slapd (A1, A8, A10).</summary>
     [Collection("Database")]
-    public class DirectoryTests : AdminTestBase, IClassFixture<DirectoryFixture>
+    public class DirectoryTests : IClassFixture<DirectoryFixture>
     {
         readonly DirectoryFixture ldap;
-        public DirectoryTests(DatabaseFixture db, DirectoryFixture ldap) : base(db) { this.ldap = ldap; }
+        public DirectoryTests(DatabaseFixture db, DirectoryFixture ldap) { Use(db); this.ldap = ldap; }
 
         /// <summary>The "new directory service" form (Active Directory defaults for classes and attributes), filled in.</summary>
         DirectoryServiceEdit NewDirectoryService(string password = DirectoryFixture.Password)
@@ -66,7 +67,7 @@ namespace WFM.Tests.Administration
 
             ApplicationUser admin = login.Login("admin", null, "0", login.GetUserType(false, "0"), Form("admin"), WebApp());
             Assert.True(admin.IsAuthenticated, admin.ErrorStatus);
-            Assert.Equal((AdminPersonID, "AMS_SYSTEM", true), (admin.PersonID, admin.CompanyName, admin.IsServiceCompany));
+            Assert.Equal((AdminID, "AMS_SYSTEM", true), (admin.PersonID, admin.CompanyName, admin.IsServiceCompany));
             Assert.Equal(SystemCompanyID, Service(l => l.LoginService).GetUserCompanyByID(admin.PersonID), StringComparer.OrdinalIgnoreCase);
             Assert.Contains("00000000-0000-0000-0000-000000000002", Service(l => l.LoginService).GetlogOnuserRoles(admin.PersonID).Cast<string>(), StringComparer.OrdinalIgnoreCase);
             // the permissions of the signed-in user: through his roles, and through the site principal of the forms identity
@@ -76,7 +77,7 @@ namespace WFM.Tests.Administration
 
             // the directory user's password, as posted, binds to the directory
             string jdoe = Guid.NewGuid().ToString();
-            Scalar("INSERT INTO ams_person (PersonID, UserName, FName, LName, CompanyID, Disabled, IsGroup, IsAutoImported, DirectoryServiceID, DistinguishedName) VALUES ('" +
+            Exec("INSERT INTO ams_person (PersonID, UserName, FName, LName, CompanyID, Disabled, IsGroup, IsAutoImported, DirectoryServiceID, DistinguishedName) VALUES ('" +
                 jdoe + "', 'jdoe', 'John', 'Doe', '" + SystemCompanyID + "', 0, 0, 0, '" + dsId + "', 'cn=John Doe,ou=Users,dc=wfm,dc=local')");
             ApplicationUser john = Service(l => l.LoginService).Login("jdoe", null, dsId, login.GetUserType(false, dsId), Form(DirectoryFixture.Password), WebApp());
             Assert.True(john.IsAuthenticated, john.ErrorStatus);
@@ -100,7 +101,7 @@ namespace WFM.Tests.Administration
             Assert.Null(nobody.ErrorStatus);   // not locked
 
             string name = Unique("locked");
-            Scalar("INSERT INTO ams_person (PersonID, UserName, Password, CompanyID, Disabled, IsGroup, IsAutoImported) VALUES (UUID(), '" + name + "', 'SHA1" +
+            Exec("INSERT INTO ams_person (PersonID, UserName, Password, CompanyID, Disabled, IsGroup, IsAutoImported) VALUES (UUID(), '" + name + "', 'SHA1" +
                 AMSBusinessLayer.PasswordManager.EncodeSha1("secret") + "', '" + SystemCompanyID + "', 1, 0, 0)");
             ApplicationUser locked = Service(l => l.LoginService).Login(name, null, "0", EUserType.eutSQL, Form("secret"), WebApp());
             Assert.False(locked.IsAuthenticated);
@@ -157,7 +158,7 @@ namespace WFM.Tests.Administration
             // the directory group imported as a group account holding the administrators role: its people are found by role
             var group = new AccountsGroupsEditModel { DistinguishedName = "cn=Packagers,ou=Groups,dc=wfm,dc=local", DirectoryServiceID = dsId, UserName = "Packagers", IsGroup = 1, CompanyId = SystemCompanyID };
             group.SelectedRoles.Add("00000000-0000-0000-0000-000000000002");
-            Assert.True(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(group, Admin, AdminPersonID));
+            Assert.True(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(group, Admin, AdminID));
             System.Collections.Generic.List<AccountsGroupsList> byRole = null;
             InRequest(() => byRole = Service(l => l.DirectoryService).GetAdusersByRoes(SystemCompanyID, "").ToList());
             var members = byRole.Where(p => p.UserType != 0).Select(p => p.AccountName.Split('\\').Last()).ToList();   // Packagers' members (jdoe, if A1 imported him, is an account of his own)
@@ -169,13 +170,13 @@ namespace WFM.Tests.Administration
             string name = Unique("packager");
             var model = new AccountsGroupsEditModel { UserName = name, Password = "Secret1", CompanyId = SystemCompanyID, Email = name + "@wfm.local", HiddenPwd = "x" };
             model.SelectedRoles.Add("00000000-0000-0000-0000-000000000002");
-            Assert.True(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(model, Admin, AdminPersonID));
-            Assert.False(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(model, Admin, AdminPersonID));   // duplicate user
+            Assert.True(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(model, Admin, AdminID));
+            Assert.False(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(model, Admin, AdminID));   // duplicate user
             AccountsGroupsList listed = Service(l => l.AccountsGroupsServices).GetAccountsGroupsList(Admin, SystemCompanyID, "0").Single(a => a.AccountName == name);
-            var roles = Service(l => l.AccountsGroupsServices).GetRolesForCompany(null, "", name, listed.PersonId.ToString(), AdminPersonID, false, SystemCompanyID);
+            var roles = Service(l => l.AccountsGroupsServices).GetRolesForCompany(null, "", name, listed.PersonId.ToString(), AdminID, false, SystemCompanyID);
             Assert.True(roles.Single(r => r.Value.Equals("00000000-0000-0000-0000-000000000002", StringComparison.OrdinalIgnoreCase)).Selected);
 
-            AccountsGroupsEditModel edit = Service(l => l.AccountsGroupsServices).AccountsGroupsForEdit(new AccountsGroupsEditModel(), Admin, listed.PersonId.ToString(), SystemCompanyID, AdminPersonID);
+            AccountsGroupsEditModel edit = Service(l => l.AccountsGroupsServices).AccountsGroupsForEdit(new AccountsGroupsEditModel(), Admin, listed.PersonId.ToString(), SystemCompanyID, AdminID);
             Assert.Equal((name, name + "@wfm.local"), (edit.UserName, edit.Email));
             edit.PersonId = listed.PersonId;
             Assert.True(Service(l => l.AccountsGroupsServices).DeleteAccount(edit));

@@ -1,24 +1,24 @@
 using System;
 using System.Linq;
 using WFM.Data.ViewModels;
-using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
     /// <summary>Roles and their permissions (A9): RolesService over RolesHelper, permissions filtered by config/Filter.xml.</summary>
     [Collection("Database")]
-    public class RolesTests : AdminTestBase
+    public class RolesTests
     {
-        public RolesTests(DatabaseFixture db) : base(db) { }
+        public RolesTests(DatabaseFixture db) { Use(db); }
 
         [Fact]
         public void A9_Roles_CreateWithPermissionsEditCopyDelete()
         {
             Assert.Contains(Service(l => l.RolesServices).GetRolesList(Admin, SystemCompanyID, Admin), r => r.RoleName == "Administrators" && r.IsSystem);
             // a new role gets its permissions on every workflow template: have one
-            Scalar("INSERT INTO ams_templates (TemplateID, TemplateName) VALUES (UUID(), '" + Unique("Packaging") + "')");
+            Exec("INSERT INTO ams_templates (TemplateID, TemplateName) VALUES (UUID(), '" + Unique("Packaging") + "')");
             // as the roles page posts a new role: the ticked permission nodes ("<PermissionID>P")
             var added = new RolesEditModel { RoleName = Unique("Packagers"), RoleDesc = "Package requests", CompanyId = SystemCompanyID, WFMSelectRolesList = "101P,1001P" };
             Assert.True(Service(l => l.RolesServices).SaveRole(added));
@@ -33,10 +33,10 @@ namespace WFM.Tests.Administration
             // the roles page's permission tree: tasks and permissions in one UNION, the granted one ticked
             RolesEditModel tree;
             string web = System.IO.Path.Combine(DatabaseFixture.RepoRoot(), "WFMWeb") + System.IO.Path.DirectorySeparatorChar;   // config/Filter.xml
-            SignIn.TestHost.EnterRequest(web);
+            EnterRequest(web);
             System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", web, "", "", new System.IO.StringWriter()));
             try { tree = Service(l => l.RolesServices).GetRoleForEdit(Admin, roleId, SystemCompanyID); }
-            finally { SignIn.TestHost.LeaveRequest(); }
+            finally { LeaveRequest(); }
             Assert.Contains(tree.WFMrolesItemList, r => r.ID == "101P" && r.IsChecked);
             Assert.Contains(tree.WFMrolesItemList, r => r.PermissionID == "0" && !r.IsChecked);
             Assert.Equal("101P", tree.WFMSelectRolesList);

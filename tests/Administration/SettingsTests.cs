@@ -5,14 +5,15 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
     /// <summary>System settings pages: email addresses and templates, request status values, grid layouts, notifications (A11-A17).</summary>
     [Collection("Database")]
-    public class SettingsTests : AdminTestBase
+    public class SettingsTests
     {
-        public SettingsTests(DatabaseFixture db) : base(db) { }
+        public SettingsTests(DatabaseFixture db) { Use(db); }
 
         [Fact]
         public void A11_EmailAddressesAndTemplates_AddEditDelete()
@@ -48,12 +49,7 @@ namespace WFM.Tests.Administration
             string tname = Unique("Rollback");
             Assert.True(Service(l => l.EmailTemplateService).SaveEmailTemplate(new EmailTemplateEdit { EmailTemplateName = tname, EmailtemplateSubject = "s", BodyContent = "b" }));
             string tid = Service(l => l.EmailTemplateService).GetEmailTemplates().Single(t => t.Text == tname).Value;
-            using (var c = Db.Open())
-            using (var cmd = c.CreateCommand())
-            {
-                cmd.CommandText = "INSERT INTO ams_wfminoritemtpl (WFMinorItemID, EmailTemplateIdRollback) VALUES (UUID(), '" + tid + "')";
-                cmd.ExecuteNonQuery();
-            }
+            Exec("INSERT INTO ams_wfminoritemtpl (WFMinorItemID, EmailTemplateIdRollback) VALUES (UUID(), '" + tid + "')");
             Assert.True(Service(l => l.EmailTemplateService).EmailTemplateEdit(tid).IsEmailTemplateUsed);
             Assert.False(Service(l => l.EmailTemplateService).DeleteEmailTemplate(tid));
         }
@@ -79,12 +75,7 @@ namespace WFM.Tests.Administration
             Assert.Equal("Inactive", Service(l => l.WorkflowStatusService).GetWorkflowStatus().Single(s => s.StatusId == listed.StatusId).Status);
 
             string app = Guid.NewGuid().ToString();
-            using (var c = Db.Open())
-            using (var cmd = c.CreateCommand())
-            {
-                cmd.CommandText = "INSERT INTO ams_application (ApplicationID, ApplicationLName, AppStatusID) VALUES ('" + app + "', 'Parked request', " + listed.StatusId + ")";
-                cmd.ExecuteNonQuery();
-            }
+            Exec("INSERT INTO ams_application (ApplicationID, ApplicationLName, AppStatusID) VALUES ('" + app + "', 'Parked request', " + listed.StatusId + ")");
             // deleting a status moves its requests to the status given in the model (here: 1, Active)
             Assert.True(Service(l => l.WorkflowStatusService).Delete(new WorkflowStatusEdit { StatusId = listed.StatusId, Status = 1 }));
             Assert.DoesNotContain(Service(l => l.WorkflowStatusService).GetWorkflowStatus(), s => s.StatusId == listed.StatusId);
@@ -107,15 +98,10 @@ namespace WFM.Tests.Administration
         public void A17_MessagePanel_CountsReadsAndDeletesTheUsersMessages()
         {
             string person = Guid.NewGuid().ToString();
-            using (var c = Db.Open())
-            using (var cmd = c.CreateCommand())
-            {
-                cmd.CommandText = "INSERT INTO ams_messages (MessageType, MessagePriority, MessageStatus, Subject, Message, PersonId, CreatedOn, MessageFrom) VALUES " +
-                    "(1, 1, 0, 'Step assigned', 'Package Visio', '" + person + "', NOW(), '00000000-0000-0000-0000-000000000000')," +
-                    "(1, 1, 0, 'Issue opened', 'Visio fails', '" + person + "', NOW(), '" + AdminPersonID + "')," +
-                    "(1, 1, 0, 'Other user', 'x', '" + AdminPersonID + "', NOW(), '" + AdminPersonID + "')";
-                cmd.ExecuteNonQuery();
-            }
+            Exec("INSERT INTO ams_messages (MessageType, MessagePriority, MessageStatus, Subject, Message, PersonId, CreatedOn, MessageFrom) VALUES " +
+                "(1, 1, 0, 'Step assigned', 'Package Visio', '" + person + "', NOW(), '00000000-0000-0000-0000-000000000000')," +
+                "(1, 1, 0, 'Issue opened', 'Visio fails', '" + person + "', NOW(), '" + AdminID + "')," +
+                "(1, 1, 0, 'Other user', 'x', '" + AdminID + "', NOW(), '" + AdminID + "')");
             var user = new WFMUser { PersonID = person, CompanyId = SystemCompanyID, UserPermissions = Admin.UserPermissions };
             IUserNotifications panel = Service(l => l.UserNotifications, user);
             Assert.Equal(2, panel.GetNewNotificationCount());
@@ -176,10 +162,10 @@ namespace WFM.Tests.Administration
         public void A15_TimeOff_AddRefuseOverlapListUpdateDelete()
         {
             string person = Guid.NewGuid().ToString(), name = Unique("traveller");
-            Scalar("INSERT INTO ams_person (PersonID, UserName, CompanyID, Disabled, IsGroup, IsAutoImported) VALUES ('" + person + "', '" + name + "', '" + SystemCompanyID + "', 0, 0, 0)");
+            Exec("INSERT INTO ams_person (PersonID, UserName, CompanyID, Disabled, IsGroup, IsAutoImported) VALUES ('" + person + "', '" + name + "', '" + SystemCompanyID + "', 0, 0, 0)");
             var user = new WFMUser { PersonID = person, CompanyId = SystemCompanyID, UserPermissions = new KeyValuePair<int, string>[0] };
             DateTime begin = DateTime.Today.AddDays(10), end = DateTime.Today.AddDays(12);
-            var off = new TimeOff { PersonId = person, BeginDate = begin, EndDate = end, Description = "Holiday", LastUpdatedById = AdminPersonID };
+            var off = new TimeOff { PersonId = person, BeginDate = begin, EndDate = end, Description = "Holiday", LastUpdatedById = AdminID };
             ITimeOffService timeOff = Service(l => l.TimeOffService, user);
             Assert.False(timeOff.IsTimeOffExist(off));
             Assert.Equal(1, timeOff.AddTimeOff(off));
@@ -193,7 +179,7 @@ namespace WFM.Tests.Administration
 
             listed.Description = "Conference";
             listed.EndDate = end.AddDays(1);
-            listed.LastUpdatedById = AdminPersonID;   // as the page sets it
+            listed.LastUpdatedById = AdminID;   // as the page sets it
             Assert.Equal(1, Service(l => l.TimeOffService, user).UpdateTimeOff(listed, true));
             Assert.Equal("Conference", Service(l => l.TimeOffService, user).GetTimeOffData().Single().Description);
             Assert.Equal(1, Service(l => l.TimeOffService, user).DeleteTimeOff(listed.TimeOffID.ToString()));
@@ -203,9 +189,9 @@ namespace WFM.Tests.Administration
         public void A17_MyNotifications_ListProjectSubscriptionsAndExcludeOne()
         {
             string person = Guid.NewGuid().ToString(), contract = Guid.NewGuid().ToString(), project = Unique("Win11 rollout");
-            Scalar("INSERT INTO ams_person (PersonID, UserName, CompanyID, email, Disabled, IsGroup, IsAutoImported) VALUES ('" + person + "', '" + Unique("watcher") + "', '" + SystemCompanyID + "', 'w@wfm.local', 0, 0, 0)");
-            Scalar("INSERT INTO ams_contracts (ContractID, ContractName, CompanyID, TemplateID, IsTestContract) VALUES ('" + contract + "', '" + project + "', '" + SystemCompanyID + "', UUID(), 0)");
-            Scalar("INSERT INTO ams_projectemails (ContractID_, EventType, PersonID_) VALUES ('" + contract + "', 3, '" + person + "')");   // status changed + submission
+            Exec("INSERT INTO ams_person (PersonID, UserName, CompanyID, email, Disabled, IsGroup, IsAutoImported) VALUES ('" + person + "', '" + Unique("watcher") + "', '" + SystemCompanyID + "', 'w@wfm.local', 0, 0, 0)");
+            Exec("INSERT INTO ams_contracts (ContractID, ContractName, CompanyID, TemplateID, IsTestContract) VALUES ('" + contract + "', '" + project + "', '" + SystemCompanyID + "', UUID(), 0)");
+            Exec("INSERT INTO ams_projectemails (ContractID_, EventType, PersonID_) VALUES ('" + contract + "', 3, '" + person + "')");   // status changed + submission
             INotificationsService notifications = Service(l => l.NotificationsServices);
             Assert.Contains(notifications.PopulateProjects(person), p => p.Text == project && p.Value.Equals(contract, StringComparison.OrdinalIgnoreCase));
             var mine = Service(l => l.NotificationsServices).GetNotifications("0", true, null, person).ToList();

@@ -5,15 +5,15 @@ using System.Text;
 using System.Threading;
 using WFM.Data;
 using WFM.Data.ViewModels;
-using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
     /// <summary>External web services (A14): WebServiceInvoker reads the service's WSDL (here served on 127.0.0.1) and lists its methods.</summary>
     [Collection("Database")]
-    public class WebServiceTests : AdminTestBase, IDisposable
+    public class WebServiceTests : IDisposable
     {
         const string Wsdl = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <wsdl:definitions xmlns:wsdl=""http://schemas.xmlsoap.org/wsdl/"" xmlns:soap=""http://schemas.xmlsoap.org/wsdl/soap/"" xmlns:s=""http://www.w3.org/2001/XMLSchema""
@@ -34,8 +34,9 @@ namespace WFM.Tests.Administration
         readonly HttpListener listener = new HttpListener();
         readonly string url;
 
-        public WebServiceTests(DatabaseFixture db) : base(db)
+        public WebServiceTests(DatabaseFixture db)
         {
+            Use(db);
             var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;

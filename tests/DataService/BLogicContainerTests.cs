@@ -2,13 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Web.Mvc;
 using AdminStudio.Trace;
-using Autofac.Integration.Mvc;
 using Castle.DynamicProxy;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.DataService
 {
@@ -16,18 +15,7 @@ namespace WFM.Tests.DataService
     [Collection("Database")]
     public class BLogicContainerTests
     {
-        public BLogicContainerTests(DatabaseFixture db)
-        {
-            WebTrace t = WebTrace.Instance;   // Mono's HttpRuntime re-reads the configuration on first use
-            DatabaseFixture.SetConnectionString("DefaultConnectionString", db.ConnectionString, DatabaseFixture.ProviderName);
-            DependencyResolver.SetResolver(new AutofacDependencyResolver(WFMWeb.ContainerConfig.BuildContainer()));
-        }
-
-        static IBLogic NewRequest()
-        {
-            AutofacDependencyResolver.Current.EndRequestLifetimeScope();
-            return DependencyResolver.Current.GetService<IBLogic>();
-        }
+        public BLogicContainerTests(DatabaseFixture db) { Use(db); }
 
         [Fact]
         public void S3_EveryServiceResolvesAndItsCallsPassTheLoggingInterceptor()

@@ -1,13 +1,12 @@
 using System;
 using System.Data;
 using AdminStudio.Data;
-using AdminStudio.Data.RelationalObjects;
 using AdminStudio.Trace;
-using AMSBusinessLayer;
 using AMSWebApplication;
 using WFM.Tests.Infrastructure;
 using WFMCompanyPreferences;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Domain
 {
@@ -15,10 +14,8 @@ namespace WFM.Tests.Domain
     [Collection("Database")]
     public class DomainRuleTests
     {
-        const string SystemCompany = "00000000-0000-0000-0000-000000000001";
-        const string Admin = "00000000-0000-0000-0000-000000000003";
         readonly DBProvider db;
-        public DomainRuleTests(DatabaseFixture fixture) { db = DbProviderFactory.Create(WebTrace.Instance); }
+        public DomainRuleTests(DatabaseFixture fixture) { Use(fixture); db = DbProviderFactory.Create(WebTrace.Instance); }
 
         [Fact]
         public void GetDueDate_SkipsWeekendsAndProjectHolidays()
@@ -29,8 +26,7 @@ namespace WFM.Tests.Domain
             Assert.Equal(new DateTime(2026, 12, 6, 9, 0, 0), AMS_APP.GetDueDate(db, friday, contract, 2, true, false));
             Assert.Equal(new DateTime(2026, 12, 3, 9, 0, 0), AMS_APP.GetDueDate(db, friday, contract, 1, false, true));
 
-            db.ExecuteNonQuery(CommandType.Text, "INSERT INTO AMS_Holidays (ContractID, HolidayName, HolidayDate) VALUES (@C, 'Closed', @D)",
-                db.CreateParameter("@C", contract), db.CreateParameter("@D", new DateTime(2026, 12, 7)));
+            Exec("INSERT INTO AMS_Holidays (ContractID, HolidayName, HolidayDate) VALUES ('" + contract + "', 'Closed', '2026-12-07')");
             Assert.Equal(new DateTime(2026, 12, 9, 9, 0, 0), AMS_APP.GetDueDate(db, friday, contract, 2, false, false));
         }
 
@@ -38,15 +34,14 @@ namespace WFM.Tests.Domain
         public void CompanyPreferences_CompanyValueOverridesGlobal()
         {
             string name = "Pref" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            db.ExecuteNonQuery(CommandType.Text, "INSERT INTO AMS_GlobalCompanyPreferences (PreferenceName, PreferenceValue) VALUES (@N, 'global')", db.CreateParameter("@N", name));
-            using (CompanyPreferences prefs = new CompanyPreferences(db, Admin, "", "", false))
+            Exec("INSERT INTO AMS_GlobalCompanyPreferences (PreferenceName, PreferenceValue) VALUES ('" + name + "', 'global')");
+            using (CompanyPreferences prefs = new CompanyPreferences(db, AdminID, "", "", false))
                 Assert.Equal("global", prefs.GetPreferenceValue(name));
 
-            db.ExecuteNonQuery(CommandType.Text, "INSERT INTO AMS_CompanyPreferences (CompanyID, PreferenceName, PreferenceValue) VALUES (@C, @N, 'company')",
-                db.CreateParameter("@C", SystemCompany), db.CreateParameter("@N", name));
-            using (CompanyPreferences prefs = new CompanyPreferences(db, Admin, "", "", false))
+            Exec("INSERT INTO AMS_CompanyPreferences (CompanyID, PreferenceName, PreferenceValue) VALUES ('" + SystemCompanyID + "', '" + name + "', 'company')");
+            using (CompanyPreferences prefs = new CompanyPreferences(db, AdminID, "", "", false))
             {
-                Assert.Equal(SystemCompany, prefs.CompanyID, StringComparer.OrdinalIgnoreCase);
+                Assert.Equal(SystemCompanyID, prefs.CompanyID, StringComparer.OrdinalIgnoreCase);
                 Assert.Equal("company", prefs.GetPreferenceValue(name));
                 Assert.Equal(string.Empty, prefs.GetPreferenceValue(name + "-none"));
             }

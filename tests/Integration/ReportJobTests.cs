@@ -5,7 +5,7 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
-using static WFM.Tests.Requests.JobHost;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Integration
 {
@@ -13,20 +13,19 @@ namespace WFM.Tests.Integration
     [Collection("Database")]
     public class ReportJobTests
     {
-        readonly DatabaseFixture db;
-        public ReportJobTests(DatabaseFixture db) { this.db = db; Use(db); }
+        public ReportJobTests(DatabaseFixture db) { Use(db); }
 
         [Fact]
         public void I4_CatalogPackageReport_ListsThePackagesOfApplicationGroups()
         {
             int group = 8000 + new Random().Next(999), type = group;
-            Exec(db, "INSERT INTO cstblgroups (RowID, GroupName, Properties) VALUES (" + group + ", 'Acrobat Reader', 16)");
-            Exec(db, "INSERT INTO ascmsupportedpackagetypes (OID, PackageTypeDescription, FileExtension) VALUES (" + type + ", 'Windows Installer', 'msi')");
-            Exec(db, "INSERT INTO cstblpackage (DisplayedProductName, ProductName, ProductVersion, Manufacturer, ImportDate, Flags, PkgType) VALUES ('Acrobat Reader DC', 'Acrobat Reader DC', '23.1', 'Adobe', UTC_TIMESTAMP(), 0, " + type + ")");
-            int package = Convert.ToInt32(Scalar(db, "SELECT MAX(RowID) FROM cstblpackage"));
-            Exec(db, "INSERT INTO cstblgrouppackages (ParentGroupCode, PkgRowID_, MEMBERGROUPCODE) VALUES (" + group + ", " + package + ", 0)");
+            Exec("INSERT INTO cstblgroups (RowID, GroupName, Properties) VALUES (" + group + ", 'Acrobat Reader', 16)");
+            Exec("INSERT INTO ascmsupportedpackagetypes (OID, PackageTypeDescription, FileExtension) VALUES (" + type + ", 'Windows Installer', 'msi')");
+            Exec("INSERT INTO cstblpackage (DisplayedProductName, ProductName, ProductVersion, Manufacturer, ImportDate, Flags, PkgType) VALUES ('Acrobat Reader DC', 'Acrobat Reader DC', '23.1', 'Adobe', UTC_TIMESTAMP(), 0, " + type + ")");
+            int package = Convert.ToInt32(Scalar("SELECT MAX(RowID) FROM cstblpackage"));
+            Exec("INSERT INTO cstblgrouppackages (ParentGroupCode, PkgRowID_, MEMBERGROUPCODE) VALUES (" + group + ", " + package + ", 0)");
 
-            SearchPackagesList row = NewRequest().ASReportsService.As(AdminUser()).List().Single(p => p.PkgRowID == package.ToString());
+            SearchPackagesList row = Service(l => l.ASReportsService).List().Single(p => p.PkgRowID == package.ToString());
             Assert.Equal("Acrobat Reader", row.PackageApplicationName);
             Assert.Equal("Windows Installer", row.PackageTypeDescription);
             Assert.Equal("Adobe", row.Manufacturer);
@@ -34,49 +33,49 @@ namespace WFM.Tests.Integration
             // the catalog search (SearchEngine) by a criterion of the search form: manufacturer contains ...
             Func<string, System.Collections.Generic.List<ASReportsService.SearchUnit>> byManufacturer = text => new System.Collections.Generic.List<ASReportsService.SearchUnit>
             { new ASReportsService.SearchUnit { iSC = new ASReportsService.SearchCriterionImpl { Title = "Manufacturer", Table = "cstblPackage", Column = "Manufacturer" }, dropDown = text } };
-            SearchPackagesList found = NewRequest().ASReportsService.As(AdminUser()).GetPackagesList(byManufacturer("dob")).Single(p => p.PkgRowID == package.ToString());
+            SearchPackagesList found = Service(l => l.ASReportsService).GetPackagesList(byManufacturer("dob")).Single(p => p.PkgRowID == package.ToString());
             Assert.Equal("Acrobat Reader DC", found.DisplayedProductName);
-            Assert.Empty(NewRequest().ASReportsService.As(AdminUser()).GetPackagesList(byManufacturer("Microsoft " + group)));
+            Assert.Empty(Service(l => l.ASReportsService).GetPackagesList(byManufacturer("Microsoft " + group)));
         }
 
         [Fact]
         public void I9_CustomReports_SaveListForTheRoleAndDelete()
         {
             const string AdminRole = "00000000-0000-0000-0000-000000000002";
-            var user = AdminUser();
+            var user = Admin;
             user.UserRoles = new[] { AdminRole };
             string name = "Open requests " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            IReportService reports = NewRequest().Reports.As(user);
+            IReportService reports = Service(l => l.Reports, user);
             string id = reports.SaveReport(new CustomReports { ReportName = name, ReportTypeId = (int)WFM.Data.WFMEnums.ReportType.CustomSQL,
                 CustomSQLQuery = "SELECT ApplicationLName FROM AMS_Application", SelectedRoles = AdminRole });
             Assert.NotEqual("-1", id);
-            AllReportsList listed = NewRequest().Reports.As(user).GetAllReports(user).Single(r => r.ReportId == id);
+            AllReportsList listed = Service(l => l.Reports, user).GetAllReports(user).Single(r => r.ReportId == id);
             Assert.Equal(name, listed.ReportName);
             Assert.Equal("Published", listed.Status);
             Assert.False(listed.IsSystem);
-            CustomReports edit = NewRequest().Reports.As(user).EditCustomReports(id);
+            CustomReports edit = Service(l => l.Reports, user).EditCustomReports(id);
             Assert.Equal((name, "SELECT ApplicationLName FROM AMS_Application"), (edit.ReportName, edit.ReportData));
 
-            Assert.True(NewRequest().Reports.As(user).Delete(id));
-            Assert.DoesNotContain(NewRequest().Reports.As(user).GetAllReports(user), r => r.ReportId == id);
+            Assert.True(Service(l => l.Reports, user).Delete(id));
+            Assert.DoesNotContain(Service(l => l.Reports, user).GetAllReports(user), r => r.ReportId == id);
         }
 
         [Fact]
         public void I10_SlaReport_ListsALateStepOfARequest()
         {
             string app = NewApplication("SLA " + Guid.NewGuid().ToString("N").Substring(0, 6));
-            string item = Convert.ToString(Scalar(db, "SELECT ApplicationItemID FROM ams_applicationitem WHERE ApplicationID = '" + app + "' AND ItemID = '" + Step1 + "'"));
-            Exec(db, "INSERT INTO ams_audittrail (AuditTrailID, AuditTypeCode, AuditTablePK, ApplicationID, ChangedBy, ChangedDate) VALUES (UUID(), 90, '" + item + "', '" + app + "', '" + Admin + "', TIMESTAMPADD(HOUR, -3, UTC_TIMESTAMP()))");
-            Exec(db, "UPDATE ams_wfminoritemtpl SET TrackSLA = 1, DuePeriod = 2 WHERE WFMinorItemID = '" + Step1 + "'");
+            string item = Convert.ToString(Scalar("SELECT ApplicationItemID FROM ams_applicationitem WHERE ApplicationID = '" + app + "' AND ItemID = '" + Step1 + "'"));
+            Exec("INSERT INTO ams_audittrail (AuditTrailID, AuditTypeCode, AuditTablePK, ApplicationID, ChangedBy, ChangedDate) VALUES (UUID(), 90, '" + item + "', '" + app + "', '" + AdminID + "', TIMESTAMPADD(HOUR, -3, UTC_TIMESTAMP()))");
+            Exec("UPDATE ams_wfminoritemtpl SET TrackSLA = 1, DuePeriod = 2 WHERE WFMinorItemID = '" + Step1 + "'");
             try
             {
-                WorkflowStepsSLAList row = NewRequest().Reports.As(AdminUser()).GetWorkflowSLAStepsReport(false).Single(r => r.ApplicationItemID == item);
+                WorkflowStepsSLAList row = Service(l => l.Reports).GetWorkflowSLAStepsReport(false).Single(r => r.ApplicationItemID == item);
                 Assert.Equal("Contoso Packaging", row.Project);
                 Assert.Equal("Late", row.SLAStatus);   // three hours into a two-hour step
                 Assert.True(string.IsNullOrEmpty(row.EndTime));
 
                 // the project SLA report, drilled from the template to the project, phase, step and its requests
-                IEnumerable<T> Level<T>(SLAReports.RequestTypes level, string key) => (IEnumerable<T>)NewRequest().Reports.As(AdminUser()).GetSLAReports(new SLAReports
+                IEnumerable<T> Level<T>(SLAReports.RequestTypes level, string key) => (IEnumerable<T>)Service(l => l.Reports).GetSLAReports(new SLAReports
                     { ReportType = (int)SLAReports.ReportTypes.ProjectSla, RequestType = (int)level, RequestTypeId = key, SelectedTemplate = "00000002-0000-0000-0000-000000000001", DateFrom = DateTime.Today.AddDays(-1), DateTo = DateTime.Today.AddDays(1) }).DisplayReport;
                 string projectKey = Level<TemplateAvgSLA>(SLAReports.RequestTypes.Template, null).Single(r => r.ProjectID == Project).ProjectID;
                 string phaseKey = Level<ProjectAvgSLA>(SLAReports.RequestTypes.Project, projectKey).Single(r => r.Phase == "Packaging").ProjectPhaseID;
@@ -85,15 +84,15 @@ namespace WFM.Tests.Integration
                 Assert.Equal((app, "0.08", "0.13"), (late.RequestID, late.SLADays, late.ActualDays));   // two hours' SLA, three hours taken
 
                 // the request detail report: the request, its phase and the step in it
-                ViewSLAReports view = NewRequest().Reports.As(AdminUser()).ViewSLAReports(app, null);
+                ViewSLAReports view = Service(l => l.Reports).ViewSLAReports(app, null);
                 Assert.Equal(("Contoso Packaging", "admin"), (view.Project, view.CreatedBy));
                 string phase = ((IEnumerable<RequestWFPhaseDetails>)view.DisplayReport).Single(p => p.Phase == "Packaging").PhaseID;
-                RequestWFStepDetails stepOfRequest = ((IEnumerable<RequestWFStepDetails>)NewRequest().Reports.As(AdminUser()).GetSLAReports(new SLAReports
+                RequestWFStepDetails stepOfRequest = ((IEnumerable<RequestWFStepDetails>)Service(l => l.Reports).GetSLAReports(new SLAReports
                     { ReportType = (int)SLAReports.ReportTypes.RequestDetail, RequestID = app, RequestType = (int)SLAReports.RequestTypes.AllTasksInPhase, RequestTypeId = phase }).DisplayReport)
                     .Single(r => r.Step == "Package Application");
                 Assert.Equal(("0.08", "0.13", null), (stepOfRequest.SLADays, stepOfRequest.ActualDays, stepOfRequest.CompletedOn));
             }
-            finally { Exec(db, "UPDATE ams_wfminoritemtpl SET TrackSLA = 0, DuePeriod = NULL WHERE WFMinorItemID = '" + Step1 + "'"); }
+            finally { Exec("UPDATE ams_wfminoritemtpl SET TrackSLA = 0, DuePeriod = NULL WHERE WFMinorItemID = '" + Step1 + "'"); }
         }
 
         [Fact]
@@ -101,12 +100,12 @@ namespace WFM.Tests.Integration
         {
             string project = Guid.NewGuid().ToString(), name = "Win11 " + project.Substring(0, 6);
             int title = 6000 + new Random().Next(999);
-            Exec(db, "INSERT INTO ams_contracts (ContractID, ContractName, CompanyID, ContractType, IsTestContract, StartDate) VALUES ('" + project + "', '" + name + "', '" + SystemCompany + "', 2, 0, UTC_TIMESTAMP())");
-            Exec(db, "INSERT INTO dar_fnmsapplicationview (SoftwareTitleID, EvidenceID, Name, Publisher, Version, Category) VALUES " +
+            Exec("INSERT INTO ams_contracts (ContractID, ContractName, CompanyID, ContractType, IsTestContract, StartDate) VALUES ('" + project + "', '" + name + "', '" + SystemCompanyID + "', 2, 0, UTC_TIMESTAMP())");
+            Exec("INSERT INTO dar_fnmsapplicationview (SoftwareTitleID, EvidenceID, Name, Publisher, Version, Category) VALUES " +
                 "(" + title + ", 1, 'Reader', 'Adobe', '11', 'Office'), (" + (title + 1) + ", 1, 'Flash', 'Adobe', '32', 'Web'), (" + (title + 2) + ", 1, '7-Zip', 'Igor Pavlov', '19', 'Office')");
-            Exec(db, "INSERT INTO dar_projectapplicationsstate (ProjectID, SoftwareTitleID, EvidenceID, SelectedActionID) VALUES " +
+            Exec("INSERT INTO dar_projectapplicationsstate (ProjectID, SoftwareTitleID, EvidenceID, SelectedActionID) VALUES " +
                 "('" + project + "', " + title + ", 1, 3), ('" + project + "', " + (title + 1) + ", 1, 2), ('" + project + "', " + (title + 2) + ", 1, 3)");
-            IReportService reports = NewRequest().Reports.As(AdminUser());
+            IReportService reports = Service(l => l.Reports);
 
             Assert.Contains(reports.GetAIRProjectsList(), p => p.Value == project && p.Text == name);
             Assert.DoesNotContain(reports.GetAIRProjectsList(), p => p.Value == Project);   // a WFM project

@@ -4,8 +4,8 @@ using System.IO;
 using AMSWebApplication;
 using Microsoft.CSharp;
 using WFM.Tests.Infrastructure;
-using WFM.Tests.SignIn;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.PlugIns
 {
@@ -24,8 +24,7 @@ public class RecordingPlugin : ISAMS.IPlugin
     public void AppMetaDataChanged(string id, string xml) { Log(""MetaDataChanged"", id, xml); }
     public void AppRepackageApproved(string id, string xml) { Log(""RepackageApproved"", id, xml); }
 }";
-        readonly DatabaseFixture db;
-        public PlugInManagerTests(DatabaseFixture db) { this.db = db; TestHost.UseDatabase(db); }
+        public PlugInManagerTests(DatabaseFixture db) { Use(db); }
 
         [Fact]
         public void I15_PlugInManager_LoadsPluginFromBinPluginsAndRaisesEvent()
@@ -38,16 +37,10 @@ public class RecordingPlugin : ISAMS.IPlugin
             Assert.False(built.Errors.HasErrors, built.Errors.Count > 0 ? built.Errors[0].ToString() : "");
 
             string appId = Guid.NewGuid().ToString();
-            using (var c = db.Open())
-            using (var cmd = c.CreateCommand())
-            {
-                cmd.CommandText = "INSERT INTO ams_application (ApplicationID, CompanyID, ApplicationSName, ApplicationLName) VALUES ('" + appId +
-                    "', '00000000-0000-0000-0000-000000000001', 'ACRO11', 'Acrobat Reader 11')";
-                cmd.ExecuteNonQuery();
-            }
+            Exec("INSERT INTO ams_application (ApplicationID, CompanyID, ApplicationSName, ApplicationLName) VALUES ('" + appId +
+                "', '00000000-0000-0000-0000-000000000001', 'ACRO11', 'Acrobat Reader 11')");
 
-            TestHost.EnterRequest(app);
-            try
+            InRequest(() =>
             {
                 // A fresh manager (the Instance singleton loads once per process, maybe before this test).
                 var manager = (PlugInManager)Activator.CreateInstance(typeof(PlugInManager), true);
@@ -60,11 +53,7 @@ public class RecordingPlugin : ISAMS.IPlugin
                 Assert.Contains("<CompanyName>AMS_SYSTEM</CompanyName>", log);
                 Assert.Contains("<AppLName>Acrobat Reader 11</AppLName>", log);
                 Assert.Contains("<UserName>admin</UserName>", log);
-            }
-            finally
-            {
-                TestHost.LeaveRequest();
-            }
+            }, app);
         }
     }
 }

@@ -1,11 +1,7 @@
 using System;
-using System.Collections.Specialized;
-using System.Configuration;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using AdminStudio.Public.Automation;
@@ -16,6 +12,7 @@ using AdminStudio.Public.WorkflowManager;
 using AdminStudio.Public.WorkflowManager.Exceptions;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.PublicApi
 {
@@ -26,7 +23,7 @@ namespace WFM.Tests.PublicApi
         const string Project = "Public API Project", Group = "Application Details";
         readonly DatabaseFixture db;
 
-        public PublicApiTests(DatabaseFixture db) { this.db = db; }
+        public PublicApiTests(DatabaseFixture db) { this.db = db; Use(db); }
 
         AesSession SignedIn()
         {
@@ -44,13 +41,11 @@ namespace WFM.Tests.PublicApi
             Assert.Throws<UnauthorizedAccessException>(() => refused.ValidateAuthentication());
 
             // inside the web application: the session the start began, with the user the sign-in put there
-            WFM.Tests.SignIn.TestHost.EnterRequest();
-            try
+            InRequest(() =>
             {
                 System.Web.HttpContext.Current.Session["PersonID"] = "00000000-0000-0000-0000-000000000003";
-                WFM.Tests.SignIn.TestHost.WithWebSettings(() => AesSession.LoadFromWebSession().ValidateAuthentication(), "AMSWebServer");
-            }
-            finally { WFM.Tests.SignIn.TestHost.LeaveRequest(); }
+                WithWebSettings(() => AesSession.LoadFromWebSession().ValidateAuthentication(), "AMSWebServer");
+            });
         }
 
         [Fact]
@@ -97,13 +92,7 @@ namespace WFM.Tests.PublicApi
         [Fact]
         public void P2_ApplicationRequest_ListsTheUploadedAndCompletedMsiFiles()
         {
-            string root = Path.Combine(Path.GetTempPath(), "wfm-share-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            Process.Start("sh", "\"" + Path.Combine(DatabaseFixture.RepoRoot(), "fileshare", "make-share.sh") + "\" \"" + root + "\"").WaitForExit();
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
-            string previous = settings["FileShareRoot"];
-            settings["FileShareRoot"] = root;
-            try
+            WithFileShare(root =>
             {
                 var request = ApplicationRequest.Create(SignedIn(), Project, "P2 files " + Guid.NewGuid().ToString("N"));
                 string upload = AdminStudio.Web.FileShare.FileShareHelper.GetAppUploadPath("AMS_SYSTEM", "Contoso", request.Name, request.ID);
@@ -113,12 +102,7 @@ namespace WFM.Tests.PublicApi
                 File.WriteAllText(Path.Combine(download, "packaged.msi"), "msi");
                 Assert.Equal(new[] { Path.Combine(upload, "setup.msi") }, request.GetMSIFiles().Cast<string>());
                 Assert.Equal(new[] { Path.Combine(download, "packaged.msi") }, request.GetCompletedPackageFiles().Cast<string>());
-            }
-            finally
-            {
-                settings["FileShareRoot"] = previous;
-                Directory.Delete(root, true);
-            }
+            });
         }
 
         [Fact]
@@ -137,15 +121,10 @@ namespace WFM.Tests.PublicApi
         public void P4_Package_ReadsTheValidationAndConflictResultsOfARequestsPackage()
         {
             const string app = "00000002-0000-0000-0000-000000000040";
-            using (var c = db.Open())
-            using (var cmd = c.CreateCommand())
-            {
-                cmd.CommandText = "INSERT INTO cstblPackage (RowID, ProductName, ImportDate) VALUES (9401, 'Notepad++', GETDATE()); " +
-                    "INSERT INTO asAMSAppRegistrations (AMSAppGUID, PkgRowID_) VALUES ('" + app + "', 9401); " +
-                    "INSERT INTO cstblValidationResults (PkgRowID_, ICERule, Severity, ErrorString) VALUES (9401, 'ICE03', 2, 'Invalid format string'); " +
-                    "INSERT INTO cstblConflictResults (PkgRowID_, ACERule, DisplayString) VALUES (9401, 'ACE04', 'Same file, other version')";
-                cmd.ExecuteNonQuery();
-            }
+            Exec("INSERT INTO cstblPackage (RowID, ProductName, ImportDate) VALUES (9401, 'Notepad++', GETDATE()); " +
+                "INSERT INTO asAMSAppRegistrations (AMSAppGUID, PkgRowID_) VALUES ('" + app + "', 9401); " +
+                "INSERT INTO cstblValidationResults (PkgRowID_, ICERule, Severity, ErrorString) VALUES (9401, 'ICE03', 2, 'Invalid format string'); " +
+                "INSERT INTO cstblConflictResults (PkgRowID_, ACERule, DisplayString) VALUES (9401, 'ACE04', 'Same file, other version')");
             var package = (Package)Assert.Single(Package.GetPackages(SignedIn(), app));
             Assert.Equal("Notepad++", package.ProductName);
             Assert.Equal(app, package.GetAssociatedApplicationRequestID());

@@ -3,9 +3,8 @@ using System.Linq;
 using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
-using WFM.Tests.SignIn;
 using Xunit;
-using static WFM.Tests.Requests.JobHost;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Requests
 {
@@ -19,12 +18,11 @@ namespace WFM.Tests.Requests
         public void R10_Issues_CreateDuplicateListAnswerAndClose()
         {
             string app = NewApplication();
-            TestHost.EnterRequest();
-            try
+            InRequest(() =>
             {
-                IIssuesService issues = NewRequest().Issues.As(AdminUser());
+                IIssuesService issues = Service(l => l.Issues);
                 string id = null;
-                Assert.True(issues.Save(new IssueEdit { IssueID = Guid.Empty.ToString(), ApplicationID = app, IssueType = "2", PersonId = Admin, IssueAbstract = "Setup fails", IssueText = "Error 1603" }, Admin, ref id));
+                Assert.True(issues.Save(new IssueEdit { IssueID = Guid.Empty.ToString(), ApplicationID = app, IssueType = "2", PersonId = AdminID, IssueAbstract = "Setup fails", IssueText = "Error 1603" }, AdminID, ref id));
                 Assert.False(string.IsNullOrEmpty(id));
                 Assert.True(issues.CheckForDuplicateIssue("Setup fails", app));
                 Assert.False(issues.CheckForDuplicateIssue("Other", app));
@@ -32,16 +30,15 @@ namespace WFM.Tests.Requests
                 IssueEdit edit = issues.GetIssueForEdit(id);
                 Assert.Equal("Setup fails", edit.IssueAbstract);
                 Assert.True(edit.IsCreaterAServicerUser);
-                IssuesList listed = issues.GetAllIssues(0, false, SystemCompany, Admin, null, app).Single(i => i.IssueID == id);
+                IssuesList listed = issues.GetAllIssues(0, false, SystemCompanyID, AdminID, null, app).Single(i => i.IssueID == id);
                 Assert.Equal("Error 1603", listed.IssueText);
 
                 edit.Response = "Run as admin";
                 string reply = null;
-                Assert.True(issues.Save(edit, Admin, ref reply));
+                Assert.True(issues.Save(edit, AdminID, ref reply));
                 Assert.True(issues.CloseIssue(id, app));
-                Assert.All(NewRequest().Issues.As(AdminUser()).GetAllIssues(0, false, SystemCompany, Admin, null, app), i => Assert.Equal((int)AdminStudio.Global.AMS_ENUM.IssueStatus.RESOLVLED, i.Status));
-            }
-            finally { TestHost.LeaveRequest(); }
+                Assert.All(Service(l => l.Issues).GetAllIssues(0, false, SystemCompanyID, AdminID, null, app), i => Assert.Equal((int)AdminStudio.Global.AMS_ENUM.IssueStatus.RESOLVLED, i.Status));
+            });
         }
     }
 }

@@ -7,7 +7,7 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
-using static WFM.Tests.Requests.JobHost;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Requests
 {
@@ -15,10 +15,9 @@ namespace WFM.Tests.Requests
     [Collection("Database")]
     public class RequestJobTests
     {
-        readonly DatabaseFixture db;
-        public RequestJobTests(DatabaseFixture db) { this.db = db; Use(db); }
+        public RequestJobTests(DatabaseFixture db) { Use(db); }
 
-        IWorkFlowService Workflows() => NewRequest().Workflows.As(AdminUser());
+        IWorkFlowService Workflows() => Service(l => l.Workflows);
 
         [Fact]
         public void R7_RequestDocuments_UploadVersionListAndDelete()
@@ -49,7 +48,7 @@ namespace WFM.Tests.Requests
         {
             string app = NewApplication();
             var wf = Workflows();
-            InRequestWithFileShare(root =>
+            InRequest(() => WithFileShare(root =>
             {
                 Assert.Empty(wf.GetDownLoadableFiles(app));
                 string folder = wf.GetApplicationDownloadbleFileLocation(app);
@@ -62,10 +61,10 @@ namespace WFM.Tests.Requests
 
                 string uploaded = Path.Combine(root, "setup.exe");
                 File.WriteAllText(uploaded, "exe!");
-                Exec(db, "INSERT INTO AMS_UploadedFiles (ApplicationId, CLIENTFILEPATH, FILESIZE, FILETYPE, ServerFilePath, STATUS, UPLOADDATE, USERID) VALUES ('" +
-                    app + "', 'C:\\\\setup.exe', 4, " + (int)AdminStudio.Global.AMS_ENUM.FILE_TYPE.Deployment + ", '" + uploaded + "', 1, UTC_TIMESTAMP(), '" + Admin + "')");
+                Exec("INSERT INTO AMS_UploadedFiles (ApplicationId, CLIENTFILEPATH, FILESIZE, FILETYPE, ServerFilePath, STATUS, UPLOADDATE, USERID) VALUES ('" +
+                    app + "', 'C:\\\\setup.exe', 4, " + (int)AdminStudio.Global.AMS_ENUM.FILE_TYPE.Deployment + ", '" + uploaded + "', 1, UTC_TIMESTAMP(), '" + AdminID + "')");
                 Assert.Equal("setup.exe", wf.GetUploadedFiles(app).Single().ServerFileName);
-            });
+            }));
         }
 
         [Fact]
@@ -74,19 +73,19 @@ namespace WFM.Tests.Requests
             string app = NewApplication();
             var wf = Workflows();
             Notifications n = wf.GetWorkflowNotifications(app, null, "R", app, null);
-            Assert.Equal(new[] { SystemCompany, Customer }, n.Companies.Select(c => c.Value));
+            Assert.Equal(new[] { SystemCompanyID, Customer }, n.Companies.Select(c => c.Value));
             Assert.Contains(n.WorkflowNavigation, w => w.ItemName == "Package Application" && w.NodeType == "S");
             Assert.False(n.IsNotificationOverridden);
 
             wf.OverrideNotifications(app, true);
-            Assert.True(wf.InsertNotificationforUser(new WorkflowObjectNotification { ApplicationId = app, Id = app, NodeType = "R", SubscriberType = "1", PersonID = Admin, companyId = SystemCompany }));
-            n = wf.GetWorkflowNotifications(app, null, "R", app, SystemCompany);
+            Assert.True(wf.InsertNotificationforUser(new WorkflowObjectNotification { ApplicationId = app, Id = app, NodeType = "R", SubscriberType = "1", PersonID = AdminID, companyId = SystemCompanyID }));
+            n = wf.GetWorkflowNotifications(app, null, "R", app, SystemCompanyID);
             Assert.True(n.IsNotificationOverridden);
             TemplateRootNotification admin = n.WorkflowRootNotifications.Single(r => r.CompanyName != "Role");   // the person next to the company's roles
             Assert.Equal(0, admin.EventType);
 
             Assert.True(wf.UpdateWorkflowNotifications(app, "[{\"RoleId\":\"" + admin.RoleId + "\",\"EventType\":3}]"));
-            admin = wf.GetWorkflowNotifications(app, null, "R", app, SystemCompany).WorkflowRootNotifications.Single(r => r.RoleId == admin.RoleId);
+            admin = wf.GetWorkflowNotifications(app, null, "R", app, SystemCompanyID).WorkflowRootNotifications.Single(r => r.RoleId == admin.RoleId);
             Assert.Equal(3, admin.EventType);
         }
 
@@ -95,17 +94,17 @@ namespace WFM.Tests.Requests
         {
             string app = NewApplication("Audit " + Guid.NewGuid().ToString("N").Substring(0, 6));
             var wf = Workflows();
-            WFProperties props = wf.GetAppProperties(app, AdminUser());
+            WFProperties props = wf.GetAppProperties(app, Admin);
             string oldName = props.ApplicationName;
             props.ApplicationName = oldName + " v2";
-            wf.SaveAppProperties(props, AdminUser());
-            Assert.Equal(oldName + "|" + oldName + " v2", Scalar(db, "SELECT CONCAT(OldValue, '|', NewValue) FROM AMS_AuditTrail WHERE ApplicationID = '" + app + "' AND AuditTypeCode = 305"));
+            wf.SaveAppProperties(props, Admin);
+            Assert.Equal(oldName + "|" + oldName + " v2", Scalar("SELECT CONCAT(OldValue, '|', NewValue) FROM AMS_AuditTrail WHERE ApplicationID = '" + app + "' AND AuditTypeCode = 305"));
 
             wf.OverrideNotifications(app, true);
-            wf.InsertNotificationforUser(new WorkflowObjectNotification { ApplicationId = app, Id = app, NodeType = "R", SubscriberType = "1", PersonID = Admin, companyId = SystemCompany });
-            string subscriber = wf.GetWorkflowNotifications(app, null, "R", app, SystemCompany).WorkflowRootNotifications.Single(r => r.CompanyName != "Role").RoleId;
+            wf.InsertNotificationforUser(new WorkflowObjectNotification { ApplicationId = app, Id = app, NodeType = "R", SubscriberType = "1", PersonID = AdminID, companyId = SystemCompanyID });
+            string subscriber = wf.GetWorkflowNotifications(app, null, "R", app, SystemCompanyID).WorkflowRootNotifications.Single(r => r.CompanyName != "Role").RoleId;
             wf.UpdateWorkflowNotifications(app, "[{\"RoleId\":\"" + subscriber + "\",\"EventType\":1}]");
-            Assert.Equal(1L, Convert.ToInt64(Scalar(db, "SELECT COUNT(*) FROM AMS_AuditTrail WHERE AuditTablePK = '" + subscriber + "' AND ChangedBy = '" + Admin + "' AND Comment = 'General Application Notifications Updated'")));
+            Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM AMS_AuditTrail WHERE AuditTablePK = '" + subscriber + "' AND ChangedBy = '" + AdminID + "' AND Comment = 'General Application Notifications Updated'")));
         }
 
         [Fact]
@@ -113,19 +112,19 @@ namespace WFM.Tests.Requests
         {
             string app = NewApplication();
             var wf = Workflows();
-            var contact = new WFContact { Name = "Jane Roe", Email = "jroe@wfm.local", Phone = "1", Mobile = "2", Username = "jroe", CompanyId = SystemCompany, ApplicationId = app, ApplicationItemId = NameItem };
+            var contact = new WFContact { Name = "Jane Roe", Email = "jroe@wfm.local", Phone = "1", Mobile = "2", Username = "jroe", CompanyId = SystemCompanyID, ApplicationId = app, ApplicationItemId = NameItem };
             int id = wf.AddWFContact(contact);
             Assert.True(id > 0);
             Assert.Equal(id, wf.AddWFContact(contact));   // the same contact is found, not added twice
             Assert.Equal(0, wf.AddWFContact(new WFContact { Name = " " }));
-            Assert.Equal(id, wf.SearchWFContacts(SystemCompany, "Jane").Single().Id);
+            Assert.Equal(id, wf.SearchWFContacts(SystemCompanyID, "Jane").Single().Id);
 
             contact.Id = id; contact.Email = "jane.roe@wfm.local";
             wf.UpdateWFContact(contact);
             Assert.Equal("jane.roe@wfm.local", wf.GetWFContact(id).Single().Email);
 
-            Exec(db, "INSERT INTO AMS_CustomWorkFlowLink (CompanyID, LinkText, LinkUrl, LinkTarget, LinkParameter, ActionName, ControllName) VALUES ('" + SystemCompany + "', 'Wiki', 'http://wiki', '_blank', 'id', 'Index', 'Home')");
-            Assert.Equal("http://wiki", wf.GetCompanyLinks(SystemCompany).Single(l => l.LinkText == "Wiki").LinkUrl);
+            Exec("INSERT INTO AMS_CustomWorkFlowLink (CompanyID, LinkText, LinkUrl, LinkTarget, LinkParameter, ActionName, ControllName) VALUES ('" + SystemCompanyID + "', 'Wiki', 'http://wiki', '_blank', 'id', 'Index', 'Home')");
+            Assert.Equal("http://wiki", wf.GetCompanyLinks(SystemCompanyID).Single(l => l.LinkText == "Wiki").LinkUrl);
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Linq;
 using WFM.Data.ViewModels;
 using WFM.Tests.Infrastructure;
 using Xunit;
-using static WFM.Tests.Requests.JobHost;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Requests
 {
@@ -18,9 +18,9 @@ namespace WFM.Tests.Requests
         {
             string token = "Srch" + Guid.NewGuid().ToString("N").Substring(0, 6);
             string app = NewApplication(token + " Acrobat");
-            var search = NewRequest().SearchService.As(AdminUser());
+            var search = Service(l => l.SearchService);
 
-            SearchResults found = search.GetSearchResults(new SearchParams { SearchText = token.ToLower(), SearchIn = "1,4,5", CompanyId = SystemCompany, IsServicerCompany = true });
+            SearchResults found = search.GetSearchResults(new SearchParams { SearchText = token.ToLower(), SearchIn = "1,4,5", CompanyId = SystemCompanyID, IsServicerCompany = true });
             Assert.Equal(new[] { 1, 4, 5 }, found.SearchObjects.Select(s => (int)s.SearchType));
             var hit = (WorkFlowSearchResults)found.SearchObjects[0].SearchResults.Single();
             Assert.Equal(app, hit.EditParam);
@@ -28,7 +28,7 @@ namespace WFM.Tests.Requests
             Assert.Empty(found.SearchObjects[1].SearchResults);                   // not completed
             Assert.Single(found.SearchObjects[2].SearchResults);                  // in progress
 
-            var projects = search.GetSearchResults(new SearchParams { SearchText = "contoso", SearchIn = "2", CompanyId = SystemCompany, IsServicerCompany = true }).SearchObjects.Single();
+            var projects = search.GetSearchResults(new SearchParams { SearchText = "contoso", SearchIn = "2", CompanyId = SystemCompanyID, IsServicerCompany = true }).SearchObjects.Single();
             Assert.Equal("Contoso Packaging", projects.SearchResults.Cast<ProjectSearchResults>().Single().LinkText);
             // a customer sees only its own company's requests
             Assert.Empty(search.GetSearchResults(new SearchParams { SearchText = token, SearchIn = "1", CompanyId = Customer, IsServicerCompany = false }).SearchObjects.Single().SearchResults);

@@ -2,8 +2,8 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using AdminStudio.ProviderBase;
 using WFM.Tests.Infrastructure;
-using WFM.Tests.SignIn;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Sccm
 {
@@ -12,12 +12,12 @@ namespace WFM.Tests.Sccm
     [Collection("Database")]
     public class ProviderBrowserTests
     {
-        public ProviderBrowserTests(DatabaseFixture db) { TestHost.UseDatabase(db); }   // the web application's sessions hold its database
+        public ProviderBrowserTests(DatabaseFixture db) { Use(db); }   // the web application's sessions hold its database
 
         [Fact]
         public void I14_ProviderBrowser_LoadsSccmProviderFromItsConfigFile()
         {
-            TestHost.EnterRequest(Path.Combine(DatabaseFixture.RepoRoot(), "WFMWeb") + Path.DirectorySeparatorChar);
+            EnterRequest(Path.Combine(DatabaseFixture.RepoRoot(), "WFMWeb") + Path.DirectorySeparatorChar);
 #pragma warning disable 618
             System.AppDomain.CurrentDomain.AppendPrivatePath("bin"); // HttpRuntime.BinDirectory: <app>/bin, as when hosted
 #pragma warning restore 618
@@ -27,7 +27,7 @@ namespace WFM.Tests.Sccm
             }
             finally
             {
-                TestHost.LeaveRequest();
+                LeaveRequest();
             }
         }
 

@@ -5,6 +5,7 @@ using AdminStudio.Web;
 using AMSBusinessLayer;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.SignIn
 {
@@ -12,13 +13,12 @@ namespace WFM.Tests.SignIn
     [Collection("Database")]
     public class SessionManagerTests
     {
-        public SessionManagerTests(DatabaseFixture db) { TestHost.UseDatabase(db); }
+        public SessionManagerTests(DatabaseFixture db) { Use(db); }
 
         [Fact]
         public void I16_SessionManager_LoginFillsSessionLogoutClearsIt()
         {
-            TestHost.EnterRequest();
-            try
+            InRequest(() =>
             {
                 string error = null, salt = "s4lt";
                 string sent = PasswordManager.EncodeSha1(PasswordManager.EncodeSha1("admin") + salt);
@@ -40,11 +40,7 @@ namespace WFM.Tests.SignIn
                 SessionManager.Logout();
                 Assert.Null(SessionManager.LoggedPersonID);
                 Assert.Equal("", HttpContext.Current.Response.Cookies[FormsAuthentication.FormsCookieName].Value);
-            }
-            finally
-            {
-                TestHost.LeaveRequest();
-            }
+            });
         }
     }
 }

@@ -1,7 +1,7 @@
 using AdminStudio.Web;
 using WFM.Tests.Infrastructure;
-using WFM.Tests.SignIn;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Start
 {
@@ -9,7 +9,7 @@ namespace WFM.Tests.Start
     [Collection("Database")]
     public class AppStartDiagnosticsTests
     {
-        public AppStartDiagnosticsTests(DatabaseFixture db) { TestHost.UseDatabase(db); }
+        public AppStartDiagnosticsTests(DatabaseFixture db) { Use(db); }
 
         [Fact]
         public void S1_DoChecks_DatabasePassesLicenceRefuses()

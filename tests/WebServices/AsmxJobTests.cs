@@ -4,27 +4,17 @@ using System.Linq;
 using ASDataService;
 using ASInterfaceBridge;
 using WFM.Tests.Infrastructure;
-using WFM.Tests.Requests;
-using WFM.Tests.SignIn;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.WebServices
 {
     /// <summary>The ASMX services AdminStudioWebSvc and AttributeBridge, called as ASP.NET calls them inside a request,
     /// over the AdminStudio catalog rows of db/seed-asmx.sql (template 1 with tasks 1..3).</summary>
     [Collection("Database")]
-    public class AsmxJobTests : IDisposable
+    public class AsmxJobTests : InWebRequest
     {
-        readonly DatabaseFixture db;
-
-        public AsmxJobTests(DatabaseFixture db)
-        {
-            this.db = db;
-            JobHost.Use(db);
-            TestHost.EnterRequest();
-        }
-
-        public void Dispose() => TestHost.LeaveRequest();
+        public AsmxJobTests(DatabaseFixture db) : base(db) { }
 
         static string ProjectXml(string app, string major, string extra = "") =>
             "<NewProject><WorkflowID>1</WorkflowID><AppGUID>" + app + "</AppGUID><WFMajorItemGUID>" + major + "</WFMajorItemGUID>" + extra + "</NewProject>";
@@ -42,9 +32,9 @@ namespace WFM.Tests.WebServices
             Assert.Equal(3, details.Tables["TemplateTasks"].Rows.Count);
             Assert.Equal("Repackager.exe \"%SourcePackage%\"", details.Tables["CommandLines"].Rows[0]["CommandLine"]);
 
-            string app = JobHost.NewApplication("AS Project App");
+            string app = NewApplication("AS Project App");
             Assert.True(svc.RegisterApplicationWithAS(app, "AS Project App", "1.0", "<App Owner='O''Neil'/>"));
-            Assert.Equal("<App Owner='O''Neil'/>", JobHost.Scalar(db, "SELECT AMSAppOtherDetails FROM asAMSAppRegistrations WHERE AMSAppGUID = '" + app + "'"));
+            Assert.Equal("<App Owner='O''Neil'/>", Scalar("SELECT AMSAppOtherDetails FROM asAMSAppRegistrations WHERE AMSAppGUID = '" + app + "'"));
 
             string major = Guid.NewGuid().ToString();
             int project = svc.CreateProject(ProjectXml(app, major, "<UserName>packager</UserName>"));
@@ -53,9 +43,9 @@ namespace WFM.Tests.WebServices
             Assert.StartsWith("[", row["Name"].ToString());
             Assert.Contains("AS Project App-Standard Packaging", row["Name"].ToString());
             Assert.Equal("packager", row["UserName"]);
-            Assert.Equal(3L, Convert.ToInt64(JobHost.Scalar(db, "SELECT COUNT(*) FROM wftblWorkflowTasks WHERE Status = 0 AND WorkflowID = " + project)));
+            Assert.Equal(3L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM wftblWorkflowTasks WHERE Status = 0 AND WorkflowID = " + project)));
             Assert.False(svc.IsProjectComplete(project));
-            JobHost.Exec(db, "UPDATE wftblWorkflowTasks SET Status = 1 WHERE WorkflowID = " + project);
+            Exec("UPDATE wftblWorkflowTasks SET Status = 1 WHERE WorkflowID = " + project);
             Assert.True(svc.IsProjectComplete(project));
         }
 
@@ -63,16 +53,16 @@ namespace WFM.Tests.WebServices
         public void CreateProject_RefusesMalformedOrIncompleteXmlAndReturnsTheExistingProjectOfAPhase()
         {
             var svc = new AdminStudioWebSvc();
-            string app = JobHost.NewApplication("AS Rules App"), major = Guid.NewGuid().ToString();
+            string app = NewApplication("AS Rules App"), major = Guid.NewGuid().ToString();
             Assert.Equal(-1, svc.CreateProject("<NewProject><WorkflowID>1</WorkflowID>"));
             Assert.Equal(-1, svc.CreateProject("<NewProject><WorkflowID>1</WorkflowID><AppGUID>" + app + "</AppGUID></NewProject>"));
 
             int project = svc.CreateProject(ProjectXml(app, major, "<ProjectName>Repackage it</ProjectName><ProjectDesc>By hand</ProjectDesc>"));
             Assert.Equal(project, svc.CreateProject(ProjectXml(app, major)));
             Assert.NotEqual(project, svc.CreateProject(ProjectXml(app, Guid.NewGuid().ToString())));
-            Assert.Equal(1L, Convert.ToInt64(JobHost.Scalar(db, "SELECT COUNT(*) FROM asAMSWorkflowProjects WHERE AMSWFMjrItemGUID_ = '" + major + "'")));
-            Assert.Equal("By hand|admin@provider.example", JobHost.Scalar(db, "SELECT CONCAT(Description, '|', UserName) FROM wftblUserWorkflows WHERE WorkflowID = " + project));
-            Assert.EndsWith("] Repackage it", JobHost.Scalar(db, "SELECT Name FROM wftblUserWorkflows WHERE WorkflowID = " + project).ToString());
+            Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM asAMSWorkflowProjects WHERE AMSWFMjrItemGUID_ = '" + major + "'")));
+            Assert.Equal("By hand|admin@provider.example", Scalar("SELECT CONCAT(Description, '|', UserName) FROM wftblUserWorkflows WHERE WorkflowID = " + project));
+            Assert.EndsWith("] Repackage it", Scalar("SELECT Name FROM wftblUserWorkflows WHERE WorkflowID = " + project).ToString());
         }
 
         [Fact]
@@ -83,12 +73,12 @@ namespace WFM.Tests.WebServices
             Assert.True(bridge.IsAdminStudioAvailable());
             Assert.Contains("1~Standard Packaging|", bridge.GetASWorkflowList());
 
-            string template = JobHost.Scalar(db, "SELECT TemplateID FROM AMS_Contracts WHERE ContractID = '" + JobHost.Project + "'").ToString();
+            string template = Scalar("SELECT TemplateID FROM AMS_Contracts WHERE ContractID = '" + Project + "'").ToString();
             string major = bridge.CreateDataFromAS(template, 90);
             Assert.NotEqual("-1", major);
-            Assert.Equal(3, Convert.ToInt32(JobHost.Scalar(db, "SELECT DataMinorCnt FROM AMS_DataMajorItemTpl WHERE DataMajorItemID = '" + major + "'")));
-            Assert.Equal("1,7,3", JobHost.Scalar(db, "SELECT GROUP_CONCAT(DataType ORDER BY SortOrder) FROM AMS_DataMinorItemTpl WHERE DataMajorItemID = '" + major + "'"));
-            Assert.Equal("Pilot,Broad,Critical", JobHost.Scalar(db, "SELECT GROUP_CONCAT(t.MinorItemText ORDER BY t.SortOrder) FROM AMS_DataMinorItemTextTpl t "
+            Assert.Equal(3, Convert.ToInt32(Scalar("SELECT DataMinorCnt FROM AMS_DataMajorItemTpl WHERE DataMajorItemID = '" + major + "'")));
+            Assert.Equal("1,7,3", Scalar("SELECT GROUP_CONCAT(DataType ORDER BY SortOrder) FROM AMS_DataMinorItemTpl WHERE DataMajorItemID = '" + major + "'"));
+            Assert.Equal("Pilot,Broad,Critical", Scalar("SELECT GROUP_CONCAT(t.MinorItemText ORDER BY t.SortOrder) FROM AMS_DataMinorItemTextTpl t "
                 + "JOIN AMS_DataMinorItemTpl m ON m.DataMinorItemID = t.DataMinorItemID WHERE m.DataMajorItemID = '" + major + "'"));
         }
     }

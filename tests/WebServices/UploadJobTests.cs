@@ -5,8 +5,8 @@ using System.Text;
 using System.Web;
 using AdminStudio.Web.FileShare;
 using WFM.Tests.Infrastructure;
-using WFM.Tests.Requests;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.WebServices
 {
@@ -15,13 +15,7 @@ namespace WFM.Tests.WebServices
     public class UploadJobTests
     {
         const string Boundary = "----WFMBoundary7MA4YWxkTrZu0gW";
-        readonly DatabaseFixture db;
-
-        public UploadJobTests(DatabaseFixture db)
-        {
-            this.db = db;
-            JobHost.Use(db);
-        }
+        public UploadJobTests(DatabaseFixture db) { Use(db); }
 
         /// <summary>A multipart form as a browser posts the upload page: the file, then the submit button.</summary>
         static byte[] Form(string clientPath, string content) => Encoding.UTF8.GetBytes(
@@ -42,14 +36,14 @@ namespace WFM.Tests.WebServices
         [Fact]
         public void I8_UploadHandler_StreamsMultipartToShareWithProgressAndRecordsFile()
         {
-            string app = JobHost.NewApplication("Upload App");
+            string app = NewApplication("Upload App");
             string content = string.Concat(Enumerable.Range(0, 40).Select(i => "line " + i.ToString("D2") + " of the uploaded setup notes .........\r\n")) + "end";
             byte[] body = Form(@"C:\Users\packager\setup notes.txt", content);
-            JobHost.InRequestWithFileShare(root =>
+            InRequest(() => WithFileShare(root =>
             {
                 // 301 bytes preloaded, the rest read in 700-byte chunks (no chunk ends on a CRLF: the handler drops one there, as it always has)
                 string uploadId = Guid.NewGuid().ToString();
-                HttpContext context = Post("UploadID=" + uploadId + "&AppID=" + app + "&FileType=Doc&PersonID=" + JobHost.Admin, body, 301, 700);
+                HttpContext context = Post("UploadID=" + uploadId + "&AppID=" + app + "&FileType=Doc&PersonID=" + AdminID, body, 301, 700);
                 var progress = (UploadProgress)context.Application[uploadId];
                 Assert.Contains("ProgressBar.aspx?UploadID=" + uploadId, context.Response.RedirectLocation);
 
@@ -63,27 +57,27 @@ namespace WFM.Tests.WebServices
                 string file = Directory.GetFiles(root, "*.txt*", SearchOption.AllDirectories).Single();
                 Assert.Equal(Path.Combine("3_DOC_Files", "setup notes.txt"), Path.Combine(Path.GetFileName(Path.GetDirectoryName(file)), Path.GetFileName(file)));
                 Assert.Equal(content, File.ReadAllText(file));
-                Assert.Equal("1|3|" + file + "|C:\\Users\\packager\\setup notes.txt|" + content.Length, JobHost.Scalar(db,
+                Assert.Equal("1|3|" + file + "|C:\\Users\\packager\\setup notes.txt|" + content.Length, Scalar(
                     "SELECT GROUP_CONCAT(CONCAT_WS('|', STATUS, FILETYPE, ServerFilePath, CLIENTFILEPATH, FILESIZE)) FROM AMS_UploadedFiles WHERE ApplicationId = '" + app + "'"));
-            });
+            }));
         }
 
         [Fact]
         public void UploadHandler_RenamesASecondFileOfTheSameNameAndRefusesARequestWithoutUploadID()
         {
-            string app = JobHost.NewApplication("Upload Twice");
+            string app = NewApplication("Upload Twice");
             byte[] body = Form("notes.txt", "first");
-            JobHost.InRequestWithFileShare(root =>
+            InRequest(() => WithFileShare(root =>
             {
-                string query = "AppID=" + app + "&FileType=Doc&PersonID=" + JobHost.Admin;
+                string query = "AppID=" + app + "&FileType=Doc&PersonID=" + AdminID;
                 Post(query, body, body.Length, 0);
                 Assert.Empty(Directory.GetFiles(root, "notes*", SearchOption.AllDirectories));
 
                 Post("UploadID=" + Guid.NewGuid() + "&" + query, body, body.Length, 0);   // the whole body preloaded, as fastcgi-mono-server hands it
                 Post("UploadID=" + Guid.NewGuid() + "&" + query, Form("notes.txt", "second"), body.Length + 1, 0);
                 Assert.Equal(new[] { "first", "second" }, new[] { "notes.txt", "notes_1.txt" }.Select(n => File.ReadAllText(Directory.GetFiles(root, n, SearchOption.AllDirectories).Single())));
-                Assert.Equal(2L, Convert.ToInt64(JobHost.Scalar(db, "SELECT COUNT(*) FROM AMS_UploadedFiles WHERE STATUS = 1 AND FILETYPE = 3 AND ApplicationId = '" + app + "'")));
-            });
+                Assert.Equal(2L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM AMS_UploadedFiles WHERE STATUS = 1 AND FILETYPE = 3 AND ApplicationId = '" + app + "'")));
+            }));
         }
     }
 

@@ -10,11 +10,12 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Workflow
 {
     [Collection("Database")]
-    public class ApprovalTests : WorkflowTestBase
+    public class ApprovalTests : InWebRequest
     {
         public ApprovalTests(DatabaseFixture db) : base(db) { }
 
@@ -54,10 +55,10 @@ namespace WFM.Tests.Workflow
             m.ApproverList = a.AddAccountOrRole(new List<ApproversList>(), AdminID, "Account");
             Assert.True(a.Save(m));
             Flow f = NewFlow("T9", a.List().Single(x => x.Name == m.Name).ApprovalTemplateID.ToString());
-            string name = Unique("T9 request"), app = RequestTests.NewRequest(f, name);
+            string name = Unique("T9 request"), app = NewApplication(name, f.ProjectId);
 
             DBProvider db = DbProviderFactory.Create(WebTrace.Instance);
-            string mail = Assert.Single(WFM.Tests.SignIn.TestHost.Mails(() =>
+            string mail = Assert.Single(Mails(() =>
                 Assert.True(WorkflowHelper.AdvanceWorkflowStep(db, app, f.PhaseId, f.DataStepId, AdminID, 1))));   // on to the approval step: it starts, the approver gets the mail
             AMS_ApplicationItem step = AMS_ApplicationItem.WFMinor_For_Application(db, app, f.WorkStepId);
             Assert.Contains("Subject: Request " + name + " - Approval Needed", mail);
@@ -70,11 +71,7 @@ namespace WFM.Tests.Workflow
             Assert.Equal(AdminID, first.PersonID_);
 
             string jdoe = Guid.NewGuid().ToString();
-            using (var c = Db.Open()) using (var cmd = c.CreateCommand())
-            {
-                cmd.CommandText = "INSERT INTO ams_person (PersonID, UserName, FName, LName, CompanyID, email, Disabled, IsGroup) VALUES ('" + jdoe + "', 'jdoe" + jdoe.Substring(0, 4) + "', 'John', 'Doe', '" + SystemCompanyID + "', 'jdoe@wfm.local', 0, 0)";
-                cmd.ExecuteNonQuery();
-            }
+            Exec("INSERT INTO ams_person (PersonID, UserName, FName, LName, CompanyID, email, Disabled, IsGroup) VALUES ('" + jdoe + "', 'jdoe" + jdoe.Substring(0, 4) + "', 'John', 'Doe', '" + SystemCompanyID + "', 'jdoe@wfm.local', 0, 0)");
             Assert.True(Service(l => l.ApprovalServices).AddAccountToApprover(app, f.WorkStepId, jdoe));   // the requester adds an approver
             Assert.False(Service(l => l.ApprovalServices).AddAccountToApprover(app, f.WorkStepId, jdoe));   // not twice
             ApplicationItemApprover added = ApplicationItemApprover.Instance_By_ApplicationItemApproval(db, approval.ApplicationItemApprovalID).Cast<ApplicationItemApprover>().Single(x => x.PersonID_ == jdoe);

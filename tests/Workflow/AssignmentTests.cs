@@ -5,11 +5,12 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Workflow
 {
     [Collection("Database")]
-    public class AssignmentTests : WorkflowTestBase, IClassFixture<DirectoryFixture>
+    public class AssignmentTests : InWebRequest, IClassFixture<DirectoryFixture>
     {
         readonly DirectoryFixture ldap;
         public AssignmentTests(DatabaseFixture db, DirectoryFixture ldap) : base(db) { this.ldap = ldap; }
@@ -59,7 +60,7 @@ namespace WFM.Tests.Workflow
         public void T10_WorkAssignmentAssignListRemove()
         {
             Flow f = NewFlow("T10");
-            string app = RequestTests.NewRequest(f, Unique("T10 request"));
+            string app = NewApplication(Unique("T10 request"), f.ProjectId);
             IWorkAssignmentService w = Service(l => l.WorkAssignmentServices);
             AssignWorksViewModel model = w.GetAssingEditModel(app);
             Assert.Equal(SystemCompanyID, model.CompanyID);

@@ -1,15 +1,14 @@
 using System;
-using System.Linq;
-using WFM.Data;
 using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Workflow
 {
     [Collection("Database")]
-    public class ProjectTests : WorkflowTestBase
+    public class ProjectTests : InWebRequest
     {
         public ProjectTests(DatabaseFixture db) : base(db) { }
 
@@ -20,8 +19,8 @@ namespace WFM.Tests.Workflow
             IProjectService p = Service(l => l.ProjectServices);
             Assert.Contains(p.GetProjects(SystemCompanyID, ProjectStatus.All, true), x => x.ContractID == f.ProjectId);
             Assert.Contains(p.GetProjects(SystemCompanyID, ProjectStatus.Active, true), x => x.ContractID == f.ProjectId && x.Status == "Active");
-            Assert.True(p.DoesProjectNameExits(f.ProjectName, "", Admin()));
-            Assert.False(p.DoesProjectNameExits(f.ProjectName, f.ProjectId, Admin()));
+            Assert.True(p.DoesProjectNameExits(f.ProjectName, "", Admin));
+            Assert.False(p.DoesProjectNameExits(f.ProjectName, f.ProjectId, Admin));
 
             ProjectEditModel edit = p.GetProjectForEdit(f.ProjectId, SystemCompanyID, true);
             Assert.Equal(f.ProjectName, edit.ProjectName);

@@ -8,21 +8,14 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Workflow
 {
     [Collection("Database")]
-    public class RequestTests : WorkflowTestBase
+    public class RequestTests : InWebRequest
     {
         public RequestTests(DatabaseFixture db) : base(db) { }
-
-        internal static string NewRequest(Flow f, string name)
-        {
-            IWorkFlowService w = Service(l => l.WorkFlowService);
-            string id = w.AddInternalWorkFlow(new WorkFlow { Name = name, ProjectID = f.ProjectId }, Admin());
-            Assert.False(string.IsNullOrEmpty(id));
-            return id;
-        }
 
         [Fact]
         public void R1_RequestListCreateDelete()
@@ -30,26 +23,26 @@ namespace WFM.Tests.Workflow
             Flow f = NewFlow("R1");
             string name = Unique("O'Brien Tool");   // stored and found as written
             IWorkFlowService w = Service(l => l.WorkFlowService);
-            Assert.False(w.DoesWFNameExits(name, Admin()));
-            string id = NewRequest(f, name);
-            Assert.True(w.DoesWFNameExits(name, Admin()));
+            Assert.False(w.DoesWFNameExits(name, Admin));
+            string id = NewApplication(name, f.ProjectId);
+            Assert.True(w.DoesWFNameExits(name, Admin));
 
-            Assert.Contains(w.GetWorkFlow(Admin(), SystemCompanyID), x => x.ApplicationID == new Guid(id) && x.Name == name && x.WFNumber.StartsWith("AR "));   // the new project's prefix, unlicensed
+            Assert.Contains(w.GetWorkFlow(Admin, SystemCompanyID), x => x.ApplicationID == new Guid(id) && x.Name == name && x.WFNumber.StartsWith("AR "));   // the new project's prefix, unlicensed
             Assert.Contains(w.WorkflowListByStatus(SystemCompanyID, f.ProjectId, 0), x => x.ApplicationID == new Guid(id));
             Assert.Equal(name, w.GetWorkFlowInfo(id).Name);
             Assert.Equal(f.ProjectId, w.GetWorkflowModel(id).ProjectID);
 
             Assert.True(w.Delete(id));
-            Assert.DoesNotContain(w.GetWorkFlow(Admin(), SystemCompanyID), x => x.ApplicationID == new Guid(id));
+            Assert.DoesNotContain(w.GetWorkFlow(Admin, SystemCompanyID), x => x.ApplicationID == new Guid(id));
         }
     
         [Fact]
         public void R2_RequestPropertiesPhasesStepsAndComments()
         {
             Flow f = NewFlow("R2");
-            string name = Unique("R2 request"), app = NewRequest(f, name);
+            string name = Unique("R2 request"), app = NewApplication(name, f.ProjectId);
             IWorkFlowService w = Service(l => l.WorkFlowService);
-            WFProperties props = w.GetAppProperties(app, Admin());
+            WFProperties props = w.GetAppProperties(app, Admin);
             Assert.Equal(name, props.ApplicationName);
             Assert.Equal(f.ProjectName, props.ContractName);
 
@@ -61,28 +54,28 @@ namespace WFM.Tests.Workflow
             ApplicationActiveStatus current = w.GetWorkflowCurrentStep(app);
             Assert.Equal(f.PhaseId, current.CurrentWFMajorItemID);
             Assert.Equal(f.DataStepId, current.CurrentWFMinorItemID);
-            Assert.True(w.CheckStepPermission(app, f.DataStepId, f.PhaseId, "W", Admin(), false));
-            Assert.False(w.AreThereCriticalIssues(app, Admin()));
+            Assert.True(w.CheckStepPermission(app, f.DataStepId, f.PhaseId, "W", Admin, false));
+            Assert.False(w.AreThereCriticalIssues(app, Admin));
             Assert.Contains(w.GetRequiredDataItems(app, f.DataStepId, true), d => d.DataMinorName == "Package Name");
 
             Assert.True(w.SavestepComments("Waiting for the vendor media", f.DataStepId, "", "", app, ""));
             Assert.Equal("Waiting for the vendor media", Service(l => l.WorkFlowService).GetStepComments(f.DataStepId, app).Comment);
 
-            WFPhases phase = w.GetApplicationPhases(app, Admin()).Single();
+            WFPhases phase = w.GetApplicationPhases(app, Admin).Single();
             Assert.Equal(("Packaging", true, true), (phase.PhaseName, phase.CurrentPhase, phase.CurrentStepEditable));   // the administrators have W on the phase
-            var steps = w.GetStepsForPhase(app, f.PhaseId, Admin()).ToList();
+            var steps = w.GetStepsForPhase(app, f.PhaseId, Admin).ToList();
             Assert.Equal(new[] { ("Enter package data", true, true), ("Build package", false, true) }, steps.Select(s => (s.StepName, s.CurrentStep, s.StepEditable)));
             // read only on the current step: W on the phase no longer makes it editable
-            WFM.Tests.Requests.JobHost.Exec(Db, "INSERT INTO ams_itemrole (ContractID, ItemID, RoleID, Permission) VALUES ('" + f.ProjectId + "', '" + f.DataStepId + "', '" + AdminRoleID + "', 'R')");
-            Assert.False(w.GetApplicationPhases(app, Admin()).Single().CurrentStepEditable);
-            Assert.Equal(new[] { false, true }, w.GetStepsForPhase(app, f.PhaseId, Admin()).Select(s => s.StepEditable));
+            Exec("INSERT INTO ams_itemrole (ContractID, ItemID, RoleID, Permission) VALUES ('" + f.ProjectId + "', '" + f.DataStepId + "', '" + AdminRoleID + "', 'R')");
+            Assert.False(w.GetApplicationPhases(app, Admin).Single().CurrentStepEditable);
+            Assert.Equal(new[] { false, true }, w.GetStepsForPhase(app, f.PhaseId, Admin).Select(s => s.StepEditable));
         }
     
         [Fact]
         public void R3_AdvanceTheWorkflowStepByStep()
         {
             Flow f = NewFlow("R3");
-            string app = NewRequest(f, Unique("R3 request"));
+            string app = NewApplication(Unique("R3 request"), f.ProjectId);
             DBProvider db = DbProviderFactory.Create(WebTrace.Instance);
             IWorkFlowService w = Service(l => l.WorkFlowService);
             Assert.True(WorkflowHelper.AdvanceWorkflowStep(db, app, f.PhaseId, f.DataStepId, AdminID, 1));
@@ -97,7 +90,7 @@ namespace WFM.Tests.Workflow
         public void R5_CopyARequestWithItsProgress()
         {
             Flow f = NewFlow("R5");
-            string source = NewRequest(f, Unique("R5 request"));
+            string source = NewApplication(Unique("R5 request"), f.ProjectId);
             Assert.True(WorkflowHelper.AdvanceWorkflowStep(DbProviderFactory.Create(WebTrace.Instance), source, f.PhaseId, f.DataStepId, AdminID, 1));
             string name = Unique("R5 copy");
             string copy = Service(l => l.WorkFlowService).CopyWorkFlowInfo(new CopyWorkflow
@@ -116,7 +109,7 @@ namespace WFM.Tests.Workflow
         public void R6_RelatedRequestsAddListDelete()
         {
             Flow f = NewFlow("R6");
-            string a = NewRequest(f, Unique("R6 a")), b = NewRequest(f, Unique("R6 b")), c = NewRequest(f, Unique("R6 c"));
+            string a = NewApplication(Unique("R6 a"), f.ProjectId), b = NewApplication(Unique("R6 b"), f.ProjectId), c = NewApplication(Unique("R6 c"), f.ProjectId);
             IWorkFlowService w = Service(l => l.WorkFlowService);
             var related = w.AddRelatedWorkflows(a, b + "," + c, SystemCompanyID, "Service").ToList();
             Assert.Equal(new[] { b, c }.OrderBy(x => x), related.Select(r => r.ApplicationID).OrderBy(x => x));
@@ -129,7 +122,7 @@ namespace WFM.Tests.Workflow
         public void R4_EnterDataSubmitAndAccept()
         {
             Flow f = NewFlow("R4");
-            string app = NewRequest(f, Unique("R4 request"));
+            string app = NewApplication(Unique("R4 request"), f.ProjectId);
             DBProvider db = DbProviderFactory.Create(WebTrace.Instance);
             var submission = new DataSubmission(db, app);
             System.Data.DataSet data = submission.GetApplicationDataSet();

@@ -5,11 +5,12 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Workflow
 {
     [Collection("Database")]
-    public class TemplateTests : WorkflowTestBase
+    public class TemplateTests : InWebRequest
     {
         public TemplateTests(DatabaseFixture db) : base(db) { }
 
@@ -39,8 +40,8 @@ namespace WFM.Tests.Workflow
         public void T2_TemplatePhasesAndSteps()
         {
             Flow f = NewFlow("T2");   // its phase made by InsertTemplatePhase
-            string open = RequestTests.NewRequest(f, Unique("T2 open")), done = RequestTests.NewRequest(f, Unique("T2 done"));
-            WFM.Tests.Requests.JobHost.Exec(Db, "UPDATE ams_application SET StatusSummary = 90 WHERE ApplicationID = '" + done + "'");   // completed
+            string open = NewApplication(Unique("T2 open"), f.ProjectId), done = NewApplication(Unique("T2 done"), f.ProjectId);
+            Exec("UPDATE ams_application SET StatusSummary = 90 WHERE ApplicationID = '" + done + "'");   // completed
             ITemplate svc = Service(l => l.TemplateService);
             string tid = f.TemplateId, pid = f.PhaseId;
             TemplateStep step = svc.GetTemplateStepItem(pid, tid, WFMEnums.ModelAction.Add, null);
@@ -54,9 +55,9 @@ namespace WFM.Tests.Workflow
             // the open request gets the new step; the completed one keeps its steps, moved to an inactive copy of the template
             Assert.Contains(Service(l => l.WorkFlowService).GetWorkflowNavigationItems(open), n => n.ItemName == "Create package" && n.ItemId != null);   // an item of the request
             Assert.DoesNotContain(Service(l => l.WorkFlowService).GetWorkflowNavigationItems(done), n => n.ItemName == "Create package");
-            string copy = WFM.Tests.Requests.JobHost.Scalar(Db, "SELECT TemplateID FROM ams_application WHERE ApplicationID = '" + done + "'").ToString();
+            string copy = Scalar("SELECT TemplateID FROM ams_application WHERE ApplicationID = '" + done + "'").ToString();
             Assert.NotEqual(tid, copy, StringComparer.OrdinalIgnoreCase);
-            Assert.Equal(0, Convert.ToInt32(WFM.Tests.Requests.JobHost.Scalar(Db, "SELECT Status FROM ams_templates WHERE TemplateID = '" + copy + "'")));
+            Assert.Equal(0, Convert.ToInt32(Scalar("SELECT Status FROM ams_templates WHERE TemplateID = '" + copy + "'")));
 
             TemplateStep edit = svc.GetTemplateStepItem(sid, tid, WFMEnums.ModelAction.Edit, null);
             Assert.Equal("Create package", edit.WFMinorItemDesc);
@@ -65,14 +66,14 @@ namespace WFM.Tests.Workflow
             Assert.Equal("Sign package", svc.GetTemplateStepItem(sid, tid, WFMEnums.ModelAction.Edit, null).WFMinorItemDesc);
             svc.DeleteTemplateStep(edit);
             Assert.DoesNotContain(svc.GetTemplatePhaseItems(tid), n => n.ItemId == sid);
-            Assert.Equal(0L, Convert.ToInt64(WFM.Tests.Requests.JobHost.Scalar(Db, "SELECT COUNT(*) FROM ams_applicationitem WHERE ApplicationID = '" + open + "' AND ItemID = '" + sid + "'")));   // and leaves the open request
+            Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM ams_applicationitem WHERE ApplicationID = '" + open + "' AND ItemID = '" + sid + "'")));   // and leaves the open request
         }
 
         [Fact]
         public void T3_TemplateDataGroupsAndElements()
         {
             ITemplate svc = Service(l => l.TemplateService);
-            string tid = NewTemplate(svc, "T3");
+            string tid = NewTemplate("T3");
             TemplateDataMajorItem group = svc.GetTemplateDataGroup(tid, WFMEnums.ModelAction.Add);
             group.DataMajorItemName = "Package";
             group.DataMajorItemType = WFMEnums.TemplateDataGroupType.WFM;
@@ -135,13 +136,6 @@ namespace WFM.Tests.Workflow
             Assert.NotEqual(app, again);
             Assert.True(Service(l => l.TemplateService).ClearTestTemplate(f.TemplateId));
             Assert.Null(Service(l => l.WorkFlowService).GetWorkflowCurrentStep(again).CurrentWFMajorItemID);
-        }
-
-        internal static string NewTemplate(ITemplate svc, string name)
-        {
-            TemplateMain t = svc.GetTemplateForEdit(Guid.Empty.ToString(), WFMEnums.ModelAction.Add).Template;
-            t.TemplateName = Unique(name);
-            return svc.InsertTemplate(t).TemplateID;
         }
     }
 }

@@ -5,12 +5,13 @@ using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
 using Xunit;
+using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Workflow
 {
     /// <summary>The refusals the template, project and request jobs rest on.</summary>
     [Collection("Database")]
-    public class WorkflowRuleTests : WorkflowTestBase
+    public class WorkflowRuleTests : InWebRequest
     {
         public WorkflowRuleTests(DatabaseFixture db) : base(db) { }
 
@@ -37,7 +38,7 @@ namespace WFM.Tests.Workflow
         public void TestRunOfAnIncompleteTemplateIsRefused()
         {
             ITemplate t = Service(l => l.TemplateService);
-            string id = TemplateTests.NewTemplate(t, "No phases");
+            string id = NewTemplate("No phases");
             string message = t.CreateTestWorkflow(id, "No phases", out bool ok);
             Assert.False(ok);
             Assert.False(string.IsNullOrEmpty(message));
@@ -47,7 +48,7 @@ namespace WFM.Tests.Workflow
         public void CreatingARequestNeedsTheEditPermission()
         {
             Flow f = NewFlow("Rules no edit");
-            WFMUser viewer = Admin();
+            WFMUser viewer = Admin;
             viewer.UserPermissions = viewer.UserPermissions.Where(p => p.Key != (int)WFMEnums.WFM_UI_Permission.EditWF).ToList();
             Assert.Contains(viewer.UserPermissions, p => p.Key == (int)WFMEnums.WFM_UI_Permission.ApplicationRequest_Edit);   // EditWF is a permission of its own
             string name = Unique("Rules request");
