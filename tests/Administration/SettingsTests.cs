@@ -95,9 +95,9 @@ namespace WFM.Tests.Administration
         }
 
         [Fact]
-        public void A17_MessagePanel_CountsReadsAndDeletesTheUsersMessages()
+        public void A17_NotificationsAndMessagePanel_SubscriptionsExcludedMessagesCountedReadDeleted()
         {
-            string person = Guid.NewGuid().ToString();
+            string person = Guid.NewGuid().ToString();   // the message panel (UserNotifications): the user's messages counted, read and deleted
             Exec("INSERT INTO ams_messages (MessageType, MessagePriority, MessageStatus, Subject, Message, PersonId, CreatedOn, MessageFrom) VALUES " +
                 "(1, 1, 0, 'Step assigned', 'Package Visio', '" + person + "', NOW(), '00000000-0000-0000-0000-000000000000')," +
                 "(1, 1, 0, 'Issue opened', 'Visio fails', '" + person + "', NOW(), '" + AdminID + "')," +
@@ -115,6 +115,25 @@ namespace WFM.Tests.Administration
             Assert.Equal(items[0].MessageID, Assert.Single(Service(l => l.UserNotifications, user).GetPanelNotificationItems(false)).MessageID);
             Assert.True(Service(l => l.UserNotifications, user).DeleteNotifications("*"));
             Assert.Empty(Service(l => l.UserNotifications, user).GetPanelNotificationItems(false));
+
+            // the user's subscriptions (MyNotifications): his project's events, one of which he excludes
+            string contract = Guid.NewGuid().ToString(), project = Unique("Win11 rollout");
+            Exec("INSERT INTO ams_person (PersonID, UserName, CompanyID, email, Disabled, IsGroup, IsAutoImported) VALUES ('" + person + "', '" + Unique("watcher") + "', '" + SystemCompanyID + "', 'w@wfm.local', 0, 0, 0)");
+            Exec("INSERT INTO ams_contracts (ContractID, ContractName, CompanyID, TemplateID, IsTestContract) VALUES ('" + contract + "', '" + project + "', '" + SystemCompanyID + "', UUID(), 0)");
+            Exec("INSERT INTO ams_projectemails (ContractID_, EventType, PersonID_) VALUES ('" + contract + "', 3, '" + person + "')");   // status changed + submission
+            INotificationsService notifications = Service(l => l.NotificationsServices);
+            Assert.Contains(notifications.PopulateProjects(person), p => p.Text == project && p.Value.Equals(contract, StringComparison.OrdinalIgnoreCase));
+            var mine = Service(l => l.NotificationsServices).GetNotifications("0", true, null, person).ToList();
+            Assert.Equal(2, mine.Count);
+            Assert.All(mine, n => Assert.True(n.State));
+            Assert.All(mine, n => Assert.Equal(project, n.ProjectName));
+
+            NotificationsList first = mine[0];
+            Assert.True(Service(l => l.NotificationsServices).UpdateState(new NotificationItems { ObjectType = first.ObjectType, EventType = first.EventType, ObjectID = first.ObjectID,
+                SourceRowID = first.SourceRowID, Inherited = first.Inherited, IsVirtual = first.IsVirtual, Status = false }, person));
+            var after = Service(l => l.NotificationsServices).GetNotifications("0", true, null, person).ToList();
+            Assert.False(after.Single(n => n.EventType == first.EventType).State);
+            Assert.True(after.Single(n => n.EventType != first.EventType).State);
         }
         [Fact]
         public void A6_SlaCalendar_WorkDayWeekendsAndHolidaysSavedAndRead()
@@ -184,27 +203,6 @@ namespace WFM.Tests.Administration
             Assert.Equal("Conference", Service(l => l.TimeOffService, user).GetTimeOffData().Single().Description);
             Assert.Equal(1, Service(l => l.TimeOffService, user).DeleteTimeOff(listed.TimeOffID.ToString()));
             Assert.Equal("", Service(l => l.TimeOffService, user).GetTimeOff(person));
-        }
-        [Fact]
-        public void A17_MyNotifications_ListProjectSubscriptionsAndExcludeOne()
-        {
-            string person = Guid.NewGuid().ToString(), contract = Guid.NewGuid().ToString(), project = Unique("Win11 rollout");
-            Exec("INSERT INTO ams_person (PersonID, UserName, CompanyID, email, Disabled, IsGroup, IsAutoImported) VALUES ('" + person + "', '" + Unique("watcher") + "', '" + SystemCompanyID + "', 'w@wfm.local', 0, 0, 0)");
-            Exec("INSERT INTO ams_contracts (ContractID, ContractName, CompanyID, TemplateID, IsTestContract) VALUES ('" + contract + "', '" + project + "', '" + SystemCompanyID + "', UUID(), 0)");
-            Exec("INSERT INTO ams_projectemails (ContractID_, EventType, PersonID_) VALUES ('" + contract + "', 3, '" + person + "')");   // status changed + submission
-            INotificationsService notifications = Service(l => l.NotificationsServices);
-            Assert.Contains(notifications.PopulateProjects(person), p => p.Text == project && p.Value.Equals(contract, StringComparison.OrdinalIgnoreCase));
-            var mine = Service(l => l.NotificationsServices).GetNotifications("0", true, null, person).ToList();
-            Assert.Equal(2, mine.Count);
-            Assert.All(mine, n => Assert.True(n.State));
-            Assert.All(mine, n => Assert.Equal(project, n.ProjectName));
-
-            NotificationsList first = mine[0];
-            Assert.True(Service(l => l.NotificationsServices).UpdateState(new NotificationItems { ObjectType = first.ObjectType, EventType = first.EventType, ObjectID = first.ObjectID,
-                SourceRowID = first.SourceRowID, Inherited = first.Inherited, IsVirtual = first.IsVirtual, Status = false }, person));
-            var after = Service(l => l.NotificationsServices).GetNotifications("0", true, null, person).ToList();
-            Assert.False(after.Single(n => n.EventType == first.EventType).State);
-            Assert.True(after.Single(n => n.EventType != first.EventType).State);
         }
     }
 }

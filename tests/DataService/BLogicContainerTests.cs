@@ -53,32 +53,4 @@ namespace WFM.Tests.DataService
             }
         }
     }
-
-    /// <summary>The two ASMX services describe their web methods, as their ?wsdl page shows them.</summary>
-    public class AsmxServiceDescriptionTests
-    {
-        static string[] Operations(Type service)
-        {
-            var reflector = new System.Web.Services.Description.ServiceDescriptionReflector();
-            reflector.Reflect(service, "http://localhost/" + service.Name + ".asmx");
-            return reflector.ServiceDescriptions.Cast<System.Web.Services.Description.ServiceDescription>()
-                .SelectMany(d => d.PortTypes.Cast<System.Web.Services.Description.PortType>())
-                .SelectMany(p => p.Operations.Cast<System.Web.Services.Description.Operation>()).Select(o => o.Name).Distinct().ToArray();
-        }
-
-        [Fact]
-        public void I6_AdminStudioWebSvc_DescribesItsWebMethods()
-        {
-            string[] ops = Operations(typeof(ASDataService.AdminStudioWebSvc));
-            foreach (string op in new[] { "GetEASchema", "RegisterApplicationWithAS", "GetVersion", "IsASInstalled", "GetWorkflowList", "GetProjectList", "GetWorkflowDetails", "CreateProject", "IsProjectComplete" })
-                Assert.Contains(op, ops);
-        }
-
-        [Fact]
-        public void I7_AttributeBridge_DescribesItsWebMethods()
-        {
-            Assert.Equal(new[] { "CreateDataFromAS", "GetASWorkflowList", "GetAdminStudioVersion", "IsAdminStudioAvailable" },
-                Operations(typeof(ASInterfaceBridge.AttributeBridge)).OrderBy(o => o, StringComparer.Ordinal).ToArray());
-        }
-    }
 }

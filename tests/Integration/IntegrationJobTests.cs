@@ -63,7 +63,7 @@ namespace WFM.Tests.Integration
         }
 
         [Fact]
-        public void I3_PackagesOnARequest_ImportableFilesOnTheUncShare()
+        public void I3_PackagesOnARequest_UncShareFilesTransformsAndASPackageProperties()
         {
             string unc = Path.Combine(Path.GetTempPath(), "wfm-unc-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(unc);
@@ -89,12 +89,8 @@ namespace WFM.Tests.Integration
                 Exec("DELETE FROM AMS_CompanyPreferences WHERE CompanyID = '" + SystemCompanyID + "' AND PreferenceName IN ('UNCSharePath', 'ASImportFormats')");
                 Directory.Delete(unc, true);
             }
-        }
 
-        [Fact]
-        public void I3_ASPackageProperties_SetAndReadOverHttpOnTheAdminStudioServer()
-        {
-            // SQL Server's form of the connection string: WFM sends it to the AdminStudio server (read through SQLDbAccess's SqlConnection)
+            // the package's properties, set and read over HTTP on the AdminStudio server; SQL Server's form of the connection string: WFM sends it to the AdminStudio server (read through SQLDbAccess's SqlConnection)
             var cs = new MySqlConnector.MySqlConnectionStringBuilder(db.ConnectionString);
             DatabaseFixture.SetConnectionString("DefaultConnectionString", "Data Source=127.0.0.1," + cs.Port + ";Initial Catalog=wfm;User ID=root", DatabaseFixture.ProviderName);
             const string prefs = "DELETE FROM AMS_CompanyPreferences WHERE PreferenceName = 'ARAPIServer'", methods = "DELETE FROM AMS_AsIntegrationMethods WHERE MethodId IN (4, 7)";

@@ -49,60 +49,48 @@ namespace WFM.Tests.PublicApi
         }
 
         [Fact]
-        public void P2_ApplicationRequest_CreateSetSaveLoad()
+        public void P2_ApplicationRequest_CreateSetSaveLoadAdvanceAssignAndItsMsiFiles()
         {
-            var session = SignedIn();
-            string name = "O'Brien Tool " + Guid.NewGuid().ToString("N");
-            var created = ApplicationRequest.Create(session, Project, name);
-            created.SetDataItem("Application Name", Group, "Notepad++ 8.6");
-            created.SetDataItem("Package Type", Group, "MSI");
-            created.Save();
+            WithFileShare(root =>
+            {
+                var session = SignedIn();
+                string name = "O'Brien Tool " + Guid.NewGuid().ToString("N");
+                var created = ApplicationRequest.Create(session, Project, name);
+                created.SetDataItem("Application Name", Group, "Notepad++ 8.6");
+                created.SetDataItem("Package Type", Group, "MSI");
+                created.Save();
 
-            var loaded = ApplicationRequest.Load(session, created.ID);
-            Assert.Equal(new[] { name, name }, new[] { created.Name, loaded.Name });
-            Assert.Equal("Notepad++ 8.6", loaded.GetDataItem("Application Name", Group));
-            Assert.Equal("Package Application", loaded.CurrentWorkflowStepName);
+                var loaded = ApplicationRequest.Load(session, created.ID);
+                Assert.Equal(new[] { name, name }, new[] { created.Name, loaded.Name });
+                Assert.Equal("Notepad++ 8.6", loaded.GetDataItem("Application Name", Group));
+                Assert.Equal("Package Application", loaded.CurrentWorkflowStepName);
+
+                Assert.True(created.AdvanceWorkflow(false));
+                Assert.Equal("Test Package", created.CurrentWorkflowStepName);
+                created.SetWorkAssignments(CompanyType.Servicer, "Administrators", "admin");
+                Assert.StartsWith("admin", (string)created.GetWorkAssignments(CompanyType.Servicer)["Administrators"]);
+
+                // its package files on the share: the uploaded MSIs, the completed packages
+                string upload = AdminStudio.Web.FileShare.FileShareHelper.GetAppUploadPath("AMS_SYSTEM", "Contoso", created.Name, created.ID);
+                string download = AdminStudio.Web.FileShare.FileShareHelper.GetDownloadPath("AMS_SYSTEM", "Contoso", created.Name, created.ID);
+                File.WriteAllText(Path.Combine(upload, "setup.msi"), "msi");
+                File.WriteAllText(Path.Combine(upload, "readme.txt"), "txt");
+                File.WriteAllText(Path.Combine(download, "packaged.msi"), "msi");
+                Assert.Equal(new[] { Path.Combine(upload, "setup.msi") }, created.GetMSIFiles().Cast<string>());
+                Assert.Equal(new[] { Path.Combine(download, "packaged.msi") }, created.GetCompletedPackageFiles().Cast<string>());
+            });
         }
 
         [Fact]
-        public void P2_ApplicationRequest_RefusesValuesOutsideTheChoicesAndUnknownNames()
+        public void ApplicationRequest_RefusesValuesOutsideTheChoicesAndUnknownNames()
         {
             var request = ApplicationRequest.Create(SignedIn(), Project, "P2 checks " + Guid.NewGuid().ToString("N"));
             Assert.Equal(new[] { "MSI", "App-V" }, request.GetAvailableChoices("Package Type", Group).Cast<string>());
             Assert.Throws<ArgumentOutOfRangeException>(() => request.SetDataItem("Package Type", Group, "ZIP"));
             Assert.Throws<DataGroupNotFound>(() => request.SetDataItem("Application Name", "No Such Group", "x"));
+            Assert.Throws<RoleNotFound>(() => request.SetWorkAssignments(CompanyType.Servicer, "No Such Role", "admin"));
             var missing = Assert.Throws<ProjectNotFound>(() => ApplicationRequest.Create(request.Session, "No Such Project", "x"));
             Assert.Equal("The project 'No Such Project' was not found.", missing.Message); // StringResources.EXP_PRJ_NOT_FOUND
-        }
-
-        [Fact]
-        public void P2_ApplicationRequest_AdvancesTheWorkflowAndTakesWorkAssignments()
-        {
-            var request = ApplicationRequest.Create(SignedIn(), Project, "P2 advance " + Guid.NewGuid().ToString("N"));
-            request.SetDataItem("Application Name", Group, "7-Zip");
-            request.Save();
-            Assert.True(request.AdvanceWorkflow(false));
-            Assert.Equal("Test Package", request.CurrentWorkflowStepName);
-
-            request.SetWorkAssignments(CompanyType.Servicer, "Administrators", "admin");
-            Assert.StartsWith("admin", (string)request.GetWorkAssignments(CompanyType.Servicer)["Administrators"]);
-            Assert.Throws<RoleNotFound>(() => request.SetWorkAssignments(CompanyType.Servicer, "No Such Role", "admin"));
-        }
-
-        [Fact]
-        public void P2_ApplicationRequest_ListsTheUploadedAndCompletedMsiFiles()
-        {
-            WithFileShare(root =>
-            {
-                var request = ApplicationRequest.Create(SignedIn(), Project, "P2 files " + Guid.NewGuid().ToString("N"));
-                string upload = AdminStudio.Web.FileShare.FileShareHelper.GetAppUploadPath("AMS_SYSTEM", "Contoso", request.Name, request.ID);
-                string download = AdminStudio.Web.FileShare.FileShareHelper.GetDownloadPath("AMS_SYSTEM", "Contoso", request.Name, request.ID);
-                File.WriteAllText(Path.Combine(upload, "setup.msi"), "msi");
-                File.WriteAllText(Path.Combine(upload, "readme.txt"), "txt");
-                File.WriteAllText(Path.Combine(download, "packaged.msi"), "msi");
-                Assert.Equal(new[] { Path.Combine(upload, "setup.msi") }, request.GetMSIFiles().Cast<string>());
-                Assert.Equal(new[] { Path.Combine(download, "packaged.msi") }, request.GetCompletedPackageFiles().Cast<string>());
-            });
         }
 
         [Fact]

@@ -20,7 +20,7 @@ namespace WFM.Tests.Requests
         IWorkFlowService Workflows() => Service(l => l.Workflows);
 
         [Fact]
-        public void R7_RequestDocuments_UploadVersionListAndDelete()
+        public void R7_RequestDocumentsAndFiles_UploadVersionListDeleteAndTheShare()
         {
             string app = NewApplication();
             var wf = Workflows();
@@ -41,13 +41,8 @@ namespace WFM.Tests.Requests
             Assert.Equal(1, wf.DeleteDocument(doc.DocumentID));
             Assert.Empty(wf.GetApplicatinDocuments(app));
             Assert.Null(wf.GetDocumentById(old.DocumentID));
-        }
 
-        [Fact]
-        public void R7_RequestFiles_DownloadableAndUploadedFilesOnTheShare()
-        {
-            string app = NewApplication();
-            var wf = Workflows();
+            // the request's files on the share: the downloadable ones in its folder, the uploaded ones as recorded
             InRequest(() => WithFileShare(root =>
             {
                 Assert.Empty(wf.GetDownLoadableFiles(app));

@@ -1,111 +1,70 @@
-using WFM.Data;
 using WFM.Data.ViewModels;
 using Xunit;
 using static WFM.Data.WFMEnums;
 
 namespace WFM.Tests.WFMData
 {
-    /// <summary>R11: the site-search query builders of 005 (filters, paging, sort) as SearchResultsFactory runs them.</summary>
+    /// <summary>The site-search query builders of 005 (filters, paging, sort) as SearchResultsFactory runs them.</summary>
     public class SiteSearchQueryTests
     {
-        private static SearchRequest Request(string text, SearchEntity type, bool servicer = false, int page = 1, int rows = 10)
+        private static SearchRequest Request(string text, SearchEntity type, int page = 1, int rows = 10)
         {
-            return new SearchRequest(text, page, rows, type, "C1", servicer, null);
+            return new SearchRequest(text, page, rows, type, "C1", false, null);
         }
 
+        /// <summary>The rules of the query builders that the site search test (R11) does not reach: the text escaped, the links of an
+        /// unlicensed DAR, the sequence number matched only for a number, open and closed issues, the email template page, the family
+        /// and the metadata and issue text columns.</summary>
         [Fact]
-        public void R11_SiteSearch_ProjectQueryFiltersOwnCompanyByUpperCasedEscapedName()
+        public void SiteSearchQueries_FilterEachKindOnItsOwnColumnsStateAndPage()
         {
-            var search = new ProjectSearch<ProjectSearchResults>(Request("o'neil", SearchEntity.Project));
-            search.BuildQuery();
-
-            Assert.Contains("Upper(ContractName) LIKE '%O''NEIL%'", search.SqlQuery);
-            Assert.Contains("acmp.companyId ='C1'", search.SqlQuery);
-            Assert.DoesNotContain("AMS_ServiceCompanyJoin", search.SqlQuery);
-            Assert.Contains("ROW_NUMBER() OVER(ORDER BY ContractName)", search.SqlQuery);
-            Assert.Contains("IsTestContract=0", search.SqlQuery);
+            var project = new ProjectSearch<ProjectSearchResults>(Request("o'neil", SearchEntity.Project));
+            project.BuildQuery();
+            Assert.Contains("Upper(ContractName) LIKE '%O''NEIL%'", project.SqlQuery);
+            Assert.Contains("acmp.companyId ='C1'", project.SqlQuery);
+            Assert.DoesNotContain("AMS_ServiceCompanyJoin", project.SqlQuery);
+            Assert.Contains("ROW_NUMBER() OVER(ORDER BY ContractName)", project.SqlQuery);
+            Assert.Contains("IsTestContract=0", project.SqlQuery);
             // The licence check refuses DAR, so results link to the WFM projects page.
-            Assert.Equal("Projects", search.Results.EditLinkController);
-            Assert.Equal("ContractId", search.Results.EditParamField);
-        }
+            Assert.Equal("Projects", project.Results.EditLinkController);
+            Assert.Equal("ContractId", project.Results.EditParamField);
 
-        [Fact]
-        public void ServicerCompanySearchesItsServicedCompaniesToo()
-        {
-            var search = new ProjectSearch<ProjectSearchResults>(Request("x", SearchEntity.Project, servicer: true));
-            search.BuildQuery();
+            foreach (var (text, expected) in new[] { ("42", "Upper(ApplicationLName) like '%42%' or CompanyAppSeqNo=42"), ("pkg", "Upper(ApplicationLName) like '%PKG%')") })
+            {
+                var workflow = new WorkFlowSearchObjets<WorkFlowSearchResults>(Request(text, SearchEntity.Workflow));
+                workflow.BuildQuery();
+                Assert.Contains("(" + expected, workflow.SqlQuery);
+                Assert.Contains("ORDER BY app.ApplicationLName", workflow.SqlQuery);
+                Assert.DoesNotContain("statusSummary", workflow.SqlQuery);
+            }
 
-            Assert.Contains("acmp.companyId ='C1' or acmp.companyId  IN (SELECT CompanyID FROM AMS_ServiceCompanyJoin WHERE ServiceCompanyID='C1')", search.SqlQuery);
-        }
+            foreach (var (type, expected) in new[] { (SearchEntity.Issues_Open, "(AMS_Issues.closedate is null)"), (SearchEntity.Issues_Completed, "(AMS_Issues.closedate is not null)") })
+            {
+                var issues = new IssuesSearchObjects<IssuesSearchResults>(Request("disk", type));
+                issues.BuildQuery();
+                Assert.Contains("IssueAbstract LIKE '%disk%'", issues.SqlQuery);
+                Assert.Contains(expected, issues.SqlQuery);
+                Assert.Contains("ORDER BY IssueText", issues.SqlQuery);
+            }
 
-        [Theory]
-        [InlineData("42", "Upper(ApplicationLName) like '%42%' or CompanyAppSeqNo=42")]
-        [InlineData("pkg", "Upper(ApplicationLName) like '%PKG%')")]
-        public void WorkflowSearchMatchesSequenceNumberOnlyForNumbers(string text, string expected)
-        {
-            var search = new WorkFlowSearchObjets<WorkFlowSearchResults>(Request(text, SearchEntity.Workflow));
-            search.BuildQuery();
+            var mails = new EmailTemplatesSearchObject<EmailTemplatesSearchResults>(Request("welcome", SearchEntity.Email_Templates, page: 3, rows: 20));
+            mails.BuildQuery();
+            Assert.Contains("EmailTemplateName LIKE '%welcome%'", mails.SqlQuery);
+            Assert.Contains("ORDER BY EmailTemplateName", mails.SqlQuery);
+            Assert.EndsWith("WHERE NUMBER BETWEEN ((3 - 1) * 20 + 1) AND (3 * 20) ", mails.SqlQuery);
 
-            Assert.Contains("(" + expected, search.SqlQuery);
-            Assert.Contains("ORDER BY app.ApplicationLName", search.SqlQuery);
-            Assert.DoesNotContain("statusSummary", search.SqlQuery);
-        }
+            var families = new WFFamilySearchObjects<WFFamilySearchResults>(Request("fam", SearchEntity.Workflow_Families));
+            families.BuildQuery();
+            Assert.Contains("Upper(ContainerName) LIKE '%FAM%'", families.SqlQuery);
+            Assert.Contains("ORDER BY ContainerName", families.SqlQuery);
 
-        [Theory]
-        [InlineData(SearchEntity.Completed_Workflows, "ISNULL(statusSummary,0) = 90")]
-        [InlineData(SearchEntity.In_Progress_Workflows, "ISNULL(statusSummary,0) <> 90")]
-        public void WorkflowSearchFiltersByCompletion(SearchEntity type, string expected)
-        {
-            var search = new WorkFlowSearchObjets<WorkFlowSearchResults>(Request("a", type));
-            search.BuildQuery();
-
-            Assert.Contains(expected, search.SqlQuery);
-        }
-
-        [Theory]
-        [InlineData(SearchEntity.Issues_Open, "(AMS_Issues.closedate is null)")]
-        [InlineData(SearchEntity.Issues_Completed, "(AMS_Issues.closedate is not null)")]
-        public void IssueSearchFiltersByClosedState(SearchEntity type, string expected)
-        {
-            var search = new IssuesSearchObjects<IssuesSearchResults>(Request("disk", type));
-            search.BuildQuery();
-
-            Assert.Contains("IssueAbstract LIKE '%disk%'", search.SqlQuery);
-            Assert.Contains(expected, search.SqlQuery);
-            Assert.Contains("ORDER BY IssueText", search.SqlQuery);
-        }
-
-        [Fact]
-        public void EmailTemplateSearchReturnsOnlyTheRequestedPage()
-        {
-            var search = new EmailTemplatesSearchObject<EmailTemplatesSearchResults>(Request("welcome", SearchEntity.Email_Templates, page: 3, rows: 20));
-            search.BuildQuery();
-
-            Assert.Contains("EmailTemplateName LIKE '%welcome%'", search.SqlQuery);
-            Assert.Contains("ORDER BY EmailTemplateName", search.SqlQuery);
-            Assert.EndsWith("WHERE NUMBER BETWEEN ((3 - 1) * 20 + 1) AND (3 * 20) ", search.SqlQuery);
-        }
-
-        [Fact]
-        public void WorkflowFamilySearchMatchesContainerNames()
-        {
-            var search = new WFFamilySearchObjects<WFFamilySearchResults>(Request("fam", SearchEntity.Workflow_Families));
-            search.BuildQuery();
-
-            Assert.Contains("Upper(ContainerName) LIKE '%FAM%'", search.SqlQuery);
-            Assert.Contains("ORDER BY ContainerName", search.SqlQuery);
-        }
-
-        [Theory]
-        [InlineData(SearchEntity.Workflow_Metadata, "(AI.DataText LIKE '%blue%' )")]
-        [InlineData(SearchEntity.Workflow_Issue_Text, "(I.IssueText LIKE '%blue%' )")]
-        public void MetadataAndIssueTextSearchLookInTheirOwnColumn(SearchEntity type, string expected)
-        {
-            var search = new WFMetadataAndIssueSearchObject<WFMetadataAndIssueSearchResults>(Request("blue", type));
-            search.BuildQuery();
-
-            Assert.Contains(expected, search.SqlQuery);
-            Assert.Contains("amc.companyId ='C1'", search.SqlQuery);
+            foreach (var (type, expected) in new[] { (SearchEntity.Workflow_Metadata, "(AI.DataText LIKE '%blue%' )"), (SearchEntity.Workflow_Issue_Text, "(I.IssueText LIKE '%blue%' )") })
+            {
+                var metadata = new WFMetadataAndIssueSearchObject<WFMetadataAndIssueSearchResults>(Request("blue", type));
+                metadata.BuildQuery();
+                Assert.Contains(expected, metadata.SqlQuery);
+                Assert.Contains("amc.companyId ='C1'", metadata.SqlQuery);
+            }
         }
     }
 }

@@ -30,7 +30,7 @@ namespace WFM.Tests.WebControls
         }
 
         [Fact]
-        public void W1_GridColumnsFollowModelAttributes()
+        public void W1_Grid_ColumnsFromModelAttributesLinkColumnAndSortAndPageLinks()
         {
             Guid older = Guid.NewGuid(), newer = Guid.NewGuid();
             var rows = new List<UserNotificationsList>
@@ -48,35 +48,27 @@ namespace WFM.Tests.WebControls
             Assert.True(html.IndexOf("data-key=\"" + newer + "\"") < html.IndexOf("data-key=\"" + older + "\""), "sorted by CreatedOn, newest first");
             Assert.Contains("[Templates/ShowNotification]", html);
             Assert.Contains("[GridOptions]", html);
-        }
 
-        [Fact]
-        public void W1_HeaderAndPagerLinksSortAndPageTheGrid()
-        {
-            // 13 values named S99 (id 1) down to S87 (id 13); ten rows a page
-            var rows = Enumerable.Range(1, 13).Select(i => new WorkflowStatusList { StatusId = i, StatusName = "S" + (100 - i), Status = "Active" }).ToList();
-            Func<string, string> page = query => { using (var view = new ViewHarness<List<WorkflowStatusList>>(rows, query)) return view.Render(ui => ui.WFMGrid(rows, persistFilter: false)); };
-            Func<string, string, string> link = (html, pattern) => System.Web.HttpUtility.HtmlDecode(Regex.Match(html, pattern + " href=\"/Test/Index\\?([^\"]*)\"").Groups[1].Value);
-            Func<string, string> ids = html => string.Join(",", Regex.Matches(html, "/WorkflowStatus/Edit/(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
+            // a link column links to its action with the row's id
+            Guid id = Guid.NewGuid();
+            var companies = new List<CompanyList> { new CompanyList { Company = "ACME", CompanyID = id, CRMID = "C1" } };
+            using (var view = new ViewHarness<List<CompanyList>>(companies))
+                html = view.Render(ui => ui.WFMBindGrid(companies, showTitlePanel: false, persistFilter: false, setExportGrid: false));
+
+            Assert.Contains("<a href=\"/Company/Edit/" + id + "\">ACME</a>", html);
+            Assert.DoesNotContain("data-field=\"CompanyID\"", html);
+
+            // the header and pager links sort and page it: 13 values named S99 (id 1) down to S87 (id 13); ten rows a page
+            var statuses = Enumerable.Range(1, 13).Select(i => new WorkflowStatusList { StatusId = i, StatusName = "S" + (100 - i), Status = "Active" }).ToList();
+            Func<string, string> page = query => { using (var view = new ViewHarness<List<WorkflowStatusList>>(statuses, query)) return view.Render(ui => ui.WFMGrid(statuses, persistFilter: false)); };
+            Func<string, string, string> link = (h, pattern) => System.Web.HttpUtility.HtmlDecode(Regex.Match(h, pattern + " href=\"/Test/Index\\?([^\"]*)\"").Groups[1].Value);
+            Func<string, string> ids = h => string.Join(",", Regex.Matches(h, "/WorkflowStatus/Edit/(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
 
             string first = page("");
             Assert.Equal("1,2,3,4,5,6,7,8,9,10", ids(first));
             string sorted = page(link(first, "<th data-field=\"StatusName\"><a"));
             Assert.Equal("13,12,11,10,9,8,7,6,5,4", ids(sorted));
             Assert.Equal("3,2,1", ids(page(link(sorted, "</b><a class=\"page\""))));   // the last page, still by name
-        }
-
-        [Fact]
-        public void W1_LinkColumnLinksToItsActionWithTheRowId()
-        {
-            Guid id = Guid.NewGuid();
-            var rows = new List<CompanyList> { new CompanyList { Company = "ACME", CompanyID = id, CRMID = "C1" } };
-            string html;
-            using (var view = new ViewHarness<List<CompanyList>>(rows))
-                html = view.Render(ui => ui.WFMBindGrid(rows, showTitlePanel: false, persistFilter: false, setExportGrid: false));
-
-            Assert.Contains("<a href=\"/Company/Edit/" + id + "\">ACME</a>", html);
-            Assert.DoesNotContain("data-field=\"CompanyID\"", html);
         }
 
         [Fact]
@@ -199,18 +191,14 @@ namespace WFM.Tests.WebControls
         }
 
         [Fact]
-        public void W6_NavBarExtensionFailingTheSchemaIsRefused()
+        public void NavBar_RefusesAnExtensionFailingTheSchemaAndEntriesWithoutTheirPermission()
         {
             string ext = TempXml("<WFM.Nav><Main><Title>Extra</Title></Main></WFM.Nav>");
             var loader = new NavExtension(NavXml, ext, Xsd);
 
             Assert.False(loader.IsValid());
             Assert.Contains("Title", loader.ValidationErrors);
-        }
 
-        [Fact]
-        public void W6_NavEntriesNeedTheirPermission()
-        {
             var user = new WFMUser { UserPermissions = new[] { new KeyValuePair<int, string>(101, "Company_View") } };
             var nav = new WFMNav { Main = { new WFMNavMain { Name = "Admin", SubItem = {
                 new WFMNavItem { Name = "Companies", Url = "/c", Permission = "Company_View" },

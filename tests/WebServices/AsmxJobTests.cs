@@ -16,12 +16,25 @@ namespace WFM.Tests.WebServices
     {
         public AsmxJobTests(DatabaseFixture db) : base(db) { }
 
+        /// <summary>The web methods a service describes, as its ?wsdl page shows them.</summary>
+        static string[] Operations(Type service)
+        {
+            var reflector = new System.Web.Services.Description.ServiceDescriptionReflector();
+            reflector.Reflect(service, "http://localhost/" + service.Name + ".asmx");
+            return reflector.ServiceDescriptions.Cast<System.Web.Services.Description.ServiceDescription>()
+                .SelectMany(d => d.PortTypes.Cast<System.Web.Services.Description.PortType>())
+                .SelectMany(p => p.Operations.Cast<System.Web.Services.Description.Operation>()).Select(o => o.Name).Distinct().ToArray();
+        }
+
         static string ProjectXml(string app, string major, string extra = "") =>
             "<NewProject><WorkflowID>1</WorkflowID><AppGUID>" + app + "</AppGUID><WFMajorItemGUID>" + major + "</WFMajorItemGUID>" + extra + "</NewProject>";
 
         [Fact]
         public void I6_AdminStudioWebSvc_CatalogQueriesAndProjectLifecycle()
         {
+            string[] ops = Operations(typeof(AdminStudioWebSvc));
+            foreach (string op in new[] { "GetEASchema", "RegisterApplicationWithAS", "GetVersion", "IsASInstalled", "GetWorkflowList", "GetProjectList", "GetWorkflowDetails", "CreateProject", "IsProjectComplete" })
+                Assert.Contains(op, ops);
             var svc = new AdminStudioWebSvc();
             Assert.Equal("22.0", svc.GetVersion());
             Assert.True(svc.IsASInstalled());
@@ -68,6 +81,8 @@ namespace WFM.Tests.WebServices
         [Fact]
         public void I7_AttributeBridge_MakesEADataGroupAndListsWorkflows()
         {
+            Assert.Equal(new[] { "CreateDataFromAS", "GetASWorkflowList", "GetAdminStudioVersion", "IsAdminStudioAvailable" },
+                Operations(typeof(AttributeBridge)).OrderBy(o => o, StringComparer.Ordinal).ToArray());
             var bridge = new AttributeBridge();
             Assert.Equal("22.0", bridge.GetAdminStudioVersion());
             Assert.True(bridge.IsAdminStudioAvailable());

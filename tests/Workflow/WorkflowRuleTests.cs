@@ -16,7 +16,7 @@ namespace WFM.Tests.Workflow
         public WorkflowRuleTests(DatabaseFixture db) : base(db) { }
 
         [Fact]
-        public void DuplicateTemplateAndProjectNamesAreRefused()
+        public void Refused_DuplicateTemplateAndProjectNamesTestRunOfAnIncompleteTemplateRequestWithoutEditPermission()
         {
             Flow f = NewFlow("Rules");
             ITemplate t = Service(l => l.TemplateService);
@@ -32,28 +32,19 @@ namespace WFM.Tests.Workflow
             project.CompanyId = new Guid(SystemCompanyID);
             project.TemplateId = new Guid(f.TemplateId);
             Assert.False(p.Save(project, SystemCompanyID));
-        }
 
-        [Fact]
-        public void TestRunOfAnIncompleteTemplateIsRefused()
-        {
-            ITemplate t = Service(l => l.TemplateService);
-            string id = NewTemplate("No phases");
-            string message = t.CreateTestWorkflow(id, "No phases", out bool ok);
+            // a test run of a template without phases
+            string message = Service(l => l.TemplateService).CreateTestWorkflow(NewTemplate("No phases"), "No phases", out bool ok);
             Assert.False(ok);
             Assert.False(string.IsNullOrEmpty(message));
-        }
 
-        [Fact]
-        public void CreatingARequestNeedsTheEditPermission()
-        {
-            Flow f = NewFlow("Rules no edit");
+            // a request of a user without EditWF
             WFMUser viewer = Admin;
-            viewer.UserPermissions = viewer.UserPermissions.Where(p => p.Key != (int)WFMEnums.WFM_UI_Permission.EditWF).ToList();
-            Assert.Contains(viewer.UserPermissions, p => p.Key == (int)WFMEnums.WFM_UI_Permission.ApplicationRequest_Edit);   // EditWF is a permission of its own
-            string name = Unique("Rules request");
-            Assert.Equal("", Service(l => l.WorkFlowService).AddInternalWorkFlow(new WorkFlow { Name = name, ProjectID = f.ProjectId }, viewer));
-            Assert.False(Service(l => l.WorkFlowService).DoesWFNameExits(name, viewer));
+            viewer.UserPermissions = viewer.UserPermissions.Where(q => q.Key != (int)WFMEnums.WFM_UI_Permission.EditWF).ToList();
+            Assert.Contains(viewer.UserPermissions, q => q.Key == (int)WFMEnums.WFM_UI_Permission.ApplicationRequest_Edit);   // EditWF is a permission of its own
+            string request = Unique("Rules request");
+            Assert.Equal("", Service(l => l.WorkFlowService).AddInternalWorkFlow(new WorkFlow { Name = request, ProjectID = f.ProjectId }, viewer));
+            Assert.False(Service(l => l.WorkFlowService).DoesWFNameExits(request, viewer));
         }
     }
 }
