@@ -111,6 +111,8 @@ namespace WFM.Tests.Administration
             var consumer = new WFMUser { PersonID = Guid.NewGuid().ToString(), CompanyId = company.ToString(), UserPermissions = new System.Collections.Generic.KeyValuePair<int, string>[0] };
             Assert.Empty(Service(l => l.DashboardServices).GetRequestData(consumer, company.ToString()));
             Assert.Single(Service(l => l.DashboardServices).GetCompanyProjectNames(consumer, company.ToString()));
+            Assert.Empty(Service(l => l.DashboardServices).GetCompletedRequestData(consumer, company.ToString()));
+            Assert.Empty(Service(l => l.DashboardServices).GetIssueData(consumer, company.ToString()));
         }
 
         [Fact]

@@ -70,6 +70,7 @@ namespace WFM.Tests.Workflow
             AssignWorksListModel row = Service(l => l.WorkAssignmentServices).GetAssignWorksList(SystemCompanyID, "", "1").Single(x => x.ApplicationID == new Guid(app));
             Assert.Equal("admin", row.UserName);
             Assert.Equal("Administrators", row.Roles);
+            Assert.Contains(Service(l => l.WorkFlowService).GetWorkFlow(Admin, SystemCompanyID, true), x => x.ApplicationID == new Guid(app));   // the requests assigned to me
 
             Assert.True(Service(l => l.WorkAssignmentServices).RemoveAssignment(AdminRoleID, AdminID, app));
             Assert.DoesNotContain(Service(l => l.WorkAssignmentServices).GetAssignWorksList(SystemCompanyID, "", "1"), x => x.ApplicationID == new Guid(app));
