@@ -31,12 +31,13 @@ namespace WFM.Tests.Administration
             Assert.True(Service(l => l.RolesServices).SaveRole(edit));
             Assert.Equal("101,3011", Scalar("SELECT GROUP_CONCAT(PermissionID ORDER BY PermissionID) FROM ams_rolepermission WHERE RoleID = '" + roleId + "'"));
             // the roles page's permission tree: tasks and permissions in one UNION, the granted one ticked
-            RolesEditModel tree;
+            RolesEditModel tree = null;
             string web = System.IO.Path.Combine(DatabaseFixture.RepoRoot(), "WFMWeb") + System.IO.Path.DirectorySeparatorChar;   // config/Filter.xml
-            EnterRequest(web);
-            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", web, "", "", new System.IO.StringWriter()));
-            try { tree = Service(l => l.RolesServices).GetRoleForEdit(Admin, roleId, SystemCompanyID); }
-            finally { LeaveRequest(); }
+            InRequest(() =>
+            {
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", web, "", "", new System.IO.StringWriter()));
+                tree = Service(l => l.RolesServices).GetRoleForEdit(Admin, roleId, SystemCompanyID);
+            }, web);
             Assert.Contains(tree.WFMrolesItemList, r => r.ID == "101P" && r.IsChecked);
             Assert.Contains(tree.WFMrolesItemList, r => r.PermissionID == "0" && !r.IsChecked);
             Assert.Equal("101P", tree.WFMSelectRolesList);

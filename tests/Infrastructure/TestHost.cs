@@ -82,6 +82,7 @@ namespace WFM.Tests.Infrastructure
             return id;
         }
 
+        /// <summary>A new template, made as the templates page makes it.</summary>
         public static string NewTemplate(string name)
         {
             ITemplate svc = Service(l => l.TemplateService);
@@ -143,7 +144,7 @@ namespace WFM.Tests.Infrastructure
         /// <summary>Makes the current thread look like a request of a web application in appPath (default: a temp folder): Mono's
         /// configuration then reads web settings without a hosting environment. The session begins as the web application begins
         /// each one (Global.asax Session_Start, called by name as ASP.NET calls it).</summary>
-        public static HttpContext EnterRequest(string appPath = null)
+        public static void EnterRequest(string appPath = null)
         {
             appPath = appPath ?? Path.Combine(Path.GetTempPath(), "wfm-app") + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(appPath);
@@ -154,7 +155,6 @@ namespace WFM.Tests.Infrastructure
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             SetWebSettings(Settings);   // inside a request Mono reads another (the web application's) configuration
             typeof(WFMWeb.MvcApplication).GetMethod("Session_Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new WFMWeb.MvcApplication(), null);
-            return HttpContext.Current;
         }
 
         public static void LeaveRequest()
