@@ -16,11 +16,13 @@ include $S/core.schema
 include $S/cosine.schema
 include $S/inetorgperson.schema
 include $HERE/ad.schema
+# as AD: a bind without a password (Mono binds anonymously for an empty one) is no sign-in, searches need a bound user
+require authc
 pidfile $DIR/slapd.pid
 modulepath /usr/lib/ldap
 moduleload back_mdb
 database mdb
-suffix "dc=wfm,dc=local"
+suffix "DC=wfm,DC=local"
 rootdn "cn=admin,dc=wfm,dc=local"
 rootpw admin
 directory $DIR/db
@@ -31,7 +33,7 @@ CONF
   slapadd -q -f "$DIR/slapd.conf" -l "$HERE/directory.ldif"
   /usr/sbin/slapd -f "$DIR/slapd.conf" -h "ldap://127.0.0.1:$PORT/"
   for i in $(seq 1 50); do
-    ldapsearch -x -H "ldap://127.0.0.1:$PORT" -b "dc=wfm,dc=local" -s base >/dev/null 2>&1 && { echo "slapd on ldap://127.0.0.1:$PORT"; exit 0; }
+    ldapsearch -x -H "ldap://127.0.0.1:$PORT" -D "cn=admin,dc=wfm,dc=local" -w admin -b "DC=wfm,DC=local" -s base >/dev/null 2>&1 && { echo "slapd on ldap://127.0.0.1:$PORT"; exit 0; }
     sleep 0.2
   done
   echo "slapd did not start" >&2; exit 1 ;;

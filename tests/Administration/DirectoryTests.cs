@@ -81,11 +81,12 @@ namespace WFM.Tests.Administration
             // the directory user's password arrives scrambled; xorDecrypt.js undoes it before the LDAP bind
             string jdoe = Guid.NewGuid().ToString();
             Scalar("INSERT INTO ams_person (PersonID, UserName, FName, LName, CompanyID, Disabled, IsGroup, IsAutoImported, DirectoryServiceID, DistinguishedName) VALUES ('" +
-                jdoe + "', 'jdoe', 'John', 'Doe', '" + SystemCompanyID + "', 0, 0, 0, '" + dsId + "', 'cn=John Doe,ou=Users,dc=wfm,dc=local')");
+                jdoe + "', 'jdoe', 'John', 'Doe', '" + SystemCompanyID + "', 0, 0, 0, '" + dsId + "', 'CN=John Doe,OU=Users,DC=wfm,DC=local')");
             ApplicationUser john = Service(l => l.LoginService).Login("jdoe", null, dsId, login.GetUserType(false, dsId), Form(DirectoryFixture.Password), WebApp());
             Assert.True(john.IsAuthenticated, john.ErrorStatus);
             Assert.Equal(jdoe, john.PersonID);
             Assert.False(Service(l => l.LoginService).Login("jdoe", null, dsId, EUserType.eutLDAP, Form("not-it"), WebApp()).IsAuthenticated);
+            Assert.False(Service(l => l.LoginService).Login("jdoe", null, dsId, EUserType.eutLDAP, Form(""), WebApp()).IsAuthenticated);   // no password: an anonymous bind
 
             // a guest signs in by name only, as a database account
             Assert.Equal(EUserType.eutGuest, login.GetUserType(true, "0"));
@@ -147,12 +148,12 @@ namespace WFM.Tests.Administration
             Assert.Contains(Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dsId, true, true, null), g => g.Value.Contains("Packagers") || g.Text.Contains("Packagers"));
 
             // the directory group imported as a group account holding the administrators role: its people are found by role
-            var group = new AccountsGroupsEditModel { DistinguishedName = "cn=Packagers,ou=Groups,dc=wfm,dc=local", DirectoryServiceID = dsId, UserName = "Packagers", IsGroup = 1, CompanyId = SystemCompanyID };
+            var group = new AccountsGroupsEditModel { DistinguishedName = "CN=Packagers,OU=Groups,DC=wfm,DC=local", DirectoryServiceID = dsId, UserName = "Packagers", IsGroup = 1, CompanyId = SystemCompanyID };
             group.SelectedRoles.Add("00000000-0000-0000-0000-000000000002");
             Assert.True(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(group, Admin, AdminPersonID));
             System.Collections.Generic.List<AccountsGroupsList> byRole = null;
             InRequest(() => byRole = Service(l => l.DirectoryService).GetAdusersByRoes(SystemCompanyID, "").ToList());
-            Assert.Contains(byRole, p => p.AccountName.StartsWith("cn=John Doe") && p.DistinguishedName.EndsWith("\\jdoe"));   // a member of Packagers
+            Assert.Contains(byRole, p => p.AccountName.StartsWith("CN=John Doe") && p.DistinguishedName.EndsWith("\\jdoe"));   // a member of Packagers
             Assert.All(byRole, p => Assert.Equal("00000000-0000-0000-0000-000000000002", p.RoleId, StringComparer.OrdinalIgnoreCase));
 
             // a database account with the administrators role

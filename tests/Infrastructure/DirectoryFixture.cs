@@ -15,8 +15,8 @@ namespace WFM.Tests.Infrastructure
     /// whole run and are all searched (e.g. by the people search), so their server must live as long as the database.</summary>
     public sealed class DirectoryFixture : IDisposable
     {
-        public const string BaseDN = "dc=wfm,dc=local";
-        public const string AdminDN = "cn=ldapadmin,ou=Users,dc=wfm,dc=local";
+        public const string BaseDN = "DC=wfm,DC=local";
+        public const string AdminDN = "CN=ldapadmin,OU=Users,DC=wfm,DC=local";
         public const string Password = "Passw0rd!";
         public int Port { get; }
         static readonly object gate = new object();

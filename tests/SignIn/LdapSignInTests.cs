@@ -12,7 +12,7 @@ namespace WFM.Tests.SignIn
     [Collection("Database")]
     public class LdapSignInTests : IClassFixture<DirectoryFixture>
     {
-        const string JohnDN = "cn=John Doe,ou=Users,dc=wfm,dc=local";
+        const string JohnDN = "CN=John Doe,OU=Users,DC=wfm,DC=local";
         readonly DatabaseFixture db;
         readonly DirectoryFixture ldap;
         static string s_directoryServiceID;
@@ -69,12 +69,12 @@ namespace WFM.Tests.SignIn
             var util = new LdapUtil(new DirectoryServiceConnection(provider, DirectoryServiceID(provider)));
 
             string[] groups = util.GetUserGroups(JohnDN);
-            Assert.Contains("cn=WFM Admins,ou=Groups,dc=wfm,dc=local", groups);
-            Assert.Contains("cn=Packagers,ou=Groups,dc=wfm,dc=local", groups);
+            Assert.Contains("CN=WFM Admins,OU=Groups,DC=wfm,DC=local", groups);
+            Assert.Contains("CN=Packagers,OU=Groups,DC=wfm,DC=local", groups);
             Assert.Equal("jdoe@wfm.local", util.GetEmailAddress(JohnDN));
 
             LdapUser found = util.GetLdapUserInfo("WFM\\asmith");
-            Assert.Equal("cn=Anna Smith,ou=Users,dc=wfm,dc=local", found.DistinguishedName);
+            Assert.Equal("CN=Anna Smith,OU=Users,DC=wfm,DC=local", found.DistinguishedName);
             Assert.Equal("Anna Smith", found.DisplayName);
 
             Assert.True(util.GetAllGroups().ContainsKey("WFMLDAP" + ldap.Port + "\\Packagers"));

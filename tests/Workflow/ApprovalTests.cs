@@ -14,9 +14,10 @@ using Xunit;
 namespace WFM.Tests.Workflow
 {
     [Collection("Database")]
-    public class ApprovalTests : WorkflowTestBase
+    public class ApprovalTests : WorkflowTestBase, IClassFixture<DirectoryFixture>
     {
-        public ApprovalTests(DatabaseFixture db) : base(db) { }
+        readonly DirectoryFixture ldap;
+        public ApprovalTests(DatabaseFixture db, DirectoryFixture ldap) : base(db) { this.ldap = ldap; }
 
         [Fact]
         public void T8_ApprovalTemplateListEditSaveDelete()
@@ -74,6 +75,17 @@ namespace WFM.Tests.Workflow
             ApplicationItemApprover added = ApplicationItemApprover.Instance_By_ApplicationItemApproval(db, approval.ApplicationItemApprovalID).Cast<ApplicationItemApprover>().Single(x => x.PersonID_ == jdoe);
             Assert.True(added.AddedByRequester);
             Assert.Equal(2, added.Level);
+
+            // a directory user picked by the DN the directory browse lists (as the picker sends it: DN~directory~company) is imported
+            DirectoryServiceEdit ds = Service(l => l.DirectoryService).DirectoryServiceEdit(null);
+            (ds.DirectoryServiceName, ds.HostName, ds.HostPort, ds.BaseDN, ds.DomainName, ds.AdminUserName, ds.AdminPassword) =
+                (Unique("T9 directory"), "127.0.0.1", ldap.Port, DirectoryFixture.BaseDN, "wfm.local", DirectoryFixture.AdminDN, DirectoryFixture.Password);
+            Assert.True(Service(l => l.DirectoryService).Save(ds));
+            string dir = Service(l => l.DirectoryService).GetDirectoryServices().Single(d => d.DirectoryServiceName == ds.DirectoryServiceName).DirectoryServiceID.ToString();
+            var anna = Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dir, false, true, null).Single(u => u.Value.EndsWith("\\asmith"));
+            string imported = Service(l => l.ApprovalServices).AddLdapUser(anna.Text + "~" + dir + "~" + SystemCompanyID, anna.Value, true, out _);
+            Assert.Equal("CN=Anna Smith,OU=Users,DC=wfm,DC=local", AdminStudio.Data.RelationalObjects.Person.Instance(db, imported)?.DistinguishedName);
+            Assert.True(Service(l => l.ApprovalServices).AddAccountToApprover(app, f.WorkStepId, imported));
         }
     }
 }
