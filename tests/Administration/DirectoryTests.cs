@@ -41,6 +41,10 @@ namespace WFM.Tests.Administration
             return Service(l => l.DirectoryService).GetDirectoryServices().Single(d => d.DirectoryServiceName == ds.DirectoryServiceName).DirectoryServiceID.ToString();
         }
 
+        /// <summary>This machine's open connections to the directory (/proc/net/tcp: remote port, state ESTABLISHED).</summary>
+        int OpenConnections() => File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            .Count(f => f[2].EndsWith(":" + ldap.Port.ToString("X4")) && f[3] == "01");
+
         /// <summary>What the login page posts: each character XORed with the seed's, four hex digits each.</summary>
         static string Scramble(string password, string seed) =>
             string.Concat(password.Select((ch, i) => ((int)(ch ^ seed[i % seed.Length])).ToString("x4")));
@@ -143,9 +147,11 @@ namespace WFM.Tests.Administration
             string dsId = SaveDirectoryService();
             IAccountsGroupsService accounts = Service(l => l.AccountsGroupsServices);
             Assert.Contains(accounts.GetDirectoryServices().DirectoryServiceList, d => d.Value.Equals(dsId, StringComparison.OrdinalIgnoreCase));
+            int open = OpenConnections();
             var users = Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dsId, false, true, null);
             var anna = users.Single(u => u.Text.Contains("Anna Smith") || u.Value.Contains("Anna Smith"));
             Assert.Contains(Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dsId, true, true, null), g => g.Value.Contains("Packagers") || g.Text.Contains("Packagers"));
+            Assert.True(OpenConnections() <= open);   // the browse closes the directory connections it opens
 
             // the directory group imported as a group account holding the administrators role: its people are found by role
             var group = new AccountsGroupsEditModel { DistinguishedName = "CN=Packagers,OU=Groups,DC=wfm,DC=local", DirectoryServiceID = dsId, UserName = "Packagers", IsGroup = 1, CompanyId = SystemCompanyID };

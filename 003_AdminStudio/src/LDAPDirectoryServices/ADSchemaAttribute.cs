@@ -62,12 +62,18 @@ namespace LDAPDirectoryServices
 				String strConfig = RootDse.Read( strDomainName, null, strUserName, strPassword, "configurationNamingContext" );
 				if ( !String.IsNullOrEmpty( strConfig ) )
 				{
-					using (DirectoryEntry oPartitions = new DirectoryEntry( "LDAP://" + strDomainName + "/CN=Partitions," + strConfig, strUserName, strPassword ))
-					using (DirectorySearcher oSearcher = new DirectorySearcher( oPartitions, "(&(nETBIOSName=*)(dnsRoot=" + strDomainName + "))", new[] { "nETBIOSName" } ))
+					DirectoryEntry oPartitions = new DirectoryEntry( "LDAP://" + strDomainName + "/CN=Partitions," + strConfig, strUserName, strPassword );
+					DirectorySearcher oSearcher = new DirectorySearcher( oPartitions, "(&(nETBIOSName=*)(dnsRoot=" + strDomainName + "))", new[] { "nETBIOSName" } );
+					try
 					{
 						SearchResult oResult = oSearcher.FindOne();
 						if ( oResult != null && oResult.Properties["nETBIOSName"].Count > 0 )
 							return oResult.Properties["nETBIOSName"][0].ToString();
+					}
+					finally
+					{
+						LdapConnection.Release( oSearcher );
+						LdapConnection.Release( oPartitions );
 					}
 				}
 			}
@@ -87,16 +93,18 @@ namespace LDAPDirectoryServices
 				// Windows names the root DSE "RootDSE"; Mono reads it at the server path with no DN.
 				foreach( String strPath in new[] { "LDAP://" + strServer + "/RootDSE", "LDAP://" + strServer } )
 				{
+					DirectoryEntry oEntry = new DirectoryEntry( strPath, strUserName, strPassword );
 					try
 					{
-						using (DirectoryEntry oEntry = new DirectoryEntry( strPath, strUserName, strPassword ))
-						{
-							oEntry.RefreshCache( new[] { strAttribute } );
-							if ( oEntry.Properties.Contains( strAttribute ) && oEntry.Properties[strAttribute].Count > 0 )
-								return Convert.ToString( oEntry.Properties[strAttribute][0] );
-						}
+						oEntry.RefreshCache( new[] { strAttribute } );
+						if ( oEntry.Properties.Contains( strAttribute ) && oEntry.Properties[strAttribute].Count > 0 )
+							return Convert.ToString( oEntry.Properties[strAttribute][0] );
 					}
 					catch( Exception ) { }
+					finally
+					{
+						LdapConnection.Release( oEntry );
+					}
 				}
 			}
 			catch( Exception ) { }

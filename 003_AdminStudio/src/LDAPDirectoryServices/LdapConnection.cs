@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.DirectoryServices;
+using System.Reflection;
 
 namespace LDAPDirectoryServices
 {
@@ -61,8 +63,15 @@ namespace LDAPDirectoryServices
 			{
 				// Bind and read the entry once (a wrong password or a missing entry fails here); the root node is a
 				// fresh entry with the same credentials, as a read closes the connection it was made on.
-				using (DirectoryEntry oProbe = CreateEntry())
+				DirectoryEntry oProbe = CreateEntry();
+				try
+				{
 					oProbe.RefreshCache();
+				}
+				finally
+				{
+					Release( oProbe );
+				}
 				m_oRootNode		= CreateEntry();
 				return true;
 			}
@@ -90,9 +99,30 @@ namespace LDAPDirectoryServices
 		{
 			if ( m_oRootNode != null )
 			{
-				m_oRootNode.Dispose();
+				Release( m_oRootNode );
 				m_oRootNode	= null;
 			}
+		}
+
+		/// <summary>
+		/// Disposes an entry or searcher and the connection it opened. Mono's LDAP client (its private _conn), closing a connection
+		/// bound with a name and password, sends an unbind and closes the socket under its own reader thread, which then dies of an
+		/// ObjectDisposedException (or the closing thread of a NullReferenceException, or the runtime of a segfault) and takes the
+		/// process down; bound anonymously first, the connection has nothing to unbind and closes cleanly.
+		/// </summary>
+		internal static void Release( Component oDirectoryObject )
+		{
+			FieldInfo oField	= oDirectoryObject.GetType().GetField( "_conn", BindingFlags.Instance | BindingFlags.NonPublic );
+			object oConnection	= oField != null ? oField.GetValue( oDirectoryObject ) : null;
+			if ( oConnection != null && (bool)oConnection.GetType().GetProperty( "Bound" ).GetValue( oConnection, null ) )
+			{
+				try
+				{
+					oConnection.GetType().GetMethod( "Bind", new[] { typeof( String ), typeof( String ) } ).Invoke( oConnection, new object[] { null, null } );
+				}
+				catch( TargetInvocationException ) { }
+			}
+			oDirectoryObject.Dispose();
 		}
 
 		public void Dispose()

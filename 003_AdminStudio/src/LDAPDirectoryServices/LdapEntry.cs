@@ -104,7 +104,7 @@ namespace LDAPDirectoryServices
 		public void Dispose()
 		{
 			if ( m_oEntry != null )
-				m_oEntry.Dispose();
+				LdapConnection.Release( m_oEntry );
 		}
 
 		public override string ToString()

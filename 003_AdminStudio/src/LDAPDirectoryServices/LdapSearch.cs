@@ -26,7 +26,8 @@ namespace LDAPDirectoryServices
 				return null;
 
 			ArrayList oResults = new ArrayList();
-			using (DirectorySearcher oSearcher = new DirectorySearcher( oConnection.RootNode, Filter ))
+			DirectorySearcher oSearcher = new DirectorySearcher( oConnection.RootNode, Filter );
+			try
 			{
 				oSearcher.SearchScope	= Scope;
 				if ( SizeLimit > 0 )
@@ -36,11 +37,26 @@ namespace LDAPDirectoryServices
 				{
 					foreach( SearchResult oResult in oFound )
 					{
-						oResults.Add( new LdapEntry( oConnection.OpenEntry( oResult.Path ) ) );
+						// Read here (attributes and name) and released: the callers keep the entries, not their connections.
+						DirectoryEntry oEntry = oConnection.OpenEntry( oResult.Path );
+						try
+						{
+							oEntry.RefreshCache();
+							String strName = oEntry.Name;
+						}
+						finally
+						{
+							LdapConnection.Release( oEntry );
+						}
+						oResults.Add( new LdapEntry( oEntry ) );
 						if ( SizeLimit > 0 && oResults.Count >= SizeLimit )
 							break;
 					}
 				}
+			}
+			finally
+			{
+				LdapConnection.Release( oSearcher );
 			}
 			return oResults;
 		}
