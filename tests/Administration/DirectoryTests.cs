@@ -42,6 +42,10 @@ namespace WFM.Tests.Administration
             return Service(l => l.DirectoryService).GetDirectoryServices().Single(d => d.DirectoryServiceName == ds.DirectoryServiceName).DirectoryServiceID.ToString();
         }
 
+        /// <summary>This machine's open connections to the directory (/proc/net/tcp: remote port, state ESTABLISHED).</summary>
+        int OpenConnections() => File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            .Count(f => f[2].EndsWith(":" + ldap.Port.ToString("X4")) && f[3] == "01");
+
         static string WebApp()
         {
             string dir = Path.Combine(DatabaseFixture.RepoRoot(), "WFMWeb");   // LoginService loads scripts/WfmScripts/xorDecrypt.js from here
@@ -78,11 +82,12 @@ namespace WFM.Tests.Administration
             // the directory user's password, as posted, binds to the directory
             string jdoe = Guid.NewGuid().ToString();
             Exec("INSERT INTO ams_person (PersonID, UserName, FName, LName, CompanyID, Disabled, IsGroup, IsAutoImported, DirectoryServiceID, DistinguishedName) VALUES ('" +
-                jdoe + "', 'jdoe', 'John', 'Doe', '" + SystemCompanyID + "', 0, 0, 0, '" + dsId + "', 'cn=John Doe,ou=Users,dc=wfm,dc=local')");
+                jdoe + "', 'jdoe', 'John', 'Doe', '" + SystemCompanyID + "', 0, 0, 0, '" + dsId + "', 'CN=John Doe,OU=Users,DC=wfm,DC=local')");
             ApplicationUser john = Service(l => l.LoginService).Login("jdoe", null, dsId, login.GetUserType(false, dsId), Form(DirectoryFixture.Password), WebApp());
             Assert.True(john.IsAuthenticated, john.ErrorStatus);
             Assert.Equal(jdoe, john.PersonID);
             Assert.False(Service(l => l.LoginService).Login("jdoe", null, dsId, EUserType.eutLDAP, Form("not-it"), WebApp()).IsAuthenticated);
+            Assert.False(Service(l => l.LoginService).Login("jdoe", null, dsId, EUserType.eutLDAP, Form(""), WebApp()).IsAuthenticated);   // no password: an anonymous bind
 
             // a guest signs in by name only, as a database account
             Assert.Equal(EUserType.eutGuest, login.GetUserType(true, "0"));
@@ -142,21 +147,23 @@ namespace WFM.Tests.Administration
             string dsId = SaveDirectoryService();
             IAccountsGroupsService accounts = Service(l => l.AccountsGroupsServices);
             Assert.Contains(accounts.GetDirectoryServices().DirectoryServiceList, d => d.Value.Equals(dsId, StringComparison.OrdinalIgnoreCase));
+            int open = OpenConnections();
             var users = Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dsId, false, true, null);
             var anna = users.Single(u => u.Text.Contains("Anna Smith") || u.Value.Contains("Anna Smith"));
             Assert.Contains(Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dsId, true, true, null), g => g.Value.Contains("Packagers") || g.Text.Contains("Packagers"));
+            Assert.True(OpenConnections() <= open);   // the browse closes the directory connections it opens
             // the look-ups beneath: a user's groups and mail by his name in the directory, a user by domain\name, the groups named after the directory service
             var util = new AMSBusinessLayer.LdapUtil(new AMSBusinessLayer.DirectoryServiceConnection(AdminStudio.Data.DbProviderFactory.Create(AdminStudio.Trace.WebTrace.Instance), dsId));
-            string[] groups = util.GetUserGroups("cn=John Doe,ou=Users,dc=wfm,dc=local");
-            Assert.Contains("cn=WFM Admins,ou=Groups,dc=wfm,dc=local", groups);
-            Assert.Contains("cn=Packagers,ou=Groups,dc=wfm,dc=local", groups);
-            Assert.Equal("jdoe@wfm.local", util.GetEmailAddress("cn=John Doe,ou=Users,dc=wfm,dc=local"));
+            string[] groups = util.GetUserGroups("CN=John Doe,OU=Users,DC=wfm,DC=local");
+            Assert.Contains("CN=WFM Admins,OU=Groups,DC=wfm,DC=local", groups);
+            Assert.Contains("CN=Packagers,OU=Groups,DC=wfm,DC=local", groups);
+            Assert.Equal("jdoe@wfm.local", util.GetEmailAddress("CN=John Doe,OU=Users,DC=wfm,DC=local"));
             AMSBusinessLayer.LdapUser found = util.GetLdapUserInfo("WFM\\asmith");
-            Assert.Equal(("cn=Anna Smith,ou=Users,dc=wfm,dc=local", "Anna Smith"), (found.DistinguishedName, found.DisplayName));
+            Assert.Equal(("CN=Anna Smith,OU=Users,DC=wfm,DC=local", "Anna Smith"), (found.DistinguishedName, found.DisplayName));
             Assert.True(util.GetAllGroups().ContainsKey(Service(l => l.DirectoryService).DirectoryServiceEdit(dsId).DirectoryServiceName + "\\Packagers"));
 
             // the directory group imported as a group account holding the administrators role: its people are found by role
-            var group = new AccountsGroupsEditModel { DistinguishedName = "cn=Packagers,ou=Groups,dc=wfm,dc=local", DirectoryServiceID = dsId, UserName = "Packagers", IsGroup = 1, CompanyId = SystemCompanyID };
+            var group = new AccountsGroupsEditModel { DistinguishedName = "CN=Packagers,OU=Groups,DC=wfm,DC=local", DirectoryServiceID = dsId, UserName = "Packagers", IsGroup = 1, CompanyId = SystemCompanyID };
             group.SelectedRoles.Add("00000000-0000-0000-0000-000000000002");
             Assert.True(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(group, Admin, AdminID));
             System.Collections.Generic.List<AccountsGroupsList> byRole = null;
