@@ -25,19 +25,3 @@ CREATE OR REPLACE PROCEDURE sp_dar_rpt_ProjSummary()
            WHERE c.ContractType IN (2, 3) AND IFNULL(c.IsTestContract, 0) = 0 GROUP BY c.ContractID, c.ContractName) t
    ORDER BY t.ContractName$$
 DELIMITER ;
--- A rationalization project's applications (DARIntegrationService.GetApplicationsToRationalize/ToMigrate, the AIR reports):
--- db/schema.sql's view with the rest of the columns they read: dates, usage in the project's sample (its devices/users) and in
--- all data, usage of the last twelve months, category, licence, owner name.
-CREATE OR REPLACE VIEW dar_projectapplicationsview AS
-  SELECT s.ProjectID, s.SoftwareTitleID, s.EvidenceID, s.ApplicationID, s.SelectedActionID, e.EnumDescription AS SelectedAction, s.Locked,
-         a.Name, a.Product, a.Publisher, a.Version, a.VersionWeight, a.VersionAge, a.Classification, a.WelrotecID, a.AppCompat, a.VirtReady,
-         a.RemoteDesktop, a.Notes, IFNULL(s.OwnerID, a.OwnerID) AS OwnerID, a.GroupID, a.ReleaseDate, a.SupportedUntil, a.ExtendedSupportUntil,
-         a.Category, a.Licensed, a.MachinesUsageInAllData, a.UserUsageInAllData AS UsersUsageInAllData,
-         (SELECT COUNT(DISTINCT d.DeviceID) FROM dar_projectdevices d WHERE d.ProjectID = s.ProjectID AND d.SoftwareTitleID = s.SoftwareTitleID AND d.EvidenceID = s.EvidenceID) AS MachinesUsageInSampleGroup,
-         (SELECT COUNT(DISTINCT u.UserID) FROM dar_projectusers u WHERE u.ProjectID = s.ProjectID AND u.SoftwareTitleID = s.SoftwareTitleID AND u.EvidenceID = s.EvidenceID) AS UsersUsageInSampleGroup,
-         (SELECT MAX(pu.UsageLastTwelveMonths) FROM dar_projectusageview pu WHERE pu.ProjectID = s.ProjectID AND pu.SoftwareTitleID = s.SoftwareTitleID AND pu.EvidenceID = s.EvidenceID) AS `Usage`,
-         TRIM(CONCAT(IFNULL(o.OwnerFName, ''), ' ', IFNULL(o.OwnerLName, ''))) AS Owner
-  FROM dar_projectapplicationsstate s
-  LEFT JOIN dar_applicationsview a ON a.SoftwareTitleID = s.SoftwareTitleID AND a.EvidenceID = s.EvidenceID
-  LEFT JOIN dar_enums e ON e.EnumType = 'AIR_Actions' AND e.EnumCode = s.SelectedActionID
-  LEFT JOIN dar_owners o ON o.OwnerID = IFNULL(s.OwnerID, a.OwnerID);

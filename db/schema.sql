@@ -1667,7 +1667,8 @@ CREATE TABLE IF NOT EXISTS wftblcommandlines (`CommandLineID` INT, `CommandLine`
 
 -- Views
 -- DAR: the applications of the FlexNet Manager data (dar_fnmsapplicationview holds what FNMS gives) with their DAR notes/owner,
--- and a rationalization project's applications with the project's state of each (action, request, lock)
+-- and a rationalization project's applications with the project's state of each (action, request, lock),
+-- its sample's and the last twelve months' usage, and its owner's name
 CREATE OR REPLACE VIEW dar_applicationsview AS
   SELECT f.SoftwareTitleID, f.EvidenceID, f.Name, f.Product, f.Publisher, f.Version, f.VersionWeight, f.VersionAge, f.Category,
          IFNULL(f.Classification, f.ClassificationLocalized) AS Classification, f.Comments, f.ReleaseDate, f.SupportedUntil, f.ExtendedSupportUntil,
@@ -1678,10 +1679,16 @@ CREATE OR REPLACE VIEW dar_applicationsview AS
 CREATE OR REPLACE VIEW dar_projectapplicationsview AS
   SELECT s.ProjectID, s.SoftwareTitleID, s.EvidenceID, s.ApplicationID, s.SelectedActionID, e.EnumDescription AS SelectedAction, s.Locked,
          a.Name, a.Product, a.Publisher, a.Version, a.VersionWeight, a.VersionAge, a.Classification, a.WelrotecID, a.AppCompat, a.VirtReady,
-         a.RemoteDesktop, a.Notes, IFNULL(s.OwnerID, a.OwnerID) AS OwnerID
+         a.RemoteDesktop, a.Notes, IFNULL(s.OwnerID, a.OwnerID) AS OwnerID, a.GroupID, a.ReleaseDate, a.SupportedUntil, a.ExtendedSupportUntil,
+         a.Category, a.Licensed, a.MachinesUsageInAllData, a.UserUsageInAllData AS UsersUsageInAllData,
+         (SELECT COUNT(DISTINCT d.DeviceID) FROM dar_projectdevices d WHERE d.ProjectID = s.ProjectID AND d.SoftwareTitleID = s.SoftwareTitleID AND d.EvidenceID = s.EvidenceID) AS MachinesUsageInSampleGroup,
+         (SELECT COUNT(DISTINCT u.UserID) FROM dar_projectusers u WHERE u.ProjectID = s.ProjectID AND u.SoftwareTitleID = s.SoftwareTitleID AND u.EvidenceID = s.EvidenceID) AS UsersUsageInSampleGroup,
+         (SELECT MAX(pu.UsageLastTwelveMonths) FROM dar_projectusageview pu WHERE pu.ProjectID = s.ProjectID AND pu.SoftwareTitleID = s.SoftwareTitleID AND pu.EvidenceID = s.EvidenceID) AS `Usage`,
+         TRIM(CONCAT(IFNULL(o.OwnerFName, ''), ' ', IFNULL(o.OwnerLName, ''))) AS Owner
   FROM dar_projectapplicationsstate s
   LEFT JOIN dar_applicationsview a ON a.SoftwareTitleID = s.SoftwareTitleID AND a.EvidenceID = s.EvidenceID
-  LEFT JOIN dar_enums e ON e.EnumType = 'AIR_Actions' AND e.EnumCode = s.SelectedActionID;
+  LEFT JOIN dar_enums e ON e.EnumType = 'AIR_Actions' AND e.EnumCode = s.SelectedActionID
+  LEFT JOIN dar_owners o ON o.OwnerID = IFNULL(s.OwnerID, a.OwnerID);
 -- SQL Server's master.dbo.sysprocesses and DB_NAME(), as AMS_FUNCTION asks them for the current database's name
 CREATE OR REPLACE VIEW sysprocesses AS SELECT CONNECTION_ID() AS spid, 1 AS dbid;
 -- each phase of a request and when it (last) began: audit WFPhase_Begin (500) of its item, else the item's creation

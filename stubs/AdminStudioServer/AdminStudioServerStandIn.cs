@@ -20,8 +20,6 @@ namespace WFM.Stubs.AdminStudioServer
         readonly ConcurrentDictionary<string, ConcurrentDictionary<string, string>> packages = new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>();
         /// <summary>The base address to put into ARAPIServer (ends with a slash, so API paths resolve under it).</summary>
         public string BaseUrl { get; }
-        /// <summary>The ConnectionInfo header of the last call.</summary>
-        public string LastConnectionInfo { get; private set; }
 
         public AdminStudioServerStandIn()
         {
@@ -49,7 +47,6 @@ namespace WFM.Stubs.AdminStudioServer
         {
             string info = ctx.Request.Headers["ConnectionInfo"];
             if (string.IsNullOrEmpty(info)) { ctx.Response.StatusCode = 401; return; }
-            LastConnectionInfo = info;
             string[] path = ctx.Request.Url.AbsolutePath.Substring("/api/".Length).Trim('/').Split('/');
             if (path.Length < 3 || path[0] != "catalog" || path[1] != "deploymenttypes") { ctx.Response.StatusCode = 404; return; }
             var props = packages.GetOrAdd(Uri.UnescapeDataString(path[2]), _ => new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase));

@@ -7,23 +7,12 @@ namespace MSScriptControl
     public class ScriptControl
     {
         private Engine engine;
-        private string language = "JScript";
 
         /// <summary>Whether scripts may show UI; the engine has none, so it is only kept.</summary>
         public bool AllowUI { get; set; }
 
-        /// <summary>The script language: JScript (or JavaScript), the only one this host runs.</summary>
-        public string Language
-        {
-            get { return language; }
-            set
-            {
-                if (!string.Equals(value, "JScript", StringComparison.OrdinalIgnoreCase) && !string.Equals(value, "JavaScript", StringComparison.OrdinalIgnoreCase))
-                    throw new NotSupportedException("Script language not supported: " + value);
-                language = value;
-                engine = null;
-            }
-        }
+        /// <summary>The script language; the engine runs JScript, the one its caller sets.</summary>
+        public string Language { get; set; }
 
         /// <summary>Adds code (functions, globals) to the script, running its top-level statements.</summary>
         public void AddCode(string code)

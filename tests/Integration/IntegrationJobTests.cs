@@ -83,6 +83,15 @@ namespace WFM.Tests.Integration
                 Assert.Equal(new[] { Path.Combine(target, "app.msi") }, files.FilesList.Select(f => f.FilePath));
                 File.WriteAllText(Path.Combine(target, "fr-FR.mst"), "mst");   // the package's transform (App_Data/SupportExtensions.xml)
                 Assert.Equal(new[] { Path.Combine(target, "fr-FR.mst") }, wf.GetTransformFiles("app.msi", app).FilesList.Select(f => f.FilePath));
+                string asRef = Guid.NewGuid().ToString();   // the transform chosen for the package, and the errors of its failed import
+                Assert.True(wf.SaveTransformFile(asRef, app, NameItem, Path.Combine(target, "fr-FR.mst")));
+                Assert.Equal(Path.Combine(target, "fr-FR.mst"), wf.GetTransformFilesforPackage(asRef).Single().UploadPath);
+                Assert.Single(wf.GetTransformFilesforAppid(app));
+                Exec("INSERT INTO AMS_AsIntegrationStatus (ApplicationId, ASIntRefId, ASFunction, ErrorText, ResultMessage) VALUES ('" + app + "', '" + asRef + "', 1, 'Error in transaction', " +
+                    "'<response><data><data><Receipt><ReceiptID>77</ReceiptID><Messages><Text>File not found</Text><Text>Import aborted</Text></Messages></Receipt></data></data></response>')");
+                Assert.Equal(new[] { "1 77 File not found", "2 77 Import aborted" }, wf.GetASIntegrationErrorDetails(app, asRef, 1).Select(e => e.SerialNo + " " + e.ReceiptId + " " + e.ErrorText));
+                Exec("UPDATE AMS_AsIntegrationStatus SET ResultMessage = 'Timeout' WHERE ASIntRefId = '" + asRef + "'");   // not the server's XML: shown as it is
+                Assert.Equal("Timeout", wf.GetASIntegrationErrorDetails(app, asRef, 1).Single().ErrorText);
             }
             finally
             {
@@ -108,7 +117,6 @@ namespace WFM.Tests.Integration
 
                     ASResponseResults set = wf.SetASPackagePropery(new[] { new System.Collections.Generic.KeyValuePair<string, string>("ProductVersion", "2.0"), new System.Collections.Generic.KeyValuePair<string, string>("Manufacturer", "Adobe") }, "42");
                     Assert.False(set.IssError, set.ErrorText);
-                    Assert.False(string.IsNullOrEmpty(server.LastConnectionInfo));
                     var names = new[] { "ProductVersion", "Manufacturer", "Language" }.Select(n => new AsPackageProperty { PropertyName = n });
                     var read = wf.GetAsPackageProperty(names, "42", "Reader").ToList();
                     Assert.Equal(new[] { "2.0", "Adobe", "Not found" }, read.Select(p => p.PropertyValue));
@@ -121,25 +129,6 @@ namespace WFM.Tests.Integration
                 Exec(methods);
                 DatabaseFixture.SetConnectionString("DefaultConnectionString", db.ConnectionString, DatabaseFixture.ProviderName);
             }
-        }
-
-        [Fact]
-        public void PackagesOnARequest_TransformsAndTheErrorsOfAFailedImport()
-        {
-            string app = NewApplication(), asRef = Guid.NewGuid().ToString();
-            var wf = Service(l => l.Workflows);
-            Assert.True(wf.SaveTransformFile(asRef, app, NameItem, "/share/app/fr-FR.mst"));
-            Assert.Equal("/share/app/fr-FR.mst", wf.GetTransformFilesforPackage(asRef).Single().UploadPath);
-            Assert.Single(wf.GetTransformFilesforAppid(app));
-
-            // an import the AdminStudio server answered with a failed transaction: its receipt's messages, numbered
-            Exec("INSERT INTO AMS_AsIntegrationStatus (ApplicationId, ASIntRefId, ASFunction, ErrorText, ResultMessage) VALUES ('" + app + "', '" + asRef + "', 1, 'Error in transaction', " +
-                "'<response><data><data><Receipt><ReceiptID>77</ReceiptID><Messages><Text>File not found</Text><Text>Import aborted</Text></Messages></Receipt></data></data></response>')");
-            var errors = wf.GetASIntegrationErrorDetails(app, asRef, 1).ToList();
-            Assert.Equal(new[] { "1 77 File not found", "2 77 Import aborted" }, errors.Select(e => e.SerialNo + " " + e.ReceiptId + " " + e.ErrorText));
-            // a message that is not the server's XML is shown as it is
-            Exec("UPDATE AMS_AsIntegrationStatus SET ResultMessage = 'Timeout' WHERE ASIntRefId = '" + asRef + "'");
-            Assert.Equal("Timeout", wf.GetASIntegrationErrorDetails(app, asRef, 1).Single().ErrorText);
         }
 
         [Fact]

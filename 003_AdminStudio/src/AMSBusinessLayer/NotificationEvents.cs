@@ -36,7 +36,6 @@ namespace AMSBusinessLayer
 	public static class AMS_ConstantsBL
 	{
 		public const int NOTIFY_ON_NONE = 0;
-		public const int NOTIFY_ON_INITIATED = 1;
 		public const int NOTIFY_ON_ROLLEDBACK = 2;
 		public const int NOTIFY_ON_EDITED = 4;
 		public const int NOTIFY_ON_COMPLETED = 8;

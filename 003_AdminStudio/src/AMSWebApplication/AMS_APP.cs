@@ -120,8 +120,7 @@ namespace AMSWebApplication
 				{
 					foreach (DataRow p in perms)
 					{
-						if (Array.IndexOf(roles ?? new string[0], Convert.ToString(p["RoleID"])) < 0 &&
-							Array.FindIndex(roles ?? new string[0], r => string.Equals(r, Convert.ToString(p["RoleID"]), StringComparison.OrdinalIgnoreCase)) < 0)
+						if (Array.FindIndex(roles, r => string.Equals(r, Convert.ToString(p["RoleID"]), StringComparison.OrdinalIgnoreCase)) < 0)
 							continue;
 						string perm = Convert.ToString(p["Permission"]).ToUpperInvariant();
 						if (perm.StartsWith("W") || (!bWrite && perm.StartsWith("R")))

@@ -38,7 +38,6 @@ namespace AdminStudio.Data.RelationalObjects
 		public string Table { get { return _table; } }
 		/// <summary>The key column; a key of several columns is written "A,B".</summary>
 		public string Key { get { return _key; } }
-		public bool IdentityKey { get { return _identityKey; } }
 
 		/// <summary>Column value as stored (DBNull.Value when not set).</summary>
 		public object GetValue(string column)

@@ -649,8 +649,8 @@ namespace WFM.Data
 			WFStorePackage = Issues_Completed,
 			EmailTemplate = Email_Templates,
 			Families = Workflow_Families,
-			ScriptLibrary = Workflow_Metadata,
-			Metadata = Workflow_Issue_Text
+			ScriptLibrary = Workflow_Issue_Text,
+			Metadata = Workflow_Metadata
 		}
 
 		public enum StringOperator
