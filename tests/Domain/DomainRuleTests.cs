@@ -41,7 +41,6 @@ namespace WFM.Tests.Domain
             Exec("INSERT INTO AMS_CompanyPreferences (CompanyID, PreferenceName, PreferenceValue) VALUES ('" + SystemCompanyID + "', '" + name + "', 'company')");
             using (CompanyPreferences prefs = new CompanyPreferences(db, AdminID, "", "", false))
             {
-                Assert.Equal(SystemCompanyID, prefs.CompanyID, StringComparer.OrdinalIgnoreCase);
                 Assert.Equal("company", prefs.GetPreferenceValue(name));
                 Assert.Equal(string.Empty, prefs.GetPreferenceValue(name + "-none"));
             }

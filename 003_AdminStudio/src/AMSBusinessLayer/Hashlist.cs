@@ -15,16 +15,12 @@ namespace AMSBusinessLayer
 		public void Add(object key, object value) { _items.Add(key, value); }
 		public bool ContainsKey(object key) { return _items.Contains(key); }
 		public bool Contains(object key) { return _items.Contains(key); }
-		public void Remove(object key) { _items.Remove(key); }
 
 		/// <summary>The value at position index.</summary>
 		public object this[int index] { get { return _items[index]; } }
 
 		/// <summary>The value stored under key, or null.</summary>
 		public object this[string key] { get { return _items[(object)key]; } }
-
-		public ICollection Keys { get { return _items.Keys; } }
-		public ICollection Values { get { return _items.Values; } }
 
 		public IEnumerator GetEnumerator() { return _items.Values.GetEnumerator(); }
 	}

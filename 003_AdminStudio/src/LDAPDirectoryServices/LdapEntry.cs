@@ -17,11 +17,6 @@ namespace LDAPDirectoryServices
 			m_oEntry	= oEntry;
 		}
 
-		public DirectoryEntry DirectoryEntry
-		{
-			get { return m_oEntry; }
-		}
-
 		/// <summary>Relative name, e.g. "cn=John Doe".</summary>
 		public String Name
 		{

@@ -28,8 +28,6 @@ namespace WFMCompanyPreferences
 				m_strCompanyID = CompanyOf("SELECT CompanyID FROM AMS_Contracts WHERE ContractID = @ID", contractID);
 		}
 
-		public string CompanyID { get { return m_strCompanyID; } }
-
 		private string CompanyOf(string sql, string id)
 		{
 			object o = m_oDbProvider.ExecuteScalar(CommandType.Text, sql, m_oDbProvider.CreateParameter("@ID", id));

@@ -105,11 +105,6 @@ namespace AdminStudio.Data.RelationalObjects
 			return (asAMSWorkflowProjects[])RelationFactory.Load(provider, typeof(asAMSWorkflowProjects), "AMSAppGUID_", applicationID).ToArray(typeof(asAMSWorkflowProjects));
 		}
 
-		public string AMSAppGUID_
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 		public string AMSWFMjrItemGUID_
 		{
 			get { return S(); }
@@ -165,11 +160,6 @@ namespace AdminStudio.Data.RelationalObjects
 			return list.Count > 0 ? (wftblWorkflowTasks)list[0] : null;
 		}
 
-		public int WorkflowID
-		{
-			get { return I(); }
-			set { V(value); }
-		}
 		public int TaskID
 		{
 			get { return I(); }

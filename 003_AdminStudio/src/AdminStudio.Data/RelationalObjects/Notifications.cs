@@ -202,7 +202,6 @@ namespace AdminStudio.Data.RelationalObjects
 	public class ProjectEmails : Relation
 	{
 		public ProjectEmails(DBProvider provider) : base(provider, "AMS_ProjectEmails", "ProjectEmailsID") { }
-		public static ProjectEmails get_New(DBProvider provider) { return new ProjectEmails(provider); }
 		public static ArrayList get_All_By_Filter(DBProvider provider, Hashtable filter) { return RelationFactory.Load(provider, typeof(ProjectEmails), filter); }
 		public static ArrayList get_All_For_Contract(DBProvider provider, string contractID) { return RelationFactory.Load(provider, typeof(ProjectEmails), "ContractID_", contractID); }
 
@@ -308,7 +307,6 @@ namespace AdminStudio.Data.RelationalObjects
 	{
 		public EmailRepository(DBProvider provider) : base(provider, "AMS_EmailRepository", "ExternalEmailId") { }
 		public static EmailRepository get_Instance(DBProvider provider, string id) { return (EmailRepository)RelationFactory.LoadOne(provider, typeof(EmailRepository), id); }
-		public static EmailRepository get_New(DBProvider provider) { return new EmailRepository(provider); }
 
 		public static ArrayList get_Instance_ByEmail(DBProvider provider, string address)
 		{

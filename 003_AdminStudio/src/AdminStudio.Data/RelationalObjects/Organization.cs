@@ -10,7 +10,6 @@ namespace AdminStudio.Data.RelationalObjects
 	{
 		public AMS_Company(DBProvider provider) : base(provider, "AMS_Company", "CompanyID") { }
 		public static AMS_Company get_Instance(DBProvider provider, string id) { return (AMS_Company)RelationFactory.LoadOne(provider, typeof(AMS_Company), id); }
-		public static AMS_Company get_New(DBProvider provider) { return new AMS_Company(provider); }
 		public static ArrayList get_All(DBProvider provider) { return RelationFactory.Load(provider, typeof(AMS_Company), (Hashtable)null, "CompanyName"); }
 
 		public string CompanyID
@@ -91,16 +90,6 @@ namespace AdminStudio.Data.RelationalObjects
 			get { return S("email"); }
 			set { V(value, "email"); }
 		}
-		public string FName
-		{
-			get { return S(); }
-			set { V(value); }
-		}
-		public string Lname
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 		public string DistinguishedName
 		{
 			get { return S(); }
@@ -135,7 +124,6 @@ namespace AdminStudio.Data.RelationalObjects
 		public Roles(DBProvider provider) : base(provider, "AMS_Roles", "RoleID") { }
 		public static Roles get_Instance(DBProvider provider, string id) { return (Roles)RelationFactory.LoadOne(provider, typeof(Roles), id); }
 		public static Roles Instance(DBProvider provider, string id) { return get_Instance(provider, id); }
-		public static Roles get_New(DBProvider provider) { return new Roles(provider); }
 		public static ArrayList get_InstanceByCompany(DBProvider provider, string companyID) { return RelationFactory.Load(provider, typeof(Roles), "CompanyID", companyID); }
 		public static ArrayList get_InstanceByName(DBProvider provider, Hashtable filter) { return RelationFactory.Load(provider, typeof(Roles), filter, "RoleName"); }
 
@@ -183,17 +171,6 @@ namespace AdminStudio.Data.RelationalObjects
 				provider.CreateParameter("@RoleID", roleID));
 			return n != null && n != DBNull.Value && Convert.ToInt32(n) > 0;
 		}
-
-		public string PersonID
-		{
-			get { return S(); }
-			set { V(value); }
-		}
-		public string RoleID
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 	}
 
 	/// <summary>Row of AMS_Tasks: a task (area) of the product that permissions belong to.</summary>
@@ -201,7 +178,6 @@ namespace AdminStudio.Data.RelationalObjects
 	public class Task : Relation
 	{
 		public Task(DBProvider provider) : base(provider, "AMS_Tasks", "TaskID", true) { }
-		public static Task get_Instance(DBProvider provider, int id) { return (Task)RelationFactory.LoadOne(provider, typeof(Task), id); }
 
 		public static Task get_InstanceByName(DBProvider provider, string taskName)
 		{
@@ -210,16 +186,6 @@ namespace AdminStudio.Data.RelationalObjects
 		}
 
 		public int TaskID
-		{
-			get { return I(); }
-			set { V(value); }
-		}
-		public string TaskName
-		{
-			get { return S(); }
-			set { V(value); }
-		}
-		public int Parent
 		{
 			get { return I(); }
 			set { V(value); }
@@ -283,17 +249,7 @@ namespace AdminStudio.Data.RelationalObjects
 			get { return S(); }
 			set { V(value); }
 		}
-		public string DirectoryServiceName
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 		public string DomainName
-		{
-			get { return S(); }
-			set { V(value); }
-		}
-		public string HostName
 		{
 			get { return S(); }
 			set { V(value); }
@@ -421,11 +377,6 @@ namespace AdminStudio.Data.RelationalObjects
 			set { V(value); }
 		}
 		public bool Disabled
-		{
-			get { return B(); }
-			set { V(value); }
-		}
-		public bool IsTestContract
 		{
 			get { return B(); }
 			set { V(value); }

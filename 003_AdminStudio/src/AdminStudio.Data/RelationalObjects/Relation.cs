@@ -79,12 +79,6 @@ namespace AdminStudio.Data.RelationalObjects
 			return v == DBNull.Value ? 0 : Convert.ToInt64(v);
 		}
 
-		protected double F([CallerMemberName] string column = null)
-		{
-			object v = GetValue(column);
-			return v == DBNull.Value ? 0 : Convert.ToDouble(v);
-		}
-
 		protected bool B([CallerMemberName] string column = null)
 		{
 			object v = GetValue(column);

@@ -12,7 +12,6 @@ namespace AdminStudio.Data.RelationalObjects
 	{
 		public WFMajorItemTpl(DBProvider provider) : base(provider, "AMS_WFMajorItemTpl", "WFMajorItemID") { }
 		public static WFMajorItemTpl get_Instance(DBProvider provider, string id) { return (WFMajorItemTpl)RelationFactory.LoadOne(provider, typeof(WFMajorItemTpl), id); }
-		public static WFMajorItemTpl get_New(DBProvider provider) { return new WFMajorItemTpl(provider); }
 		public static ArrayList get_All_In_Template(DBProvider provider, string templateID) { return RelationFactory.Load(provider, typeof(WFMajorItemTpl), Where("TemplateID", templateID), "SortOrder"); }
 
 		internal static Hashtable Where(string column, object value)
@@ -100,7 +99,6 @@ namespace AdminStudio.Data.RelationalObjects
 	{
 		public WFMinorItemTpl(DBProvider provider) : base(provider, "AMS_WFMinorItemTpl", "WFMinorItemID") { }
 		public static WFMinorItemTpl get_Instance(DBProvider provider, string id) { return (WFMinorItemTpl)RelationFactory.LoadOne(provider, typeof(WFMinorItemTpl), id); }
-		public static WFMinorItemTpl get_New(DBProvider provider) { return new WFMinorItemTpl(provider); }
 		public static ArrayList get_All_In_MajorItem(DBProvider provider, string majorItemID) { return RelationFactory.Load(provider, typeof(WFMinorItemTpl), WFMajorItemTpl.Where("WFMajorItemID", majorItemID), "SortOrder"); }
 		public static ArrayList get_All_By_Filter(DBProvider provider, Hashtable filter) { return RelationFactory.Load(provider, typeof(WFMinorItemTpl), filter, "SortOrder"); }
 

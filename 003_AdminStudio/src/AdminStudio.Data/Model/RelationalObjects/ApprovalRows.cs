@@ -93,11 +93,6 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			}
 		}
 
-		public string ApproversInTemplateID
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 		public string ApprovalTemplateID_
 		{
 			get { return S(); }
@@ -133,11 +128,6 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return list.Count > 0 ? (AMS_ApprovalWFStep)list[0] : null;
 		}
 
-		public string ApprovalWFStepID
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 		public string WFMinorItemID_
 		{
 			get { return S(); }
@@ -308,11 +298,6 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return n != null && n != DBNull.Value && Convert.ToInt32(n) > 0;
 		}
 
-		public string ApplicationItemApproverMemberID
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 		public string ApplicationItemApproverID_
 		{
 			get { return S(); }

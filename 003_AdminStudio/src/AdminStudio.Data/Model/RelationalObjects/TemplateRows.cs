@@ -51,11 +51,6 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return tr == null ? 0 : tr.EventType;
 		}
 
-		public string TemplateRoleID
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 		public string TemplateID
 		{
 			get { return S(); }
@@ -136,11 +131,6 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return Find(provider, "PersonID_", personID, templateID);
 		}
 
-		public string TemplateEmailID
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 		public string TemplateID_
 		{
 			get { return S(); }
@@ -152,11 +142,6 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			set { V(value); }
 		}
 		public string PersonID_
-		{
-			get { return S(); }
-			set { V(value); }
-		}
-		public string ExternalEmailId
 		{
 			get { return S(); }
 			set { V(value); }
@@ -286,11 +271,6 @@ namespace AdminStudio.Data.Model.RelationalObjects
 			return RelationFactory.Load(provider, typeof(ExternalWebServiceParameters), WFMajorItemTpl.Where("ExternalWebService_DataItem_ID_", dataItemID), "ParameterIndex");
 		}
 
-		public string ID
-		{
-			get { return S(); }
-			set { V(value); }
-		}
 		public string ExternalWebService_DataItem_ID_
 		{
 			get { return S(); }
