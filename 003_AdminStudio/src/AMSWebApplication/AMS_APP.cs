@@ -144,13 +144,16 @@ namespace AMSWebApplication
 			if (items == null) return;
 			DataRow[] source = items.Select("ApplicationItemID = '" + strApplicationItemID.Replace("'", "''") + "'");
 			if (source.Length == 0) return;
-			string conditionItemID = Convert.ToString(source[0]["ItemID"]);
+			string conditionItemID = Convert.ToString(source[0]["ItemID"]), filter = "ConditionItemID = '" + conditionItemID.Replace("'", "''") + "'";
+			DBProvider db = DbProviderFactory.Create(WebTrace.Instance);   // the template items name the item's AMS_Condition (its ConditionID) as their ConditionItemID
+			foreach (DataRow c in db.ExecuteDataset(CommandType.Text, "SELECT ConditionID FROM AMS_Condition WHERE MinorItemID = @ItemID", db.CreateParameter("@ItemID", conditionItemID)).Tables[0].Rows)
+				filter += " OR ConditionItemID = '" + c[0] + "'";
 			string[,] templates = { { "AMS_DataMajorItemTpl", "DataMajorItemID" }, { "AMS_DataMinorItemTpl", "DataMinorItemID" }, { "AMS_WFMinorItemTpl", "WFMinorItemID" } };
 			for (int t = 0; t < templates.GetLength(0); t++)
 			{
 				DataTable tpl = dsApp.Tables[templates[t, 0]];
 				if (tpl == null || !tpl.Columns.Contains("ConditionItemID")) continue;
-				foreach (DataRow row in tpl.Select("ConditionItemID = '" + conditionItemID.Replace("'", "''") + "'"))
+				foreach (DataRow row in tpl.Select(filter))
 				{
 					bool match = false;
 					foreach (string sel in Convert.ToString(row["SelectionValue"]).Split(','))

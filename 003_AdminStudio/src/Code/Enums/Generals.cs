@@ -16,7 +16,7 @@ namespace AMSBusinessLayer
         eaitWFMajor = 2,
         eaitWFMinor = 3,
         eaitDataMajorInWF = 4,
-        eaitBranchWF = 5,
+        eaitBranchWF = 1000,   // compared with WFMajorItemType (Workflow.cs): a branch point's, AMS_WORKFLOW.WorkFlowItemType.BRANCHPOINT
         eaitDecisionWF = 6
     }
 
