@@ -47,7 +47,7 @@ namespace WFM.Tests.Requests
             {
                 Assert.Empty(wf.GetDownLoadableFiles(app));
                 string folder = wf.GetApplicationDownloadbleFileLocation(app);
-                Assert.StartsWith(root, folder);
+                Assert.StartsWith(Path.Combine(root, "AMS_SYSTEM", "Contoso"), folder);   // the servicer's folder of the request's (project's) company
                 File.WriteAllText(Path.Combine(folder, "package.msi"), "msi");
                 WFUploadFileList file = wf.GetDownLoadableFiles(app).Single();
                 Assert.Equal("package.msi", file.ServerFileName);

@@ -24,14 +24,14 @@ namespace WFM.Tests.Requests
             Assert.Equal(new[] { 1, 4, 5 }, found.SearchObjects.Select(s => (int)s.SearchType));
             var hit = (WorkFlowSearchResults)found.SearchObjects[0].SearchResults.Single();
             Assert.Equal(app, hit.EditParam);
-            Assert.Equal("AMS_SYSTEM", hit.CompanyName);   // made by the servicer's administrator
+            Assert.Equal("Contoso", hit.CompanyName);   // the project's company, though the servicer's administrator made it
             Assert.Empty(found.SearchObjects[1].SearchResults);                   // not completed
             Assert.Single(found.SearchObjects[2].SearchResults);                  // in progress
 
             var projects = search.GetSearchResults(new SearchParams { SearchText = "contoso", SearchIn = "2", CompanyId = SystemCompanyID, IsServicerCompany = true }).SearchObjects.Single();
             Assert.Equal("Contoso Packaging", projects.SearchResults.Cast<ProjectSearchResults>().Single().LinkText);
-            // a customer sees only its own company's requests
-            Assert.Empty(search.GetSearchResults(new SearchParams { SearchText = token, SearchIn = "1", CompanyId = Customer, IsServicerCompany = false }).SearchObjects.Single().SearchResults);
+            // the customer finds its own company's request
+            Assert.Equal(app, ((WorkFlowSearchResults)search.GetSearchResults(new SearchParams { SearchText = token, SearchIn = "1", CompanyId = Customer, IsServicerCompany = false }).SearchObjects.Single().SearchResults.Single()).EditParam);
         }
     }
 }

@@ -136,8 +136,7 @@ namespace WFM.Tests.Workflow
         [Fact]
         public void R6_RelatedRequestsAddListDelete()
         {
-            Flow f = NewFlow("R6");
-            string a = NewApplication(Unique("R6 a"), f.ProjectId), b = NewApplication(Unique("R6 b"), f.ProjectId), c = NewApplication(Unique("R6 c"), f.ProjectId);
+            string a = NewApplication(), b = NewApplication(), c = NewApplication();   // on the seeded customer project, by the servicer's administrator
             IWorkFlowService w = Service(l => l.WorkFlowService);
             var related = w.AddRelatedWorkflows(a, b + "," + c, SystemCompanyID, "Service").ToList();
             Assert.Equal(new[] { b, c }.OrderBy(x => x), related.Select(r => r.ApplicationID).OrderBy(x => x));

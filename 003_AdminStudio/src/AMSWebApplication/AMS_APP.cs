@@ -24,7 +24,9 @@ namespace AMSWebApplication
 				Contract contract = Contract.get_Instance(dbProvider, strContractID);
 				if (contract == null)
 					return null;
-				if (string.IsNullOrEmpty(strCompanyID))
+				// the request belongs to its project's company, also when a servicer of that company makes it
+				if (string.IsNullOrEmpty(strCompanyID) || Convert.ToInt32(dbProvider.ExecuteScalar(CommandType.Text, "SELECT COUNT(*) FROM AMS_ServiceCompanyJoin WHERE CompanyID = @CompanyID AND ServiceCompanyID = @ServiceCompanyID",
+					dbProvider.CreateParameter("@CompanyID", contract.CompanyID), dbProvider.CreateParameter("@ServiceCompanyID", strCompanyID))) > 0)
 					strCompanyID = contract.CompanyID;
 
 				object seq = dbProvider.ExecuteScalar(CommandType.Text, "SELECT MAX(CompanyAppSeqNo) FROM AMS_Application WHERE CompanyID = @CompanyID",
