@@ -24,7 +24,9 @@ namespace AMSWebApplication
 				Contract contract = Contract.get_Instance(dbProvider, strContractID);
 				if (contract == null)
 					return null;
-				if (string.IsNullOrEmpty(strCompanyID))
+				// the request belongs to its project's company, also when a servicer of that company makes it
+				if (string.IsNullOrEmpty(strCompanyID) || Convert.ToInt32(dbProvider.ExecuteScalar(CommandType.Text, "SELECT COUNT(*) FROM AMS_ServiceCompanyJoin WHERE CompanyID = @CompanyID AND ServiceCompanyID = @ServiceCompanyID",
+					dbProvider.CreateParameter("@CompanyID", contract.CompanyID), dbProvider.CreateParameter("@ServiceCompanyID", strCompanyID))) > 0)
 					strCompanyID = contract.CompanyID;
 
 				object seq = dbProvider.ExecuteScalar(CommandType.Text, "SELECT MAX(CompanyAppSeqNo) FROM AMS_Application WHERE CompanyID = @CompanyID",
@@ -143,13 +145,16 @@ namespace AMSWebApplication
 			if (items == null) return;
 			DataRow[] source = items.Select("ApplicationItemID = '" + strApplicationItemID.Replace("'", "''") + "'");
 			if (source.Length == 0) return;
-			string conditionItemID = Convert.ToString(source[0]["ItemID"]);
+			string conditionItemID = Convert.ToString(source[0]["ItemID"]), filter = "ConditionItemID = '" + conditionItemID.Replace("'", "''") + "'";
+			DBProvider db = DbProviderFactory.Create(WebTrace.Instance);   // the template items name the item's AMS_Condition (its ConditionID) as their ConditionItemID
+			foreach (DataRow c in db.ExecuteDataset(CommandType.Text, "SELECT ConditionID FROM AMS_Condition WHERE MinorItemID = @ItemID", db.CreateParameter("@ItemID", conditionItemID)).Tables[0].Rows)
+				filter += " OR ConditionItemID = '" + c[0] + "'";
 			string[,] templates = { { "AMS_DataMajorItemTpl", "DataMajorItemID" }, { "AMS_DataMinorItemTpl", "DataMinorItemID" }, { "AMS_WFMinorItemTpl", "WFMinorItemID" } };
 			for (int t = 0; t < templates.GetLength(0); t++)
 			{
 				DataTable tpl = dsApp.Tables[templates[t, 0]];
 				if (tpl == null || !tpl.Columns.Contains("ConditionItemID")) continue;
-				foreach (DataRow row in tpl.Select("ConditionItemID = '" + conditionItemID.Replace("'", "''") + "'"))
+				foreach (DataRow row in tpl.Select(filter))
 				{
 					bool match = false;
 					foreach (string sel in Convert.ToString(row["SelectionValue"]).Split(','))
