@@ -25,3 +25,12 @@ INSERT IGNORE INTO ams_wfminoritemtpl (WFMinorItemID, WFMajorItemID, WFMinorItem
           '00000000-0000-0000-0000-0000000000e1', '00000000-0000-0000-0000-0000000000e2', '00000000-0000-0000-0000-0000000000e3', '00000000-0000-0000-0000-0000000000e4'),
          ('00000002-0000-0000-0000-000000000022', '00000002-0000-0000-0000-000000000020', 'Test Package', 1, 1, 2, 0, 0, 0,
           '00000000-0000-0000-0000-0000000000e1', '00000000-0000-0000-0000-0000000000e2', '00000000-0000-0000-0000-0000000000e3', '00000000-0000-0000-0000-0000000000e4');
+-- The Administrators' W on the group and the phase, as the template service gives them (ams_templaterole), and the project's copy,
+-- as ProjectService.Save writes it (Project.SetRolePermissions: ams_itemrole).
+INSERT INTO ams_templaterole (TemplateRoleID, ItemID, TemplateID, MajorMinorType, DataWFType, RoleID, Permission, EventType)
+  SELECT UUID(), ItemID, '00000002-0000-0000-0000-000000000001', 1, DataWFType, '00000000-0000-0000-0000-000000000002', 'W', 0
+  FROM (SELECT '00000002-0000-0000-0000-000000000010' ItemID, 1 DataWFType UNION ALL SELECT '00000002-0000-0000-0000-000000000020', 2) t
+  WHERE NOT EXISTS (SELECT 1 FROM ams_templaterole WHERE TemplateID = '00000002-0000-0000-0000-000000000001');
+INSERT INTO ams_itemrole (ContractID, ItemID, RoleID, PersonID_, Permission, EventType, MajorMinorType, DataWFType)
+  SELECT '00000002-0000-0000-0000-000000000002', ItemID, RoleID, PersonID_, Permission, EventType, MajorMinorType, DataWFType FROM ams_templaterole
+  WHERE TemplateID = '00000002-0000-0000-0000-000000000001' AND NOT EXISTS (SELECT 1 FROM ams_itemrole WHERE ContractID = '00000002-0000-0000-0000-000000000002');

@@ -86,6 +86,11 @@ namespace WFM.Tests.Administration
             Assert.Empty(Service(l => l.CompanyServices).DeleteWorkflowFamilies(id.ToString(), office.ContainerGUID.ToString()));
             // a deleted family comes back when its name is added again
             Assert.Single(Service(l => l.CompanyServices).GetWorkflowFamilies(id.ToString(), edit.ContainerTypeGUID, "Office").FamilyList);
+
+            // the company's active deployment sites (Disabled 0) list for its families
+            foreach (string site in new[] { "Berlin", "Munich" })
+                Assert.True(Service(l => l.DeploymentServices).SaveDeploymentSite(new DeploymentSiteEditModel { Companies = id.ToString(), DeploymentSiteName = site }, AdminID));
+            Assert.Equal(new[] { "Berlin", "Munich" }, Service(l => l.WFFamilyServiceOf()).GetDeploymentSiteFamilies(id.ToString()).Select(f => f.ContainerName));
         }
         [Fact]
         public void A2_Dashboard_ShowsProjectsRequestsAndCompletedRequestsOfServicedCompanies()

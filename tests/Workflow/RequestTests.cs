@@ -69,6 +69,9 @@ namespace WFM.Tests.Workflow
             Exec("INSERT INTO ams_itemrole (ContractID, ItemID, RoleID, Permission) VALUES ('" + f.ProjectId + "', '" + f.DataStepId + "', '" + AdminRoleID + "', 'R')");
             Assert.False(w.GetApplicationPhases(app, Admin).Single().CurrentStepEditable);
             Assert.Equal(new[] { false, true }, w.GetStepsForPhase(app, f.PhaseId, Admin).Select(s => s.StepEditable));
+            // the seeded Public API Project's administrators have W on its phase too
+            string pub = NewApplication(Unique("R2 public"), "00000002-0000-0000-0000-000000000002");
+            Assert.Equal(new[] { true, true }, Service(l => l.WorkFlowService).GetStepsForPhase(pub, Phase, Admin).Select(s => s.StepEditable));
         }
     
         [Fact]

@@ -80,16 +80,22 @@ namespace WFM.Tests.Workflow
             string gid = svc.InsertDataGroup(group).DataMajorItemID;
 
             TemplateDataMiniorItem element = svc.GetTemplateDataElement(gid, tid, WFMEnums.ModelAction.Add);
-            element.DataMinorItemDesc = element.DataMinorItemInternalDesc = "Package Name";
-            element.DataType = WFMEnums.TemplateElementType.TextEntryBox;
+            element.DataMinorItemDesc = element.DataMinorItemInternalDesc = "Package Type";
+            element.DataType = WFMEnums.TemplateElementType.Dropdownlistbox;
+            element.SelectionList = "MSIX\nMSI\nApp-V";
+            element.IsCondition = 1;   // a branch may depend on it
             string eid = svc.InsertDataElement(element).DataMinorItemID;
 
             var nodes = svc.GetTemplateDataItems(tid).ToList();
             Assert.Contains(nodes, n => n.ItemId == gid && n.ItemName == "Package");
-            Assert.Contains(nodes, n => n.ItemId == eid && n.ItemParent == gid && n.ItemName == "Package Name");
+            Assert.Contains(nodes, n => n.ItemId == eid && n.ItemParent == gid && n.ItemName == "Package Type");
             TemplateDataMiniorItem saved = svc.GetTemplateDataElement(eid, tid, WFMEnums.ModelAction.Update);
-            Assert.Equal(WFMEnums.TemplateElementType.TextEntryBox, saved.DataType);
-            saved.TemplateID = tid;   // the edit form posts it back
+            Assert.Equal((WFMEnums.TemplateElementType.Dropdownlistbox, 1, "MSIX\nMSI\nApp-V"), (saved.DataType, saved.IsCondition, saved.DataElementContent.SelectionList));
+            Assert.Equal("MSIX\nMSI\nApp-V", Service(l => l.TemplateService).GetDataElementContent(new DataElementParams { DataType = saved.DataType, DataMinorItemID = eid }).SelectionList);
+            saved.TemplateID = tid;   // the edit form posts these back
+            saved.SelectionList = saved.DataElementContent.SelectionList;
+            Assert.True(Service(l => l.TemplateService).UpdateDataElement(saved));
+            Assert.Equal(1, Service(l => l.TemplateService).GetTemplateDataElement(eid, tid, WFMEnums.ModelAction.Update).IsCondition);   // opens again once saved
             Assert.True(svc.DeleteDataElement(saved));
             Assert.DoesNotContain(svc.GetTemplateDataItems(tid), n => n.ItemId == eid);
         }

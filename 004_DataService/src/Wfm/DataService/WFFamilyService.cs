@@ -27,7 +27,7 @@ namespace WFM.DataService
           "INNER JOIN AMS_AMSObjectTypes O ON CT.ParentObjectTypeGUID=O.ObjectGUID " +
           "WHERE C.ParentObjectGUID='{0}' " +
           "AND CT.ContainerTypeName='Deployment Sites' " +
-          "AND C.Disabled is null ORDER BY C.ContainerName";
+          "AND isnull(C.Disabled,0)=0 ORDER BY C.ContainerName";
 
         public IEnumerable<DataModel.ViewModels.WorkflowFamilies> GetApplicationFamilies(string companyID)
         {
