@@ -455,6 +455,7 @@ namespace AMSBusinessLayer
                                     oAttributeCollection.Add(strValue);
                             }
                         }
+                        LdapConnection.Release(oEntry);
 
                         if (string.Compare(this.UserNameAttribute, "person", true, CultureInfo.InvariantCulture) != 0)
                         {
@@ -468,6 +469,7 @@ namespace AMSBusinessLayer
                                         oAttributeCollection.Add(strValue);
                                 }
                             }
+                            LdapConnection.Release(oEntry);
                         }
 
                         if (oAttributeCollection.Count > 0)

@@ -83,11 +83,13 @@ namespace WFM.Tests.Administration
             string jdoe = Guid.NewGuid().ToString();
             Exec("INSERT INTO ams_person (PersonID, UserName, FName, LName, CompanyID, Disabled, IsGroup, IsAutoImported, DirectoryServiceID, DistinguishedName) VALUES ('" +
                 jdoe + "', 'jdoe', 'John', 'Doe', '" + SystemCompanyID + "', 0, 0, 0, '" + dsId + "', 'CN=John Doe,OU=Users,DC=wfm,DC=local')");
+            int open = OpenConnections();
             ApplicationUser john = Service(l => l.LoginService).Login("jdoe", null, dsId, login.GetUserType(false, dsId), Form(DirectoryFixture.Password), WebApp());
             Assert.True(john.IsAuthenticated, john.ErrorStatus);
             Assert.Equal(jdoe, john.PersonID);
             Assert.False(Service(l => l.LoginService).Login("jdoe", null, dsId, EUserType.eutLDAP, Form("not-it"), WebApp()).IsAuthenticated);
             Assert.False(Service(l => l.LoginService).Login("jdoe", null, dsId, EUserType.eutLDAP, Form(""), WebApp()).IsAuthenticated);   // no password: an anonymous bind
+            Assert.True(OpenConnections() <= open);   // the sign-ins close the directory connections they open
 
             // a guest signs in by name only, as a database account
             Assert.Equal(EUserType.eutGuest, login.GetUserType(true, "0"));
@@ -151,7 +153,6 @@ namespace WFM.Tests.Administration
             var users = Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dsId, false, true, null);
             var anna = users.Single(u => u.Text.Contains("Anna Smith") || u.Value.Contains("Anna Smith"));
             Assert.Contains(Service(l => l.AccountsGroupsServices).GetAccountsByDirectoryService(dsId, true, true, null), g => g.Value.Contains("Packagers") || g.Text.Contains("Packagers"));
-            Assert.True(OpenConnections() <= open);   // the browse closes the directory connections it opens
             // the look-ups beneath: a user's groups and mail by his name in the directory, a user by domain\name, the groups named after the directory service
             var util = new AMSBusinessLayer.LdapUtil(new AMSBusinessLayer.DirectoryServiceConnection(AdminStudio.Data.DbProviderFactory.Create(AdminStudio.Trace.WebTrace.Instance), dsId));
             string[] groups = util.GetUserGroups("CN=John Doe,OU=Users,DC=wfm,DC=local");
@@ -172,6 +173,7 @@ namespace WFM.Tests.Administration
             Assert.Contains("asmith", members);
             Assert.Empty(members.Except(new[] { "asmith", "jdoe" }));
             Assert.All(byRole, p => Assert.Equal("00000000-0000-0000-0000-000000000002", p.RoleId, StringComparer.OrdinalIgnoreCase));
+            Assert.True(OpenConnections() <= open);   // the browse, the look-ups and users by role close the directory connections they open
 
             // a database account with the administrators role
             string name = Unique("packager");

@@ -125,6 +125,19 @@ namespace LDAPDirectoryServices
 			oDirectoryObject.Dispose();
 		}
 
+		/// <summary>For a using block around an entry or searcher that another using disposes plainly: releases it (Release) first.</summary>
+		internal static IDisposable Releasing( Component oDirectoryObject )
+		{
+			return new Releaser( oDirectoryObject );
+		}
+
+		private sealed class Releaser : IDisposable
+		{
+			private readonly Component m_oDirectoryObject;
+			public Releaser( Component oDirectoryObject ) { m_oDirectoryObject = oDirectoryObject; }
+			public void Dispose() { Release( m_oDirectoryObject ); }
+		}
+
 		public void Dispose()
 		{
 			Close();

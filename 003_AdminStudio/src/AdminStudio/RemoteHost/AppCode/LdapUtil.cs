@@ -1062,6 +1062,7 @@ namespace AMSBusinessLayer
 								string primaryGroupToken = GetPrimaryGroupToken( groupDN, oLDAPConnection.RootNode );
 
 								using (var searcher = new DirectorySearcher( oLDAPConnection.RootNode ))
+								using (LdapConnection.Releasing( searcher ))
 								{
 									string domainFilter		= string.Empty;
 
@@ -1169,6 +1170,7 @@ namespace AMSBusinessLayer
 		private IEnumerable< SearchResult > GetMembers( DirectoryEntry searchRoot, String groupDn, String objectClass, int sizeLimit )
 		{
 			using (var searcher = new DirectorySearcher( searchRoot ))
+			using (LdapConnection.Releasing( searcher ))
 			{
 				string primaryGroupToken = GetPrimaryGroupToken( groupDn, searchRoot );
 
@@ -1270,6 +1272,7 @@ namespace AMSBusinessLayer
 					WebTrace.Instance.LogVerbose( String.Format( "Searching for user '{0}' in directory service '{1}'", accountName, oLDAPConnection.DistinguishedName ) );
 
 					SearchResult result = searcher.FindOne();
+					LdapConnection.Release( searcher );
 					if ( null != result )
 					{
 						ldapUser = ExtractLdapUserInfo( result );
@@ -1293,6 +1296,7 @@ namespace AMSBusinessLayer
 
 								WebTrace.Instance.LogVerbose( stringSidTemp );
 							}
+							LdapConnection.Release( dirEntry );
 						}
 
 						if ( !string.IsNullOrEmpty( ldapUser.DistinguishedName ) )
@@ -1388,6 +1392,7 @@ namespace AMSBusinessLayer
 				searcher.Filter					= string.Format("(distinguishedName={0})", groupDN );
 				searcher.PropertiesToLoad.Add("objectSid");
 				SearchResult result				= searcher.FindOne();
+				LdapConnection.Release( searcher );
 
 				foreach (string propertyKeys in result.Properties.PropertyNames)
 				{
