@@ -166,7 +166,7 @@ namespace DevExpress.Web
 
 namespace DevExpress.Web.Mvc
 {
-    public enum MVCxGridViewColumnType { Default, TextBox, DateEdit, CheckBox, ComboBox, SpinEdit, Memo, HyperLink }
+    public enum MVCxGridViewColumnType { DateEdit }
 
     public class MVCxGridViewColumn : GridViewColumn
     {

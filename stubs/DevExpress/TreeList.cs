@@ -20,7 +20,7 @@ namespace DevExpress.Web.ASPxTreeList.Internal
 
 namespace DevExpress.Web.ASPxTreeList
 {
-    public enum TreeListExpandCollapseAction { Button, NodeClick, NodeDblClick }
+    public enum TreeListExpandCollapseAction { NodeClick }
 
     public class TreeListNode
     {

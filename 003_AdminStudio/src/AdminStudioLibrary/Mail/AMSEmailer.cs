@@ -25,11 +25,11 @@ namespace AdminStudio.Mail
 	/// </summary>
 	public class AMSEmailer
 	{
-		/// <summary>Whether a data change mail is for a first submission or a change (IsChanged).</summary>
-		public enum EmailSubmissionStatus { Submit = 0, Change = 1 }
+		/// <summary>IsChanged of a data change mail for a first submission.</summary>
+		public enum EmailSubmissionStatus { Submit = 0 }
 
-		/// <summary>Who a data change mail goes to (IsServicer).</summary>
-		public enum EmailToType { EmailToTypeBusinessUser = 0, EmailToTypeServicer = 1 }
+		/// <summary>IsServicer of a data change mail to the business user.</summary>
+		public enum EmailToType { EmailToTypeBusinessUser = 0 }
 
 		public string AdditionalRecepients="";
 		public string AdditionalComments = "";
