@@ -19,28 +19,8 @@ namespace WFM.Tests.Administration
         readonly DirectoryFixture ldap;
         public DirectoryTests(DatabaseFixture db, DirectoryFixture ldap) { Use(db); this.ldap = ldap; }
 
-        /// <summary>The "new directory service" form (Active Directory defaults for classes and attributes), filled in.</summary>
-        DirectoryServiceEdit NewDirectoryService(string password = DirectoryFixture.Password)
-        {
-            DirectoryServiceEdit ds = Service(l => l.DirectoryService).DirectoryServiceEdit(null);
-            ds.DirectoryServiceName = Unique("WFMLDAP");
-            ds.HostName = "127.0.0.1";
-            ds.HostPort = ldap.Port;
-            ds.BaseDN = DirectoryFixture.BaseDN;
-            ds.DomainName = "wfm.local";
-            ds.AdminUserName = DirectoryFixture.AdminDN;
-            ds.AdminPassword = password;
-            return ds;
-        }
-
-        /// <summary>Saves a directory service through the settings page's service; returns its id.</summary>
-        string SaveDirectoryService()
-        {
-            DirectoryServiceEdit ds = NewDirectoryService();
-            IActiveDirectoryService svc = Service(l => l.DirectoryService);
-            Assert.True(svc.Save(ds), svc.GetLastError());
-            return Service(l => l.DirectoryService).GetDirectoryServices().Single(d => d.DirectoryServiceName == ds.DirectoryServiceName).DirectoryServiceID.ToString();
-        }
+        DirectoryServiceEdit NewDirectoryService(string password = DirectoryFixture.Password) => ldap.NewDirectoryService(Unique("WFMLDAP"), password);
+        string SaveDirectoryService() => ldap.SaveDirectoryService(Unique("WFMLDAP"));
 
         /// <summary>This machine's open connections to the directory (/proc/net/tcp: remote port, state ESTABLISHED).</summary>
         int OpenConnections() => File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))

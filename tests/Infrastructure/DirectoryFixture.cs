@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using WFM.Data.ViewModels;
+using WFM.DataService;
 using Xunit;
 
 namespace WFM.Tests.Infrastructure
@@ -41,6 +44,29 @@ namespace WFM.Tests.Infrastructure
                 }
                 Port = s_port;
             }
+        }
+
+        /// <summary>The "new directory service" form (Active Directory defaults for classes and attributes), filled in for this directory.</summary>
+        public DirectoryServiceEdit NewDirectoryService(string name, string password = Password)
+        {
+            DirectoryServiceEdit ds = TestHost.Service(l => l.DirectoryService).DirectoryServiceEdit(null);
+            ds.DirectoryServiceName = name;
+            ds.HostName = "127.0.0.1";
+            ds.HostPort = Port;
+            ds.BaseDN = BaseDN;
+            ds.DomainName = "wfm.local";
+            ds.AdminUserName = AdminDN;
+            ds.AdminPassword = password;
+            return ds;
+        }
+
+        /// <summary>Saves the form through the settings page's service; returns the directory service's id.</summary>
+        public string SaveDirectoryService(string name)
+        {
+            DirectoryServiceEdit ds = NewDirectoryService(name);
+            IActiveDirectoryService svc = TestHost.Service(l => l.DirectoryService);
+            Assert.True(svc.Save(ds), svc.GetLastError());
+            return TestHost.Service(l => l.DirectoryService).GetDirectoryServices().Single(d => d.DirectoryServiceName == name).DirectoryServiceID.ToString();
         }
 
         /// <summary>Kept running for the next class; stopped once the test process is gone (stopping it earlier would break the open LDAP connections).</summary>

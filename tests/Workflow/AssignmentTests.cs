@@ -28,16 +28,7 @@ namespace WFM.Tests.Workflow
             Assert.Empty(p.GetAutoassignmentWorkItems(SystemCompanyID, SystemCompanyID, f.TemplateId, f.ProjectId));
 
             // a data value filled from the directory's account name can be auto-assigned to a role
-            DirectoryServiceEdit ds = Service(l => l.DirectoryService).DirectoryServiceEdit(null);
-            ds.DirectoryServiceName = Unique("T7 directory");
-            ds.HostName = "127.0.0.1";
-            ds.HostPort = ldap.Port;
-            ds.BaseDN = DirectoryFixture.BaseDN;
-            ds.DomainName = "wfm.local";
-            ds.AdminUserName = DirectoryFixture.AdminDN;
-            ds.AdminPassword = DirectoryFixture.Password;
-            Assert.True(Service(l => l.DirectoryService).Save(ds));
-            string directory = Service(l => l.DirectoryService).GetDirectoryServices().Single(d => d.DirectoryServiceName == ds.DirectoryServiceName).DirectoryServiceID.ToString();
+            string directory = ldap.SaveDirectoryService(Unique("T7 directory"));
             Assert.True(Service(l => l.DirectoryAttributeService).Save(new DirectoryServiceAttributeEdit { AttributeName = "sAMAccountName", AttributeAlias = "Account", DirectoryServiceName = directory }));
             ITemplate t = Service(l => l.TemplateService);
             TemplateDataMiniorItem owner = t.GetTemplateDataElement(f.GroupId, f.TemplateId, WFMEnums.ModelAction.Add);
