@@ -69,6 +69,21 @@ namespace WFM.Tests.Administration
             Assert.Equal(jdoe, john.PersonID);
             Assert.False(Service(l => l.LoginService).Login("jdoe", null, dsId, EUserType.eutLDAP, Form("not-it"), WebApp()).IsAuthenticated);
             Assert.False(Service(l => l.LoginService).Login("jdoe", null, dsId, EUserType.eutLDAP, Form(""), WebApp()).IsAuthenticated);   // no password: an anonymous bind
+            // the directory groups imported with a role each: their members get the roles through the groups' SIDs (tokenGroups, objectSid)
+            string packRole = Guid.NewGuid().ToString(), adminRole = "00000000-0000-0000-0000-000000000002";
+            Exec("INSERT INTO ams_roles (RoleID, RoleName, CompanyID) VALUES ('" + packRole + "', '" + Unique("Packaging") + "', '" + SystemCompanyID + "')");
+            foreach (var (cn, role) in new[] { ("WFM Admins", adminRole), ("Packagers", packRole) })
+            {
+                var group = new AccountsGroupsEditModel { DistinguishedName = "CN=" + cn + ",OU=Groups,DC=wfm,DC=local", DirectoryServiceID = dsId, UserName = cn, IsGroup = 1, CompanyId = SystemCompanyID };
+                group.SelectedRoles.Add(role);
+                Assert.True(Service(l => l.AccountsGroupsServices).SaveAccountsGroupsSite(group, Admin, AdminID));
+            }
+            string[] roles = Service(l => l.LoginService).GetlogOnuserRoles(jdoe).Cast<string>().Select(r => r.ToLower()).ToArray();
+            Assert.Equal(new[] { adminRole, packRole }, roles.OrderBy(r => r != adminRole));
+            Assert.Contains(Service(l => l.LoginService).GetloginUserPermission(new System.Security.Principal.GenericIdentity(jdoe, "Forms"), roles), p => p.Key == (int)WFMEnums.WFM_UI_Permission.Role_Edit);
+            ApplicationUser anna = Service(l => l.LoginService).Login("asmith", null, dsId, EUserType.eutLDAP, Form(DirectoryFixture.Password), WebApp());
+            Assert.True(anna.IsAuthenticated, anna.ErrorStatus);
+            Assert.Equal(packRole, Assert.Single(Service(l => l.LoginService).GetlogOnuserRoles(anna.PersonID).Cast<string>()), StringComparer.OrdinalIgnoreCase);
             Assert.True(OpenConnections() <= open);   // the sign-ins close the directory connections they open
 
             // a guest signs in by name only, as a database account

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.DirectoryServices;
+using System.Reflection;
 using System.Text;
 
 namespace LDAPDirectoryServices
@@ -86,6 +87,26 @@ namespace LDAPDirectoryServices
 			if ( aBytes == null && oValue != null )
 				aBytes	= Encoding.UTF8.GetBytes( Convert.ToString( oValue ) );
 			return aBytes;
+		}
+
+		/// <summary>
+		/// The values of a binary attribute (objectSid, tokenGroups) of the entry strDN, read through oEntry's connection, as byte[]s, as
+		/// .NET hands them out. Mono's DirectoryEntry and DirectorySearcher give every value as text decoded from UTF-8, which loses the
+		/// bytes of a SID; its LDAP client (the entry's internal conn, a Novell.Directory.Ldap.LdapConnection) has them as they came.
+		/// </summary>
+		internal static byte[][] GetBinaryValues( DirectoryEntry oEntry, String strDN, String strAttribute )
+		{
+			object oConnection	= typeof( DirectoryEntry ).GetProperty( "conn", BindingFlags.Instance | BindingFlags.NonPublic ).GetValue( oEntry, null );
+			object oLdapEntry	= oConnection.GetType().GetMethod( "Read", new[] { typeof( String ), typeof( String[] ) } ).Invoke( oConnection, new object[] { strDN, new[] { strAttribute } } );
+			object oAttribute	= oLdapEntry.GetType().GetMethod( "getAttribute", new[] { typeof( String ) } ).Invoke( oLdapEntry, new object[] { strAttribute } );
+			if ( oAttribute == null )
+				return new byte[0][];
+			return Array.ConvertAll( (sbyte[][])oAttribute.GetType().GetProperty( "ByteValueArray" ).GetValue( oAttribute, null ), aValue =>
+			{
+				byte[] aBytes	= new byte[aValue.Length];
+				Buffer.BlockCopy( aValue, 0, aBytes, 0, aValue.Length );
+				return aBytes;
+			} );
 		}
 
 		public String[] GetPropertyNames()

@@ -1286,7 +1286,7 @@ namespace AMSBusinessLayer
 
 							WebTrace.Instance.LogVerbose( String.Format( "Found {0} Token Groups for User {1}: ", dirEntry.Properties["tokenGroups"].Count, ldapUser.SamAccountName ) );
 
-							foreach( object access in dirEntry.Properties["tokenGroups"] )
+							foreach( object access in LdapEntry.GetBinaryValues( dirEntry, ldapUser.DistinguishedName, "tokenGroups" ) )
 							{
 								System.Security.Principal.SecurityIdentifier sid = new System.Security.Principal.SecurityIdentifier((byte[])access, 0);
 
@@ -1400,7 +1400,7 @@ namespace AMSBusinessLayer
 					{
 						if (propertyKeys.Equals("objectSid", StringComparison.InvariantCultureIgnoreCase) && assignedValues != null)
 						{
-							System.Security.Principal.SecurityIdentifier sid = new System.Security.Principal.SecurityIdentifier((byte[])assignedValues, 0);
+							System.Security.Principal.SecurityIdentifier sid = new System.Security.Principal.SecurityIdentifier(LdapEntry.GetBinaryValues(de, groupDN, propertyKeys)[0], 0);
 							stringSid = sid.ToString();
 
 							WebTrace.Instance.LogVerbose( String.Format( "Group Token Sid {0} FOUND for group {1}", stringSid, groupDN ) );
