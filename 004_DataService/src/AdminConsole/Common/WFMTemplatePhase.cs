@@ -454,7 +454,7 @@ namespace WFM.DataService.PersistenceHelper
                     Hashtable hashtable = new Hashtable();
                     hashtable.Add("WFMajorItemID", wfMajorInfoForBranching.strPrevItemIDForAddNew);
                     hashtable.Add("ConditionItemID", conditionID);
-                    hashtable.Add("WFMinorItemDesc", conditionValue);
+                    hashtable.Add("SelectionValue", conditionValue);
                     IList list = WFMinorItemTpl.get_All_By_Filter(dbProvider, hashtable);
                     if (list != null && list.Count > 0)
                     {
