@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using WFM.Data;
 using WFM.Data.ViewModels;
@@ -67,6 +68,51 @@ namespace WFM.Tests.Workflow
             svc.DeleteTemplateStep(edit);
             Assert.DoesNotContain(svc.GetTemplatePhaseItems(tid), n => n.ItemId == sid);
             Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM ams_applicationitem WHERE ApplicationID = '" + open + "' AND ItemID = '" + sid + "'")));   // and leaves the open request
+
+            // a branch after the phase, saved again under new names: no merge point comes in, the choices keep their phases
+            var work = Choices(f);
+            Func<string> links = () => Scalar("SELECT CONCAT(COUNT(*), (SELECT GROUP_CONCAT(SelectionValue, '>', NextItemID ORDER BY SelectionValue) FROM ams_wfminoritemtpl WHERE WFMajorItemID = " +
+                "(SELECT NextItemID FROM ams_wfmajoritemtpl WHERE WFMajorItemID = '" + pid + "'))) FROM ams_wfmajoritemtpl WHERE TemplateID = '" + tid + "'").ToString();
+            var choices = new Dictionary<string, string> { ["MSI"] = work["MSI"], ["ThinApp"] = work["ThinApp"] };
+            SaveBranch(pid, "Intake", choices);
+            string before = links();
+            Assert.Contains("MSI>" + work["MSI"] + ",Script>", before);
+            Assert.EndsWith("ThinApp>" + work["ThinApp"], before);
+            SaveBranch(pid, "Intake 2", choices);
+            SaveBranch(pid, "Intake 3", choices);
+            Assert.Equal(before, links());
+            choices["ThinApp"] = work["Script"];   // one choice changed
+            SaveBranch(pid, "Intake 4", choices);
+            Assert.Equal(before.Replace("ThinApp>" + work["ThinApp"], "ThinApp>" + work["Script"]), links());
+        }
+
+        /// <summary>Adds a dropdown data element "Format" that a branch may depend on, and a phase with one step for each of its choices.</summary>
+        static Dictionary<string, string> Choices(Flow f)
+        {
+            ITemplate t = Service(l => l.TemplateService);
+            TemplateDataMiniorItem e = t.GetTemplateDataElement(f.GroupId, f.TemplateId, WFMEnums.ModelAction.Add);
+            e.DataMinorItemDesc = e.DataMinorItemInternalDesc = "Format";
+            (e.DataType, e.IsCondition, e.SelectionList) = (WFMEnums.TemplateElementType.Dropdownlistbox, 1, "AppX\nMSI\nThinApp\nScript");
+            t.InsertDataElement(e);
+            return new[] { "AppX", "MSI", "ThinApp", "Script" }.ToDictionary(c => c, c =>
+            {
+                TemplatePhase p = t.GetTemplatePhase(f.TemplateId, WFMEnums.ModelAction.Add);
+                (p.WFMajorItemName, p.WFMajorItemType, p.NextItemID) = (c + " work", WFMEnums.WFMajorItemType.WorkPhase, p.BranchToList.First().Value);
+                string id = t.InsertTemplatePhase(p).WFMajorItemID;
+                TemplateStep s = t.GetTemplateStepItem(id, f.TemplateId, WFMEnums.ModelAction.Add, null);
+                s.WFMinorItemDesc = "Package " + c;
+                t.InsertTemplateStep(s);
+                return id;
+            });
+        }
+
+        /// <summary>Saves a phase as its form posts it: under a name, with a branch on the template's condition sending each choice given to its phase.</summary>
+        static void SaveBranch(string phaseId, string name, IDictionary<string, string> to)
+        {
+            TemplatePhase p = Service(l => l.TemplateService).GetTemplatePhase(phaseId, WFMEnums.ModelAction.Edit);
+            (p.WFMajorItemName, p.nLinkToBranch, p.PhaseConditionId) = (name, 1, p.Conditions.Last().Value);
+            p.BranchConditions = "{" + string.Join(",", to.Select(c => "\"" + c.Key + "\":{\"WFMajorItemId\":\"" + c.Value + "\"}")) + "}";
+            Service(l => l.TemplateService).UpdateTemplatePhase(p);
         }
 
         [Fact]
@@ -122,6 +168,8 @@ namespace WFM.Tests.Workflow
         public void T5_CopyTemplateAndTestRun()
         {
             Flow f = NewFlow("T5");
+            var work = Choices(f);
+            SaveBranch(f.PhaseId, "Packaging", new Dictionary<string, string> { ["MSI"] = work["MSI"] });   // the branch is not complete yet
             ITemplate svc = Service(l => l.TemplateService);
             CopyTemplate copy = svc.GetCopyTemplate(SystemCompanyID);
             Assert.Contains(copy.TemplatesFromList, t => t.Value == f.TemplateId);
@@ -130,17 +178,24 @@ namespace WFM.Tests.Workflow
             string file = null;
             Assert.True(svc.SaveCopyTemplate(copy, AdminID, SystemCompanyID, ref file));
             Assert.False(Service(l => l.TemplateService).SaveCopyTemplate(copy, AdminID, SystemCompanyID, ref file));   // the name is taken
-            var copied = svc.GetTemplatesforCompany(SystemCompanyID, 2).Single(t => t.TemplateName == copy.TemplateCopyName);
-            Assert.Contains(svc.GetTemplatePhaseItems(copied.TemplateID.ToString()), n => n.ItemName == "Build package");
-            Assert.Contains(svc.GetTemplateDataItems(copied.TemplateID.ToString()), n => n.ItemName == "Package Name");
+            string tid = svc.GetTemplatesforCompany(SystemCompanyID, 2).Single(t => t.TemplateName == copy.TemplateCopyName).TemplateID.ToString();
+            var nodes = svc.GetTemplatePhaseItems(tid).ToList();
+            Assert.Contains(nodes, n => n.ItemName == "Build package");
+            Assert.Contains(svc.GetTemplateDataItems(tid), n => n.ItemName == "Package Name");
 
-            string app = svc.CreateTestWorkflow(f.TemplateId, "T5", out bool ok);
+            // the copy's condition offers the same choices; its branch, completed, lets a test request run
+            string pid = nodes.Single(n => n.ItemName == "Packaging").ItemId;
+            Func<string, string> options = p => string.Join(",", svc.GetConditonOptions(svc.GetTemplatePhase(p, WFMEnums.ModelAction.Edit).PhaseConditionId).Select(o => o.Text).OrderBy(o => o));
+            Assert.Equal("AppX,MSI,Script,ThinApp", options(f.PhaseId));
+            Assert.Equal(options(f.PhaseId), options(pid));
+            SaveBranch(pid, "Packaging", work.ToDictionary(c => c.Key, c => nodes.Single(n => n.ItemName == c.Key + " work").ItemId));
+            string app = svc.CreateTestWorkflow(tid, "T5", out bool ok);
             Assert.True(ok, app);
-            Assert.Equal(f.PhaseId, Service(l => l.WorkFlowService).GetWorkflowCurrentStep(app).CurrentWFMajorItemID);
-            string again = Service(l => l.TemplateService).ResetTestTemplate(f.TemplateId, "T5", out ok);
+            Assert.Equal(pid, Service(l => l.WorkFlowService).GetWorkflowCurrentStep(app).CurrentWFMajorItemID);
+            string again = Service(l => l.TemplateService).ResetTestTemplate(tid, "T5", out ok);
             Assert.True(ok, again);
             Assert.NotEqual(app, again);
-            Assert.True(Service(l => l.TemplateService).ClearTestTemplate(f.TemplateId));
+            Assert.True(Service(l => l.TemplateService).ClearTestTemplate(tid));
             Assert.Null(Service(l => l.WorkFlowService).GetWorkflowCurrentStep(again).CurrentWFMajorItemID);
         }
     }

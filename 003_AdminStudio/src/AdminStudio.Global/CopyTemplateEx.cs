@@ -106,7 +106,8 @@ namespace AdminStudio.Global
                 new KeyValuePair<string, string>("AMS_DataMajorItemTpl", "TemplateID = " + tpl),
                 new KeyValuePair<string, string>("AMS_DataMinorItemTpl", "DataMajorItemID IN (" + dataMajors + ")"),
                 new KeyValuePair<string, string>("AMS_DataMinorItemTextTpl", "DataMinorItemID IN (" + dataMinors + ")"),
-                new KeyValuePair<string, string>("AMS_Condition", "TemplateID = " + tpl)
+                new KeyValuePair<string, string>("AMS_Condition", "TemplateID = " + tpl),
+                new KeyValuePair<string, string>("AMS_ConditionOption", "ConditionID IN (SELECT ConditionID FROM AMS_Condition WHERE TemplateID = " + tpl + ")")
             };
             if (bPermissions || bNotifications)
                 sources.Add(new KeyValuePair<string, string>("AMS_TemplateRole", "TemplateID = " + tpl));
