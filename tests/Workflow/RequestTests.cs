@@ -69,9 +69,12 @@ namespace WFM.Tests.Workflow
             Exec("INSERT INTO ams_itemrole (ContractID, ItemID, RoleID, Permission) VALUES ('" + f.ProjectId + "', '" + f.DataStepId + "', '" + AdminRoleID + "', 'R')");
             Assert.False(w.GetApplicationPhases(app, Admin).Single().CurrentStepEditable);
             Assert.Equal(new[] { false, true }, w.GetStepsForPhase(app, f.PhaseId, Admin).Select(s => s.StepEditable));
-            // the seeded Public API Project's administrators have W on its phase too
-            string pub = NewApplication(Unique("R2 public"), "00000002-0000-0000-0000-000000000002");
-            Assert.Equal(new[] { true, true }, Service(l => l.WorkFlowService).GetStepsForPhase(pub, Phase, Admin).Select(s => s.StepEditable));
+            // the administrators of the seeded projects (Public API Project, Contoso Packaging) have W on their phase too
+            foreach (string seeded in new[] { "00000002-0000-0000-0000-000000000002", Project }.Select(p => NewApplication(Unique("R2 seeded"), p)))
+            {
+                Assert.Equal(new[] { true, true }, Service(l => l.WorkFlowService).GetStepsForPhase(seeded, Phase, Admin).Select(s => s.StepEditable));
+                Assert.True(Service(l => l.WorkFlowService).CheckStepPermission(seeded, Step1, Phase, "W", Admin, false));
+            }
         }
     
         [Fact]
@@ -134,6 +137,16 @@ namespace WFM.Tests.Workflow
             Assert.Equal(name, w.GetWorkFlowInfo(copy).Name);
             Assert.Equal(f.WorkStepId, w.GetWorkflowCurrentStep(copy).CurrentWFMinorItemID);   // the progress came along
             Assert.Contains(w.GetRelatedWorkflows(copy, SystemCompanyID, "Service"), r => r.ApplicationID == source);   // linked to its source
+            // new requests and copies (by turns the servicer's with progress, the customer's without), mixed, on the system company's
+            // project and Contoso's: each company numbers them on from its CompanyAppSeqNext, one after the other
+            var made = new[] { source, copy }.Concat(new[] { f.ProjectId, Project, Project, f.ProjectId }.SelectMany((p, i) =>
+            {
+                string a = NewApplication(null, p);
+                var by = (WFMEnums.Caller)(i % 2);
+                return new[] { a, Service(l => l.WorkFlowService).CopyWorkFlowInfo(new CopyWorkflow { ApplicationId = a, WorkFlowName = Unique("R5 copy"), CopyWorkFlowProgress = by == 0, SCaller = by }) };
+            })).ToArray();
+            foreach (var numbers in made.Select(a => w.GetWorkFlowInfo(a).WFNumber.Split(' ')).GroupBy(n => n[0], n => int.Parse(n[1])))
+                Assert.Equal(Enumerable.Range(numbers.First(), numbers.Count()), numbers);
         }
 
         [Fact]

@@ -29,7 +29,10 @@ namespace AMSWebApplication
 					dbProvider.CreateParameter("@CompanyID", contract.CompanyID), dbProvider.CreateParameter("@ServiceCompanyID", strCompanyID))) > 0)
 					strCompanyID = contract.CompanyID;
 
-				object seq = dbProvider.ExecuteScalar(CommandType.Text, "SELECT MAX(CompanyAppSeqNo) FROM AMS_Application WHERE CompanyID = @CompanyID",
+				// the company's next request number, raised for the next request (as WorkFlowService's copy numbers its requests)
+				int seq = Convert.ToInt32(dbProvider.ExecuteScalar(CommandType.Text, "SELECT CompanyAppSeqNext FROM AMS_Company WHERE CompanyID = @CompanyID",
+					dbProvider.CreateParameter("@CompanyID", strCompanyID)));
+				dbProvider.ExecuteNonQuery(CommandType.Text, "UPDATE AMS_Company SET CompanyAppSeqNext = CompanyAppSeqNext + 1 WHERE CompanyID = @CompanyID",
 					dbProvider.CreateParameter("@CompanyID", strCompanyID));
 				object status = dbProvider.ExecuteScalar(CommandType.Text, "SELECT MIN(StatusID) FROM AMS_ApplicationStatus WHERE IsActive = 1");
 
@@ -54,7 +57,7 @@ namespace AMSWebApplication
 				app.SendEmailsAtAppRisk = contract.SendEmailsAtAppRisk;
 				app.DueDate = due;
 				app.RiskDate = GetDueDate(dbProvider, due, strContractID, contract.DefaultRiskPeriod, contract.IncludeWeekends, true);
-				app.CompanyAppSeqNo = (seq == null || seq == DBNull.Value ? 0 : Convert.ToInt32(seq)) + 1;
+				app.CompanyAppSeqNo = seq;
 				app.AppStatusID = status == null || status == DBNull.Value ? 1 : Convert.ToInt32(status);
 				app.StatusSummary = (int)AMS_Application.StatusSummaryType.DataEntryPhase;
 				app.WFIterationCount = 1;
