@@ -5,6 +5,10 @@ INSERT INTO ams_servicecompanyjoin (CompanyID, ServiceCompanyID) SELECT '0000000
   WHERE NOT EXISTS (SELECT 1 FROM ams_servicecompanyjoin WHERE CompanyID = '00000003-0000-0000-0000-000000000001');
 INSERT IGNORE INTO ams_contracts (ContractID, ContractName, CompanyID, TemplateID, Disabled, EnabledForNewWorkFlows, IsTestContract, RequestPrefix, DefaultDuePeriod, StartDate)
   VALUES ('00000003-0000-0000-0000-000000000002', 'Contoso Packaging', '00000003-0000-0000-0000-000000000001', '00000002-0000-0000-0000-000000000001', 0, 1, 0, 'CON', '5', UTC_TIMESTAMP());
+-- Its copy of the template's role rows (db/seed-public.sql), as ProjectService.Save writes it (Project.SetRolePermissions: ams_itemrole).
+INSERT IGNORE INTO ams_itemrole (ItemRoleID, ContractID, ItemID, RoleID, Permission, EventType, MajorMinorType, DataWFType)
+  VALUES ('00000003-0000-0000-0000-000000000003', '00000003-0000-0000-0000-000000000002', '00000002-0000-0000-0000-000000000010', '00000000-0000-0000-0000-000000000002', 'W', 0, 1, 1),
+         ('00000003-0000-0000-0000-000000000004', '00000003-0000-0000-0000-000000000002', '00000002-0000-0000-0000-000000000020', '00000000-0000-0000-0000-000000000002', 'W', 0, 1, 2);
 -- The sender of WFM's notification mails (AMSEmailer.GetSystemEmailAddress).
 INSERT INTO ams_globalcompanypreferences (PreferenceName, PreferenceValue, ValueType, UpdatedDate)
   SELECT 'AMSEmailAddress', 'wfm@localhost', 'S', UTC_TIMESTAMP() FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM ams_globalcompanypreferences WHERE PreferenceName = 'AMSEmailAddress');
