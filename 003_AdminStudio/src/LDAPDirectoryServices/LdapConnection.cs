@@ -109,16 +109,23 @@ namespace LDAPDirectoryServices
 		/// bound with a name and password, sends an unbind and closes the socket under its own reader thread, which then dies of an
 		/// ObjectDisposedException (or the closing thread of a NullReferenceException, or the runtime of a segfault) and takes the
 		/// process down; bound anonymously first, the connection has nothing to unbind and closes cleanly.
+		/// A bind's reply (a refused one's too) can reach the caller while the reader thread still handles it; a dispose (or the
+		/// client's synchronous Bind itself) then clears the request under that thread (NullReferenceException in Message.putReply).
+		/// So the anonymous bind is sent without taking its reply, and a read of the root entry goes out before the dispose: its
+		/// request waits for the bind's write lock, which the reader frees when done with the bind.
 		/// </summary>
 		internal static void Release( Component oDirectoryObject )
 		{
 			FieldInfo oField	= oDirectoryObject.GetType().GetField( "_conn", BindingFlags.Instance | BindingFlags.NonPublic );
 			object oConnection	= oField != null ? oField.GetValue( oDirectoryObject ) : null;
-			if ( oConnection != null && (bool)oConnection.GetType().GetProperty( "Bound" ).GetValue( oConnection, null ) )
+			if ( oConnection != null && (bool)oConnection.GetType().GetProperty( "Connected" ).GetValue( oConnection, null ) )
 			{
+				Type oType	= oConnection.GetType();
 				try
 				{
-					oConnection.GetType().GetMethod( "Bind", new[] { typeof( String ), typeof( String ) } ).Invoke( oConnection, new object[] { null, null } );
+					if ( (bool)oType.GetProperty( "Bound" ).GetValue( oConnection, null ) )
+						oType.GetMethod( "Bind", new[] { typeof( int ), typeof( String ), typeof( sbyte[] ), oType.Assembly.GetType( "Novell.Directory.Ldap.LdapResponseQueue" ) } ).Invoke( oConnection, new object[] { 3, null, null, null } );
+					oType.GetMethod( "Read", new[] { typeof( String ) } ).Invoke( oConnection, new object[] { "" } );
 				}
 				catch( TargetInvocationException ) { }
 			}
