@@ -141,6 +141,35 @@ namespace WFM.Tests.Infrastructure
             return f;
         }
 
+        /// <summary>Adds to the flow's template a dropdown data element "Format" (its id in element) that a branch may depend on, and a phase with one step for each of its choices.</summary>
+        public static Dictionary<string, string> Choices(Flow f, out string element)
+        {
+            ITemplate t = Service(l => l.TemplateService);
+            TemplateDataMiniorItem e = t.GetTemplateDataElement(f.GroupId, f.TemplateId, WFMEnums.ModelAction.Add);
+            e.DataMinorItemDesc = e.DataMinorItemInternalDesc = "Format";
+            (e.DataType, e.IsCondition, e.SelectionList) = (WFMEnums.TemplateElementType.Dropdownlistbox, 1, "AppX\nMSI\nThinApp\nScript");
+            element = t.InsertDataElement(e).DataMinorItemID;
+            return new[] { "AppX", "MSI", "ThinApp", "Script" }.ToDictionary(c => c, c =>
+            {
+                TemplatePhase p = t.GetTemplatePhase(f.TemplateId, WFMEnums.ModelAction.Add);
+                (p.WFMajorItemName, p.WFMajorItemType, p.NextItemID) = (c + " work", WFMEnums.WFMajorItemType.WorkPhase, p.BranchToList.First().Value);
+                string id = t.InsertTemplatePhase(p).WFMajorItemID;
+                TemplateStep s = t.GetTemplateStepItem(id, f.TemplateId, WFMEnums.ModelAction.Add, null);
+                s.WFMinorItemDesc = "Package " + c;
+                t.InsertTemplateStep(s);
+                return id;
+            });
+        }
+
+        /// <summary>Saves a phase as its form posts it: under a name, with a branch on the template's condition sending each choice given to its phase.</summary>
+        public static void SaveBranch(string phaseId, string name, IDictionary<string, string> to)
+        {
+            TemplatePhase p = Service(l => l.TemplateService).GetTemplatePhase(phaseId, WFMEnums.ModelAction.Edit);
+            (p.WFMajorItemName, p.nLinkToBranch, p.PhaseConditionId) = (name, 1, p.Conditions.Last().Value);
+            p.BranchConditions = "{" + string.Join(",", to.Select(c => "\"" + c.Key + "\":{\"WFMajorItemId\":\"" + c.Value + "\"}")) + "}";
+            Service(l => l.TemplateService).UpdateTemplatePhase(p);
+        }
+
         /// <summary>Makes the current thread look like a request of a web application in appPath (default: a temp folder): Mono's
         /// configuration then reads web settings without a hosting environment. The session begins as the web application begins
         /// each one (Global.asax Session_Start, called by name as ASP.NET calls it).</summary>

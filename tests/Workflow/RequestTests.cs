@@ -92,21 +92,8 @@ namespace WFM.Tests.Workflow
             Assert.True(new AMSBusinessLayer.Application(db, app).IsComplete());   // the last step done: the request is complete
 
             // a branch after the phase on a dropdown data item: each request enters the phase its choice names
-            ITemplate t = Service(l => l.TemplateService);
-            TemplateDataMiniorItem e = t.GetTemplateDataElement(f.GroupId, f.TemplateId, WFMEnums.ModelAction.Add);
-            e.DataMinorItemDesc = e.DataMinorItemInternalDesc = "Package type";
-            (e.DataType, e.IsCondition, e.SelectionList) = (WFMEnums.TemplateElementType.Dropdownlistbox, 1, "MSIX\nMSI\nApp-V");
-            string type = t.InsertDataElement(e).DataMinorItemID;
-            var phases = new[] { "App-V", "MSI" }.ToDictionary(c => c, c =>
-            {
-                TemplatePhase p = t.GetTemplatePhase(f.TemplateId, WFMEnums.ModelAction.Add);
-                (p.WFMajorItemName, p.WFMajorItemType, p.NextItemID) = (c + " phase", WFMEnums.WFMajorItemType.WorkPhase, p.BranchToList.First().Value);
-                return t.InsertTemplatePhase(p).WFMajorItemID;
-            });
-            TemplatePhase packaging = t.GetTemplatePhase(f.PhaseId, WFMEnums.ModelAction.Edit);
-            (packaging.nLinkToBranch, packaging.PhaseConditionId) = (1, packaging.Conditions.Last().Value);
-            packaging.BranchConditions = "{" + string.Join(",", phases.Select(p => "\"" + p.Key + "\":{\"WFMajorItemId\":\"" + p.Value + "\"}")) + "}";
-            t.UpdateTemplatePhase(packaging);
+            var phases = Choices(f, out string type).Where(c => c.Key == "ThinApp" || c.Key == "MSI").ToDictionary(c => c.Key, c => c.Value);
+            SaveBranch(f.PhaseId, "Packaging", phases);
             foreach (var choice in phases)
             {
                 app = NewApplication(Unique("R3 " + choice.Key), f.ProjectId);

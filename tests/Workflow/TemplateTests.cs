@@ -70,7 +70,7 @@ namespace WFM.Tests.Workflow
             Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM ams_applicationitem WHERE ApplicationID = '" + open + "' AND ItemID = '" + sid + "'")));   // and leaves the open request
 
             // a branch after the phase, saved again under new names: no merge point comes in, the choices keep their phases
-            var work = Choices(f);
+            var work = Choices(f, out _);
             Func<string> links = () => Scalar("SELECT CONCAT(COUNT(*), (SELECT GROUP_CONCAT(SelectionValue, '>', NextItemID ORDER BY SelectionValue) FROM ams_wfminoritemtpl WHERE WFMajorItemID = " +
                 "(SELECT NextItemID FROM ams_wfmajoritemtpl WHERE WFMajorItemID = '" + pid + "'))) FROM ams_wfmajoritemtpl WHERE TemplateID = '" + tid + "'").ToString();
             var choices = new Dictionary<string, string> { ["MSI"] = work["MSI"], ["ThinApp"] = work["ThinApp"] };
@@ -84,35 +84,6 @@ namespace WFM.Tests.Workflow
             choices["ThinApp"] = work["Script"];   // one choice changed
             SaveBranch(pid, "Intake 4", choices);
             Assert.Equal(before.Replace("ThinApp>" + work["ThinApp"], "ThinApp>" + work["Script"]), links());
-        }
-
-        /// <summary>Adds a dropdown data element "Format" that a branch may depend on, and a phase with one step for each of its choices.</summary>
-        static Dictionary<string, string> Choices(Flow f)
-        {
-            ITemplate t = Service(l => l.TemplateService);
-            TemplateDataMiniorItem e = t.GetTemplateDataElement(f.GroupId, f.TemplateId, WFMEnums.ModelAction.Add);
-            e.DataMinorItemDesc = e.DataMinorItemInternalDesc = "Format";
-            (e.DataType, e.IsCondition, e.SelectionList) = (WFMEnums.TemplateElementType.Dropdownlistbox, 1, "AppX\nMSI\nThinApp\nScript");
-            t.InsertDataElement(e);
-            return new[] { "AppX", "MSI", "ThinApp", "Script" }.ToDictionary(c => c, c =>
-            {
-                TemplatePhase p = t.GetTemplatePhase(f.TemplateId, WFMEnums.ModelAction.Add);
-                (p.WFMajorItemName, p.WFMajorItemType, p.NextItemID) = (c + " work", WFMEnums.WFMajorItemType.WorkPhase, p.BranchToList.First().Value);
-                string id = t.InsertTemplatePhase(p).WFMajorItemID;
-                TemplateStep s = t.GetTemplateStepItem(id, f.TemplateId, WFMEnums.ModelAction.Add, null);
-                s.WFMinorItemDesc = "Package " + c;
-                t.InsertTemplateStep(s);
-                return id;
-            });
-        }
-
-        /// <summary>Saves a phase as its form posts it: under a name, with a branch on the template's condition sending each choice given to its phase.</summary>
-        static void SaveBranch(string phaseId, string name, IDictionary<string, string> to)
-        {
-            TemplatePhase p = Service(l => l.TemplateService).GetTemplatePhase(phaseId, WFMEnums.ModelAction.Edit);
-            (p.WFMajorItemName, p.nLinkToBranch, p.PhaseConditionId) = (name, 1, p.Conditions.Last().Value);
-            p.BranchConditions = "{" + string.Join(",", to.Select(c => "\"" + c.Key + "\":{\"WFMajorItemId\":\"" + c.Value + "\"}")) + "}";
-            Service(l => l.TemplateService).UpdateTemplatePhase(p);
         }
 
         [Fact]
@@ -168,7 +139,7 @@ namespace WFM.Tests.Workflow
         public void T5_CopyTemplateAndTestRun()
         {
             Flow f = NewFlow("T5");
-            var work = Choices(f);
+            var work = Choices(f, out _);
             SaveBranch(f.PhaseId, "Packaging", new Dictionary<string, string> { ["MSI"] = work["MSI"] });   // the branch is not complete yet
             ITemplate svc = Service(l => l.TemplateService);
             CopyTemplate copy = svc.GetCopyTemplate(SystemCompanyID);
