@@ -85,7 +85,7 @@ namespace LDAPDirectoryServices
 				oValue	= ((object[])oValue)[0];
 			byte[] aBytes = oValue as byte[];
 			if ( aBytes == null && oValue != null )
-				aBytes	= Encoding.UTF8.GetBytes( Convert.ToString( oValue ) );
+				aBytes	= GetBinaryValues( m_oEntry, DistinguishedName, strAttribute )[0];
 			return aBytes;
 		}
 
