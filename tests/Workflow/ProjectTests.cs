@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using WFM.Data.ViewModels;
 using WFM.DataService;
 using WFM.Tests.Infrastructure;
@@ -31,6 +32,8 @@ namespace WFM.Tests.Workflow
             Assert.Equal(edit.ProjectName, p.GetProjectForEdit(f.ProjectId, SystemCompanyID, true).ProjectName);
             Assert.Contains(p.GetProjects(SystemCompanyID, ProjectStatus.Disabled, true), x => x.ContractID == f.ProjectId && x.Status == "Inactive");
             Assert.DoesNotContain(p.GetProjects(SystemCompanyID, ProjectStatus.Active, true), x => x.ContractID == f.ProjectId);
+            Assert.Equal(new[] { f.ProjectId }, p.SearchProjects(SystemCompanyID, edit.ProjectName.Substring(3)).Select(x => x.ContractID));
+            Assert.Empty(p.SearchProjects(SystemCompanyID, "Contoso Packaging"));   // the customer company's project
 
             Assert.True(p.DeleteProject(f.ProjectId));
             Assert.DoesNotContain(p.GetProjects(SystemCompanyID, ProjectStatus.All, true), x => x.ContractID == f.ProjectId);

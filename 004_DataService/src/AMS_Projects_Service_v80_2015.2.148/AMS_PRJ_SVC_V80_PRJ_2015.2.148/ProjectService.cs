@@ -497,7 +497,8 @@ namespace WFM.DataService
 
         public IEnumerable<ProjectsList> SearchProjects(string companyId, string searchText)
         {
-            return new List<ProjectsList>();
+            string sql = string.Format(SqlForProjectList, string.Format(companyCondition, EscapeSql(companyId)));
+            return GetGridResults<ProjectsList>(string.Format("{0} and A.ContractName like '%{1}%'", sql, EscapeSql(searchText)));
         }
 
         public bool ProjectHasAdminStudioSteps(string projectID)
