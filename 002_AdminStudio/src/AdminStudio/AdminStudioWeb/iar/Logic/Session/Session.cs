@@ -35,6 +35,7 @@ namespace AdminStudio.Public.Session
 
 		private static ArrayList Tokens = new ArrayList();
         private static Dictionary<string, Public.Security.UserCertificate> _UserCerts = new Dictionary<string, Public.Security.UserCertificate>();
+        private static readonly object _certLock = new object();
 
         private string securityToken = null;
 
@@ -257,7 +258,8 @@ namespace AdminStudio.Public.Session
                 sToken = sToken.Replace("-", "");
                 sToken = sToken.Replace("{", "");
                 sToken = sToken.Replace("}", "");
-                Tokens.Add(sToken);
+                lock (Tokens)
+                    Tokens.Add(sToken);
                 securityToken = sToken;
 
                 // For now, just for safe measure try to get it from the config file.. 
@@ -352,7 +354,9 @@ namespace AdminStudio.Public.Session
                 if (!encryptor.HashPasswordEx(AES_SEED, salt).Equals(Certificate, StringComparison.CurrentCultureIgnoreCase))
                     return aesSession;
 
-                Public.Security.UserCertificate userCertificate = _UserCerts[Certificate];
+                Public.Security.UserCertificate userCertificate;
+                lock (_certLock)
+                    userCertificate = _UserCerts[Certificate];
 
                 if (userCertificate == null)
                     return aesSession;
@@ -366,7 +370,8 @@ namespace AdminStudio.Public.Session
 
                     aesSession = new AesSession(ssp, personId);
 
-                    _UserCerts.Remove(Certificate);
+                    lock (_certLock)
+                        _UserCerts.Remove(Certificate);
                     aesSession.WriteCertificateToStorage();
                 }
                 else
@@ -389,7 +394,10 @@ namespace AdminStudio.Public.Session
         /// </summary>
         public void ValidateAuthentication()
         {
-            if(!Tokens.Contains(securityToken))
+            bool found;
+            lock (Tokens)
+                found = Tokens.Contains(securityToken);
+            if(!found)
                 throw new UnauthorizedAccessException(StringResources.ERR_INVALID_SECURITY_TOKEN);
         }
 
@@ -501,7 +509,8 @@ namespace AdminStudio.Public.Session
                 sKey = encyrptor.HashPassword(AesSeed, ref saltUsed);
 
                 Public.Security.UserCertificate uCert = new Public.Security.UserCertificate(sKey, _personId);
-                _UserCerts.Add(sKey, uCert);
+                lock (_certLock)
+                    _UserCerts.Add(sKey, uCert);
 
                 WriteCertificateToStorage();
 
@@ -528,7 +537,9 @@ namespace AdminStudio.Public.Session
                     return;
 
                 DataContractSerializer serializer = new DataContractSerializer(typeof(Dictionary<string, Public.Security.UserCertificate>));
-                _UserCerts = (Dictionary<string, Public.Security.UserCertificate>)serializer.ReadObject(stream);
+                Dictionary<string, Public.Security.UserCertificate> loaded = (Dictionary<string, Public.Security.UserCertificate>)serializer.ReadObject(stream);
+                lock (_certLock)
+                    _UserCerts = loaded;
             }
             catch
             {
@@ -552,7 +563,8 @@ namespace AdminStudio.Public.Session
                 stream = new IsolatedStorageFileStream(STORAGE_FILE, FileMode.Create, FileAccess.Write, storageFile);
 
                 DataContractSerializer serializer = new DataContractSerializer(typeof(Dictionary<string, Public.Security.UserCertificate>));
-                serializer.WriteObject(stream, _UserCerts);
+                lock (_certLock)
+                    serializer.WriteObject(stream, _UserCerts);
             }
             catch
             {
@@ -575,7 +587,8 @@ namespace AdminStudio.Public.Session
             sToken = sToken.Replace("-", "");
             sToken = sToken.Replace("{", "");
             sToken = sToken.Replace("}", "");
-            Tokens.Add(sToken);
+            lock (Tokens)
+                Tokens.Add(sToken);
             securityToken = sToken;
 
             _personId = PersonID;
