@@ -136,6 +136,9 @@ namespace AdminStudio.Public.WorkflowManager
                     
 
 
+                    if (!project.Template.GetDataMajorItems2().Exists(m => m.DataMajorItemID == dataGroupID))
+                        continue;
+
                     DataMajorItem majorItem = new DataMajorItem(dataGroupID, _aesSession.Provider);
                     List<DataMinorItem> minorItems = majorItem.GetDataMinorItems2();
 
@@ -290,6 +293,9 @@ namespace AdminStudio.Public.WorkflowManager
                 {
                     Project project = new Project(_aesSession.Provider, contract);
 
+
+                    if (!project.Template.GetDataMajorItems2().Exists(m => m.DataMajorItemID == dataGroupID))
+                        continue;
 
                     DataMajorItem majorItem = new DataMajorItem(dataGroupID, _aesSession.Provider);
                     List<DataMinorItem> minorItems = majorItem.GetDataMinorItems2();
