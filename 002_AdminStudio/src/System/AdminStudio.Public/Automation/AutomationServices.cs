@@ -108,13 +108,13 @@ namespace AdminStudio.Public.Automation
             string startPath = Directory.GetParent(appName).FullName;
 
             proc.StartInfo.FileName = appName;
-            proc.StartInfo.Arguments = Convert.ToBase64String(Encoding.ASCII.GetBytes(arguments));
+            proc.StartInfo.Arguments = Convert.ToBase64String(Encoding.ASCII.GetBytes(ToAsciiXml(arguments)));
             proc.StartInfo.WorkingDirectory = startPath;
             proc.StartInfo.UseShellExecute = true;
             try
             {
                 proc.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
-                this.CreateProcessAsUser(appName, Convert.ToBase64String(Encoding.ASCII.GetBytes(arguments)));
+                this.CreateProcessAsUser(appName, Convert.ToBase64String(Encoding.ASCII.GetBytes(ToAsciiXml(arguments))));
                 returnValue = true;
             }
             catch
@@ -122,6 +122,29 @@ namespace AdminStudio.Public.Automation
                 return returnValue;
             }
             return returnValue;
+        }
+
+        private static string ToAsciiXml(string text)
+        {
+            StringBuilder sb = new StringBuilder(text.Length);
+            for (int i = 0; i < text.Length; i++)
+            {
+                char c = text[i];
+                if (c < 128)
+                {
+                    sb.Append(c);
+                }
+                else if (char.IsSurrogatePair(text, i))
+                {
+                    sb.AppendFormat("&#x{0:X};", char.ConvertToUtf32(text, i));
+                    i++;
+                }
+                else
+                {
+                    sb.AppendFormat("&#x{0:X};", (int)c);
+                }
+            }
+            return sb.ToString();
         }
 
         private void CreateProcessAsUser(string ApplicationPath, string Arguments)
