@@ -26,7 +26,7 @@ namespace AMSBusinessLayer
 			DataMinorItemID = Convert.ToString(rdrData.GetValue(rdrData.GetOrdinal("DataMinorItemID")));
 			MinorItemText = rdrData.GetString(rdrData.GetOrdinal("MinorItemText"));
 			SortOrder =  Convert.ToInt32(rdrData.GetValue(rdrData.GetOrdinal("SortOrder")));
-			DefaultItem = rdrData.GetString(rdrData.GetOrdinal("DefaultItem"));
+			DefaultItem = Convert.ToString(rdrData[rdrData.GetOrdinal("DefaultItem")]);
 		}
 		public DataMinorItemText(string strDataMinorItemTextID, DBProvider oDBProvider)
 		{
