@@ -489,15 +489,15 @@ namespace AMSBusinessLayer
 				m_strDataMajorItemID = Convert.ToString(objDataMajorItemID);
 
 			Object objRequired = dbReader["Required"];
-			if(objRequired!=null)
+			if(objRequired!=null && !Convert.IsDBNull(objRequired))
 				m_nRequired = Convert.ToInt32(objRequired);
 
 			Object objSortOrder = dbReader["SortOrder"];
-			if(objSortOrder!=null)
+			if(objSortOrder!=null && !Convert.IsDBNull(objSortOrder))
 				m_nSortOrder = Convert.ToInt32(objSortOrder);
 
 			Object objConditionStatus = dbReader["ConditionStatus"];
-			if(objConditionStatus!=null)
+			if(objConditionStatus!=null && !Convert.IsDBNull(objConditionStatus))
 				m_nConditionStatus = Convert.ToInt32(objConditionStatus);
 
 			Object objNextItemID = dbReader["NextItemID"];
@@ -505,7 +505,7 @@ namespace AMSBusinessLayer
 				m_strNextItemID = Convert.ToString(objNextItemID);
 
 			Object objStepType = dbReader["WFMinorItemType"];
-			if(objStepType!=null)
+			if(objStepType!=null && !Convert.IsDBNull(objStepType))
 				m_MinorItemType = Convert.ToInt32(objStepType);
 
 		}
