@@ -190,7 +190,11 @@ namespace AMSBusinessLayer
 				if (conn.State != ConnectionState.Open)
 					conn.Open();
 				trans = conn.BeginTransaction();
-				InternalDelete();
+				if (!InternalDelete())
+				{
+					trans.Rollback();
+					return false;
+				}
 				trans.Commit();
 				return true;
 			}
