@@ -465,7 +465,7 @@ namespace AMSBusinessLayer
 						{
 							EmailRepository theExternalEmail =
 								EmailRepository.get_Instance(provider, subscriber.ExternalEmailID_);
-							if (theExternalEmail != null && theExternalEmail.ExternalEmailAddress.Trim().Length != 0)
+							if (theExternalEmail != null && theExternalEmail.ExternalEmailAddress != null && theExternalEmail.ExternalEmailAddress.Trim().Length != 0)
 							{
 								string emailAddress = theExternalEmail.ExternalEmailAddress;
 								if(emailAddress != null && emailAddress.Length > 0)
@@ -514,6 +514,8 @@ namespace AMSBusinessLayer
 				else
 				{
 					sub = Subscriber.GetSubscriberFromProject(provider, projnotification);
+					if (sub == null)
+						continue;
 					newNotification.SubscriberID_ = sub.SubscriberID;
 				}
 
