@@ -59,7 +59,7 @@ namespace AMSBusinessLayer
 				}
 
 				m_arrDirectoryServiceID = this.GetDirectoryServiceID();
-				if (m_arrDirectoryServiceID == null)
+				if (m_arrDirectoryServiceID == null || m_arrDirectoryServiceID.Count == 0)
 				{
 					// no ADSI Directory Service defined.
 					// So the user, if logged in should be defined 
@@ -218,7 +218,7 @@ namespace AMSBusinessLayer
 				strRole = "";
 				foreach (string strTmpRole in strTempRoleArray)
 				{
-					if (strRole.IndexOf(strTmpRole) < 0)
+					if (Array.IndexOf(strRole.Split(','), strTmpRole) < 0)
 					{
 						if (strRole.Length > 0)
 						{
