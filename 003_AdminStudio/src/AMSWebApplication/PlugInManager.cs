@@ -502,6 +502,10 @@ namespace AMSWebApplication
                 }
                 catch (Exception eEx)
                 {
+                    if (!(eEx is InvalidCastException))
+                    {
+                        isValid = false;
+                    }
                     WebTrace.Instance.LogError(string.Format("{3}: {0}, {1}, {2}.", eEx.Message, eEx.Source, eEx.TargetSite, "AMS Web Application PluginManager Exception:RunAppRepackageApproved()"));
                 }
             }
@@ -531,6 +535,10 @@ namespace AMSWebApplication
                 }
                 catch (Exception eEx)
                 {
+                    if (!(eEx is InvalidCastException))
+                    {
+                        isValid = false;
+                    }
                     WebTrace.Instance.LogError(string.Format("{3}: {0}, {1}, {2}.", eEx.Message, eEx.Source, eEx.TargetSite, "AMS Web Application PluginManager Exception:RunAppRepackageApproved()"));
                 }
             }
