@@ -26,7 +26,7 @@ namespace AdminStudio.Search.People
             _provider = provider;
             _eilCurrent = eilCurrent;
 
-            _filterImportedADUsers = true;
+            _filterImportedADUsers = filterImportedADUsers;
             _showGroups = showGroups;
         }
 
@@ -463,6 +463,7 @@ namespace AdminStudio.Search.People
 
         private bool MatchesFilter(string Filter, string fullName, string userName, string distinguishedName)
         {
+            Filter = Filter ?? string.Empty;
             // Strip of trailing "%", if any
             if (Filter.EndsWith("%"))
             {
