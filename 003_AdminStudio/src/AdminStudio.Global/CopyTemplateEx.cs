@@ -221,7 +221,7 @@ namespace AdminStudio.Global
         {
             if (v == null || v == DBNull.Value) return "NULL";
             if (v is bool) return (bool)v ? "1" : "0";
-            if (v is DateTime) return "'" + ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+            if (v is DateTime) return "'" + ((DateTime)v).ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
             if (v is Guid) return "'" + v.ToString().ToUpperInvariant() + "'";
             if (v is byte[]) return "0x" + BitConverter.ToString((byte[])v).Replace("-", "");
             if (v is string) return "N'" + ((string)v).Replace("'", "''") + "'";
