@@ -66,13 +66,14 @@ namespace AdminStudio.Global
 			strName = "OTHER";
 			strVersion = "0.0";
 
-			string[] strSplits = Req.ServerVariables["HTTP_USER_AGENT"].Split(';');
+			string[] strSplits = (Req.ServerVariables["HTTP_USER_AGENT"] ?? "").Split(';');
 			foreach(string strSplit in strSplits)
 			{
-				if (strSplit.Trim().Substring(0, 4) == "MSIE")
+				if (strSplit.Trim().StartsWith("MSIE", StringComparison.Ordinal))
 				{
 					strName = "MSIE";
-					strVersion = strSplit.Trim().Substring(4).Trim().Substring(0,3);
+					string strVer = strSplit.Trim().Substring(4).Trim();
+					strVersion = strVer.Length > 3 ? strVer.Substring(0,3) : strVer;
 					break;
 				}
 			}
@@ -378,7 +379,7 @@ namespace AdminStudio.Global
 
 		public static string GetStatusSummaryDesc(int Status)
 		{
-			if(_statusStrings == null)
+			Hashtable _statusStrings;
 			{
 				_statusStrings = new Hashtable();
 				_statusStrings.Add((int) AMS_ENUM.WFType.Base, Language.GetString("DATA_ENTRY_PHASE"));
