@@ -161,7 +161,7 @@ namespace AMSBusinessLayer
 				try 
 				{				
 					string strQuery = null;
-					if (m_strTemplateType == "Deployment")
+					if (m_strTemplateType == AdminStudio.Globalization.Language.GetTerm("TERM_Deployment"))
                         strQuery = "SELECT COUNT(*) as cnt FROM AMS_Contracts where DeploymentTemplateID = @TemplateID";
 					else
 						strQuery = "SELECT COUNT(*) as cnt FROM AMS_Contracts where TemplateID = @TemplateID";
@@ -253,7 +253,7 @@ namespace AMSBusinessLayer
 			IDataReader dr = null;
 			try 
 			{
-				String strSQLCmd = "SELECT ContractID FROM AMS_Contracts WHERE TemplateID = @TemplateID";
+				String strSQLCmd = "SELECT ContractID FROM AMS_Contracts WHERE TemplateID = @TemplateID OR DeploymentTemplateID = @TemplateID";
                 IDataParameter oTemplateIDParam = m_oDbProvider.CreateParameter("@TemplateID", m_strTemplateID);
                 dr = m_oDbProvider.ExecuteDatareader(CommandType.Text, strSQLCmd, new IDataParameter[] { oTemplateIDParam });
 
