@@ -354,9 +354,11 @@ namespace AMSBusinessLayer
 			{
 				List< string > distinguishedNames = new List<string>();
 
-				foreach( UserPrincipal user in principals )
+				foreach( Principal principal in principals )
 				{
-					distinguishedNames.Add( user.DistinguishedName );
+					UserPrincipal user = principal as UserPrincipal;
+					if ( user != null )
+						distinguishedNames.Add( user.DistinguishedName );
 				}
 
 				return distinguishedNames.ToArray();
@@ -508,7 +510,7 @@ namespace AMSBusinessLayer
 		{
 			WebTrace.Instance.LogVerbose( String.Format( "LdapUtil::GetUserDistinguishedName : Getting Users and Sub-Groups for '{0}'", strUserName ) );
 
-			SortedList users = GetUserOrGroupFilterData( false, strUserName );
+			SortedList users = GetUserOrGroupFilterData( false, EscapeLdapFilterValue( strUserName ) );
 
 			if ( users != null && users.Count > 0 )
 			{
@@ -529,7 +531,7 @@ namespace AMSBusinessLayer
 		{
 			WebTrace.Instance.LogVerbose( String.Format( "LdapUtil::GetGroupDistinguishedName : Getting Users and Sub-Groups for '{0}'", strGroupName ) );
 
-			SortedList groups					= GetUserOrGroupFilterData( true, strGroupName );
+			SortedList groups					= GetUserOrGroupFilterData( true, EscapeLdapFilterValue( strGroupName ) );
 
 			if ( groups != null && groups.Count > 0 )
 			{
@@ -674,7 +676,7 @@ namespace AMSBusinessLayer
 		{
 			string dn = GetUserDistinguishedName(person.UserName);
 
-			if (person.DistinguishedName != dn)
+			if (dn != null && person.DistinguishedName != dn)
 			{
 				WebTrace.Instance.LogAlways(string.Format("LdapUtil::SynchLDAPDetails : Synching Distinguished Name for user '{0}'. Old DB: {1}. New DN: {2}", person.UserNameEx, person.DistinguishedName, dn));
 
@@ -841,9 +843,10 @@ namespace AMSBusinessLayer
 								String strUserName = GetUserName(strGroupMemberDN);
 
 								if ( !sortedList.Contains( strGroupMemberDN ) )
+								{
 									sortedList.Add( strGroupMemberDN, strUserName );
-
-								RecursivelyEnumerateSubgroups( entry );
+									RecursivelyEnumerateSubgroups( entry );
+								}
 							}
 						}
 					}
@@ -1073,6 +1076,9 @@ namespace AMSBusinessLayer
 										domainFilter				= splitName[0];
 									}
 
+									bool trailingWildcard = nameFilter.EndsWith( "*" );
+									nameFilter = EscapeLdapFilterValue( trailingWildcard ? nameFilter.Remove( nameFilter.Length - 1 ) : nameFilter ) + ( trailingWildcard ? "*" : "" );
+
 									if ( string.IsNullOrEmpty(primaryGroupToken) )
 									{
 										searcher.Filter = string.Format( "(&(objectCategory=person)(displayName={0})(memberOf:1.2.840.113556.1.4.1941:={1}))", nameFilter, groupDN );
@@ -1206,9 +1212,12 @@ namespace AMSBusinessLayer
 		{
 			foreach( SearchResult result in GetMembers( searchRoot, groupDn, "group", searchLimit ) )
 			{
-				searchedGroups.Add( result );
-
 				string subGroupDn = (string)result.Properties["distinguishedName"][0];
+
+				if ( searchedGroups.Exists( g => String.Equals( (string)g.Properties["distinguishedName"][0], subGroupDn, StringComparison.OrdinalIgnoreCase ) ) )
+					continue;
+
+				searchedGroups.Add( result );
 
 				if ( searchedUsers.Count > searchLimit )
 				{
