@@ -338,8 +338,6 @@ namespace AdminStudio.Workflow
 			{
 				AppDataSet = AcceptApplication(AppDataSet, strLoggedPersonID);
 
-				AppDataSet.Tables["AMS_Application"].AcceptChanges();	
-
                 // 2) Submit the change systematically.
 				DSChange = AppDataSet.GetChanges();
 
@@ -354,6 +352,8 @@ namespace AdminStudio.Workflow
 
 				if(GetDataTableChanges("AMS_AuditTrail", AppDataSet) != null)
 					CallUpdateTable("AMS_AuditTrail", DSChange);
+
+				AppDataSet.Tables["AMS_Application"].AcceptChanges();	
 			}
 
 			SendApplicationSubmissionEMail(IsAccepted, strLoggedPersonID);
@@ -609,7 +609,7 @@ namespace AdminStudio.Workflow
                     string dataType = jobRows[0]["DataType"].ToString();
 
                     if (string.IsNullOrEmpty(uid))
-                        return;
+                        continue;
 
                     // Does the user want to look for by WS DataItem?  This will override the data type stuff below.
                     if (dataType == ((int)DataItem.DataItemType.WebService).ToString())
@@ -711,7 +711,7 @@ namespace AdminStudio.Workflow
             DataRow[] drApp = AppDataSet.Tables["AMS_Application"].Select("ApplicationID = '" + m_ApplicationID + "'");
             if (drApp.Length != 0)
             {
-                if (drApp[0]["WFIterationCount"] == null)
+                if (drApp[0].IsNull("WFIterationCount"))
                 // Previous version of Upgraded application data can have a null value.
                 {
                     prevIterationCount = WFIterationCount = 1;
@@ -854,6 +854,7 @@ namespace AdminStudio.Workflow
 			catch (Exception)
 			{	
 				if(iDbTran != null)	iDbTran.Rollback();
+				throw;
 			}
 		}
 
