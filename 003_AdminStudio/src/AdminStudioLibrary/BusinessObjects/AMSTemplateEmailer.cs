@@ -140,10 +140,10 @@ namespace AdminStudio.Mail
                     {
                         personID = row["PersonID"].ToString() as string;
                         person = new AMSBusinessLayer.Person(m_oDbProvider, personID);
-                        if (person != null)
+                        if (person != null && !string.IsNullOrEmpty(person.Email))
                         {
                             mailCCFullString = mailCCFullString + "," + person.Email;
-                            strTo = strTo.Replace(person.Email, "");
+                            strTo = string.Join(";", Array.FindAll(strTo.Split(';'), e => !string.Equals(e.Trim(), person.Email, StringComparison.OrdinalIgnoreCase)));
                             strTo = strTo.Replace(";;", ";");
                         }
                     }
@@ -174,7 +174,7 @@ namespace AdminStudio.Mail
                 
                 if(m_nSendEmailToAllUsers <= 0)
                 {
-                    foreach(string emailaddress in emailTo)
+                    foreach(string emailaddress in (strTo + ";" + mailCCFullString.Replace(",", ";")).Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         mailMessage.Bcc.Clear();
                         mailMessage.To.Clear();
