@@ -1449,7 +1449,7 @@ namespace AdminStudio.Mail
                     }
 
                     // if there is no email template for the step, then use generic
-                    if (emailTemplate.Length <= 0)
+                    if (emailTemplate.Length <= 0 || emailTemplate == System.Guid.Empty.ToString())
                     {
                         emailTemplate = System.Configuration.ConfigurationManager.AppSettings.Get("WFAdvancedTemplate");
                         emailTemplateObj = AdminStudio.Data.RelationalObjects.EmailTemplates.get_InstanceByName(m_oDbProvider, emailTemplate);
@@ -1585,7 +1585,7 @@ namespace AdminStudio.Mail
 					}
 
 					// if there is no email template for the step, then use generic
-					if(emailTemplate.Length <= 0)
+					if(emailTemplate.Length <= 0 || emailTemplate == System.Guid.Empty.ToString())
 					{
 						emailTemplate = System.Configuration.ConfigurationManager.AppSettings.Get("WFAdvancedTemplate");
                         emailTemplateObj = AdminStudio.Data.RelationalObjects.EmailTemplates.get_InstanceByName(m_oDbProvider, emailTemplate);
@@ -2224,7 +2224,7 @@ namespace AdminStudio.Mail
                     {
                         dr["SLAStatus"] = dr["RiskStatus"];
                     }
-                    var strToken = sTemplate;
+                    var strToken = sTemplateContent.Item1;
                     strToken = SLATemplateReplacements(strToken, dr["ContractName"].ToString(), dr["Application"].ToString(), dr["StartTime"].ToString(), dr["DueDate"].ToString(), dr["RiskDate"].ToString(), dr["CurrentDate"].ToString(), dr["SLAStatus"].ToString(), dr["WFMinorItemDesc"].ToString());
 
                     string HyperLink = String.Format(strAMSWebServer + "aspx/emailresponse.aspx?APPID={0}", dr["ApplicationID"].ToString());
@@ -2250,7 +2250,7 @@ namespace AdminStudio.Mail
                     if (OnEmailSent != null)
                         OnEmailSent(arrNames, AutomationEvents.EMailEvents.OnSLAAffected);
 
-                    oAEmailer.SendEmail(strFrom, strToMailIDs, that, sTemplate, true, "", "");
+                    oAEmailer.SendEmail(strFrom, strToMailIDs, that, appendStr, true, "", "");
                 }
             }
             catch (Exception ee)
