@@ -291,17 +291,17 @@ namespace AdminStudio.SMS
 					}
 					if( ObjPkgInst != null )
 					{
-						ConfigurePackageEntry(nPackageInternalID, dbProvider,ref strSMSPackageID, ObjPkgInst, putopt, bPkgRefreshSrc);
+						bool bConfigured = ConfigurePackageEntry(nPackageInternalID, dbProvider,ref strSMSPackageID, ObjPkgInst, putopt, bPkgRefreshSrc);
 
-						ConfigureAccessAccounts(nPackageInternalID, dbProvider, strSMSPackageID,  putopt );	
+						bConfigured = ConfigureAccessAccounts(nPackageInternalID, dbProvider, strSMSPackageID,  putopt ) && bConfigured;
 
-						ConfigureDistributionPoints(nPackageInternalID, dbProvider, strSMSPackageID,  putopt);
+						bConfigured = ConfigureDistributionPoints(nPackageInternalID, dbProvider, strSMSPackageID,  putopt) && bConfigured;
 
-						ConfigurePrograms(nPackageInternalID, dbProvider, strSMSPackageID,  putopt);					
+						bConfigured = ConfigurePrograms(nPackageInternalID, dbProvider, strSMSPackageID,  putopt) && bConfigured;
 				
-						ConfigureAdvertisements( nPackageInternalID, dbProvider, strSMSPackageID, putopt );	
+						bConfigured = ConfigureAdvertisements( nPackageInternalID, dbProvider, strSMSPackageID, putopt ) && bConfigured;
 						
-						bRetVal = true;
+						bRetVal = bConfigured;
 					}
 					else
 					{
