@@ -224,7 +224,7 @@ namespace AdminStudio.Data.BusinessLayer
                         applicationItemApprover = ApplicationItemApprover.get_Instance_By_Person_Level(provider, aiap.ApplicationItemApprovalID, personID, level);
                     }
 
-                    if(!ApplicationItemApproverMember.MemberExists(provider, aiap.ApplicationItemApprovalID, personID))
+                    if(!ApplicationItemApproverMember.MemberExists(provider, applicationItemApprover.ApplicationItemApproverID, personID))
                     {
                         ApplicationItemApproverMember applicationItemApproverMember = ApplicationItemApproverMember.get_New(provider);
                         applicationItemApproverMember.ApplicationItemApproverID_ = applicationItemApprover.ApplicationItemApproverID;
@@ -281,9 +281,10 @@ namespace AdminStudio.Data.BusinessLayer
         private static void HandleLDAPGroupMembers(DBProvider provider, string loggedInPersonID, ApplicationItemApproval aiap, int level, Person p)
         {
             LdapUtil lu = new LdapUtil(new DirectoryServiceConnection(provider, p.DirectoryServiceID));
-            foreach (UserPrincipal up in lu.GetGroupMembersR2(p.DistinguishedName, string.Empty, false))
+            foreach (Principal principal in lu.GetGroupMembersR2(p.DistinguishedName, string.Empty, false))
             {
-                if (!string.IsNullOrEmpty(up.DistinguishedName) && !string.IsNullOrEmpty(up.SamAccountName))
+                UserPrincipal up = principal as UserPrincipal;
+                if (up != null && !string.IsNullOrEmpty(up.DistinguishedName) && !string.IsNullOrEmpty(up.SamAccountName))
                 {
                     string personID = string.Empty;
                     Person nuPerson = Person.get_Instance_By_DistinguishedName(provider, up.DistinguishedName);
