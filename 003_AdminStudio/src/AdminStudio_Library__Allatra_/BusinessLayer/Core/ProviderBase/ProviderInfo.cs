@@ -50,7 +50,7 @@ namespace AdminStudio.ProviderBase
 						m_traceObj.LogVerbose("Entered in get_ProviderObject() method in ProviderInfo.cs");
 					if(m_PrvObject == null)
 					{
-						ObjectHandle	objHandle  =  Activator.CreateInstanceFrom(Assembly.GetExecutingAssembly().Location,
+						ObjectHandle	objHandle  =  Activator.CreateInstanceFrom(m_strAssemblyPath,
 							m_strProvClassName);
 						m_PrvObject = (DistributionProvider)objHandle.Unwrap();
 					}
