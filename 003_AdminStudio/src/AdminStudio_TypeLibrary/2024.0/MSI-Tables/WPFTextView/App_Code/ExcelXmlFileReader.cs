@@ -117,6 +117,7 @@ namespace GlobalFunction
                 {
                     bool isHeader = true;
                     int rowIndex = 0;
+                    int cellIndex = 0;
                     DataRow newRow = null;
                     m_Columns = new System.Collections.Hashtable();
 
@@ -137,6 +138,17 @@ namespace GlobalFunction
                                     m_DataTable.Rows.Add(newRow);
                                     rowIndex = 0;
                                 }
+                            }
+
+                            if (m_xmlReader.Name == "Cell" && m_xmlReader.IsStartElement())
+                            {
+                                string cellIndexAttr = m_xmlReader.GetAttribute(strIndexAttribute);
+                                if (cellIndexAttr != null)
+                                {
+                                    rowIndex = int.Parse(cellIndexAttr) - 1;
+                                }
+                                cellIndex = rowIndex;
+                                rowIndex++;
                             }
                         }
 
@@ -169,8 +181,7 @@ namespace GlobalFunction
                                 {
                                     if (m_xmlReader.Name == "Data")
                                     {
-                                        newRow[rowIndex] = m_xmlReader.ReadInnerXml();
-                                        rowIndex++;
+                                        newRow[cellIndex] = m_xmlReader.ReadInnerXml();
                                     }
                                 }
                             }
