@@ -65,7 +65,7 @@ namespace AMSWebApplication
                     strReturn += "if (!ValidateExpression("+strForm+"."+strCtrlID+".value, '"+strVE+"','"+ve.ValidationType.ToString()+"')) {\n";
                     strReturn += "ok = false;\n";
                     strReturn += strCtrlID+"_Error.style.display = \"block\";\n";
-                    strReturn += "$('#" + strCtrlID + "_Error').html(\"" + ve.Message + "\");\n";
+                    strReturn += "$('#" + strCtrlID + "_Error').html(\"" + HttpUtility.JavaScriptStringEncode(ve.Message) + "\");\n";
                     strReturn += "}\n\n";
                     strReturn += "else {";
                     strReturn += strCtrlID + "_Error.style.display = \"none\";\n";
@@ -304,7 +304,7 @@ namespace AMSWebApplication
 			+ (strUpdatedByAccept == "" ? "NULL" : "'"+SqlText(strUpdatedByAccept) + "'")+ ", " 
 			+ nSubmitBool + ", " 
 			+ nAcceptBool + ", " 
-			+ (strDataText == "" ? "NULL" : "'"+SqlText(strDataText) + "'")+ ", " 
+			+ (strDataText == "" ? "NULL" : "N'"+SqlText(strDataText) + "'")+ ", " 
 			+ nTotalTimeSpent + ", " 
 			+ nMinorItemsRequired + ", " 
 			+ nMinorItemsOptional + ", " 
