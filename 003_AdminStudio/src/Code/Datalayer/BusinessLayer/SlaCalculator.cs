@@ -183,11 +183,11 @@ namespace AdminStudio.Data.BusinessLayer
 						}
 						
 						_slaStopage = _slaStopage.Add(timespentBusiness);
-						tStepBegin = DateTime.MinValue;
+						tSlaBegin = DateTime.MinValue;
 					}
 				
 					// last step has not finished
-					if(tSlaBegin != DateTime.MinValue && tStepEnd == DateTime.MinValue)
+					if(tStepBegin != DateTime.MinValue && tStepEnd == DateTime.MinValue)
 					{
 						DateTime end = DateTimeHelper.GetUniversalDateTimeEx();
 						TimeSpan span = TimeSpan.Zero;
@@ -543,7 +543,7 @@ namespace AdminStudio.Data.BusinessLayer
           {
             daysOff++;
           }
-          else if (hlHolidays.Contains(strToCompare))
+          else if (hlHolidays != null && hlHolidays.Contains(strToCompare))
           {
             daysOff++;
           }
