@@ -219,6 +219,7 @@ namespace AMSBusinessLayer
                     emailAction = "Added/Changed from project email notification";
                 }
                 transaction.Commit();
+                nStatus = 0;
             }
             catch (Exception)
             {
