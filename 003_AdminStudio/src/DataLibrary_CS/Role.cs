@@ -23,6 +23,7 @@ namespace AMSBusinessLayer
         private int m_SecurityLevel = 30;
 
         private Hashtable m_hPermList = new Hashtable();
+        private bool m_bPermListRead;
 
         #endregion
 
@@ -137,10 +138,11 @@ namespace AMSBusinessLayer
         {
             get 
             {
-                if(m_hPermList.Count <= 0)
+                if(!m_bPermListRead && m_hPermList.Count <= 0)
                 {
                     GetRolePermList(m_RoleID);
                 }
+                m_bPermListRead = true;
                 return m_hPermList;
             }
         }
@@ -306,7 +308,7 @@ namespace AMSBusinessLayer
                         {
                             if (m_hPermList != null)
                             {
-                                UpdateRolePermission(m_RoleID, m_hPermList);
+                                UpdateRolePermission(m_RoleID, PermmissionList);
                             }
                             bStatus = true;
                         }
@@ -336,7 +338,7 @@ namespace AMSBusinessLayer
         {
             IsDirty = true;
             Permission oPermission = Permission.get_Instance(m_oDbProvider, PermissionID );
-            m_hPermList.Add(PermissionID, oPermission);
+            PermmissionList.Add(PermissionID, oPermission);
         }
 
 
@@ -521,6 +523,7 @@ namespace AMSBusinessLayer
                 }
                 catch(System.Exception)
                 {
+                    throw;
                 }
             }
         }
