@@ -122,7 +122,7 @@ namespace AdminStudio.Search.People
                 if (!string.IsNullOrEmpty(strFilter))
                 {
                     strFilter = strFilter.Replace(" ","");
-                    filteredResults = cachedResults.Where(k => (!string.IsNullOrEmpty(k.Value.fullName) && ((k.Value.fullName.ToLower()).Contains(strFilter.ToLower())) || (!string.IsNullOrEmpty(k.Value.name) && ((k.Value.name.ToLower().Replace(" ","")).Contains(strFilter.ToLower()))))).ToList().ToDictionary(pair => pair.Key, pair => pair.Value);
+                    filteredResults = cachedResults.Where(k => (!string.IsNullOrEmpty(k.Value.fullName) && ((k.Value.fullName.ToLower().Replace(" ","")).Contains(strFilter.ToLower())) || (!string.IsNullOrEmpty(k.Value.name) && ((k.Value.name.ToLower().Replace(" ","")).Contains(strFilter.ToLower()))))).ToList().ToDictionary(pair => pair.Key, pair => pair.Value);
                     if (filteredResults.Count == 0)
                     {
                         //user not found in ProductDB
