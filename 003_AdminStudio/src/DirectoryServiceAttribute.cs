@@ -118,14 +118,15 @@ namespace AMSBusinessLayer
             m_strErrorMessage = "";
             try
             {
-                IDataParameter[] aParms = new IDataParameter[3];
+                IDataParameter[] aParms = new IDataParameter[4];
                 aParms[0] = m_oDbProvider.CreateParameter("@AttributeName", m_strAttributeName);
                 aParms[1] = m_oDbProvider.CreateParameter("@DirectoryServiceID", m_strDirectoryServiceID);
                 aParms[2] = m_oDbProvider.CreateParameter("@AttributeAlias", m_strAttributeAlias);
+                aParms[3] = m_oDbProvider.CreateParameter("@AttributeID", m_nAttributeID);
 
-                strSql = string.Format("SELECT count(*) FROM AMS_LDAP_Attributes WHERE (AttributeName = @AttributeName) AND (DirectoryServiceID = @DirectoryServiceID)");
+                strSql = string.Format("SELECT count(*) FROM AMS_LDAP_Attributes WHERE (AttributeName = @AttributeName) AND (DirectoryServiceID = @DirectoryServiceID) AND (AttributeID <> @AttributeID)");
                 int nCount1 = Convert.ToInt16(m_oDbProvider.ExecuteScalar(CommandType.Text, strSql, aParms));	// First Check for Attribute Name availability
-                strSql = string.Format("SELECT count(*) FROM AMS_LDAP_Attributes WHERE (AttributeAlias = @AttributeAlias) AND (DirectoryServiceID = @DirectoryServiceID)");
+                strSql = string.Format("SELECT count(*) FROM AMS_LDAP_Attributes WHERE (AttributeAlias = @AttributeAlias) AND (DirectoryServiceID = @DirectoryServiceID) AND (AttributeID <> @AttributeID)");
                 int nCount2 = Convert.ToInt16(m_oDbProvider.ExecuteScalar(CommandType.Text, strSql, aParms));	// Then Check for Alias availability
 
                 if ((nCount1 < 1) && (nCount2 < 1))
