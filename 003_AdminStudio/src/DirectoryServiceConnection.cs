@@ -444,7 +444,7 @@ namespace AMSBusinessLayer
                     if (aAttributeList != null)
                     {
                         string strBsn = BaseSchemaName;
-                        DirectoryEntry oEntry = new DirectoryEntry(string.Format("LDAP://{0}:{1}/cn={2},{3}", m_strHostName, m_nHostPort, UserClass, strBsn), strUserName, m_strAdminPassword, AuthenticationTypes.ServerBind);
+                        DirectoryEntry oEntry = new DirectoryEntry(string.Format("LDAP://{0}:{1}/cn={2},{3}", m_strHostName, m_nHostPort, UserClass, strBsn), strUserName, m_strAdminPassword, AuthenticationMode);
                         System.Collections.ArrayList oAttributeCollection = new System.Collections.ArrayList();
                         foreach (string strAttributeName in aAttributeList)
                         {
@@ -459,7 +459,7 @@ namespace AMSBusinessLayer
 
                         if (string.Compare(this.UserNameAttribute, "person", true, CultureInfo.InvariantCulture) != 0)
                         {
-                            oEntry = new DirectoryEntry(string.Format("LDAP://{0}:{1}/cn={2},{3}", m_strHostName, m_nHostPort, "person", strBsn), strUserName, m_strAdminPassword, AuthenticationTypes.ServerBind);
+                            oEntry = new DirectoryEntry(string.Format("LDAP://{0}:{1}/cn={2},{3}", m_strHostName, m_nHostPort, "person", strBsn), strUserName, m_strAdminPassword, AuthenticationMode);
                             foreach (string strAttributeName in aAttributeList)
                             {
                                 PropertyValueCollection oCollection = oEntry.Properties[strAttributeName];
@@ -556,15 +556,15 @@ namespace AMSBusinessLayer
                         m_strUserClass = oDataReader["UserClass"] as string;
                         m_strUserNameAttribute = oDataReader["UserNameAttribute"] as string;
                         object objValue = oDataReader["HostPort"];
-                        if (objValue != null) m_nHostPort = Convert.ToInt32(objValue);
+                        if (objValue != null && objValue != DBNull.Value) m_nHostPort = Convert.ToInt32(objValue);
                         objValue = oDataReader["SSLFlag"];
-                        if (objValue != null) m_nSSLFlag = Convert.ToInt32(objValue);
+                        if (objValue != null && objValue != DBNull.Value) m_nSSLFlag = Convert.ToInt32(objValue);
                         objValue = oDataReader["AuthenticateFlag"];
-                        if (objValue != null) m_nAuthenticateFlag = Convert.ToInt32(objValue);
+                        if (objValue != null && objValue != DBNull.Value) m_nAuthenticateFlag = Convert.ToInt32(objValue);
                         objValue = oDataReader["AnonymousFlag"];
-                        if (objValue != null) m_nAnonymousFlag = Convert.ToInt32(objValue);
+                        if (objValue != null && objValue != DBNull.Value) m_nAnonymousFlag = Convert.ToInt32(objValue);
                         objValue = oDataReader["DirectoryServiceType"];
-                        if (objValue != null) m_eDirectoryServiceType = (EDirectoryServiceType)Convert.ToInt32(objValue);
+                        if (objValue != null && objValue != DBNull.Value) m_eDirectoryServiceType = (EDirectoryServiceType)Convert.ToInt32(objValue);
                         string strValue = oDataReader["AdminPassword"] as string;
                         Encryptor oEncryptor = new Encryptor(m_strDSName, m_strAdminUserName);
                         m_strAdminPassword = oEncryptor.Decrypt(strValue);
