@@ -47,8 +47,12 @@ namespace AMSBusinessLayer
                     m_oPerson = PersonManager.GetUser(m_oDbProvider, m_strUserName, m_strDirectoryServiceID, "");
                 }
 			}
-			catch
+			catch (Exception ex)
 			{
+                WebTrace.Instance.LogAlways(string.Format("AuthenticateLDAPUser: Failed to initialize for user '{0}': {1}", m_strUserName, ex.Message));
+                m_oDSConnection = null;
+                m_oUtil = null;
+                m_oPerson = null;
 			}
 		}
 
