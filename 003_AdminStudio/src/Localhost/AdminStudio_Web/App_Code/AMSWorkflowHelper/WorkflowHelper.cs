@@ -279,6 +279,7 @@ namespace AdminStudio.Workflow
 
             int intAppStatus = 0;
             int nTotalTime = 0; // this must be 0 for now
+            bool stepCommitted = false;
 
             try
             {
@@ -293,6 +294,7 @@ namespace AdminStudio.Workflow
                 // Call Works flow step forward 
                 if (!AMSWebApplication.AMS_WORKFLOW.CallSP_WF_StepForward(AppID, WFMinorItemID, PersonID, Provider))
                     return blnResult;
+                stepCommitted = true;
 
                 AMSBusinessLayer.Application appRecord = new AMSBusinessLayer.Application(Provider, AppID);
                 if (appRecord != null)
@@ -343,7 +345,7 @@ namespace AdminStudio.Workflow
             catch (Exception e)
             {
                 string errMsg = e.Message;
-                blnResult = false;
+                blnResult = stepCommitted;
             }
 
             return blnResult;
