@@ -87,7 +87,7 @@ namespace AMSBusinessLayer
                     IDataParameter oParam = m_oDbProvider.CreateParameter("@ApplicationItemID", this.ApplicationItemID );
 
                     object objTrackSLA = m_oDbProvider.ExecuteScalar(CommandType.Text, strQuery, oParam);
-                    if (objTrackSLA != null)
+                    if (objTrackSLA != null && !Convert.IsDBNull(objTrackSLA))
                     {
                         // When this value is set, it branches 3 ways
                         // if 0 , do not track , else track
