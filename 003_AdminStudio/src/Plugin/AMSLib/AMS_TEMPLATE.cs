@@ -695,7 +695,7 @@ namespace AMSWebApplication
 					+ " WHERE TemplateID = '" + EscapeSQL(strTemplateID) + "'";
 			_dataSet = dbProvider.FillDataSet(_dataSet, strSQL, "AMS_DataMajorItemTpl");
 
-			strSQL = "SELECT DataMinorItemID, SortOrder FROM AMS_DataMinorItemTpl"
+			strSQL = "SELECT DataMinorItemID, DataMajorItemID, SortOrder FROM AMS_DataMinorItemTpl"
 					+ " WHERE DataMajorItemID IN (SELECT DataMajorItemID FROM AMS_DataMajorItemTpl WHERE TemplateID = '" + EscapeSQL(strTemplateID) + "')";
 			_dataSet = dbProvider.FillDataSet(_dataSet, strSQL, "AMS_DataMinorItemTpl");
 
@@ -703,7 +703,7 @@ namespace AMSWebApplication
 					+ " WHERE TemplateID = '" + EscapeSQL(strTemplateID) + "'";
 			_dataSet = dbProvider.FillDataSet(_dataSet, strSQL, "AMS_WFMajorItemTpl");
 
-			strSQL = "SELECT WFMinorItemID, SortOrder FROM AMS_WFMinorItemTpl"
+			strSQL = "SELECT WFMinorItemID, WFMajorItemID, SortOrder FROM AMS_WFMinorItemTpl"
 					+ " WHERE WFMajorItemID IN (SELECT WFMajorItemID FROM AMS_WFMajorItemTpl WHERE TemplateID = '" + EscapeSQL(strTemplateID) + "')";
 			_dataSet = dbProvider.FillDataSet(_dataSet, strSQL, "AMS_WFMinorItemTpl");
 
@@ -744,9 +744,20 @@ namespace AMSWebApplication
 
 			foreach(System.Data.DataRow rowDMI in _dataSet.Tables["AMS_DataMinorItemTpl"].Rows)
 			{
+				string strCopiedMajorID = "";
+				foreach(object objMajor in listIDs)
+				{
+					IDPair majorPair = objMajor as IDPair;
+					if (majorPair.strKey.ToUpper() == rowDMI["DataMajorItemID"].ToString().ToUpper())
+					{
+						strCopiedMajorID = majorPair.strValue;
+						break;
+					}
+				}
 				foreach(System.Data.DataRow rowDMICopied in _dataSetCopied.Tables["AMS_DataMinorItemTpl"].Rows)
 				{
-					if (System.Convert.ToInt32(rowDMICopied["SortOrder"].ToString()) == System.Convert.ToInt32(rowDMI["SortOrder"].ToString()))
+					if (System.Convert.ToInt32(rowDMICopied["SortOrder"].ToString()) == System.Convert.ToInt32(rowDMI["SortOrder"].ToString())
+						&& rowDMICopied["DataMajorItemID"].ToString().ToUpper() == strCopiedMajorID.ToUpper())
 					{
 						listIDs.Add(new IDPair(rowDMI["DataMinorItemID"].ToString(), rowDMICopied["DataMinorItemID"].ToString()));
 						break;
@@ -768,9 +779,20 @@ namespace AMSWebApplication
 
 			foreach(System.Data.DataRow rowWMI in _dataSet.Tables["AMS_WFMinorItemTpl"].Rows)
 			{
+				string strCopiedMajorID = "";
+				foreach(object objMajor in listIDs)
+				{
+					IDPair majorPair = objMajor as IDPair;
+					if (majorPair.strKey.ToUpper() == rowWMI["WFMajorItemID"].ToString().ToUpper())
+					{
+						strCopiedMajorID = majorPair.strValue;
+						break;
+					}
+				}
 				foreach(System.Data.DataRow rowWMICopied in _dataSetCopied.Tables["AMS_WFMinorItemTpl"].Rows)
 				{
-					if (System.Convert.ToInt32(rowWMICopied["SortOrder"].ToString()) == System.Convert.ToInt32(rowWMI["SortOrder"].ToString()))
+					if (System.Convert.ToInt32(rowWMICopied["SortOrder"].ToString()) == System.Convert.ToInt32(rowWMI["SortOrder"].ToString())
+						&& rowWMICopied["WFMajorItemID"].ToString().ToUpper() == strCopiedMajorID.ToUpper())
 					{
 						listIDs.Add(new IDPair(rowWMI["WFMinorItemID"].ToString(), rowWMICopied["WFMinorItemID"].ToString()));
 						break;
