@@ -27,8 +27,8 @@ namespace AMSBusinessLayer
 					@"AND CompanyID IN " +
 					@"(SELECT DISTINCT a.CompanyID FROM AMS_Company a, AMS_ServiceCompanyJoin b " +
 					@"WHERE a.CompanyID = @CompanyID OR " +
-					@"(a.CompanyID = b.CompanyID AND b.ServiceCompanyID = @CompanyID) AND " +
-					@"ApplicationID NOT IN (SELECT DISTINCT ApplicationID FROM AMS_AppAssignments))";
+					@"(a.CompanyID = b.CompanyID AND b.ServiceCompanyID = @CompanyID)) AND " +
+					@"ApplicationID NOT IN (SELECT DISTINCT ApplicationID FROM AMS_AppAssignments)";
 				IDataParameter param = m_oDbProvider.CreateParameter("@CompanyID", strCompanyID);
 				rdr = m_oDbProvider.ExecuteDatareader(CommandType.Text, cmd, param);
 				appIDs = new ArrayList();
@@ -198,7 +198,7 @@ namespace AMSBusinessLayer
 						{
 							if(rdr != null) rdr.Close();
 						}
-						iPercentage = Convert.ToInt32( ((float)(iMinorItemsRequiredDone)/(float)iMinorItemsRequired)*100.0);
+						iPercentage = (iMinorItemsRequired > 0) ? Convert.ToInt32( ((float)(iMinorItemsRequiredDone)/(float)iMinorItemsRequired)*100.0) : 0;
 					}
 
 					dtAppList.Rows[i]["column_" + (j+1)] = Convert.ToString(iPercentage);
