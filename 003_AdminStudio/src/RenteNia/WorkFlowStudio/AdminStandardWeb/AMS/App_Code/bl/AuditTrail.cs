@@ -354,6 +354,12 @@ namespace AMSBusinessLayer
 					object oAuditField = rdr["AuditField"];
 					if(!Convert.IsDBNull(oAuditField))
 						m_strAuditField = Convert.ToString(oAuditField);
+					object oIssueID = rdr["IssueID"];
+					if(!Convert.IsDBNull(oIssueID))
+						m_strIssueID = Convert.ToString(oIssueID);
+					object oIterationCount = rdr["IterationCount"];
+					if(!Convert.IsDBNull(oIterationCount))
+						m_strIterationCount = Convert.ToString(oIterationCount);
 
 				}
 			}
