@@ -28,6 +28,7 @@ namespace AMSBusinessLayer
         private string      m_strDistinguishedName = "";
         private bool        m_bIsDirty;
 		private ArrayList	m_oRoleList;
+		private bool		m_bRolesLoaded;
 		private string 		m_strErrorMessage = "";
         private bool        m_bIsAutoImported;
 
@@ -368,7 +369,10 @@ namespace AMSBusinessLayer
 			get
 			{
 				if( m_oRoleList == null )
+				{
 					m_oRoleList = GetCompleteRoles();
+					m_bRolesLoaded = true;
+				}
 
 				return m_oRoleList;
 			}
@@ -377,7 +381,11 @@ namespace AMSBusinessLayer
 				if( m_oRoleList == null )
 					m_oRoleList = new ArrayList();
 
-				m_oRoleList.Clear();
+				if( value != m_oRoleList )
+				{
+					m_oRoleList.Clear();
+					m_bRolesLoaded = false;
+				}
 				m_bIsDirty = true;
 				if( value != null )
 					m_oRoleList = value;
@@ -398,7 +406,7 @@ namespace AMSBusinessLayer
 			get
 			{
 				ArrayList oRoleList = new ArrayList();
-				GetExplicitRoles( ref oRoleList ); 
+				GetRolesViaGroups( ref oRoleList ); 
 				return oRoleList;
 			}
 		}
@@ -823,6 +831,9 @@ namespace AMSBusinessLayer
 		{
             if (this.m_oRoleList != null)
             {
+                ArrayList oExplicitRoles = this.ExplicitRoles;
+                ArrayList oInheritedRoles = m_bRolesLoaded ? this.InheritedRoles : new ArrayList();
+
                 //Delete the Exisiting Data
                 string strSQL = "DELETE FROM AMS_PERSONROLE WHERE PersonID = @PersonID";
                 IDataParameter oDeleteParam = this.m_oDbProvider.CreateParameter("@PersonID", this.m_strPersonID);
@@ -834,6 +845,9 @@ namespace AMSBusinessLayer
                 
                 foreach (string strRoleID in this.m_oRoleList)
                 {
+                    if (oInheritedRoles.Contains(strRoleID) && !oExplicitRoles.Contains(strRoleID))
+                        continue;
+
                     if (oRoleIDParam == null)
                         oRoleIDParam = this.m_oDbProvider.CreateParameter("@RoleID", strRoleID);
                     else
