@@ -558,7 +558,7 @@ namespace AdminStudio.Web.FileShare
 
                         DataSet svrdataset = new DataSet();
                         svrdataset = dbProvider.ExecuteDataset(CommandType.Text, svrSql);
-                        filePath = GetDownloadPath(svrdataset.Tables[0].Rows[0][0].ToString(), sCustomerName, sAppSName, strID);
+                        filePath = GetDownloadPath(svrdataset.Tables[0].Rows[0][0].ToString(), sCustomerName, sAppSName, ApplicationID);
                     }
 
                 }
@@ -759,17 +759,30 @@ namespace AdminStudio.Web.FileShare
             if ( !string.IsNullOrEmpty( sSql ) )
             {
                 string connString = ConfigurationManager.ConnectionStrings["DefaultConnectionString"].ToString();
-                if ( !string.IsNullOrEmpty( connString ) )
+                SqlConnection connection = null;
+                SqlCommand command = null;
+                object result;
+                try
                 {
-                    m_connection = new SqlConnection( connString );
-                    m_connection.Open();
+                    if ( !string.IsNullOrEmpty( connString ) )
+                    {
+                        connection = new SqlConnection( connString );
+                        connection.Open();
+                    }
+
+                    command = new SqlCommand();
+                    command.Connection = connection;
+                    command.CommandText = sSql;
+
+                    result = command.ExecuteScalar();
                 }
-
-                m_command = new SqlCommand();
-                m_command.Connection = m_connection;
-                m_command.CommandText = sSql;
-
-                object result = m_command.ExecuteScalar();
+                finally
+                {
+                    if ( command != null )
+                        command.Dispose();
+                    if ( connection != null )
+                        connection.Dispose();
+                }
                 if ( result != null )
                 {
                     string str = result.ToString();
