@@ -82,7 +82,7 @@ namespace AdminStudio.Web.Services
 
                     oleDbParamProjDetails[0] = m_oDbProvider.CreateParameter("@ProjectName", ObjProjDetails.ProjectName);
                     oleDbParamProjDetails[1] = m_oDbProvider.CreateParameter("@ProjectDesc", ObjProjDetails.ProjectDesc);
-                    oleDbParamProjDetails[2] = m_oDbProvider.CreateParameter("@DateCreated", Convert.ToInt32(dDateCreated));
+                    oleDbParamProjDetails[2] = m_oDbProvider.CreateParameter("@DateCreated", (int)dDateCreated);
                     oleDbParamProjDetails[3] = m_oDbProvider.CreateParameter("@Children", ObjProjDetails.Children);
                     oleDbParamProjDetails[4] = m_oDbProvider.CreateParameter("@SrcPkg", ObjProjDetails.SrcPackage);
                     oleDbParamProjDetails[5] = m_oDbProvider.CreateParameter("@OutputDir", ObjProjDetails.TargetDir);
