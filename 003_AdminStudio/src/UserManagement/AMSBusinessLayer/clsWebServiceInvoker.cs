@@ -330,9 +330,13 @@ namespace AMSBusinessLayer
                                         }
                                     }
                                 }
+                                else if (parameterValue is string && typeof(IConvertible).IsAssignableFrom(info.ParameterType) && !info.ParameterType.IsEnum)
+                                {
+                                    methodParameters[i] = parameterValue.ToString().Length > 0 ? Convert.ChangeType(parameterValue, info.ParameterType) : null;
+                                }
                                 else
                                 {
-                                    methodParameters[i] = null;
+                                    methodParameters[i] = parameterValue;
                                 }
                             }
                         }
