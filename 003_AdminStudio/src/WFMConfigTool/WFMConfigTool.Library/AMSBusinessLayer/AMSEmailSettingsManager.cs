@@ -173,7 +173,7 @@ namespace AMSBusinessLayer
 			{
 				string strSQL = "SELECT DISTINCT EventType ,e.ExternalEmailId, e.ExternalEmailAddress FROM AMS_GlobalEmails g " +
 					"INNER JOIN ams_EmailRepository e ON " +
-					"e.ExternalEmailId = g.ExternalEmailId ORDER BY e.ExternalEMailID";
+					"e.ExternalEmailId = g.ExternalEmailId WHERE g.CompanyID='" + SqlEscape(strCompanyID) + "' ORDER BY e.ExternalEMailID";
 				dr = this.m_oDbProvider.ExecuteDatareader(CommandType.Text, strSQL);
 
 				while (dr.Read())
@@ -308,7 +308,7 @@ namespace AMSBusinessLayer
 				{
 					GlobalEmail objGlobalMail = (GlobalEmail) GlobalEmailList[i];
 
-					returnValue = returnValue && objGlobalMail.Update(strCompanyID);
+					returnValue = objGlobalMail.Update(strCompanyID) && returnValue;
 				}
 			}
 			return returnValue ; 
