@@ -3,6 +3,7 @@ using System.IO;
 using System.Configuration;
 using System.Security.Cryptography;
 using System.Data;
+using System.Collections.Generic;
 
 using AdminStudio.Data;
 using AdminStudio.Trace;
@@ -337,11 +338,13 @@ namespace AMSWebApplication
 
             WebTrace log = WebTrace.Instance;
             DBProvider sqlCnctn = DbProviderFactory.Create(log);
+            List<string> deletedProjectIDs = new List<string>();
 
             foreach (asAMSWorkflowProjects obj in asAMSWorkflowProjects.get_All_AmsApp_Instance(sqlCnctn, appID))
             {
                 if (string.Compare(obj.AMSWFMjrItemGUID_, wfMajorItemID) == 0)
                 {
+                    deletedProjectIDs.Add(Convert.ToString(obj.ASProjectID_));
                     wftblUserWorkflows workFlow = wftblUserWorkflows.get_Instance(sqlCnctn, obj.ASProjectID_);
                     foreach (wftblWorkflowTasks workItem in wftblWorkflowTasks.get_All(sqlCnctn, workFlow.WorkflowID))
                     {
@@ -364,7 +367,7 @@ namespace AMSWebApplication
             // Remove assosiation with the asp project
             foreach (AMS_ApplicationItem item in AMS_ApplicationItem.get_All_For_Application(sqlCnctn, appID))
             {
-                if (item.ASProjectID != 0)
+                if (item.ASProjectID != 0 && deletedProjectIDs.Contains(Convert.ToString(item.ASProjectID)))
                 {
                     item.ASProjectID = 0;
                     item.Update();
