@@ -50,6 +50,7 @@ namespace AMSWebApplication
         {
             m_oDbProvider = DbProviderFactory.Create(WebTrace.Instance);
             dataSubmission = new DataSubmission(m_oDbProvider,strAppID);
+            base.OnLoad(e);
         }
         protected Control BuildEditControl(DataRowView rv, int n1, int n2, bool bDisabled, bool bCancel, string strAppItemID, string fieldLabelText, string sortOrder, bool bAppSubmitted, bool bAppAccepted)
         {
@@ -196,6 +197,8 @@ namespace AMSWebApplication
                 case 4:
                     string[] splitter = { "|" };
                     ListBox dList = new ListBox();
+                    if (bDisabled)
+                        dList.Enabled = false;
                     dList.SelectionMode = ListSelectionMode.Multiple;
                     dList.Rows = 6;
 
@@ -352,7 +355,7 @@ namespace AMSWebApplication
                                 {
                                     rdItem.Checked = true;
 
-                                    UpdateRecord(rvAppItem["ApplicationItemID"].ToString(), sValue);
+                                    UpdateRecord(rvAppItem["ApplicationItemID"].ToString(), rdItem.Text);
                                 }
                             }
                             else
@@ -593,7 +596,7 @@ namespace AMSWebApplication
                         if (rv["DataMinorItemDesc"] != null)
                             strDataMinorItemDesc_ = rv["DataMinorItemDesc"].ToString();
 
-                        string currURI = Request.UrlReferrer.Segments[Request.UrlReferrer.Segments.Length - 1].ToLower();
+                        string currURI = Request.UrlReferrer != null ? Request.UrlReferrer.Segments[Request.UrlReferrer.Segments.Length - 1].ToLower() : string.Empty;
 
                         // get the WebService attributes
                         ExternalWebService_DataItem instWSDataItem = ExternalWebService_DataItem.get_Instance_By_MinorID(m_oDbProvider, strDataMinorItemID);
@@ -636,10 +639,11 @@ namespace AMSWebApplication
                                 wsDdList.Enabled = false;
 
                             object wsReturnValue;
+                            string wsCachedKey = wsUniqueID + GetWebMethodParametersKey(instWSDataItem);
 
-                            if (wsCachedData.ContainsKey(wsUniqueID))
+                            if (wsCachedData.ContainsKey(wsCachedKey))
                             {
-                                wsReturnValue = wsCachedData[wsUniqueID];
+                                wsReturnValue = wsCachedData[wsCachedKey];
                             }
                             else
                             {
@@ -779,10 +783,11 @@ namespace AMSWebApplication
                             oTextBox.MaxLength = 256;
 
                             object wsReturnValue;
+                            string wsCachedKey = wsUniqueID + GetWebMethodParametersKey(instWSDataItem);
 
-                            if (wsCachedData.ContainsKey(wsUniqueID))
+                            if (wsCachedData.ContainsKey(wsCachedKey))
                             {
-                                wsReturnValue = wsCachedData[wsUniqueID];
+                                wsReturnValue = wsCachedData[wsCachedKey];
                             }
                             else
                             {                    // get a default instance of WebServiceInvoker
@@ -917,6 +922,15 @@ namespace AMSWebApplication
                 this.ViewState[ctrl.ID] = sValue;
 
             return ctrl;
+        }
+
+        private string GetWebMethodParametersKey(ExternalWebService_DataItem instWSDataItem)
+        {
+            StringBuilder sbKey = new StringBuilder();
+            IList parametersList = ExternalWebServiceParameters.get_Instances_By_WebService_Data_Item(m_oDbProvider, instWSDataItem.ID);
+            foreach (ExternalWebServiceParameters wsParameter in parametersList)
+                sbKey.Append(ResolveWebMethodParameterValue((this.Session["PersonID"].ToString()), wsParameter));
+            return sbKey.ToString();
         }
 
         protected object ResolveWebMethodParameterValue(String loggedInPersonId, ExternalWebServiceParameters wsParameter)
