@@ -582,7 +582,8 @@ namespace AdminStudio.Web.FileShare
                     + 4 + ","
                     + amsFileType + ")";
 
-                _dbProvider.ExecuteNonQuery(CommandType.Text, strInsert);
+                if (_handlingData || _writeRawText)
+                    _dbProvider.ExecuteNonQuery(CommandType.Text, strInsert);
             }
             catch (Exception e)
             {
@@ -623,7 +624,11 @@ namespace AdminStudio.Web.FileShare
                             remainingBodyContent = new byte[remainingBytes];
                         }
 
-                        _httpWorkerReq.ReadEntityBody(remainingBodyContent, remainingBodyContent.Length);
+                        int bytesRead = _httpWorkerReq.ReadEntityBody(remainingBodyContent, remainingBodyContent.Length);
+                        if (bytesRead <= 0)
+                            break;
+                        if (bytesRead < remainingBodyContent.Length)
+                            Array.Resize(ref remainingBodyContent, bytesRead);
 
                         //This also allows us to error out of ReadEntityBody early
                         if (processSuccess == true)
