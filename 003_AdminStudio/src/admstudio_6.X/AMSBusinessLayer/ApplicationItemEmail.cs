@@ -369,6 +369,10 @@ namespace AMSBusinessLayer
                         else
                         {
                             subscriber = Subscriber.GetSubscriberFromProjectItem(provider, itemRole);
+                            if (subscriber == null)
+                            {
+                                continue;
+                            }
                             appItemEmail.SubscriberID_ = subscriber.SubscriberID;
                         }
 
@@ -837,7 +841,7 @@ namespace AMSBusinessLayer
                             EmailRepository emailRepository = EmailRepository.get_Instance(provider, emailAddressListID);
                             if (emailRepository != null)
                             {
-                                if (emailRepository.ExternalEmailAddress.Trim().Length == 0)
+                                if (emailRepository.ExternalEmailAddress == null || emailRepository.ExternalEmailAddress.Trim().Length == 0)
                                 {
                                     break;
                                 }
