@@ -532,6 +532,10 @@ namespace WFM.DataService.PersistenceHelper
         {
             Subscriber subscriber = null;
             subscriber = this.CheckForAnySelectedUser(objectNotifications.ApplicationId, objectNotifications.Id, objectNotifications.SubscriberType, objectNotifications.PersonID, objectNotifications.EmailID, objectNotifications.RoleId);
+            if (subscriber == null)
+            {
+                return false;
+            }
             if (subscriber != null)
             {
                 string sql = string.Format(this.sqlWorkflowNotificaiton, EscapeSql(objectNotifications.ApplicationId), EscapeSql(objectNotifications.companyId));
