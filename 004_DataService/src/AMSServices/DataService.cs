@@ -25,8 +25,7 @@ namespace WFM.DataService
 			List<DBModel> dbData = new List<DBModel>();
 
             Company oActiveCompany = new Company(dbProvider, strUserCompanyID);
-			LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects);
-			if (oActiveCompany.IsServiceCompany)
+			if (oActiveCompany.IsServiceCompany && LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects))
 			{
 				strQuery = dbProvider.GetQueryFromXmlFile("DashBoard_GetCompanyProjectAdmin");
 				if (!string.IsNullOrEmpty(strQuery))
@@ -78,8 +77,7 @@ namespace WFM.DataService
 			string strQuery = string.Empty;
 			List<DBRequestModel> dbData = new List<DBRequestModel>();
             Company oActiveCompany = new Company(dbProvider, strUserCompanyID);
-            LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects);
-			if (oActiveCompany.IsServiceCompany)
+			if (oActiveCompany.IsServiceCompany && LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects))
 			{
 				// Result for Service Company Admin
 				strQuery = dbProvider.GetQueryFromXmlFile("DashBoard_GetRequestDataAdmin");
@@ -150,8 +148,7 @@ namespace WFM.DataService
 			IEnumerable<DBRequestAssignmentModel> dbData = new List<DBRequestAssignmentModel>();
 			
             Company oActiveCompany = new Company(dbProvider, strUserCompanyID);
-            LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects);
-            if (oActiveCompany.IsServiceCompany)
+            if (oActiveCompany.IsServiceCompany && LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects))
             {
 				strQuery = dbProvider.GetQueryFromXmlFile("DashBoard_GetAssignment");
 				if (!string.IsNullOrEmpty(strQuery))
@@ -200,8 +197,7 @@ namespace WFM.DataService
 		
             Company oActiveCompany = new Company(dbProvider, strUserCompanyID);
 
-            LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects);
-            if (oActiveCompany.IsServiceCompany)
+            if (oActiveCompany.IsServiceCompany && LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects))
             {
 				strQuery = dbProvider.GetQueryFromXmlFile("DashBoard_GetCompletedRequestAdmin");
 				if (!string.IsNullOrEmpty(strQuery))
@@ -257,8 +253,7 @@ namespace WFM.DataService
 			List<DBIssueModel> dbData = new List<DBIssueModel>();
 			
             Company oActiveCompany = new Company(dbProvider, strUserCompanyID);
-			LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects);
-			if (oActiveCompany.IsServiceCompany)
+			if (oActiveCompany.IsServiceCompany && LoggedInUser.HasPermission(WFM_UI_Permission.ADMIN_Tpl_ManageProjects))
 			{
 				strQuery = dbProvider.GetQueryFromXmlFile("DashBoard_GetIssueAdmin");
 				if (!string.IsNullOrEmpty(strQuery))
