@@ -289,9 +289,9 @@ namespace WFM.DataService
                 var arrayAttribute = oDirectoryServiceConnection.GetUserAttributes();
 
                 if (!string.IsNullOrEmpty(oDirectoryServiceConnection.UserNameAttribute) &&
-                    !ContainsAttribute(arrayAttribute, oDirectoryServiceConnection.UserNameAttribute))
+                    (arrayAttribute == null || !ContainsAttribute(arrayAttribute, oDirectoryServiceConnection.UserNameAttribute)))
                 {//append username attribute to the end of list
-                    Array.Resize(ref arrayAttribute, arrayAttribute.Length + 1);
+                    Array.Resize(ref arrayAttribute, (arrayAttribute == null ? 0 : arrayAttribute.Length) + 1);
                     arrayAttribute[arrayAttribute.Length - 1] = oDirectoryServiceConnection.UserNameAttribute;
                 }
 
