@@ -854,7 +854,7 @@ namespace WFM.DataService.PersistenceHelper
             {
                 if (AMSWebApplication.AMS_WORKFLOW.GetWFMajorItemType(strBranchMajorItemID, _provider) == 1000)
                 {
-                    InsertMergePointValue(strNextItemID, strLeftItemID, strBranchMajorItemID, strMinorItemID);
+                    LinkBranchToRegular(strBranchMajorItemID, strMinorItemID, strNextItemID, strItemName.Replace("'", "''"));
                 }
                 return;
             }
