@@ -181,7 +181,7 @@ namespace WFM.DataService
                     var arrParams = new IDataParameter[3];
                     arrParams[0] = dbProvider.CreateParameter("@ContractID", contractId);
                     arrParams[1] = dbProvider.CreateParameter("@HolidayName", holiday.Name);
-                    var holidayDate = Convert.ToDateTime(string.Format("{0:MM/dd/yyyy}", holiday.Date));
+                    var holidayDate = Convert.ToDateTime(holiday.Date).Date;
                     arrParams[2] = dbProvider.CreateParameter("@HolidayDate", holidayDate);
 
                     int nRet = dbProvider.ExecuteNonQuery(CommandType.Text, strDelSQL, arrParams);
@@ -342,7 +342,7 @@ namespace WFM.DataService
 
             if (projectEditModel.ContractId == Guid.Empty)
             {
-                string companyID = projectEditModel.CompanyId == Guid.Empty ? projectEditModel.Company.FirstOrDefault().Value.ToString() : projectEditModel.CompanyId.ToString();
+                string companyID = projectEditModel.CompanyId == Guid.Empty ? projectEditModel.Company.FirstOrDefault()?.Value : projectEditModel.CompanyId.ToString();
                 var cmpId = Guid.Empty;
                 Guid.TryParse(companyID, out cmpId);
                 projectEditModel.CompanyId = cmpId;
@@ -769,7 +769,7 @@ namespace WFM.DataService
             project.DeploymentTemplateID = Guid.Empty.ToString();
             project.StartDate = DateTime.Parse(GetLocalDateTime(Convert.ToString(projectEditModel.StartDate)));
             project.EndDate = DateTime.Parse(GetLocalDateTime(Convert.ToString(projectEditModel.EndDate)));
-            project.CPNumber = projectEditModel.ProjectId;
+            project.CPNumber = string.IsNullOrEmpty(projectEditModel.CPNumber) ? string.Empty : projectEditModel.CPNumber;
             project.AcceptanceTermValue = Convert.ToInt32(projectEditModel.AcceptanceTermValue);
             project.OnlyViewAssignments = 0;
             project.DuePeriod = Convert.ToInt32(projectEditModel.DefaultDuePeriod);
