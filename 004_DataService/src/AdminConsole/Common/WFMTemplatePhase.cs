@@ -128,7 +128,7 @@ namespace WFM.DataService.PersistenceHelper
                     wfMajorItemManager2.HandleBranching(wFMajorInfo3);
                 }
             }
-            else
+            else if (phaseItem.NextItemID == dbProvider.GetZeroGuid().ToString())
             {
                 WFMajorInfo wFMajorInfo4 = new WFMajorInfo();
                 wFMajorInfo4.strItemID = phaseItem.NextItemID;
