@@ -81,7 +81,7 @@ namespace WFM.DataService
 
         public HttpClient GetHttpClient()
         {
-            if (BaseUrl == "")
+            if (string.IsNullOrEmpty(BaseUrl))
             {
                 return null; ;
 
@@ -108,7 +108,7 @@ namespace WFM.DataService
             ASIntegrationLogger.Instance.LogInfo(LogMessage);
             ASResponseResults asresults = new ASResponseResults();
             string responseResults = string.Empty;
-            HttpClient client = GetHttpClient();
+            using (HttpClient client = GetHttpClient())
             if (client == null)
             {
                 LogMessage = string.Format("Client Creation failed for get", Array.Empty<object>());
@@ -138,6 +138,7 @@ namespace WFM.DataService
                     ASIntegrationLogger.Instance.LogError(LogMessage);
                 }
                 asresults.ResponseStatus = response.StatusCode.ToString();
+                response.Dispose();
             }
             LogMessage = string.Format("Get Request Completed {0} ", Url);
             ASIntegrationLogger.Instance.LogInfo(LogMessage);
@@ -151,7 +152,7 @@ namespace WFM.DataService
             ASIntegrationLogger.Instance.LogInfo(LogMessage);
             ASResponseResults asresults = new ASResponseResults();
             string responseResults = string.Empty;
-            HttpClient client = GetHttpClient();
+            using (HttpClient client = GetHttpClient())
             if (client == null)
             {
                 LogMessage = string.Format("Client Creation failed for post", Array.Empty<object>());
@@ -180,6 +181,7 @@ namespace WFM.DataService
                     LogMessage = string.Format("Host post request failed for {0} and Content is {1} ", Url, responseResults);
                     ASIntegrationLogger.Instance.LogError(LogMessage);
                 }
+                response.Dispose();
             }
             LogMessage = string.Format("PostCompleted for {0} ", Url);
             ASIntegrationLogger.Instance.LogInfo(LogMessage);
@@ -193,7 +195,7 @@ namespace WFM.DataService
             ASIntegrationLogger.Instance.LogInfo(LogMessage);
             ASResponseResults asresults = new ASResponseResults();
             string responseResults = string.Empty;
-            HttpClient client = GetHttpClient();
+            using (HttpClient client = GetHttpClient())
             if (client == null)
             {
                 LogMessage = string.Format("Client Creation failed for put", Array.Empty<object>());
@@ -221,6 +223,7 @@ namespace WFM.DataService
                     LogMessage = string.Format("Host put request failed for {0} and Content is {1} ", Url, responseResults);
                     ASIntegrationLogger.Instance.LogError(LogMessage);
                 }
+                response.Dispose();
             }
             LogMessage = string.Format("Put request Completed for {0} ", Url);
             ASIntegrationLogger.Instance.LogInfo(LogMessage);
