@@ -117,7 +117,7 @@ namespace WFM.DataService
                     }
                     var TimeDifference = DateTime.Now;
                     var diff = TimeDifference.Subtract(_StartTime);
-                    if (diff.Minutes > _LapsTime)
+                    if (diff.TotalMinutes > _LapsTime)
                     {
                         LogMessage = string.Format("Workflow Manager- Time out for the request", Array.Empty<object>());
                         ASIntegrationLogger.Instance.LogError(LogMessage);
@@ -148,7 +148,7 @@ namespace WFM.DataService
                 }
                 catch (Exception ex)
                 {
-                    ReceiptId = results;
+                    ReceiptId = string.Empty;
                 }
             }
             return ReceiptId;
@@ -217,7 +217,7 @@ namespace WFM.DataService
             {
                 ASRefId = UploadPackage.ASIntRefId;
             }
-            StrCheckRow = string.Format("select COUNT(*) from AMS_ASINTEGRATIONSTATUS where  ApplicationId ='{1}' and ASFunction={2} and ASIntRefId ='{4}' ", SqlText(TemplateStep.WFMinorItemID), SqlText(ApplicationItem.AppID), asFunction, SqlText(TemplateStep.WFMinorItemID), SqlText(UploadPackage.ASIntRefId));
+            StrCheckRow = string.Format("select COUNT(*) from AMS_ASINTEGRATIONSTATUS where  ApplicationId ='{1}' and ASFunction={2} and ASIntRefId ='{4}' ", SqlText(TemplateStep.WFMinorItemID), SqlText(ApplicationItem.AppID), asFunction, SqlText(TemplateStep.WFMinorItemID), SqlText(ASRefId));
             int Rowcount = (int)SQLDbAccess.ExecuteScalar(System.Data.CommandType.Text, StrCheckRow);
             MultivalueRefId =string.Empty;
             if (asFunction == 6)
@@ -234,7 +234,7 @@ namespace WFM.DataService
                 if (asFunction == 1)
                 {
                     qrUpdateStatus = string.Format("update AMS_ASINTEGRATIONSTATUS set PackageRowID ='{0}' ,PackageStatus='{1}' where WFMMIniorId='{2}' and ApplicationId ='{3}' and ASFunction={4} and WFMMIniorId = '{5}' and Processid='{6}' and ASIntRefId ='{7}'",
-                        packageRowID, PackageStatus, SqlText(TemplateStep.WFMinorItemID), SqlText(ApplicationItem.AppID), asFunction, SqlText(TemplateStep.WFMinorItemID), SqlText(this.ProcessID), SqlText(UploadPackage.ASIntRefId));
+                        packageRowID, PackageStatus, SqlText(TemplateStep.WFMinorItemID), SqlText(ApplicationItem.AppID), asFunction, SqlText(TemplateStep.WFMinorItemID), SqlText(this.ProcessID), SqlText(ASRefId));
                     SQLDbAccess.ExecuteScalar(System.Data.CommandType.Text, qrUpdateStatus);
                     return;
                     
@@ -242,7 +242,7 @@ namespace WFM.DataService
                 else
                 {
                     qrUpdateStatus = string.Format("update AMS_ASINTEGRATIONSTATUS set  PackageStatus='{1}'  where PackageRowID='{0}' and ApplicationId ='{3}' and ASFunction={4}  and ASIntRefId ='{7}'",
-                    packageRowID, PackageStatus, SqlText(TemplateStep.WFMinorItemID), SqlText(ApplicationItem.AppID), asFunction, SqlText(TemplateStep.WFMinorItemID), SqlText(this.ProcessID), SqlText(UploadPackage.ASIntRefId), SqlText(MultivalueRefId));
+                    packageRowID, PackageStatus, SqlText(TemplateStep.WFMinorItemID), SqlText(ApplicationItem.AppID), asFunction, SqlText(TemplateStep.WFMinorItemID), SqlText(this.ProcessID), SqlText(ASRefId), SqlText(MultivalueRefId));
                     SQLDbAccess.ExecuteScalar(System.Data.CommandType.Text, qrUpdateStatus); 
                 }
                 
@@ -348,7 +348,7 @@ namespace WFM.DataService
             {
                 string path = @"//response/data/data/Receipt/PackageID";
                 packageId = ReadNoedeValue(asResult.ResultContent, path);
-                packageRowId = int.Parse(packageId);
+                int.TryParse(packageId, out packageRowId);
                 UpdateResutls(asResult.ResultContent, false);
                 if (!string.IsNullOrEmpty(packageId))
                 {
