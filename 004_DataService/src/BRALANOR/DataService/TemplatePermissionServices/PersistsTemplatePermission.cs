@@ -107,7 +107,8 @@ namespace WFM.DataService.PersistenceHelper
                             IList<Contract> contracts = Contract.get_All_By_Template(dbProvider, strTemplateid);
                             foreach (var contract in contracts)
                             {
-                                ItemRole.get_Instance_For_Role(dbProvider, contract.ContractID, objectId, StrRoleid).Delete();
+                                ItemRole itemRole = ItemRole.get_Instance_For_Role(dbProvider, contract.ContractID, objectId, StrRoleid);
+                                if (itemRole != null) itemRole.Delete();
                             }
                             //If Both Available And Notification Is same delete both
                         }
@@ -614,7 +615,8 @@ namespace WFM.DataService.PersistenceHelper
                                 IList<Contract> contracts = Contract.get_All_By_Template(dbProvider, templateid);
                                 foreach (var contract in contracts)
                                 {
-                                    ItemRole.get_Instance_For_Role(dbProvider, contract.ContractID, minorid, roleid).Delete();
+                                    ItemRole itemRole = ItemRole.get_Instance_For_Role(dbProvider, contract.ContractID, minorid, roleid);
+                                    if (itemRole != null) itemRole.Delete();
                                 }
                             }
                             else
