@@ -41,9 +41,9 @@ namespace WFM.DataService
 
            if (string.IsNullOrEmpty(externalWebServiceId)) return dsDataSources;
 
-           sqlGetWebServiceForedit = string.Format(sqlGetWebServiceForedit, externalWebServiceId.Replace("'", "''"));
+           string sqlForEdit = string.Format(sqlGetWebServiceForedit, externalWebServiceId.Replace("'", "''"));
 
-           dsDataSources = RelationFactory.GetObjectResults<ExternalWebServiceEdit>(dbProvider, typeof(ExternalWebServiceEdit), sqlGetWebServiceForedit); 
+           dsDataSources = RelationFactory.GetObjectResults<ExternalWebServiceEdit>(dbProvider, typeof(ExternalWebServiceEdit), sqlForEdit); 
            dsDataSources.IsSourceBeingUsed = IsSourceBeingUsed(externalWebServiceId); 
            
            return dsDataSources;
