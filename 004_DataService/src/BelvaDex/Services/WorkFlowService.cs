@@ -247,11 +247,12 @@ namespace WFM.DataService
 
         public string AddInternalWorkFlow(WorkFlow wf, WFM.Data.ViewModels.WFMUser user)
         {
-            string wfName = wf.Name.Replace("'", "''");
+            string wfName = wf.Name;
             if(wfName.Length > 80)
             {
                 wfName = wf.Name.Substring(0, 80);
             }
+            wfName = wfName.Replace("'", "''");
             string strNewAppId = "";
             if (user.HasPermission(WFMEnums.WFM_UI_Permission.EditWF))
             {
@@ -478,7 +479,7 @@ namespace WFM.DataService
                 ContractID = item["ContractID"].ToString(),
                 Complete = Convert.ToBoolean(item["Complete"]),
                 ApplicationItemID = item["ApplicationItemID"].ToString(),
-                ParentId = item["ApplicationItemID"].ToString(),
+                ParentId = item["ParentId"].ToString(),
                 ApplicationStatus = (WFM.Data.WFMEnums.AppStatusSummary)Convert.ToInt32(item["StatusSummary"]),
                 AppActive = Convert.ToBoolean(item["AppActive"]),
                 CurrentStepEditable = Convert.ToBoolean(item["CurrentStepEditable"]),

@@ -183,7 +183,7 @@ ISNULL(StepEditable,0) StepEditable,TrackStepSLA,EmailTemplateIdStepComplete,Ema
             else
             {
                 DataSetAppItemID = string.Format("select ApplicationItemID from AMS_ApplicationItem AI with (nolock) where ApplicationId='{0}' and itemid='{1}'", EscapeSql(applicaionID), EscapeSql(stepID));
-                ApplicationItemID = dbProvider.ExecuteScalar(CommandType.Text, DataSetAppItemID).ToString();
+                ApplicationItemID = Convert.ToString(dbProvider.ExecuteScalar(CommandType.Text, DataSetAppItemID));
             }
             DataSetAppItemID = string.Format("SELECT TOP 1 AuditTypeCode, ChangedDate FROM AMS_AuditTrail with (nolock) WHERE (AuditTypeCode = {0} OR AuditTypeCode = {1}) " +
                "AND AuditTablePK = '{2}' AND ApplicationID = '{3}' ORDER BY ChangedDate DESC", (int)AuditTrailEnum.SLAClockStopped, (int)AuditTrailEnum.SLAClockStarted, ApplicationItemID, EscapeSql(applicaionID));

@@ -641,7 +641,7 @@ namespace WFM.DataService
                     double dDate = AdminStudio.Data.DateTimeHelper.GetUniversalDateTimeEx().ToOADate();
                     parameters[0] = this.dbProvider.CreateParameter("@ProjectName", ObjProjDetails.ProjectName);
                     parameters[1] = this.dbProvider.CreateParameter("@ProjectDesc", ObjProjDetails.ProjectDesc);
-                    parameters[2] = this.dbProvider.CreateParameter("@DateCreated", Convert.ToInt32(dDate));
+                    parameters[2] = this.dbProvider.CreateParameter("@DateCreated", (int)dDate);
                     parameters[3] = this.dbProvider.CreateParameter("@Children", ObjProjDetails.Children);
                     parameters[4] = this.dbProvider.CreateParameter("@SrcPkg", ObjProjDetails.SrcPackage);
                     parameters[5] = this.dbProvider.CreateParameter("@OutputDir", ObjProjDetails.TargetDir);
