@@ -27,10 +27,18 @@ namespace ASDataService
         public AdminStudioWebSvc()
         {
             string cultureName = "en-us";
-            if (HttpContext.Current.Request.UserLanguages != null)
-                cultureName = HttpContext.Current.Request.UserLanguages[0];
+            string[] userLanguages = HttpContext.Current.Request.UserLanguages;
+            if (userLanguages != null && userLanguages.Length > 0 && !string.IsNullOrEmpty(userLanguages[0]))
+                cultureName = userLanguages[0].Split(';')[0].Trim();
 
-            Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(cultureName);
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(cultureName);
+            }
+            catch (ArgumentException)
+            {
+                Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture("en-us");
+            }
 
             InitializeComponent();
         }
