@@ -150,7 +150,7 @@ namespace ASInterfaceBridge
             catch (Exception ex)
             {
                 Trace.Write(ex.Message);
-                return -1;
+                throw;
             }
             return i;
         }
