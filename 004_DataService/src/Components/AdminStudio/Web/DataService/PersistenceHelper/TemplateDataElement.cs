@@ -456,13 +456,27 @@ namespace WFM.DataService.PersistenceHelper
 
                 InsertDataMinorOptions(DataMiniotElement);
 
-                DeleteCondition(DataMiniotElement.DataMinorItemID);
-
                 if (nIsCondition == 1)
 
                 {
-                    InsertCondition(DataMiniotElement);
+                    object objConditionID = dbProvider.ExecuteScalar(CommandType.Text, "SELECT ConditionID FROM AMS_Condition WHERE MinorItemID = '" + EscapeSql(DataMiniotElement.DataMinorItemID) + "'");
+                    if (objConditionID != null)
+                    {
+                        Condition oCondition = Condition.get_Instance(dbProvider, objConditionID.ToString());
+                        oCondition.ItemName = oDataTemplate.DataMajorItemName + " - " + DataMiniotElement.DataMinorItemDesc.Replace("'", "''");
+                        oCondition.Update();
+                        dbProvider.ExecuteNonQuery(CommandType.Text, "DELETE FROM AMS_ConditionOption WHERE ConditionID = '" + EscapeSql(objConditionID.ToString()) + "'");
+                        InsertConditionOptions(objConditionID.ToString(), DataMiniotElement);
+                    }
+                    else
+                    {
+                        InsertCondition(DataMiniotElement);
+                    }
 
+                }
+                else
+                {
+                    DeleteCondition(DataMiniotElement.DataMinorItemID);
                 }
 
                 Template objTemplate = Template.get_Instance(dbprovider, DataMiniotElement.TemplateID);
@@ -801,7 +815,7 @@ namespace WFM.DataService.PersistenceHelper
                             //Set autorollback according to the value
                             if (DataMinorElement.SupportAutoRollback == 1 && DataMinorElement.RollBackOptionList != null && DataMinorElement.RollBackOptionList.Any())
                             {
-                                r_p_id = DataMinorElement.RollBackOptionList.Where(m => m.Key.Equals(strText)).FirstOrDefault().Value.BranchContentId;
+                                r_p_id = DataMinorElement.RollBackOptionList.Where(m => m.Key.Equals(strText)).FirstOrDefault().Value?.BranchContentId ?? string.Empty;
                             }
                         }
                         else
