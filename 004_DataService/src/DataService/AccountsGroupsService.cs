@@ -95,7 +95,7 @@ namespace WFM.DataService
               }
               bool isAdmMode = LoggedInUser.HasPermission(WFMEnums.WFM_UI_Permission.AccountGroupsAdministrateGlobalSetup);
               companiesHelper = new CompaniesHelper(dbProvider);
-              if (personId != null)
+              if (!string.IsNullOrEmpty(personId))
               {
                   companyId = m_oPerson.CompanyID;
               }
