@@ -118,11 +118,11 @@ namespace WFM.DataService
             CompanyEditModel wFMCompanies = new CompanyEditModel();
             if (!string.IsNullOrEmpty(companyId))
             {
-                sqlGetCompanyForEdit = string.Format(sqlGetCompanyForEdit, EscapeSql(companyId));
-                wFMCompanies = RelationFactory.GetObjectResults<CompanyEditModel>(dbProvider, typeof(CompanyEditModel), sqlGetCompanyForEdit);
+                string sqlCompany = string.Format(sqlGetCompanyForEdit, EscapeSql(companyId));
+                wFMCompanies = RelationFactory.GetObjectResults<CompanyEditModel>(dbProvider, typeof(CompanyEditModel), sqlCompany);
                 wFMCompanies.workflowFamilies = GetWorkflowFamilies(wFMCompanies.CompanyID.ToString(), "","").FamilyList;
-                sqlGetContainerType = string.Format(sqlGetContainerType, wFMCompanies.CompanyID);
-                var output = dbProvider.ExecuteScalar(CommandType.Text, sqlGetContainerType);
+                string sqlContainerType = string.Format(sqlGetContainerType, wFMCompanies.CompanyID);
+                var output = dbProvider.ExecuteScalar(CommandType.Text, sqlContainerType);
                 if (output != null)
                 {
                     wFMCompanies.ContainerTypeGUID = output.ToString();
@@ -137,7 +137,7 @@ namespace WFM.DataService
             if (!String.IsNullOrEmpty(companyId))
             {
                 String sqlGetMypageURL = "SELECT MypageURL FROM AMS_Company WHERE CompanyID =  '" + EscapeSql(companyId) + "'";
-                String output = (string)dbProvider.ExecuteScalar(CommandType.Text, sqlGetMypageURL);
+                String output = dbProvider.ExecuteScalar(CommandType.Text, sqlGetMypageURL) as string;
                 if (!String.IsNullOrEmpty(output))
                 {
                     return output;
@@ -152,8 +152,8 @@ namespace WFM.DataService
             string ststus = "";                      
             if (!String.IsNullOrEmpty(containerTypeId) && !String.IsNullOrEmpty(familyName))
             {
-                sqlSelectContainers = string.Format(sqlSelectContainers, EscapeSql(containerTypeId.ToString()), EscapeSql(familyName));
-                if ((Int32)dbProvider.ExecuteScalar(CommandType.Text, sqlSelectContainers) == 0)
+                string sqlSelect = string.Format(sqlSelectContainers, EscapeSql(containerTypeId.ToString()), EscapeSql(familyName));
+                if ((Int32)dbProvider.ExecuteScalar(CommandType.Text, sqlSelect) == 0)
                 {
                     SqlParameter[] arParms =
                     {
@@ -165,10 +165,10 @@ namespace WFM.DataService
                 }
                 else
                 {
-                    sqlInsertCheck = string.Format(sqlInsertCheck, EscapeSql(containerTypeId.ToString()), EscapeSql(familyName));
-                    if ((Int32)dbProvider.ExecuteScalar(CommandType.Text, sqlInsertCheck) == 1)
+                    string sqlCheck = string.Format(sqlInsertCheck, EscapeSql(containerTypeId.ToString()), EscapeSql(familyName));
+                    if ((Int32)dbProvider.ExecuteScalar(CommandType.Text, sqlCheck) == 1)
                     {
-                        ststus = "The name <b>" + familyName + "</b> has been used, please try a different name.";
+                        ststus = "The name <b>" + HttpUtility.HtmlEncode(familyName) + "</b> has been used, please try a different name.";
                     }
                     else
                     {
@@ -179,9 +179,9 @@ namespace WFM.DataService
                 }
             }
          
-            strSelectContainer = string.Format(strSelectContainer, EscapeSql(companyId));
+            string sqlFamilies = string.Format(strSelectContainer, EscapeSql(companyId));
             WorkflowFamiliesStatus workflows = new WorkflowFamiliesStatus();
-            var output = GetGridResults<WorkflowFamilies>(strSelectContainer);
+            var output = GetGridResults<WorkflowFamilies>(sqlFamilies);
             workflows.FamilyList = output;
             workflows.UpdateStatus = ststus;
             return workflows;
@@ -196,8 +196,8 @@ namespace WFM.DataService
                                             "WHERE cast(ContainerGUID as char(255)) IN(" + sqlContainers + ")";
                  dbProvider.ExecuteNonQuery(CommandType.Text, strDeleteContainer);
             }        
-            strSelectContainer=String.Format(strSelectContainer, EscapeSql(companyId.ToString()));
-            return GetGridResults<WorkflowFamilies>(strSelectContainer);          
+            string sqlFamilies = String.Format(strSelectContainer, EscapeSql(companyId.ToString()));
+            return GetGridResults<WorkflowFamilies>(sqlFamilies);          
         }
 
         public bool SaveCompany(WFMUser LoggedInUser, CompanyEditModel wFMCompanies, string uiUserCompanyId
@@ -266,7 +266,7 @@ namespace WFM.DataService
                             CRMID=N'"+EscapeSql(companyEditModel.CRMID)+@"',
                             MyPageUrl=N'"+EscapeSql(companyEditModel.CompanyUrl)+@"' ,
                             Location=N'"+EscapeSql(companyEditModel.CompanyLocation)+@"',
-                            LogoFilePath=N'"+EscapeSql(tmp)+@"',
+                            " + (!string.IsNullOrEmpty(tmp) ? "LogoFilePath=N'" + EscapeSql(tmp) + "'," : "") + @"
                             UpdatedBy=N'"+LoggedInUser.PersonID+ @"' , 
                             UpdatedDate='" + AdminStudio.Data.DateTimeHelper.GetUniversalDateTime() + @"'";
                     sqlUpdate = sqlUpdate + " WHERE cast(CompanyID as char(255)) = '" + companyEditModel.CompanyID.ToString() + "'";
