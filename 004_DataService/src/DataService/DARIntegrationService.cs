@@ -483,12 +483,13 @@ namespace WFM.DataService
         #region  Black List
         public IEnumerable<BlackLists> GetBlackList(int status = 1, string projectId = "")
         {
+            var sqlBlackList = sqlGetBlackList;
             if (status == 1 || status == 0)
             {
-                sqlGetBlackList += " and bl.Active='{0}'";
-                sqlGetBlackList = string.Format(sqlGetBlackList, status);
+                sqlBlackList += " and bl.Active='{0}'";
+                sqlBlackList = string.Format(sqlBlackList, status);
             }
-            return GetGridResults<BlackLists>(sqlGetBlackList);
+            return GetGridResults<BlackLists>(sqlBlackList);
         }
 
         public BlackListEdit GetBlackListForEdit(string blackListId)
@@ -496,8 +497,8 @@ namespace WFM.DataService
             var blackListForEdit = new BlackListEdit();
             if (!string.IsNullOrEmpty(blackListId))
             {
-                sqlGetBlackForEdit = string.Format(sqlGetBlackForEdit, EscapeSqlLiteral(blackListId));
-                blackListForEdit = RelationFactory.GetObjectResults<BlackListEdit>(dbProvider, typeof(BlackListEdit), sqlGetBlackForEdit);
+                var sqlBlackForEdit = string.Format(sqlGetBlackForEdit, EscapeSqlLiteral(blackListId));
+                blackListForEdit = RelationFactory.GetObjectResults<BlackListEdit>(dbProvider, typeof(BlackListEdit), sqlBlackForEdit);
                 blackListForEdit.BlackListApplications = GetBlackListAppsById(blackListId, null, null, ActionType.GetAll, "0");
                 blackListForEdit.Status = blackListForEdit.Active ? TemplateStatus.Active : TemplateStatus.Retired;
                 blackListForEdit.CreatedDate = GetLocalDateTime(blackListForEdit.CreatedDate);
@@ -527,9 +528,9 @@ namespace WFM.DataService
                     break;
 
             }
-            sqlGetAppsByBlackList = string.Format(sqlGetAppsByBlackList, EscapeSqlLiteral(blackListId));
+            var sqlAppsByBlackList = string.Format(sqlGetAppsByBlackList, EscapeSqlLiteral(blackListId));
             if (!string.IsNullOrEmpty(blackListId))
-                listBlackListApps = GetGridResults<BlackListApplications>(sqlGetAppsByBlackList);
+                listBlackListApps = GetGridResults<BlackListApplications>(sqlAppsByBlackList);
 
             return listBlackListApps;
         }
