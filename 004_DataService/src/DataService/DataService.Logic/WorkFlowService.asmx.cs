@@ -379,7 +379,8 @@ and Name !='Documents' ", EscapeSqlLiteral(applicaitonId), DocumentId);
             ImpersonateUser iu = new ImpersonateUser(dbProvider);
             if (CurrentUser != null)
             {
-                CurrentUser.HasPermission(WFMEnums.WFM_UI_Permission.APP_PERMISSION_FILE_SHARING);
+                if (!CurrentUser.HasPermission(WFMEnums.WFM_UI_Permission.APP_PERMISSION_FILE_SHARING))
+                    return lsFile;
             }
 
             FileInfo[] fileDeployInfo = FileShareHelper.GetDownloadFiles(strCompanyName,
@@ -852,7 +853,7 @@ and Name !='Documents' ", EscapeSqlLiteral(applicaitonId), DocumentId);
 
             catch (Exception Ex)
             {
-
+                throw;
             }
             finally
             {
