@@ -59,15 +59,15 @@ namespace WFM.DataService.PersistenceHelper
                         nConditionStatus = 1;
                         strSQL = "INSERT INTO AMS_DataMajorItemTpl " +
                             "(DataMajorItemID, TemplateID, DataMajorItemName, DataMajorItemSampleFileURL, DataMajorItemType, DataMinorCnt, SortOrder, ConditionStatus, ConditionItemID, SelectionValue, UsedByWF) " +
-                            "VALUES ('" + amsMajorItem.strMajorItemID + "','" + dataGroupItem.TemplateID + "',N'" +
+                            "VALUES ('" + amsMajorItem.strMajorItemID + "','" + dataGroupItem.TemplateID.Replace("'", "''") + "',N'" +
                             dataGroupItem.DataMajorItemName.Replace("'", "''").Trim() + "',N'" +
-                            template.TemplateFilePathUrl.Replace("'", "''") + "'," + (int)dataGroupItem.DataMajorItemType + ", 0, " + dataGroupItem.SortOrder + ", " + nConditionStatus + ", '" + dataGroupItem.ConditionItemID.Replace("'", "''") + "', N'" + dataGroupItem.ConditionItemID.Replace("'", "''") + "', " + u_usedByWF + ")";
+                            template.TemplateFilePathUrl.Replace("'", "''") + "'," + (int)dataGroupItem.DataMajorItemType + ", 0, " + dataGroupItem.SortOrder + ", " + nConditionStatus + ", '" + dataGroupItem.ConditionItemID.Replace("'", "''") + "', N'" + dataGroupItem.SelectionValue.Replace("'", "''") + "', " + u_usedByWF + ")";
                     }
                     else
                     {
                         strSQL = "INSERT INTO AMS_DataMajorItemTpl " +
                             "(DataMajorItemID, TemplateID, DataMajorItemName, DataMajorItemSampleFileURL, DataMajorItemType, DataMinorCnt, SortOrder, ConditionStatus, SelectionValue, UsedByWF) " +
-                            "VALUES ('" + amsMajorItem.strMajorItemID + "','" + dataGroupItem.TemplateID + "',N'" +
+                            "VALUES ('" + amsMajorItem.strMajorItemID + "','" + dataGroupItem.TemplateID.Replace("'", "''") + "',N'" +
                             dataGroupItem.DataMajorItemName.Replace("'", "''").Trim() + "',N'" +
                             template.TemplateFilePathUrl.Replace("'", "''") + "'," + (int)dataGroupItem.DataMajorItemType + ", 0, " + dataGroupItem.SortOrder + ", " + nConditionStatus + ", N'" + strWorkflowEventType + "', " + u_usedByWF + ")";
                     }
@@ -99,7 +99,7 @@ namespace WFM.DataService.PersistenceHelper
 
             // Update template data major item count
             amsMajorItem.strMajorItemID = dataGroupItem.DataMajorItemID;
-            strSQL = "UPDATE AMS_Templates SET DataMajorCnt = DataMajorCnt + 1 WHERE TemplateID = '" + dataGroupItem.TemplateID + "'";
+            strSQL = "UPDATE AMS_Templates SET DataMajorCnt = DataMajorCnt + 1 WHERE TemplateID = '" + dataGroupItem.TemplateID.Replace("'", "''") + "'";
             this.dbProvider.ExecuteNonQuery(CommandType.Text, strSQL);
 
             //Data Group default permissions
@@ -318,7 +318,7 @@ namespace WFM.DataService.PersistenceHelper
                 if (u_usedByWF == 0)
                 {
                     // Reset the Workflow datagroup pointer if it is checked off (in case the pointer is still set)
-                    sql = "UPDATE AMS_WFMinorItemTpl SET WFDataMajorItem= NULL WHERE WFDataMajorItem = '" + dataGroupItem.DataMajorItemID + "'";
+                    sql = "UPDATE AMS_WFMinorItemTpl SET WFDataMajorItem= NULL WHERE WFDataMajorItem = '" + dataGroupItem.DataMajorItemID.Replace("'", "''") + "'";
                     provider.ExecuteNonQuery(CommandType.Text, sql);
                 }
 
@@ -333,7 +333,7 @@ namespace WFM.DataService.PersistenceHelper
                         "', DataMajorItemSampleFileURL=N'" + template.TemplateFilePathUrl.Replace("'", "''") +
                         "', SortOrder = " + dataGroupItem.SortOrder +
                         ",  ConditionStatus = " + nConditionStatus + ", ConditionItemID = '" + dataGroupItem.ConditionItemID.Replace("'", "''") + "'" +
-                        ",  SelectionValue = N'" + dataGroupItem.SelectionValue.Replace("'", "''") + "', UsedByWF = " + u_usedByWF + " WHERE DataMajorItemID = '" + dataGroupItem.DataMajorItemID + "'";
+                        ",  SelectionValue = N'" + dataGroupItem.SelectionValue.Replace("'", "''") + "', UsedByWF = " + u_usedByWF + " WHERE DataMajorItemID = '" + dataGroupItem.DataMajorItemID.Replace("'", "''") + "'";
                 }
                 else
                 {
@@ -341,7 +341,7 @@ namespace WFM.DataService.PersistenceHelper
                         "', DataMajorItemSampleFileURL=N'" + template.TemplateFilePathUrl.Replace("'", "''") +
                         "', SortOrder = " + dataGroupItem.SortOrder +
                         ",  ConditionStatus = " + nConditionStatus + ", ConditionItemID = NULL" +
-                        ",  SelectionValue = N'" + strWorkflowEventType + "', UsedByWF = " + u_usedByWF + " WHERE DataMajorItemID = '" + dataGroupItem.DataMajorItemID + "'";
+                        ",  SelectionValue = N'" + strWorkflowEventType + "', UsedByWF = " + u_usedByWF + " WHERE DataMajorItemID = '" + dataGroupItem.DataMajorItemID.Replace("'", "''") + "'";
 
                 }
 
