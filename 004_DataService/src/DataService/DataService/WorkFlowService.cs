@@ -154,7 +154,7 @@ ISNULL(StepEditable,0) StepEditable,TrackStepSLA,EmailTemplateIdStepComplete,Ema
         {
             string DataSetAppItemID = string.Format("select ApplicationItemID from AMS_ApplicationItem AI with (nolock) where ApplicationId='{0}' and itemid='{1}'", EscapeSql(applicaionID), EscapeSql(stepID));
 
-            string ApplicationItemID = dbProvider.ExecuteScalar(CommandType.Text, DataSetAppItemID).ToString();
+            string ApplicationItemID = Convert.ToString(dbProvider.ExecuteScalar(CommandType.Text, DataSetAppItemID));
 
             DataSetAppItemID = string.Format("SELECT TOP 1 AuditTypeCode, ChangedDate FROM AMS_AuditTrail with (nolock) WHERE (AuditTypeCode = {0} OR AuditTypeCode = {1}) " +
               "AND AuditTablePK = '{2}' AND ApplicationID = '{3}' ORDER BY ChangedDate DESC", (int)AuditTrailEnum.SLAClockStopped, (int)AuditTrailEnum.SLAClockStarted, ApplicationItemID, EscapeSql(applicaionID));
@@ -178,7 +178,7 @@ ISNULL(StepEditable,0) StepEditable,TrackStepSLA,EmailTemplateIdStepComplete,Ema
             {
                 DataSetAppItemID = string.Format(@"SELECT ApplicationItemID FROM AMS_Application A with (nolock) INNER JOIN AMS_ApplicationItem AI with (nolock) on A.CurrentWFMinorItemID = AI.ItemID 
                                                 AND A.ApplicationId=AI.ApplicationId WHERE A.ApplicationId='{0}'", EscapeSql(applicaionID));
-                ApplicationItemID = dbProvider.ExecuteScalar(CommandType.Text, DataSetAppItemID).ToString();
+                ApplicationItemID = Convert.ToString(dbProvider.ExecuteScalar(CommandType.Text, DataSetAppItemID));
             }
             else
             {
