@@ -555,8 +555,9 @@ namespace WFM.DataService
                 ObjProjDetails.Children = dsWorkflow.Tables[0].Rows[0]["Children"].ToString();
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                this.dbProvider.GetTraceObject().LogError(String.Format("Could not read new project details: {0}", ex));
                 retval = false;
             }
             return retval;
@@ -675,8 +676,9 @@ namespace WFM.DataService
 
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                this.dbProvider.GetTraceObject().LogError(String.Format("Could not add project for app {0}: {1}", ObjProjDetails.AMSAppGUID, ex));
                 try
                 {
                     if (objTrans != null)
