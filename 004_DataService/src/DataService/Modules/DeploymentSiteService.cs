@@ -111,14 +111,14 @@ namespace WFM.DataService
         private string GetContainerTypeGUID(string companyId)
         {
             var containerTypeQuery = string.Format(strSQLContainerType, EscapeSql(companyId));
-            return dbProvider.ExecuteScalar(CommandType.Text, containerTypeQuery).ToString();
+            return Convert.ToString(dbProvider.ExecuteScalar(CommandType.Text, containerTypeQuery));
         }
 
         //method to Add deployment site
         private bool AddDeploymentSite(DeploymentSiteEditModel deploymentSiteEditModel, string personId)
         {
             string containerTypeGUId = GetContainerTypeGUID(deploymentSiteEditModel.Companies.ToString());
-            if (string.IsNullOrEmpty(deploymentSiteEditModel.DeploymentSiteName))
+            if (string.IsNullOrEmpty(deploymentSiteEditModel.DeploymentSiteName) || string.IsNullOrEmpty(containerTypeGUId))
             {
                 return false;
             }
