@@ -480,7 +480,7 @@ namespace WFM.DataService
         public List<SelectListItem> GetPickListColumns(string dataMinorItemID, string inputFileName)
         {
             var pickListColumns = new List<SelectListItem>();
-            var filePath = AppDomain.CurrentDomain.BaseDirectory + @"/DataSourceFiles/" + inputFileName;
+            var filePath = AppDomain.CurrentDomain.BaseDirectory + @"/DataSourceFiles/" + Path.GetFileName(inputFileName);
             if (System.IO.File.Exists(filePath))
             {
                 var doc = new XmlDocument();
