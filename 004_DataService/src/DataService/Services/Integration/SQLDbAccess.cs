@@ -65,6 +65,7 @@ namespace WFM.DataService
             }
             catch (Exception)
             {
+                throw;
             }
             return obj2;
 
