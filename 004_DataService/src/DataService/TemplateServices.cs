@@ -22,7 +22,7 @@ namespace WFM.DataService
             TemplateDataMajorItem aSDataGroupinfo = new TemplateDataMajorItem()
             {
                 TemplateID = itemID,
-                SortOrder = GetNextSortOrder(WFMEnums.TemplateObjectType.Template, itemID)
+                SortOrder = GetNextSortOrder(WFMEnums.TemplateObjectType.DataEntrytemplate, itemID)
             };
 
             if (aSDataGroupinfo.SortOrder == 10)
@@ -137,7 +137,7 @@ namespace WFM.DataService
                 aSDataElenetInfo.TemplateID = templateId;
                 aSDataElenetInfo.DataMinorItemID = Guid.Empty.ToString();
                 aSDataElenetInfo.Required = 1;
-                aSDataElenetInfo.SortOrder = GetNextSortOrder(WFMEnums.TemplateObjectType.TemplateData, aSDataElenetInfo.DataMajorItemID);
+                aSDataElenetInfo.SortOrder = GetNextSortOrder(WFMEnums.TemplateObjectType.DataEntryStep, aSDataElenetInfo.DataMajorItemID);
                 aSDataElenetInfo.SortOrders = GetObjectSortOrders(templateId, aSDataElenetInfo.DataMajorItemID,
                     aSDataElenetInfo.DataMinorItemID, "E");
                 aSDataElenetInfo.DataType = WFMEnums.TemplateElementType.Short_Text;
@@ -324,7 +324,7 @@ namespace WFM.DataService
                             if (selectedMethodItem != null)
                             {
                                 stepdetails.AsAPIMethodParams = GetApiParamDetails(stepItem.WFMajorItemID, stepItem.WFMinorItemID, selectedMethodItem.WebAPIId);
-                                stepdetails.SelectedApiMethodId = string.IsNullOrEmpty(selectedMethodItem.WebAPIId) ? stepItem.ASWebApiMethods.FirstOrDefault().Value : selectedMethodItem.WebAPIId;
+                                stepdetails.SelectedApiMethodId = string.IsNullOrEmpty(selectedMethodItem.WebAPIId) ? stepdetails.ASWebApiMethods.FirstOrDefault().Value : selectedMethodItem.WebAPIId;
                                 stepdetails.ApIURl = stepdetails.CustomSiteUrl = GetApiUrl(selectedMethodItem.WebAPIId);
                             }
                             else
@@ -623,7 +623,11 @@ namespace WFM.DataService
 
             if (!string.IsNullOrEmpty(webserviceId) && selectList.Any())
             {
-                selectList.Where(m => m.Value.Equals(webserviceId)).FirstOrDefault().Selected = true;
+                SelectListItem selectedItem = selectList.Where(m => m.Value.Equals(webserviceId)).FirstOrDefault();
+                if (selectedItem != null)
+                {
+                    selectedItem.Selected = true;
+                }
             }
 
             return selectList;
