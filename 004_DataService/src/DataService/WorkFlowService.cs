@@ -342,6 +342,7 @@ namespace WFM.DataService
 				fileType = 2;
 				packageTypeId = int.Parse(field.Value);
 				field.Value = this.GetExistingPackageName(packageTypeId);
+				package = existingPackages.Where(m => m.UploadPath.Equals(field.Value)).FirstOrDefault();
 
 				if (!string.IsNullOrEmpty(field.Value) && field.Value.IndexOf(sinquote) > -1)
 				{
@@ -402,7 +403,7 @@ namespace WFM.DataService
 
 			if (field.PackagerRowId != 0)   // Add and Edit Cases
 			{
-				var strSql = $"Insert into AMS_PackagePublish (PublishId,ApplicationId,PackageId,DistributionItemId,ToPublish,DistributioName,ApplicationItemId)  values (Newid(),'{SqlQuote(appId)}',{field.PackagerRowId},'{SqlQuote(field.ASIntRefId)}',1,'{field.Value}','{SqlQuote(field.AppItemID)}')";
+				var strSql = $"Insert into AMS_PackagePublish (PublishId,ApplicationId,PackageId,DistributionItemId,ToPublish,DistributioName,ApplicationItemId)  values (Newid(),'{SqlQuote(appId)}',{field.PackagerRowId},'{SqlQuote(field.ASIntRefId)}',1,'{SqlQuote(field.Value)}','{SqlQuote(field.AppItemID)}')";
 				dbProvider.ExecuteScalar(CommandType.Text, strSql);
 			}
 			else   // Delete Case
