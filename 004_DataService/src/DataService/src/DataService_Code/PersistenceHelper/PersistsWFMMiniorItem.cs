@@ -77,10 +77,10 @@ namespace WFM.DataService.PersistenceHelper
                 if (wfMinor.WFMinorItemType != 0)
                 {
 
-                    wfMinor.EmailStepComplete = templateStep.EmailTemplates.Where(m => m.Value.Equals(templateStep.EmailTemplateIdInitialized)).FirstOrDefault().Text;
-                    wfMinor.EmailRollback = templateStep.EmailTemplates.Where(m => m.Value.Equals(templateStep.EmailTemplateIdRollback)).FirstOrDefault().Text;
-                    wfMinor.EmailEdit = templateStep.EmailTemplates.Where(m => m.Value.Equals(templateStep.EmailTemplateIdEdit)).FirstOrDefault().Text;
-                    wfMinor.EmailStepCompleted = templateStep.EmailTemplates.Where(m => m.Value.Equals(templateStep.EmailTemplateIdStepCompleted)).FirstOrDefault().Text;
+                    wfMinor.EmailStepComplete = templateStep.EmailTemplates.Where(m => m.Value.Equals(templateStep.EmailTemplateIdInitialized)).FirstOrDefault()?.Text;
+                    wfMinor.EmailRollback = templateStep.EmailTemplates.Where(m => m.Value.Equals(templateStep.EmailTemplateIdRollback)).FirstOrDefault()?.Text;
+                    wfMinor.EmailEdit = templateStep.EmailTemplates.Where(m => m.Value.Equals(templateStep.EmailTemplateIdEdit)).FirstOrDefault()?.Text;
+                    wfMinor.EmailStepCompleted = templateStep.EmailTemplates.Where(m => m.Value.Equals(templateStep.EmailTemplateIdStepCompleted)).FirstOrDefault()?.Text;
                      wfMinor.EmailTemplateIdStepComplete = templateStep.EmailTemplateIdInitialized;
                      wfMinor.EmailTemplateIdRollback = templateStep.EmailTemplateIdRollback;
                      wfMinor.EmailTemplateIdEdit = templateStep.EmailTemplateIdEdit;
