@@ -54,8 +54,7 @@ namespace WFM.DataService
                          Communicator.PreProcess();
                          if (Communicator.ApiMethod.MethodId == (int)WFMEnums.ASMethod.GetTestResults)
                              execresults.PackageTestResults = null;
-                         else
-                             execresults.ExecResults = Communicator.EecuteApiResults();
+                         execresults.ExecResults = Communicator.EecuteApiResults();
                          Communicator.PostProcess();
                          execresults.MethodId = Communicator.ApiMethod.MethodId;
                          execresults.Status = WFMEnums.AsStepStatus.Success;
@@ -79,7 +78,8 @@ namespace WFM.DataService
                      break;
                  case WFMEnums.ASMethod.GetApplicationID:
                      xPath = "//response/data";
-                     UpdateDataElement(execresults.ExecResults.ResultContent, Communicator.TemplateStep.WFMinorItemID, "ApplicationID", Communicator.ApplicationItem.AppID, xPath);
+                     if (execresults.ExecResults != null)
+                         UpdateDataElement(execresults.ExecResults.ResultContent, Communicator.TemplateStep.WFMinorItemID, "ApplicationID", Communicator.ApplicationItem.AppID, xPath);
                      break;
                  default:
                      break;
@@ -105,7 +105,7 @@ namespace WFM.DataService
                      SQLDbAccess.ExecuteScalar(CommandType.Text, finalinsert);
                  }
                  else {
-                     string updatequery = string.Format("update AMS_AsIntegrationStatus set ResultMessage ='{0}',WFMMIniorId='{1}',ExecMethodID='{2}' where ApplicationId='{3}' and PackageStatus=-1 and PackageRowID='{4}'", SqlText(execresults.ExecResults), SqlText(Communicator.TemplateStep.WFMinorItemID), SqlText(Communicator.TemplateStep.Details.SelectedApiMethodId), SqlText(Communicator.ApplicationItem.AppID), SqlText(pacjageId));
+                     string updatequery = string.Format("update AMS_AsIntegrationStatus set ResultMessage ='{0}',WFMMIniorId='{1}',ExecMethodID='{2}' where ApplicationId='{3}' and PackageStatus=0 and PackageRowID='{4}'", SqlText(execresults.ExecResults.ResultContent), SqlText(Communicator.TemplateStep.WFMinorItemID), SqlText(Communicator.TemplateStep.Details.SelectedApiMethodId), SqlText(Communicator.ApplicationItem.AppID), SqlText(pacjageId));
                      SQLDbAccess.ExecuteScalar(CommandType.Text, updatequery);
                  }
              }
@@ -519,7 +519,9 @@ ApplicationItemId, ASIntRefId,
                 XmlDocument oDoc = new XmlDocument();
                 oDoc.XmlResolver = null;
                 oDoc.LoadXml(results);
-               nodeValue= oDoc.SelectNodes(xPath)[0].InnerText;
+               XmlNode dataNode = oDoc.SelectSingleNode(xPath);
+               if (dataNode != null)
+                   nodeValue = dataNode.InnerText;
             }
             return nodeValue;
         }
