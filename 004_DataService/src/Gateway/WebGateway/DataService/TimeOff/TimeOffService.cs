@@ -136,7 +136,13 @@ namespace WFM.DataService
 
         public int DeleteTimeOff(String timeOffIds)
         {
-            string deleteQuery = string.Format(@"DELETE FROM AMS_TimeOff where TimeOffID in ( {0} )", timeOffIds);
+            long parsedId;
+            var ids = (timeOffIds ?? string.Empty).Split(',').Select(s => s.Trim().Trim('\'').Trim()).ToList();
+            if (ids.Any(s => !long.TryParse(s, out parsedId)))
+            {
+                return -1;
+            }
+            string deleteQuery = string.Format(@"DELETE FROM AMS_TimeOff where TimeOffID in ( {0} )", string.Join(",", ids));
             return dbProvider.ExecuteNonQuery(System.Data.CommandType.Text, deleteQuery);
         }
 
@@ -251,7 +257,7 @@ namespace WFM.DataService
                 string uniqueGuid = values[0];
                 string userName = timeoffUser.UserName;
                 m_Person = Person.get_Instance_By_DistinguishedName(base.dbProvider, uniqueGuid);
-                if (m_Person == null)
+                if (m_Person == null && values.Length >= 3)
                 {
                     //Code to insert user
                     string companyId = values[2];
