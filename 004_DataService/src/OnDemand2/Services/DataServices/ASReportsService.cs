@@ -83,7 +83,7 @@ namespace WFM.DataService
             {
                 if (searchUnit.tb != null)
                 {
-                    searchUnit.iSC.Value = searchUnit.iSC.Value;
+                    searchUnit.iSC.Value = searchUnit.tb;
 
                     if (searchUnit.ddl == null)
                     {
@@ -103,7 +103,7 @@ namespace WFM.DataService
                 else if (searchUnit.chkBoxList != null)
                 {
                     searchUnit.iSC.Value = "";
-                    cbdata = searchUnit.iSC.Value;
+                    cbdata = searchUnit.chkBoxList;
                     if (cbdata != "")
                     {
                         cbdata = cbdata.Remove(0, 1);
