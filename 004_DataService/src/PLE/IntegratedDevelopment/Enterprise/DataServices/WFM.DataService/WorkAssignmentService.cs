@@ -88,19 +88,20 @@ namespace WFM.DataService
         public IEnumerable<AssignWorksListModel> GetAssignWorksList(string companyId, string status, string mode)
         {
             DataSet dsAssignValues = new DataSet();
+            string sqlQuery;
             if (mode == "0")
             {
-                sqlAssignWorksList = string.Format(sqlAssignWorksList, EscapeSql(companyId), EscapeSql(status));
+                sqlQuery = string.Format(sqlAssignWorksList, EscapeSql(companyId), EscapeSql(status));
             }
             else
             {
                 string sqlIsAdministrator = @"select t.Personid ,c.rolename as RoleName ,t.applicationid from AMS_AppAssignments t ,ams_roles c ,ams_personrole ar  where ar.personid=t.personid and ar.roleid=t.roleid   and ar.roleid=c.roleid   ";
 
                 dsAssignValues = dbProvider.ExecuteDataset(CommandType.Text, sqlIsAdministrator);
-                sqlAssignWorksList = string.Format(sqlAssignWorksbyAccount, EscapeSql(companyId));
+                sqlQuery = string.Format(sqlAssignWorksbyAccount, EscapeSql(companyId));
             }
 
-            IList<AssignWorksListModel> appList = GetGridResults<AssignWorksListModel>(sqlAssignWorksList);
+            IList<AssignWorksListModel> appList = GetGridResults<AssignWorksListModel>(sqlQuery);
             foreach (AssignWorksListModel wk in appList.AsEnumerable())
             {
                 wk.Roles = GetAssignedRoles(dsAssignValues, Convert.ToString(wk.ApplicationID), Convert.ToString(wk.PersonId));
@@ -142,9 +143,9 @@ namespace WFM.DataService
         /// <returns>IList<SelectListItem></returns>
         public IList<SelectListItem> GetCompaniesByAppId(string appId)
         {
-            sqlGetCompanies = string.Format(sqlGetCompanies, EscapeSql(appId.ToString()));
+            string sqlCompanies = string.Format(sqlGetCompanies, EscapeSql(appId.ToString()));
             //DS used to firl teh Company ComboBox  id should be Company ID and  text  should be Company Name
-            return dbProvider.ExecuteDataset(CommandType.Text, sqlGetCompanies).Tables[0].AsEnumerable().Select(rd => new SelectListItem
+            return dbProvider.ExecuteDataset(CommandType.Text, sqlCompanies).Tables[0].AsEnumerable().Select(rd => new SelectListItem
             {
                 Text = rd["CompanyName"].ToString(),
                 Value = rd["CompanyId"].ToString()
@@ -162,8 +163,8 @@ namespace WFM.DataService
             if (!string.IsNullOrEmpty(appId))
             {
 
-                sqlGetWorkflowDetails = string.Format(sqlGetWorkflowDetails, EscapeSql(appId));
-                model = RelationFactory.GetObjectResults<AssignWorksViewModel>(dbProvider, typeof(AssignWorksViewModel), sqlGetWorkflowDetails);
+                string sqlWorkflowDetails = string.Format(sqlGetWorkflowDetails, EscapeSql(appId));
+                model = RelationFactory.GetObjectResults<AssignWorksViewModel>(dbProvider, typeof(AssignWorksViewModel), sqlWorkflowDetails);
                 model.ApplicationId = appId.ToString();
                 model.CompaniesList = GetCompaniesByAppId(appId);
                 model.CompanyID = model.CompaniesList.FirstOrDefault().Value.ToString();
@@ -186,8 +187,8 @@ namespace WFM.DataService
             if (!string.IsNullOrEmpty(appId))
             {
 
-                sqlGetWorkflowDetails = string.Format(sqlGetWorkflowDetails, EscapeSql(appId));
-                model = RelationFactory.GetObjectResults<AssignWorksViewModel>(dbProvider, typeof(AssignWorksViewModel), sqlGetWorkflowDetails);
+                string sqlWorkflowDetails = string.Format(sqlGetWorkflowDetails, EscapeSql(appId));
+                model = RelationFactory.GetObjectResults<AssignWorksViewModel>(dbProvider, typeof(AssignWorksViewModel), sqlWorkflowDetails);
                 model.ApplicationId = appId.ToString();
                 model.CompaniesList = GetCompaniesByAppId(appId);
                 model.CompanyID = model.CompaniesList.FirstOrDefault().Value.ToString();
@@ -540,8 +541,8 @@ apps.IsActive=1 {0} Group by asg.personid ", string.IsNullOrEmpty(roleId) ? stri
             {
                 string asignedPersons = string.Empty;
 
-                sqlGetAppCount = string.Format(sqlGetAppCount, EscapeSql(appId), EscapeSql(roleId));
-                object appCount = dbProvider.ExecuteScalar(CommandType.Text, sqlGetAppCount);
+                string sqlAppCount = string.Format(sqlGetAppCount, EscapeSql(appId), EscapeSql(roleId));
+                object appCount = dbProvider.ExecuteScalar(CommandType.Text, sqlAppCount);
 
                 #region Trace Log
 
