@@ -31,7 +31,7 @@ namespace WFM.DataService
                                             "(select wmn.WFMinorItemID, max(wmn.SortOrder) SortOrder from AMS_ApplicationItem ai inner join " +
                                             "  AMS_WFMinorItemTpl wmn on wmn.WFMinorItemID = ai.ItemID and wmn.WFMajorItemID = '{0}' and ai.ApplicationID = '{1}' " +
                                             " group by wmn.WFMinorItemID) b on a.SortOrder = b.SortOrder  ", SqlText(phaseId), SqlText(appid));
-            return dbProvider.ExecuteScalar(CommandType.Text, sql).ToString();
+            return Convert.ToString(dbProvider.ExecuteScalar(CommandType.Text, sql));
         }
 
 
