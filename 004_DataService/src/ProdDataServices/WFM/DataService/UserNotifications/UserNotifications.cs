@@ -73,7 +73,7 @@ namespace WFM.DataService.UserNotifications
             }
             else
             {
-                sql = string.Format(@"UPDATE AMS_Messages SET MessageStatus = 2 WHERE MessageID IN ({0})", ("'" + SqlText(messageIds) + "'"));
+                sql = string.Format(@"UPDATE AMS_Messages SET MessageStatus = 2 WHERE MessageID IN ({0}) AND PersonId = '{1}'", ("'" + SqlText(messageIds) + "'"), personId);
                 sql = sql.Replace(",", "','");
             }
 
