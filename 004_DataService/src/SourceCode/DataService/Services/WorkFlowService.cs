@@ -184,7 +184,7 @@ namespace WFM.DataService
                     IsDataRequest = item["Required"].ToString() == "1" ? true : false,
                     DataItemSortOrder = Convert.ToInt32(item["SortOrder"].ToString()),
                     DataGroupSortOrder = Convert.ToInt32(item["PageIdx"].ToString()),
-                    ConditionStatus = Convert.ToInt32(item["ConditionStatus"].ToString())
+                    ConditionStatus = item.IsNull("ConditionStatus") ? 0 : Convert.ToInt32(item["ConditionStatus"].ToString())
                 }).ToList();
 
             return dataitems;
@@ -230,6 +230,10 @@ namespace WFM.DataService
                 existingFilterKeys = string.Join(", ", existingFilterKeys.Split(',')
                                     .Where(val => val.Trim() != "*")
                                     .Select(val => "'" + EscapeSqlLiteral(val) + "'"));
+                if (string.IsNullOrEmpty(existingFilterKeys))
+                {
+                    existingFilterKeys = "''";
+                }
             }
             else
             {
@@ -380,7 +384,7 @@ namespace WFM.DataService
             var asErrorDetails = RelationFactory.GetObjectResults<ASIntegrationErrorDetails>(dbProvider, typeof(ASIntegrationErrorDetails), query);
 
 
-            var eTextvalue = asErrorDetails.ErrorText.ToLower();
+            var eTextvalue = (asErrorDetails != null && asErrorDetails.ErrorText != null) ? asErrorDetails.ErrorText.ToLower() : string.Empty;
             if (!string.IsNullOrEmpty(eTextvalue) && eTextvalue.Equals("error in transaction"))
             {
                 string eMsgValue = string.Empty;
@@ -426,7 +430,7 @@ namespace WFM.DataService
             {
                 errorDetailslst.Add(new ASIntegrationErrorDetails
                 {
-                    ErrorText = asErrorDetails.ResultMessage,
+                    ErrorText = asErrorDetails != null ? asErrorDetails.ResultMessage : null,
                     SerialNo = 1,
                     ReceiptId = "1"
                 });
