@@ -12,8 +12,13 @@ namespace WFM.DataService.PersistenceHelper
     {
         private readonly DBProvider dbProvider;
 
-        public static string ApplicationID { get; set; }
-        public static string PersonID { get; set; }
+        [ThreadStatic]
+        private static string applicationID;
+        [ThreadStatic]
+        private static string personID;
+
+        public static string ApplicationID { get { return applicationID; } set { applicationID = value; } }
+        public static string PersonID { get { return personID; } set { personID = value; } }
         public static string CheckBoxIDForNewVersion { get; set; }
         public static string CurrentFolderPath { get; set; }
         public static string SelectedParentFileName { get; set; }
