@@ -116,7 +116,7 @@ namespace WFM.DataService.DomainHelper
 
                 if (resetRolePermissions == true)
                 {
-                    IsSuccess = UpdateProjectRoles(m_EditRole, resetRolePermissions);
+                    IsSuccess = UpdateProjectRoles(m_EditRole, resetRolePermissions) && IsSuccess;
                 }
             }
             return IsSuccess;
@@ -144,7 +144,7 @@ namespace WFM.DataService.DomainHelper
                     0)
                 {
                     bResult = SetProjectPermissionsForNewRole(dependentProject, newRole, roleCompany.IsServiceCompany,
-                        resetPermissions);
+                        resetPermissions) && bResult;
                 }
             }
             return bResult;
@@ -338,6 +338,7 @@ namespace WFM.DataService.DomainHelper
             }
             catch (Exception ex)
             {
+                functionReturnValue = false;
                 try
                 {
                     if (trans != null)
