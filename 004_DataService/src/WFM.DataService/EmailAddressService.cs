@@ -166,6 +166,7 @@ namespace WFM.DataService
                 Trace.Write(ex.Message);
                 if (dbTransaction != null)
                     dbTransaction.Rollback();
+                throw;
             }
             finally
             {
