@@ -476,16 +476,16 @@ namespace WFM.DataService
             {
 
                 emailTemplateName = ConfigurationManager.AppSettings["WFAdvancedTemplate"];
-                templateStep.EmailTemplateIdInitialized = templateStep.EmailTemplates.Where(m => m.Text.Equals(emailTemplateName)).FirstOrDefault().Value;
+                templateStep.EmailTemplateIdInitialized = templateStep.EmailTemplates.Where(m => m.Text.Equals(emailTemplateName)).Select(m => m.Value).FirstOrDefault();
 
                 emailTemplateName = ConfigurationManager.AppSettings["WFRollbackTemplate"];
-                templateStep.EmailTemplateIdRollback = templateStep.EmailTemplates.Where(m => m.Text.Equals(emailTemplateName)).FirstOrDefault().Value;
+                templateStep.EmailTemplateIdRollback = templateStep.EmailTemplates.Where(m => m.Text.Equals(emailTemplateName)).Select(m => m.Value).FirstOrDefault();
 
                 emailTemplateName = ConfigurationManager.AppSettings["WFCompletedTemplate"];
-                templateStep.EmailTemplateIdStepCompleted = templateStep.EmailTemplates.Where(m => m.Text.Equals(emailTemplateName)).FirstOrDefault().Value;
+                templateStep.EmailTemplateIdStepCompleted = templateStep.EmailTemplates.Where(m => m.Text.Equals(emailTemplateName)).Select(m => m.Value).FirstOrDefault();
 
                 emailTemplateName = ConfigurationManager.AppSettings["WFStepEditTemplate"];
-                templateStep.EmailTemplateIdEdit = templateStep.EmailTemplates.Where(m => m.Text.Equals(emailTemplateName)).FirstOrDefault().Value;
+                templateStep.EmailTemplateIdEdit = templateStep.EmailTemplates.Where(m => m.Text.Equals(emailTemplateName)).Select(m => m.Value).FirstOrDefault();
 
             }
 
