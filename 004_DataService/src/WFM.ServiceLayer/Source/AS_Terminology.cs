@@ -104,6 +104,7 @@ namespace WFM.DataService
        #region Constructors
        private Terminology()
        {
+           LoadTerms();
        }
 
        #endregion
