@@ -117,7 +117,7 @@ namespace WFM.DataService
         private void AssignSearchText(string searchText)
         {
             IEnumerable<PropertyInfo> servicelist = this.GetType().GetProperties();
-            if (!string.IsNullOrEmpty(GridSearchText))
+            if (searchText != null)
             {
                 foreach (PropertyInfo p in servicelist)
                 {
