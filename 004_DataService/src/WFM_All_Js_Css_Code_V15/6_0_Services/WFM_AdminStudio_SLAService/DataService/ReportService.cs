@@ -215,7 +215,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
 
             if (!string.IsNullOrEmpty(ReportId))
             {
-                sqlGetReportEdit = string.Format(sqlGetReportEdit, ReportId);
+                sqlGetReportEdit = string.Format(sqlGetReportEdit, ReportId.Replace("'", "''"));
                 CustomSqlReports = RelationFactory.GetObjectResults<CustomReports>(dbProvider, typeof(CustomReports), sqlGetReportEdit);
                 CustomSqlReports.IsReportEditable = true;
             }
@@ -241,7 +241,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
         public IEnumerable<RolesForReport> GetRolesForReport(string ReportId)
         {
             IEnumerable<RolesForReport> roles = new List<RolesForReport>();
-            sqlAdministratorRoles = string.Format(sqlAdministratorRoles, ReportId);
+            sqlAdministratorRoles = string.Format(sqlAdministratorRoles, (ReportId ?? string.Empty).Replace("'", "''"));
             var result = GetGridResults<RolesForReport>(sqlAdministratorRoles);
             List<RolesForReport> data = result as List<RolesForReport>;
 
@@ -558,7 +558,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
         /// <returns>ViewData</returns>
         public ViewCustomReports ViewCustomReports(string reportId, string xmlFilePath = null)
         {
-            sqlGetReportEdit = string.Format(sqlGetReportEdit, reportId);
+            sqlGetReportEdit = string.Format(sqlGetReportEdit, (reportId ?? string.Empty).Replace("'", "''"));
 
             using (SqlConnection conn = new SqlConnection())
             {
@@ -872,7 +872,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
         public IEnumerable<RolesForReport> GetFieldsForEntity(string entityIds)
         {
             IEnumerable<RolesForReport> roles = new List<RolesForReport>();
-            entityIds = entityIds.Replace(",", "','");
+            entityIds = entityIds.Replace("'", "''").Replace(",", "','");
             sqlEntityChild = string.Format(sqlEntityChild, entityIds.Replace(" ", ""));
             var result = this.GetGridResults<RolesForReport>(sqlEntityChild);
             result.ToList().ForEach(i =>
@@ -922,7 +922,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
 
                 FieldDetails fieldDetails = new FieldDetails();
                 string sqlQuery = @"SELECT e.chBaseTable as EntityBase,f.chBaseField as FieldBase,f.chFieldName FieldName,f.guidFieldID as FieldId,isVirtual,chVirtualTable,chVirtualField,chJoin FROM AMS_CViews_Fields f,AMS_CViews_Entity e  where e.guidEntityID=f.guidEntityID and f.guidFieldID='{0}'";
-                sqlQuery = string.Format(sqlQuery, fieldId);
+                sqlQuery = string.Format(sqlQuery, fieldId.Replace("'", "''"));
                 fieldDetails = RelationFactory.GetObjectResults<FieldDetails>(dbProvider, typeof(FieldDetails), sqlQuery);
                 WebTrace.Instance.LogInfo($@" fieldDetails object: FieldName:{fieldDetails.FieldName},isVirtual:{fieldDetails.isVirtual}:chVirtualTable:{fieldDetails.chVirtualTable}");
 
@@ -1109,6 +1109,8 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
                         else
                             iCount++;
                     }
+                    if (metaDataIdIn.Length >= 2 && metaDataIdIn.ToString().EndsWith(", "))
+                        metaDataIdIn.Length -= 2;
                     StringBuilder pivotColumnsIn = new StringBuilder();
                     int ctr = 0;
                     List<string> metaNamesWithoutDuplicate = new List<string>();
@@ -1481,7 +1483,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
             StringBuilder lobMetaInfo = new StringBuilder("<ReportsMetaData>");
             foreach (DictionaryEntry entry in templateData)
             {
-                lobMetaInfo.Append(@"<metaColumn id=""" + entry.Key.ToString() + @""" name=""" + entry.Value.ToString() + @""" />");
+                lobMetaInfo.Append(@"<metaColumn id=""" + System.Security.SecurityElement.Escape(entry.Key.ToString()) + @""" name=""" + System.Security.SecurityElement.Escape(entry.Value.ToString()) + @""" />");
             }
             lobMetaInfo.Append("</ReportsMetaData>");
             return lobMetaInfo.ToString();
@@ -1510,7 +1512,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
         public ViewCustomReports GetCustomReports(string reportId, string fieldId, string value, string operatorType)
         {
             ViewCustomReports viewCustomReports = new ViewCustomReports();
-            sqlGetReportEdit = string.Format(sqlGetReportEdit, reportId);
+            sqlGetReportEdit = string.Format(sqlGetReportEdit, (reportId ?? string.Empty).Replace("'", "''"));
             viewCustomReports = RelationFactory.GetObjectResults<ViewCustomReports>(dbProvider, typeof(ViewCustomReports), sqlGetReportEdit);
             var sQuery = string.Empty;
             if (!string.IsNullOrEmpty(viewCustomReports.lobParams) && !string.IsNullOrEmpty(fieldId))
@@ -1735,7 +1737,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
             if (!value.Equals(""))
             {
                 // condition criteria.
-                strDefaultVal = value.Trim();
+                strDefaultVal = value.Trim().Replace("'", "''");
                 strDefaultVal = appendCriteria(strDefaultVal, operatorType);
 
                 // add to array.
@@ -1911,7 +1913,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
         private System.Data.DataSet getDataObjectDetails(string sDataObjectGUID)
         {
             string sSQL = @"Select chEntityName,chKeyField,chBaseTable from AMS_CViews_Entity where guidEntityID='"
-                          + sDataObjectGUID + "'";
+                          + sDataObjectGUID.Replace("'", "''") + "'";
             System.Data.DataSet ds = new System.Data.DataSet();
             ds = dbProvider.FillDataSet(ds, sSQL, "AMS_CViews_Entity");
 
@@ -1919,7 +1921,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
         }
         private string getDataObjectTable(string sFieldID)
         {
-            string sSQL = "SELECT chBaseTable FROM AMS_CViews_Entity e ,AMS_CViews_Fields f where e.guidEntityID = f.guidEntityID and f.guidFieldID='" + sFieldID + "'";
+            string sSQL = "SELECT chBaseTable FROM AMS_CViews_Entity e ,AMS_CViews_Fields f where e.guidEntityID = f.guidEntityID and f.guidFieldID='" + sFieldID.Replace("'", "''") + "'";
             System.Data.DataSet ds = new System.Data.DataSet();
             ds = dbProvider.FillDataSet(ds, sSQL, "TABLE");
             try
@@ -1978,7 +1980,7 @@ WHERE RR.guidReportID like '{0}' and RR.RoleID=A.RoleID) as isChecked,'0' as Ite
         }
         private System.Data.DataSet getFieldAndTableName(string sFieldID)
         {
-            string sSQL = "SELECT e.chBaseTable,f.chBaseField ,f.chFieldName,f.guidFieldID,isVirtual,chVirtualTable,chVirtualField,chJoin FROM AMS_CViews_Fields f,AMS_CViews_Entity e  where e.guidEntityID=f.guidEntityID and f.guidFieldID='" + sFieldID + "'";
+            string sSQL = "SELECT e.chBaseTable,f.chBaseField ,f.chFieldName,f.guidFieldID,isVirtual,chVirtualTable,chVirtualField,chJoin FROM AMS_CViews_Fields f,AMS_CViews_Entity e  where e.guidEntityID=f.guidEntityID and f.guidFieldID='" + sFieldID.Replace("'", "''") + "'";
             System.Data.DataSet ds = new System.Data.DataSet();
             ds = dbProvider.FillDataSet(ds, sSQL, "TABLE");
 
