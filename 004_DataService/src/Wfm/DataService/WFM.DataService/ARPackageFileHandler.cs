@@ -28,7 +28,7 @@ namespace WFM.DataService
 
             foreach (var sourcePath in fileFromUncPath)
             {
-                File.Copy(sourcePath, destinationPath);
+                File.Copy(sourcePath, Path.Combine(destinationPath, Path.GetFileName(sourcePath)));
             }
             
             return ret;
