@@ -45,10 +45,10 @@ namespace WFM.DataService
             var approvalsEditModels = new ApprovalsEditModel();
             if (!string.IsNullOrEmpty(approvalId))
             {
-                sqlApprovelsList = string.Format(sqlApprovelsList, approvalId.Replace("'", "''"));
-                approvalsEditModels = RelationFactory.GetObjectResults<ApprovalsEditModel>(dbProvider, typeof(ApprovalsEditModel), sqlApprovelsList);
-                sqlApproversList = string.Format(sqlApproversList, approvalId.Replace("'", "''"));
-                approvalsEditModels.ApproverList = GetGridResults<ApproversList>(sqlApproversList);
+                var approvalSql = string.Format(sqlApprovelsList, approvalId.Replace("'", "''"));
+                approvalsEditModels = RelationFactory.GetObjectResults<ApprovalsEditModel>(dbProvider, typeof(ApprovalsEditModel), approvalSql);
+                var approversSql = string.Format(sqlApproversList, approvalId.Replace("'", "''"));
+                approvalsEditModels.ApproverList = GetGridResults<ApproversList>(approversSql);
             }
             return approvalsEditModels;
 
@@ -150,6 +150,7 @@ namespace WFM.DataService
                 }
             }
 
+            if (approval == null) return false;
             var approvalId = approval.ApprovalTemplateID;
             if (approvalsEditModel.ApproverList == null || approvalsEditModel.ApproverList.Count < 1) return true;
             foreach (var item in approvalsEditModel.ApproverList)
@@ -545,8 +546,8 @@ namespace WFM.DataService
             };
             dbProvider.ExecuteNonQuery(CommandType.Text, sqlDeleteApprover, param);
 
-            sqlApproversList = string.Format(sqlApproversList, (approvalId ?? string.Empty).Replace("'", "''"));
-            return GetGridResults<ApproversList>(sqlApproversList);
+            var approversSql = string.Format(sqlApproversList, (approvalId ?? string.Empty).Replace("'", "''"));
+            return GetGridResults<ApproversList>(approversSql);
 
         }
 
