@@ -24,7 +24,7 @@ namespace WFM.DataService
 
         string sqlInsertWorkflowStatus = "INSERT INTO AMS_ApplicationStatus(Status_Text,IsActive,IsSystem,Description) VALUES (N'{0}', '{1}', 0,N'{2}')";
 
-        private string sqlUpdateWorkflowStatus = "update AMS_ApplicationStatus set Status_Text='{0}', isActive='{1}', Description='{2}' where StatusId='{3}'";
+        private string sqlUpdateWorkflowStatus = "update AMS_ApplicationStatus set Status_Text=N'{0}', isActive='{1}', Description=N'{2}' where StatusId='{3}'";
 
         string sqlWorkflowStatusCount = "SELECT count(*) FROM ams_applicationstatus WHERE status_text = '{0}'";
 
