@@ -122,6 +122,7 @@ namespace WFM.DataService
             bool datainsertd = false;
             var majorphase = new PersistenceHelper.WFMTemplatePhase(dbProvider, CurrentUser);
             majorphase.UpdateWFMajor(templatephase);
+            datainsertd = true;
 
             return datainsertd;
         }
@@ -438,7 +439,7 @@ namespace WFM.DataService
         /// <returns> success or error message </returns>
         public string CreateTestWorkflow(string templateId, string templateName, out bool status)
         {
-            status = true;
+            status = false;
             string applicationID = string.Empty;
 
             if (IsTemplateValid(templateId, true))
@@ -723,9 +724,9 @@ namespace WFM.DataService
                     {
                         if ((dSet == null || dSet.Tables.Count == 0 || dSet.Tables[0].Rows.Count == 0))
                         {
+                            valid = false;
                             if (ErrorMessage) 
                             {
-                                valid = false;
                                 m_sbError.Append("Cannot find data entry workflow step in the template.<br>");
                             }
                         }
