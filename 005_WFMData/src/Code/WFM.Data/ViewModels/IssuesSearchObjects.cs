@@ -24,6 +24,7 @@ namespace WFM.Data.ViewModels
               "  WHERE " +
               " IssueAbstract LIKE '%{2}%' and ({3}) {4}" +
             " ) AS TBL" + 
+              " WHERE NUMBER BETWEEN (({0} - 1) * {1} + 1) AND ({0} * {1})" +
               "  ";            
         }
 
