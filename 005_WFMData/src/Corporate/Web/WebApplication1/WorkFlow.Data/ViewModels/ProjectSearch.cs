@@ -42,7 +42,7 @@ namespace WFM.Data.ViewModels
                 this.sqlServicer ="acmp.companyId ='"+ EscapeSql(this.SearchRequest.CompanyId) + "'";
             }
 
-            SqlQuery = String.Format(sqlSearch, this.SearchRequest.CurrentPage, this.SearchRequest.RowsPerPage, EscapeSql(this.SearchRequest.SearchText).ToUpper(), this.sqlServicer);
+            SqlQuery = String.Format(sqlSearch, this.SearchRequest.CurrentPage, this.SearchRequest.RowsPerPage, (EscapeSql(this.SearchRequest.SearchText) ?? String.Empty).ToUpper(), this.sqlServicer);
 
         }
     }
