@@ -121,7 +121,7 @@ namespace WFM.CommonHelper.Helperclasses
                 return allowIfNotFound;
             if (method.IsDefined(typeof(System.Web.Mvc.AllowAnonymousAttribute), true))
                 return true;
-            var rules = method.DeclaringType.GetCustomAttributes(typeof(System.Web.Mvc.AuthorizeAttribute), true)
+            var rules = method.ReflectedType.GetCustomAttributes(typeof(System.Web.Mvc.AuthorizeAttribute), true)
                 .Concat(method.GetCustomAttributes(typeof(System.Web.Mvc.AuthorizeAttribute), true))
                 .Cast<System.Web.Mvc.AuthorizeAttribute>().ToList();
             if (rules.Count == 0)
