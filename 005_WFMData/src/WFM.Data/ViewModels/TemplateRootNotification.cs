@@ -30,7 +30,11 @@ namespace WFM.Data.ViewModels
                 _dataSubmitReject = value;
                 if (_dataSubmitReject)
                 {
-                    EventType += 2;
+                    EventType |= 2;
+                }
+                else
+                {
+                    EventType &= ~2;
                 }
             }
         }
@@ -47,7 +51,11 @@ namespace WFM.Data.ViewModels
                 _IssueSubmited = value;
                 if (_IssueSubmited)
                 {
-                    EventType += 8;
+                    EventType |= 8;
+                }
+                else
+                {
+                    EventType &= ~8;
                 }
             }
         }
@@ -66,7 +74,11 @@ namespace WFM.Data.ViewModels
                 _IssueResponded = value;
                 if (_IssueResponded)
                 {
-                    EventType += 4;
+                    EventType |= 4;
+                }
+                else
+                {
+                    EventType &= ~4;
                 }
             }
         }
@@ -84,7 +96,11 @@ namespace WFM.Data.ViewModels
                 _WFStatusChange = value;
                 if (_WFStatusChange)
                 {
-                    EventType += 1;
+                    EventType |= 1;
+                }
+                else
+                {
+                    EventType &= ~1;
                 }
             }
         }
@@ -102,7 +118,11 @@ namespace WFM.Data.ViewModels
                 _SLARiskFail = value;
                 if (_SLARiskFail)
                 {
-                    EventType += 16;
+                    EventType |= 16;
+                }
+                else
+                {
+                    EventType &= ~16;
                 }
             }
         }
