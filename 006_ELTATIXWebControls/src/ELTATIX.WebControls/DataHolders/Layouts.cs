@@ -114,7 +114,7 @@ namespace WFM.WebControls
                     {
                         var label = UiHelper_Field.FieldLabel(Ui, property.Name);                        
                         var editor = UiHelper_Field.FieldEditor(Ui, property.Name, false);
-                        TagBuilder div = new TagBuilder(property.Name);
+                        TagBuilder div = new TagBuilder("div");
                         div.InnerHtml = "<div>" + label + editor.ToHtmlString() + "</div>";
                         divCollection.Add(div);                        
                     }
