@@ -31,9 +31,21 @@ namespace WFM.WebControls
     public static class WFMHelper_Grid
     {
         public const string c_StringListDelimiter = ",";
-        private static GridExtendedSettings settingOptions;
-        private static SearchGridOptions searchGridoptions;
-        private static int TotalRecords;
+        private static GridExtendedSettings settingOptions
+        {
+            get { return (GridExtendedSettings)HttpContext.Current.Items["WFMHelper_Grid.settingOptions"]; }
+            set { HttpContext.Current.Items["WFMHelper_Grid.settingOptions"] = value; }
+        }
+        private static SearchGridOptions searchGridoptions
+        {
+            get { return (SearchGridOptions)HttpContext.Current.Items["WFMHelper_Grid.searchGridoptions"]; }
+            set { HttpContext.Current.Items["WFMHelper_Grid.searchGridoptions"] = value; }
+        }
+        private static int TotalRecords
+        {
+            get { object v = HttpContext.Current.Items["WFMHelper_Grid.TotalRecords"]; return v == null ? 0 : (int)v; }
+            set { HttpContext.Current.Items["WFMHelper_Grid.TotalRecords"] = value; }
+        }
 
         public static IHtmlString WFMGrid(this UiHelper Ui, object model, bool allowSelection = true,
             bool showFilter = false, bool showRowCheckbox = false, string selectedKeysControl = null,
@@ -198,7 +210,6 @@ namespace WFM.WebControls
             if (searchOption != null)
             {
                 searchGridoptions = JsonConvert.DeserializeObject<SearchGridOptions>(searchOption);
-                settingOptions.FieldControl = searchGridoptions.ValueField;
             }
 
 
@@ -207,6 +218,10 @@ namespace WFM.WebControls
 
             TotalRecords = ((ICollection)modelAsCollection).Count;
             ConfiguerGridSettings(Ui);
+            if (searchGridoptions != null)
+            {
+                settingOptions.FieldControl = searchGridoptions.ValueField;
+            }
 
             GridViewSettings settings = ConfiguerGridBehavior(Ui, true, true, true);
 
