@@ -25,7 +25,7 @@ namespace WFM.WebControls
             MvcHtmlString retStr;
             retStr = MvcHtmlString.Empty;
 
-            foreach (PropertyInfo item in Ui.Html.ViewData.Model.GetType().GetProperties())
+            foreach (PropertyInfo item in (Ui.Html.ViewData.Model != null ? Ui.Html.ViewData.Model.GetType() : typeof(Tmodel)).GetProperties())
             {
                 var Expr = GetExpression<Tmodel>(item.Name);
                 UiHelper_Utility.Write(Ui, WFMFieldfor(Ui, (dynamic)Expression.Lambda(((UnaryExpression)Expr.Body).Operand, Expr.Parameters)));
