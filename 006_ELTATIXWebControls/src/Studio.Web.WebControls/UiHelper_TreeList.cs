@@ -93,6 +93,10 @@ namespace WFM.WebControls
                     Ui.WriteUnsafe("<div id='DivnoData_" + treeName + "' class='treelistNodata'> No data to display</div>");
                     Ui.WriteUnsafe("</div>");
                 }
+                else
+                {
+                    tmp = treelistExten.Bind(model).GetHtml();
+                }
             }
             else
             {
@@ -220,9 +224,10 @@ namespace WFM.WebControls
                                             string NodeType = string.Empty;
                                             if (Columns.Any(m => m.PropertyName.Equals("NodeType")))
                                             {
-                                                NodeType = DataBinder.Eval(c.DataItem, "NodeType").ToString();
+                                                object nodeTypeValue = DataBinder.Eval(c.DataItem, "NodeType");
+                                                NodeType = nodeTypeValue != null ? nodeTypeValue.ToString() : string.Empty;
 
-                                                if (NodeType != null)
+                                                if (nodeTypeValue != null)
                                                     routeVal = new { Id = mainVariable, parentId = parentCon, NodeType = NodeType };
                                             }
                                           
@@ -262,7 +267,7 @@ namespace WFM.WebControls
                                             }
                                             newTag.AddAttribute("id", columnProperty.PropertyName);
                                             newTag.AddAttribute("name", columnProperty.PropertyName);
-                                            newTag.SetInnerText(DataBinder.Eval(c.DataItem, columnProperty.PropertyName).ToString());
+                                            newTag.SetInnerText((DataBinder.Eval(c.DataItem, columnProperty.PropertyName) ?? string.Empty).ToString());
                                             ui.Write(newTag);
                                         }
                                     );
@@ -343,7 +348,9 @@ namespace WFM.WebControls
                     ICollection<TreeListNode> allNodes = tl.GetAllNodes();
                     foreach (KeyValuePair<string, string> selItem in selectedList)
                     {
-                        allNodes.Where(m => m.Key.Equals(selItem.Key)).FirstOrDefault().Selected = true;
+                        TreeListNode selNode = allNodes.Where(m => m.Key.Equals(selItem.Key)).FirstOrDefault();
+                        if (selNode != null)
+                            selNode.Selected = true;
                     }
                     if (expandToLevel > 0)
                     {
@@ -378,8 +385,8 @@ namespace WFM.WebControls
 
                 if (selectedNodes != null)
                 {
-                    ICollection source = Model as ICollection;
-                    e.Properties["cpRowCount"] = source.Count;
+                    ICollection source = Conversion.GetObjectAsCollection(Model) as ICollection;
+                    e.Properties["cpRowCount"] = source != null ? source.Count : 0;
                 }
                 //for add user template
                 if (settings.Name == "ReportTemplates_treeList")
