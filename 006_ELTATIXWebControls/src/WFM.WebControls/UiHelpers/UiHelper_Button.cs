@@ -56,7 +56,7 @@ namespace WFM.WebControls
 
         public static MvcHtmlString SecondarySubmitSaveButton(this UiHelper ui, string name, string text, object htmlAttributes = null, bool forceRender = false)
         {
-            return ui.SubmitButton(name, text, htmlAttributes, c_SaveButtonCssClass + " " + c_SecondaryButtonCssClass, false);
+            return ui.SubmitButton(name, text, htmlAttributes, c_SaveButtonCssClass + " " + c_SecondaryButtonCssClass, forceRender);
         }
 
         public static MvcHtmlString PrimarySaveButton(this UiHelper ui, string name, string text, string onClick = null, object htmlAttributes = null)
