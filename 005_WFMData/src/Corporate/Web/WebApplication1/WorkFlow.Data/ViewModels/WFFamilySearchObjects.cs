@@ -20,7 +20,7 @@ namespace WFM.Data.ViewModels
         public override void BuildQuery()
         {
 
-            SqlQuery = String.Format(sqlSearch, this.SearchRequest.CurrentPage, this.SearchRequest.RowsPerPage, EscapeSql(this.SearchRequest.SearchText).ToUpper());
+            SqlQuery = String.Format(sqlSearch, this.SearchRequest.CurrentPage, this.SearchRequest.RowsPerPage, (EscapeSql(this.SearchRequest.SearchText) ?? String.Empty).ToUpper());
 
         }
     }

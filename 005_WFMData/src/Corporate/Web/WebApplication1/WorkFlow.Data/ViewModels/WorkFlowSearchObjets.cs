@@ -44,7 +44,7 @@ namespace WFM.Data.ViewModels
 
 
             Int32 tempInt;
-            string target = EscapeSql(this.SearchRequest.SearchText);
+            string target = EscapeSql(this.SearchRequest.SearchText) ?? String.Empty;
             if (Int32.TryParse(target, out tempInt))
             {
                 target = String.Format("Upper(ApplicationLName) like '%{0}%' or CompanyAppSeqNo={0}", target.ToUpper());
