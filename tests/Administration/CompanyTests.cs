@@ -54,7 +54,9 @@ namespace WFM.Tests.Administration
 
             edit.Company = name + " Ltd";
             Assert.True(Service(l => l.CompanyServices).SaveCompany(Admin, edit, SystemCompanyID, null, ""));
-            Assert.Equal(name + " Ltd", Service(l => l.CompanyServices).GetCompanyForEdit(id.ToString()).Company);
+            CompanyEditModel saved = Service(l => l.CompanyServices).GetCompanyForEdit(id.ToString());
+            Assert.EndsWith("_logo.png", edit.LogoPath);
+            Assert.Equal((name + " Ltd", edit.LogoPath), (saved.Company, saved.LogoPath));   // saved without a new logo, it keeps its logo
 
             Assert.True(Service(l => l.CompanyServices).DeleteCompany(id.ToString()));
             Assert.DoesNotContain(Service(l => l.CompanyServices).GetCompanies(Admin, SystemCompanyID), c => c.CompanyID == id);
@@ -82,6 +84,11 @@ namespace WFM.Tests.Administration
             WorkflowFamilies office = Assert.Single(added.FamilyList);
             Assert.Contains("has been used", Service(l => l.CompanyServices).GetWorkflowFamilies(id.ToString(), edit.ContainerTypeGUID, "Office").UpdateStatus);
             Assert.Equal("Office", Assert.Single(Service(l => l.WFFamilyServiceOf()).GetApplicationFamilies(id.ToString())).ContainerName);
+            // the same service then lists another company's families
+            string other = AddCompany(Unique("Proseware")).ToString();
+            ICompanyService companies = Service(l => l.CompanyServices);
+            Assert.Single(companies.GetWorkflowFamilies(id.ToString(), "", "").FamilyList);
+            Assert.Empty(companies.GetWorkflowFamilies(other, "", "").FamilyList);
 
             Assert.Empty(Service(l => l.CompanyServices).DeleteWorkflowFamilies(id.ToString(), office.ContainerGUID.ToString()));
             // a deleted family comes back when its name is added again
@@ -118,6 +125,10 @@ namespace WFM.Tests.Administration
             Assert.Single(Service(l => l.DashboardServices).GetCompanyProjectNames(consumer, company.ToString()));
             Assert.Empty(Service(l => l.DashboardServices).GetCompletedRequestData(consumer, company.ToString()));
             Assert.Empty(Service(l => l.DashboardServices).GetIssueData(consumer, company.ToString()));
+            // a user of the service company without the right to manage projects does not see the serviced companies'
+            var clerk = new WFMUser { PersonID = Guid.NewGuid().ToString(), CompanyId = SystemCompanyID, UserPermissions = new System.Collections.Generic.KeyValuePair<int, string>[0] };
+            Assert.DoesNotContain(Service(l => l.DashboardServices).GetCompanyProjectNames(clerk, SystemCompanyID), p => p.CompanyName == name);
+            Assert.DoesNotContain(Service(l => l.DashboardServices).GetRequestData(clerk, SystemCompanyID), r => r.CompanyName == name);
         }
 
         [Fact]

@@ -167,7 +167,7 @@ namespace WFM.Tests.Infrastructure
             TemplatePhase p = Service(l => l.TemplateService).GetTemplatePhase(phaseId, WFMEnums.ModelAction.Edit);
             (p.WFMajorItemName, p.nLinkToBranch, p.PhaseConditionId) = (name, 1, p.Conditions.Last().Value);
             p.BranchConditions = "{" + string.Join(",", to.Select(c => "\"" + c.Key + "\":{\"WFMajorItemId\":\"" + c.Value + "\"}")) + "}";
-            Service(l => l.TemplateService).UpdateTemplatePhase(p);
+            Assert.True(Service(l => l.TemplateService).UpdateTemplatePhase(p));
         }
 
         /// <summary>Makes the current thread look like a request of a web application in appPath (default: a temp folder): Mono's

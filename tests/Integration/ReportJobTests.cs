@@ -36,6 +36,10 @@ namespace WFM.Tests.Integration
             SearchPackagesList found = Service(l => l.ASReportsService).GetPackagesList(byManufacturer("dob")).Single(p => p.PkgRowID == package.ToString());
             Assert.Equal("Acrobat Reader DC", found.DisplayedProductName);
             Assert.Empty(Service(l => l.ASReportsService).GetPackagesList(byManufacturer("Microsoft " + group)));
+            // ... or, typed in its text box with no comparison chosen, equals the text
+            Func<string, System.Collections.Generic.List<ASReportsService.SearchUnit>> typed = text => new System.Collections.Generic.List<ASReportsService.SearchUnit>
+            { new ASReportsService.SearchUnit { iSC = new ASReportsService.SearchCriterionImpl { Title = "Manufacturer", Table = "cstblPackage", Column = "Manufacturer" }, tb = text } };
+            Assert.Contains(Service(l => l.ASReportsService).GetPackagesList(typed("Adobe")), p => p.PkgRowID == package.ToString());
         }
 
         [Fact]

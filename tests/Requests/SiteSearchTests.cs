@@ -27,6 +27,10 @@ namespace WFM.Tests.Requests
             Assert.Equal("Contoso", hit.CompanyName);   // the project's company, though the servicer's administrator made it
             Assert.Empty(found.SearchObjects[1].SearchResults);                   // not completed
             Assert.Single(found.SearchObjects[2].SearchResults);                  // in progress
+            // the metadata search lists the request once, though two of its items hold the text
+            Exec("UPDATE ams_applicationitem SET DataText = '" + token + " MSI' WHERE ApplicationID = '" + app + "' AND ItemID IN ('" + NameItem + "', '00000002-0000-0000-0000-000000000012')");
+            var metadata = search.GetSearchResults(new SearchParams { SearchText = token, SearchIn = "11", CompanyId = SystemCompanyID, IsServicerCompany = true }).SearchObjects.Single();
+            Assert.Equal(app, ((WFMetadataAndIssueSearchResults)metadata.SearchResults.Single()).EditParam);
 
             var projects = search.GetSearchResults(new SearchParams { SearchText = "contoso", SearchIn = "2", CompanyId = SystemCompanyID, IsServicerCompany = true }).SearchObjects.Single();
             Assert.Equal("Contoso Packaging", projects.SearchResults.Cast<ProjectSearchResults>().Single().LinkText);

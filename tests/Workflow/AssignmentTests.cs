@@ -51,11 +51,15 @@ namespace WFM.Tests.Workflow
         public void T10_WorkAssignmentAssignListRemove()
         {
             Flow f = NewFlow("T10");
-            string app = NewApplication(Unique("T10 request"), f.ProjectId);
+            string app = NewApplication(Unique("T10 request"), f.ProjectId), other = Unique("T10 other");
+            string otherApp = NewApplication(other);
             IWorkAssignmentService w = Service(l => l.WorkAssignmentServices);
             AssignWorksViewModel model = w.GetAssingEditModel(app);
             Assert.Equal(SystemCompanyID, model.CompanyID);
             Assert.Contains(model.rolesModel, r => r.RoleId == AdminRoleID);
+            // the same service then shows another company's request
+            model = w.GetAssingEditModel(otherApp);
+            Assert.Equal((other, "Contoso"), (model.CurrentWorkflow, model.CompanyName));
 
             Assert.True(Service(l => l.WorkAssignmentServices).SaveUserAssignmentDetails(app, AdminID, AdminRoleID, AdminID, f.ProjectId, "admin"));
             AssignWorksListModel row = Service(l => l.WorkAssignmentServices).GetAssignWorksList(SystemCompanyID, "", "1").Single(x => x.ApplicationID == new Guid(app));

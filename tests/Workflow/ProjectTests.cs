@@ -28,8 +28,10 @@ namespace WFM.Tests.Workflow
             Assert.Equal(new Guid(f.TemplateId), edit.TemplateId);
             edit.ProjectName += " renamed";
             edit.Status = 1;   // disabled
+            edit.CPNumber = "4711";
             Assert.True(p.Save(edit, SystemCompanyID));
             Assert.Equal(edit.ProjectName, p.GetProjectForEdit(f.ProjectId, SystemCompanyID, true).ProjectName);
+            Assert.Equal("4711", Convert.ToString(Scalar("SELECT CPNnumber FROM ams_contracts WHERE ContractID = '" + f.ProjectId + "'")));
             Assert.Contains(p.GetProjects(SystemCompanyID, ProjectStatus.Disabled, true), x => x.ContractID == f.ProjectId && x.Status == "Inactive");
             Assert.DoesNotContain(p.GetProjects(SystemCompanyID, ProjectStatus.Active, true), x => x.ContractID == f.ProjectId);
             Assert.Equal(new[] { f.ProjectId }, p.SearchProjects(SystemCompanyID, edit.ProjectName.Substring(3)).Select(x => x.ContractID));

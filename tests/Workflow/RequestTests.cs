@@ -168,6 +168,11 @@ namespace WFM.Tests.Workflow
             IWorkFlowService w = Service(l => l.WorkFlowService);
             Assert.Contains(w.GetRequiredDataItems(app, f.DataStepId, true), d => d.DataMinorName == "Package Name" && d.DataValue == "Acrobat Reader 11");
             Assert.Equal(f.WorkStepId, w.GetWorkflowCurrentStep(app).CurrentWFMinorItemID);   // accepted: the data entry step is done
+            // submitted again past the data entry step: an amendment, the request's iteration count goes up
+            int iterations = Convert.ToInt32(Scalar("SELECT WFIterationCount FROM ams_application WHERE ApplicationID = '" + app + "'"));
+            var amendment = new DataSubmission(db, app);
+            amendment.SubmitApplicationRequestEx(amendment.GetApplicationDataSet(), AdminID, true);
+            Assert.Equal(iterations + 1, Convert.ToInt32(Scalar("SELECT WFIterationCount FROM ams_application WHERE ApplicationID = '" + app + "'")));
         }
     }
 }
