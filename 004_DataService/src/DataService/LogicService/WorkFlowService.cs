@@ -555,8 +555,9 @@ namespace WFM.DataService
                 ObjProjDetails.Children = dsWorkflow.Tables[0].Rows[0]["Children"].ToString();
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                this.dbProvider.GetTraceObject().LogError(String.Format("Could not read new project details: {0}", ex));
                 retval = false;
             }
             return retval;
@@ -641,7 +642,7 @@ namespace WFM.DataService
                     double dDate = AdminStudio.Data.DateTimeHelper.GetUniversalDateTimeEx().ToOADate();
                     parameters[0] = this.dbProvider.CreateParameter("@ProjectName", ObjProjDetails.ProjectName);
                     parameters[1] = this.dbProvider.CreateParameter("@ProjectDesc", ObjProjDetails.ProjectDesc);
-                    parameters[2] = this.dbProvider.CreateParameter("@DateCreated", Convert.ToInt32(dDate));
+                    parameters[2] = this.dbProvider.CreateParameter("@DateCreated", (int)dDate);
                     parameters[3] = this.dbProvider.CreateParameter("@Children", ObjProjDetails.Children);
                     parameters[4] = this.dbProvider.CreateParameter("@SrcPkg", ObjProjDetails.SrcPackage);
                     parameters[5] = this.dbProvider.CreateParameter("@OutputDir", ObjProjDetails.TargetDir);
@@ -675,8 +676,9 @@ namespace WFM.DataService
 
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                this.dbProvider.GetTraceObject().LogError(String.Format("Could not add project for app {0}: {1}", ObjProjDetails.AMSAppGUID, ex));
                 try
                 {
                     if (objTrans != null)
