@@ -10,7 +10,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
-    /// <summary>Companies, their workflow families, preferences, SLA calendar and deployment sites (A2-A7).</summary>
+    /// <summary>Companies, their workflow families, preferences, SLA calendar and deployment sites.</summary>
     [Collection("Database")]
     public class CompanyTests
     {

@@ -12,7 +12,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
-    /// <summary>Sign-in through LoginService, directory services and accounts against the throwaway slapd (A1, A8, A10).</summary>
+    /// <summary>Sign-in through LoginService, directory services and accounts against the throwaway slapd.</summary>
     [Collection("Database")]
     public class DirectoryTests : IClassFixture<DirectoryFixture>
     {

@@ -7,7 +7,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
-    /// <summary>Roles and their permissions (A9): RolesService over RolesHelper, permissions filtered by config/Filter.xml.</summary>
+    /// <summary>Roles and their permissions: RolesService over RolesHelper, permissions filtered by config/Filter.xml.</summary>
     [Collection("Database")]
     public class RolesTests
     {

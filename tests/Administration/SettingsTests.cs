@@ -9,7 +9,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
-    /// <summary>System settings pages: email addresses and templates, request status values, grid layouts, notifications (A11-A17).</summary>
+    /// <summary>System settings pages: email addresses and templates, request status values, grid layouts, notifications.</summary>
     [Collection("Database")]
     public class SettingsTests
     {

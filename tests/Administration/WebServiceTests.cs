@@ -11,7 +11,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Administration
 {
-    /// <summary>External web services (A14): WebServiceInvoker reads the service's WSDL (here served on 127.0.0.1) and lists its methods.</summary>
+    /// <summary>External web services: WebServiceInvoker reads the service's WSDL (here served on 127.0.0.1) and lists its methods.</summary>
     [Collection("Database")]
     public class WebServiceTests : IDisposable
     {

@@ -10,7 +10,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Integration
 {
-    /// <summary>AdminStudio integration (I1-I3) and DAR (I12) jobs through IBLogic, as the web application joins them.</summary>
+    /// <summary>AdminStudio integration and DAR jobs through IBLogic, as the web application joins them.</summary>
     [Collection("Database")]
     public class IntegrationJobTests
     {

@@ -9,7 +9,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Integration
 {
-    /// <summary>Report jobs (I10 SLA report, I11 AIR project list) of IBLogic's ReportService over the stand-in database.</summary>
+    /// <summary>Report jobs (SLA report, AIR project list) of IBLogic's ReportService over the stand-in database.</summary>
     [Collection("Database")]
     public class ReportJobTests
     {

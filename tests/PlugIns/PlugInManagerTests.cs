@@ -9,7 +9,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.PlugIns
 {
-    /// <summary>Plug-ins (job I15): PlugInManager loads an ISAMS plug-in from bin/Plugins and raises its events.</summary>
+    /// <summary>Plug-ins: PlugInManager loads an ISAMS plug-in from bin/Plugins and raises its events.</summary>
     [Collection("Database")]
     public class PlugInManagerTests
     {

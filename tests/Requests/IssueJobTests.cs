@@ -8,7 +8,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Requests
 {
-    /// <summary>Job R10: issues on a request through IBLogic's IssuesService, inside a web request (the request's data set lives in the session).</summary>
+    /// <summary>Issues on a request through IBLogic's IssuesService, inside a web request (the request's data set lives in the session).</summary>
     [Collection("Database")]
     public class IssueJobTests
     {

@@ -13,7 +13,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Requests
 {
-    /// <summary>Job R13 as the program sends it: a subscriber of a request's status and data changes gets the mails web.config names
+    /// <summary>Request notifications as the program sends them: a subscriber of a request's status and data changes gets the mails web.config names
     /// (AMSEmailer, AMSTemplateEmailer, AMSTokenHelper) when the request's status is saved and when its data change after acceptance.</summary>
     [Collection("Database")]
     public class NotificationMailTests

@@ -11,7 +11,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Requests
 {
-    /// <summary>Jobs R7-R9 and R12 on a request made on the seeded project, through IBLogic as the web application joins it.</summary>
+    /// <summary>Jobs on a request made on the seeded project, through IBLogic as the web application joins it.</summary>
     [Collection("Database")]
     public class RequestJobTests
     {

@@ -7,7 +7,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Requests
 {
-    /// <summary>Job R11: the site search of IBLogic's SearchService over the database.</summary>
+    /// <summary>The site search of IBLogic's SearchService over the database.</summary>
     [Collection("Database")]
     public class SiteSearchTests
     {

@@ -7,7 +7,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Sccm
 {
-    /// <summary>SCCM distribution (job I14): ProviderBrowser reads the web application's provider .config files and hands out
+    /// <summary>SCCM distribution: ProviderBrowser reads the web application's provider .config files and hands out
     /// the SCCM provider's pages (the SCCM server itself, over WMI, needs Windows).</summary>
     [Collection("Database")]
     public class ProviderBrowserTests

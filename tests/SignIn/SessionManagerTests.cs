@@ -9,7 +9,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.SignIn
 {
-    /// <summary>Session manager (job I16): a sign-in fills the session and writes the forms ticket; sign-out clears them.</summary>
+    /// <summary>Session manager: a sign-in fills the session and writes the forms ticket; sign-out clears them.</summary>
     [Collection("Database")]
     public class SessionManagerTests
     {

@@ -5,7 +5,7 @@ using static WFM.Tests.Infrastructure.TestHost;
 
 namespace WFM.Tests.Start
 {
-    /// <summary>Start-up checks (job S1): the database answers with its release year, the licence check refuses.</summary>
+    /// <summary>Start-up checks: the database answers with its release year, the licence check refuses.</summary>
     [Collection("Database")]
     public class AppStartDiagnosticsTests
     {

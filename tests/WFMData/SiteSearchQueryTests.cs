@@ -12,7 +12,7 @@ namespace WFM.Tests.WFMData
             return new SearchRequest(text, page, rows, type, "C1", false, null);
         }
 
-        /// <summary>The rules of the query builders that the site search test (R11) does not reach: the text escaped, the links of an
+        /// <summary>The rules of the query builders that the site search test does not reach: the text escaped, the links of an
         /// unlicensed DAR, the sequence number matched only for a number, open and closed issues, the email template page, the family
         /// and the metadata and issue text columns.</summary>
         [Fact]
