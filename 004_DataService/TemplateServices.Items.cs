@@ -22,7 +22,7 @@ namespace WFM.DataService
             TemplateDataMajorItem aSDataGroupinfo = new TemplateDataMajorItem()
             {
                 TemplateID = itemID,
-                SortOrder = GetNextSortOrder(WFMEnums.TemplateObjectType.DataEntrytemplate, itemID)
+                SortOrder = GetNextSortOrder(WFMEnums.TemplateObjectType.Template, itemID)
             };
 
             if (aSDataGroupinfo.SortOrder == 10)
@@ -137,7 +137,7 @@ namespace WFM.DataService
                 aSDataElenetInfo.TemplateID = templateId;
                 aSDataElenetInfo.DataMinorItemID = Guid.Empty.ToString();
                 aSDataElenetInfo.Required = 1;
-                aSDataElenetInfo.SortOrder = GetNextSortOrder(WFMEnums.TemplateObjectType.DataEntryStep, aSDataElenetInfo.DataMajorItemID);
+                aSDataElenetInfo.SortOrder = GetNextSortOrder(WFMEnums.TemplateObjectType.TemplateData, aSDataElenetInfo.DataMajorItemID);
                 aSDataElenetInfo.SortOrders = GetObjectSortOrders(templateId, aSDataElenetInfo.DataMajorItemID,
                     aSDataElenetInfo.DataMinorItemID, "E");
                 aSDataElenetInfo.DataType = WFMEnums.TemplateElementType.Short_Text;
