@@ -211,6 +211,17 @@ namespace AMSWebApplication
 
 	public class AMS_TEMPLATE
 	{
+		private static string GetCopiedID(System.Collections.ArrayList listIDs, string strKey)
+		{
+			foreach(object objID in listIDs)
+			{
+				IDPair idPair = objID as IDPair;
+				if (idPair.strKey.ToUpper() == strKey.ToUpper())
+					return idPair.strValue;
+			}
+			return "";
+		}
+
 		private static string EscapeSQL(string strValue)
 		{
 			return strValue == null ? strValue : strValue.Replace("'", "''");
@@ -744,16 +755,7 @@ namespace AMSWebApplication
 
 			foreach(System.Data.DataRow rowDMI in _dataSet.Tables["AMS_DataMinorItemTpl"].Rows)
 			{
-				string strCopiedMajorID = "";
-				foreach(object objMajor in listIDs)
-				{
-					IDPair majorPair = objMajor as IDPair;
-					if (majorPair.strKey.ToUpper() == rowDMI["DataMajorItemID"].ToString().ToUpper())
-					{
-						strCopiedMajorID = majorPair.strValue;
-						break;
-					}
-				}
+				string strCopiedMajorID = GetCopiedID(listIDs, rowDMI["DataMajorItemID"].ToString());
 				foreach(System.Data.DataRow rowDMICopied in _dataSetCopied.Tables["AMS_DataMinorItemTpl"].Rows)
 				{
 					if (System.Convert.ToInt32(rowDMICopied["SortOrder"].ToString()) == System.Convert.ToInt32(rowDMI["SortOrder"].ToString())
@@ -779,16 +781,7 @@ namespace AMSWebApplication
 
 			foreach(System.Data.DataRow rowWMI in _dataSet.Tables["AMS_WFMinorItemTpl"].Rows)
 			{
-				string strCopiedMajorID = "";
-				foreach(object objMajor in listIDs)
-				{
-					IDPair majorPair = objMajor as IDPair;
-					if (majorPair.strKey.ToUpper() == rowWMI["WFMajorItemID"].ToString().ToUpper())
-					{
-						strCopiedMajorID = majorPair.strValue;
-						break;
-					}
-				}
+				string strCopiedMajorID = GetCopiedID(listIDs, rowWMI["WFMajorItemID"].ToString());
 				foreach(System.Data.DataRow rowWMICopied in _dataSetCopied.Tables["AMS_WFMinorItemTpl"].Rows)
 				{
 					if (System.Convert.ToInt32(rowWMICopied["SortOrder"].ToString()) == System.Convert.ToInt32(rowWMI["SortOrder"].ToString())
