@@ -19,8 +19,6 @@ namespace AdminStudio.Global
 {
 	public class AMS_FUNCTION 
 	{
-		private static Hashtable _statusStrings ;
-        
 		public static DataSet GetContractSet(string strCompanyID, string strFrom)
 		{
 			DataAccess dsl = new DataAccess(); 

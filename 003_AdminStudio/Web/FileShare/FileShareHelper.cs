@@ -606,9 +606,6 @@ namespace AdminStudio.Web.FileShare
 
     public class FileShareFolderHelper
     {
-        private static SqlCommand m_command;
-        private static SqlConnection m_connection;
-
         public static string IsUploadFolderStructureDefined( string sServiceCompany, string sCustomerCompany, string sApp, string strAppID )
         {
             String sURL = string.Empty;
