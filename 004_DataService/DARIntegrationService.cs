@@ -103,9 +103,10 @@ namespace WFM.DataService
                 " inner join DAR_ProjectFilterType D with (nolock) on A.ContractID = D.ProjectID" +
                 " left join ( Select Name,ProjectID from DAR_ProjectBlackListID Z with (nolock) " +
                 " inner join DAR_BlackLists Y with (nolock) on Z.BlacklistID = Y.BlackListId) C " +
-                " on A.ContractID=c.ProjectID WHERE A.IsTestContract=0";
+                " on A.ContractID=c.ProjectID WHERE A.IsTestContract=0 AND (A.CompanyID='{0}'" +
+                (isServiceCompany ? " OR A.CompanyID IN (SELECT CompanyID FROM AMS_ServiceCompanyJoin WHERE ServiceCompanyID='{0}')" : "") + ")";
 
-            var list = GetGridResults<DARProjectList>(sql);
+            var list = GetGridResults<DARProjectList>(string.Format(sql, EscapeSqlLiteral(companyID)));
             return list;
         }
 

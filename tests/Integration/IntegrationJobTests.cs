@@ -206,6 +206,9 @@ namespace WFM.Tests.Integration
             Assert.Equal(DARFnmsFilterType.MachineName, saved.FilterType);
             Assert.Equal(1, saved.AppsToRationalize);
             Assert.Equal(new[] { title }, Service(l => l.DarServices).GetApplicationsToRationalize(project).Select(a => a.SoftwareTitleID));
+            // the project list shows a company its own projects, and a service company those of the companies it serves
+            Assert.Contains(Service(l => l.DarServices).GetAllDarProjects(Admin, SystemCompanyID, true), p => p.ContractID == project);
+            Assert.DoesNotContain(Service(l => l.DarServices).GetAllDarProjects(Admin, Customer), p => p.ContractID == project);
         }
 
         [Fact]
