@@ -476,6 +476,7 @@ namespace AMSBusinessLayer
                 }
 
                 tran.Commit();
+                tran = null;
 
                 /*
                 ** Now notify the xml audit trail keeper
