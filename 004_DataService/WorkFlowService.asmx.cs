@@ -825,7 +825,7 @@ and Name !='Documents' ", EscapeSqlLiteral(applicaitonId), DocumentId);
                                 + EscapeSqlLiteral(copyLocation)
                                 + "','"
                                 + AdminStudio.Data.DateTimeHelper.GetUniversalDateTime()
-                                + "', " + Convert.ToInt32(dsUpladedFiles.Tables[0].Rows[k]["FileSize"]) + ",'"
+                                + "', " + Convert.ToInt64(dsUpladedFiles.Tables[0].Rows[k]["FileSize"]) + ",'"
                                 + Convert.ToString(dsUpladedFiles.Tables[0].Rows[k]["UserID"])
                                 + "'," + Convert.ToInt32(dsUpladedFiles.Tables[0].Rows[k]["Status"]) + "," + Convert.ToInt32(dsUpladedFiles.Tables[0].Rows[k]["FileType"]);
 

@@ -1182,7 +1182,7 @@ CREATE TABLE IF NOT EXISTS ams_uploadedfiles (
   `ApplicationId` CHAR(36),
   `CLIENTFILEPATH` LONGTEXT,
   `Dataminoritemid` CHAR(36),
-  `FILESIZE` INT,
+  `FILESIZE` BIGINT,
   `FILETYPE` INT,
   `ServerFilePath` LONGTEXT,
   `ShowInValidFiles` TINYINT(1),

@@ -41,7 +41,7 @@ namespace WFM.Tests.WebServices
             byte[] body = Form(@"C:\Users\packager\setup notes.txt", content);
             InRequest(() => WithFileShare(root =>
             {
-                // 301 bytes preloaded, the rest read in 700-byte chunks (no chunk ends on a CRLF: the handler drops one there, as it always has)
+                // 301 bytes preloaded, the rest read in 700-byte chunks
                 string uploadId = Guid.NewGuid().ToString();
                 HttpContext context = Post("UploadID=" + uploadId + "&AppID=" + app + "&FileType=Doc&PersonID=" + AdminID, body, 301, 700);
                 var progress = (UploadProgress)context.Application[uploadId];
@@ -59,6 +59,11 @@ namespace WFM.Tests.WebServices
                 Assert.Equal(content, File.ReadAllText(file));
                 Assert.Equal("1|3|" + file + "|C:\\Users\\packager\\setup notes.txt|" + content.Length, Scalar(
                     "SELECT GROUP_CONCAT(CONCAT_WS('|', STATUS, FILETYPE, ServerFilePath, CLIENTFILEPATH, FILESIZE)) FROM AMS_UploadedFiles WHERE ApplicationId = '" + app + "'"));
+
+                // in 7-byte chunks: chunk edges fall in the boundary, in the headers and on the CRLFs
+                Post("UploadID=" + Guid.NewGuid() + "&AppID=" + app + "&FileType=Doc&PersonID=" + AdminID, Form("small parts.txt", content), 7, 7);
+                Assert.Equal(content, File.ReadAllText(Directory.GetFiles(root, "small parts.txt", SearchOption.AllDirectories).Single()));
+                Assert.Equal((long)content.Length, Convert.ToInt64(Scalar("SELECT FILESIZE FROM AMS_UploadedFiles WHERE ServerFilePath LIKE '%small parts.txt' AND ApplicationId = '" + app + "'")));
             }));
         }
 
@@ -74,9 +79,13 @@ namespace WFM.Tests.WebServices
                 Assert.Empty(Directory.GetFiles(root, "notes*", SearchOption.AllDirectories));
 
                 Post("UploadID=" + Guid.NewGuid() + "&" + query, body, body.Length, 0);   // the whole body preloaded, as fastcgi-mono-server hands it
+                // a file of over 2 GB put in the share beside it is registered by the next upload
+                using (FileStream image = File.Create(Path.Combine(Path.GetDirectoryName(Directory.GetFiles(root, "notes.txt", SearchOption.AllDirectories).Single()), "image.iso")))
+                    image.SetLength(3L << 30);
                 Post("UploadID=" + Guid.NewGuid() + "&" + query, Form("notes.txt", "second"), body.Length + 1, 0);
                 Assert.Equal(new[] { "first", "second" }, new[] { "notes.txt", "notes_1.txt" }.Select(n => File.ReadAllText(Directory.GetFiles(root, n, SearchOption.AllDirectories).Single())));
                 Assert.Equal(2L, Convert.ToInt64(Scalar("SELECT COUNT(*) FROM AMS_UploadedFiles WHERE STATUS = 1 AND FILETYPE = 3 AND ApplicationId = '" + app + "'")));
+                Assert.Equal(3L << 30, Convert.ToInt64(Scalar("SELECT FILESIZE FROM AMS_UploadedFiles WHERE STATUS = 3 AND ServerFilePath LIKE '%image.iso' AND ApplicationId = '" + app + "'")));
             }));
         }
     }

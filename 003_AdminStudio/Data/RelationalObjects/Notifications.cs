@@ -415,9 +415,9 @@ namespace AdminStudio.Data.RelationalObjects
 			get { return D(); }
 			set { V(value); }
 		}
-		public int FileSize
+		public long FileSize
 		{
-			get { return I(); }
+			get { return L(); }
 			set { V(value); }
 		}
 		public string UserID

@@ -132,7 +132,7 @@ namespace AdminStudio.Web.FileShare
 
 				fileList.ServerFilePath = upload_info.info.FullName;
 				fileList.UploadDate		= DateTimeHelper.GetUniversalDateTimeEx();
-				fileList.FileSize		= Convert.ToInt32(upload_info.info.Length);
+				fileList.FileSize		= upload_info.info.Length;
 
 				if((pInfo.strMinorItemID != dbProvider.GetZeroGuid().ToString()) && (pInfo.strMinorItemID != ""))
 				{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Web;
 using System.Web.SessionState;
 using System.Web.UI;
@@ -101,7 +102,7 @@ namespace AdminStudio.Web.FileShare
                             _traceLog.LogVerbose(String.Format("Impersonating to user {0}", _oImpersonateUser.UserName));
 
                             _contentProcessed = 0;
-                            _contentLength = Convert.ToInt32(_httpWorkerReq.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentLength));
+                            _contentLength = Convert.ToInt64(_httpWorkerReq.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentLength));
                             _traceLog.LogVerbose(String.Format("Content-Length is: {0}", _contentLength.ToString()));
 
                             if (BufferSize <= 0 || BufferSize > 5 * 1024 * 1024)
@@ -323,8 +324,13 @@ namespace AdminStudio.Web.FileShare
 
                 if (preloadedContentLength <= 0) return success;
 
+                // what the last part left unread comes first
+                bool lastPart = _contentProcessed + preloadedContentLength >= _contentLength;
+                bodyContent = _carriedBytes.Concat(bodyContent).ToArray();
+                _carriedBytes = new byte[0];
+
                 long uploadInfoOffset = 0;
-                byte[] uploadInfoBytes = new byte[preloadedContentLength];
+                byte[] uploadInfoBytes = new byte[bodyContent.Length];
 
                 if (_writeRawText == true)
                 {
@@ -342,10 +348,21 @@ namespace AdminStudio.Web.FileShare
 
                     ByteParser parser = new ByteParser(bodyContent);
 
+                    // a line is read with the two after it: from the third last line end on, the lines wait for the next part
+                    int carryFrom = bodyContent.Length + 1;
+                    for (int i = 0; i < 3 && !lastPart; i++)
+                        carryFrom = carryFrom > 1 ? Array.LastIndexOf(bodyContent, (byte)10, carryFrom - 2) + 1 : 0;
+
                     do
                     {
                         if ((success == false))
                             break;
+
+                        if (parser.CurrentOffset >= carryFrom)
+                        {
+                            _carriedBytes = bodyContent.Skip(parser.CurrentOffset).ToArray();
+                            break;
+                        }
 
                         currentLine = parser.ReadLine();
 
@@ -364,7 +381,7 @@ namespace AdminStudio.Web.FileShare
                             if (_handlingData && currentLine.Length <= _boundryStringWithNewLineLength && currentLine[0] == (Byte)'-' && line.CompareTo(_boundryStringWithNewLine) == 0)
                             {
                                 // Need to remove the CRLF from the content
-                                if (uploadInfoOffset > 0 && _fileName.Length > 0 && uploadInfoBytes.Length >= 2 && uploadInfoBytes[uploadInfoOffset - 2] == 13 && uploadInfoBytes[uploadInfoOffset - 1] == 10)
+                                if (uploadInfoOffset > 1 && _fileName.Length > 0 && uploadInfoBytes.Length >= 2 && uploadInfoBytes[uploadInfoOffset - 2] == 13 && uploadInfoBytes[uploadInfoOffset - 1] == 10)
                                 {
                                     uploadInfoOffset -= 2;
                                 }
@@ -465,10 +482,12 @@ namespace AdminStudio.Web.FileShare
 
                 if (uploadInfoOffset > 0 && _fileName.Length > 0)
                 {
-                    // Need to remove the CRLF from the content
-                    if (uploadInfoOffset > 0 && _fileName.Length > 0 && uploadInfoBytes.Length >= 2 && uploadInfoBytes[uploadInfoOffset - 2] == 13 && uploadInfoBytes[uploadInfoOffset - 1] == 10)
+                    // Need to remove the CRLF from the content, if a boundary follows: the next part tells
+                    if (uploadInfoOffset > 1 && _fileName.Length > 0 && uploadInfoBytes.Length >= 2 && uploadInfoBytes[uploadInfoOffset - 2] == 13 && uploadInfoBytes[uploadInfoOffset - 1] == 10)
                     {
                         uploadInfoOffset -= 2;
+                        if (!lastPart)
+                            _carriedBytes = new byte[] { 13, 10 }.Concat(_carriedBytes).ToArray();
                     }
 
                     FileStream _fs = new FileStream(_uploadPathWithFileName, FileMode.Append);
@@ -1077,6 +1096,7 @@ namespace AdminStudio.Web.FileShare
         private long _contentLength;
         private long _bufferSize = 64 * 1024; //64kB
         private long _contentProcessed;
+        private byte[] _carriedBytes = new byte[0];
 
         private bool _writeRawText = false;
         private string _uploadLocation = "";
